@@ -1,0 +1,42 @@
+using UnityEngine;
+using System.Collections;
+
+/// <summary>
+/// DNA操作のシーンのコントローラ
+/// </summary>
+public class DNAManipulateController : SceneController
+{
+    /// <summary>
+    /// Loading stays up until DNACommon is initialized, then rank music starts.
+    /// </summary>
+    protected override IEnumerator LoadSceneRoutine(int elapsedCount)
+    {
+        // DNA操作シーン初期化コルーチン待ち
+        SingletonBehaviour<DNACommon>.Instance.Initialize();
+        while (SingletonBehaviour<DNACommon>.Instance.IsInitialized == false)
+        {
+            yield return null;
+        }
+
+        UserModel user = SingletonBehaviour<GameController>.Instance.User;
+        this.PlayBGMWithUserRank(user.RankLevel);
+
+        // 前髪の変更を追加できるようにここで追加してしまう。。
+        TutorialManager.Instance.InsertSupplementTutorialBeforeTask(SupplementalTutorialModel.Categories.ChildAppearance);
+    }
+
+    public void MoveIngame()
+    {
+        MoveScene("Ingame");
+    }
+
+    public override void Escape()
+    {
+        base.Escape();
+
+        // Escape returns to Ingame and then plays the return sound.
+        MoveIngame();
+
+        SingletonBehaviour<SoundManager>.Instance.PlaySound("se_common_return");
+    }
+};

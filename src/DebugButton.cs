@@ -1,0 +1,8 @@
+using UnityEngine;
+public class DebugButton : MonoBehaviour
+{
+	public void Awake()
+	{
+		Destroy(gameObject);
+	}
+}

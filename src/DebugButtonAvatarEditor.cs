@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class DebugButtonAvatarEditor : MonoBehaviour
+{
+	public void OnMoveToDNAManipulate()
+	{
+		IngameController.Instance.MoveDNAManipulate();
+	}
+}

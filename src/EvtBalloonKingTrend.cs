@@ -1,0 +1,15 @@
+using System;
+using ConvertExtensionMethods;
+using SimpleJson;
+
+/// <summary>
+/// Points per counted facility, capped at amountMax, as summed by EvtBalloon.GetTotalKingTrend.
+/// </summary>
+[Serializable]
+public class EvtBalloonKingTrend
+{
+	public int id;
+	public int mstFacilityId;
+	public int point;
+	public int amountMax;
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class FeedbackButton : MonoBehaviour
+{
+	public void Awake()
+	{
+		Destroy(gameObject);
+	}
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// チュートリアル対象オブジェクト
+/// </summary>
+public class TutorialFieldTarget : FieldObject
+{
+}

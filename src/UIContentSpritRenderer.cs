@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// コンテンツスプライトレンダラー取得モジュール
+/// </summary>
+public class UIContentSpritRenderer : NGUIContentBase
+{
+}
