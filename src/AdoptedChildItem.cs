@@ -67,7 +67,7 @@ public class AdoptedChildItem : MonoBehaviour
 		this.ageLabel.text = avatar.AgeToString() + "歳";
 		
 		//性別
-		if (avatar.gender == AvatarGender.MALE) {
+		if (avatar.gender == AvatarModel.Gender.Male) {
 			this.maleIcon.SetActive(true);
 			this.femaleIcon.SetActive(false);
 		} else {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using ExNovel;
 
 public class AdoptedChildSelectWindow : WindowUI
 {

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;
 using System;
-using Jigbox;
 
 public class AmusementDecoFacility : DecorationFacility {
 	AreaEntrance entrance;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using UnityEngine;
-using CielaSpike;
 
 /// <summary>
 /// Gathers part textures under string keys, packs them into one texture and makes a sprite for each

@@ -1,8 +1,9 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using ModelNs;
 
+// Older copies of ActionStatus, ActionGroup and ComStatus: the build takes CommonEnum.cs's, which fit every caller.
+#if AVATARCONTROL_OLD_ENUMS
 /// <summary>
 /// 行動
 /// </summary>
@@ -89,6 +90,7 @@ public enum ComStatus
 	ReturnTrain,	//列車(から降りてくる)
 	LeaveTrain,		//列車（から降りる）
 }
+#endif
 
 /// <summary>
 /// AvatarController.

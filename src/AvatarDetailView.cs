@@ -182,7 +182,7 @@ public class AvatarDetailView : BaseUI {
         nameLabel.text = avatar.name;
         ageLabel.text = avatar.AgeToString();
 
-        if (avatar.gender == AvatarGender.eMALE) {
+        if (avatar.gender == AvatarModel.Gender.Male) {
             maleIcon.SetActive(true);
             femaleIcon.SetActive(false);
         }

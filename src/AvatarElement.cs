@@ -1,5 +1,4 @@
 using UnityEngine;
-using rallaren;
 
 /// <summary>
 /// Holds only serialized references and has no behaviour of its own.

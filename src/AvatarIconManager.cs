@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using CielaSpike;
 
 /// <summary>
 /// Renders one avatar at a time into the camera's render texture, copies it into a Texture2D and

@@ -3,12 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using MiniJSON;
-using XUPorterJSON;
-using ExitGames.Client.Photon;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
-using SuperNova.API;
-using SuperNova.SChart;
 
 /// <summary>
 /// Detail page for one candidate that pages through the same list the main view shows. A proposal
@@ -88,7 +84,7 @@ public class BringFriendDetailView : BaseUI {
         nameLabel.text = npcAvatar.name;
         ageLabel.text = npcAvatar.AgeToString();
 
-        if (npcAvatar.gender == AvatarModel.Gender.male) {
+        if (npcAvatar.gender == AvatarModel.Gender.Male) {
             maleIcon.SetActive(true);
             femaleIcon.SetActive(false);
         }

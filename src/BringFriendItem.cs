@@ -1,11 +1,8 @@
 using System;
 using UnityEngine;
 using MiniJSON;
-using ExitGames.Client.Photon;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
-using SuperNova.App;
-using SuperNova.API;
 
 /// <summary>
 /// One row of the candidate list. It keeps its list position so its callbacks can report which row
@@ -63,7 +60,7 @@ public class BringFriendItem : MonoBehaviour {
         avatarNameLabel.text = avatarModel.name;
         ageLabel.text = avatarModel.AgeToString() + "歳";
 
-        if (avatarModel.gender == AvatarModel.Gender.male) {
+        if (avatarModel.gender == AvatarModel.Gender.Male) {
             maleIcon.SetActive(true);
             femaleIcon.SetActive(false);
         }

@@ -3,13 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using MiniJSON;
-using XUPorterJSON;
-using ExitGames.Client.Photon;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
-using SuperNova.API;
-using SuperNova.SChart;
 
 /// <summary>
 /// Candidate list on the right and the player's avatar on the left. The flow runs: pick a
@@ -120,7 +116,7 @@ public class BringFriendView : BaseUI {
         nameLabel.text = myAvatar.name;
         ageLabel.text = Localization.Format("Common.Avatar.AgeText", myAvatar.Age);
 
-        if (myAvatar.gender == AvatarModel.Gender.male) {
+        if (myAvatar.gender == AvatarModel.Gender.Male) {
             maleIcon.SetActive(true);
             femaleIcon.SetActive(false);
         }

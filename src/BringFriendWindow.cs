@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using SuperNova.API;
 
 /// <summary>
 /// Hosts the candidate list as its root UI. Closing it declines every candidate through FriendPass.

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ES2Internal;
-using GameDataEditor;
 using UnityEngine;
 using UnityEngine.Networking;
 

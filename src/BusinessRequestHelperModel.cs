@@ -1,5 +1,4 @@
 using System;
-using GameDataEditor;
 using UnityEngine;
 
 public class BusinessRequestHelperModel : BaseModel

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System;
-using Network;
 
 /// <summary>
 /// Lists only the Starting-category rewards of a business event under the summed shipment count,

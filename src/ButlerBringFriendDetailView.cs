@@ -75,7 +75,7 @@ public class ButlerBringFriendDetailView : BaseUI
         this.ageLabel.text = this.npcAvatar.AgeToString();
 
         // Any gender other than male shows the female icon.
-        if (this.npcAvatar.gender == Gender.male)
+        if (this.npcAvatar.gender == AvatarModel.Gender.Male)
         {
             this.maleIcon.SetActive(true);
             this.femaleIcon.SetActive(false);

@@ -56,7 +56,7 @@ public class ButlerBringFriendItem : MonoBehaviour
         this.ageLabel.text = Localization.Format("Common.Avatar.AgeText", avatarModel.Age);
 
         // Any gender other than male shows the female icon.
-        if (this.avatarModel.gender == Gender.male)
+        if (this.avatarModel.gender == AvatarModel.Gender.Male)
         {
             this.maleIcon.SetActive(true);
             this.femaleIcon.SetActive(false);

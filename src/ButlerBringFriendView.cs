@@ -142,7 +142,7 @@ public class ButlerBringFriendView : BaseUI
         this.nameLabel.text = this.myAvatar.name;
         this.ageLabel.text = Localization.Format("Common.Avatar.AgeText", this.myAvatar.Age);
 
-        if (this.myAvatar.gender == Gender.male)
+        if (this.myAvatar.gender == AvatarModel.Gender.Male)
         {
             this.maleIcon.SetActive(true);
             this.femaleIcon.SetActive(false);

@@ -65,7 +65,7 @@ public class ChurchContentBase : MonoBehaviour
 		this.ageLabel.text = avatarModel.AgeToString() + "歳";
 
 		// 性別
-		if (avatar.gender == Gender.Male)
+		if (avatar.gender == AvatarModel.Gender.Male)
 		{
 			this.maleIcon.SetActive(true);
 			this.femaleIcon.SetActive(false);

@@ -111,7 +111,7 @@ public class ChurchListView : BaseUI
         ownNameLabel.text = avatarModel.name;
 
         ownAgeLabel.text = avatarModel.AgeToString() + "歳";
-        if (avatarModel.gender == global::AvatarModel.Gender.MALE)
+        if (avatarModel.gender == global::AvatarModel.Gender.Male)
         {
             ownMaleIcon.SetActive(true);
             ownFemaleIcon.SetActive(false);
@@ -125,8 +125,8 @@ public class ChurchListView : BaseUI
         ownFamilyHeadIcon.SetActive(avatarModel.IsHead);
         ownKonkatuIcon.SetActive(avatarModel.MarriageActivity);
         // Only MALE maps to FEMALE; every other gender value searches for MALE.
-        prevSearchParameter.gender = (avatarModel.gender == global::AvatarModel.Gender.MALE) ?
-            global::AvatarModel.Gender.FEMALE : global::AvatarModel.Gender.MALE;
+        prevSearchParameter.gender = (avatarModel.gender == global::AvatarModel.Gender.Male) ?
+            global::AvatarModel.Gender.Female : global::AvatarModel.Gender.Male;
         prevSearchParameter.rankCategory = IngameController.Instance.User.MstRank.Category;
         prevSearchParameter.marriageActivity = false;
 

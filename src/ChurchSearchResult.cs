@@ -89,7 +89,7 @@ public class ChurchSearchResult : MonoBehaviour
         avatarNameLabel.text = avatarModel.name;
 
         ageLabel.text = avatarModel.AgeToString() + "歳";
-        if (avatarModel.gender == AvatarModel.Gender.MALE)
+        if (avatarModel.gender == AvatarModel.Gender.Male)
         {
             maleIcon.SetActive(true);
             femaleIcon.SetActive(false);

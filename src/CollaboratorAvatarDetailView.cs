@@ -117,7 +117,7 @@ public class CollaboratorAvatarDetailView : BaseUI {
         playerLabel.text = userNames[index] + Localization.Get("User.NickName");
         nameLabel.text = avatar.name;
         ageLabel.text = avatar.AgeToString();
-        if (avatar.gender == Gender.Male)
+        if (avatar.gender == AvatarModel.Gender.Male)
         {
             maleIcon.SetActive(true);
             femaleIcon.SetActive(false);

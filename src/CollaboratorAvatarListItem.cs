@@ -79,7 +79,7 @@ public class CollaboratorAvatarListItem : MonoBehaviour
         nameLabel.text = rm.Avatar.name;
         // When obFlg is set the real age is hidden and "??" is shown instead.
         ageLabel.text = !rm.obFlg ? Localization.Format("Common.Avatar.AgeText", rm.Avatar.Age) : Localization.Format("Common.Avatar.AgeText", "??");
-        if (rm.Avatar.gender == Gender.Male)
+        if (rm.Avatar.gender == AvatarModel.Gender.Male)
         {
             maleIcon.SetActive(true);
             femaleIcon.SetActive(false);
@@ -144,7 +144,7 @@ public class CollaboratorAvatarListItem : MonoBehaviour
         userLabel.text = rhm.userName + Localization.Get("User.NickName");
         nameLabel.text = rhm.Avatar.name;
         ageLabel.text = !rhm.obFlg ? Localization.Format("Common.Avatar.AgeText", rhm.Avatar.Age) : Localization.Format("Common.Avatar.AgeText", "??");
-        if (rhm.Avatar.gender == Gender.Male)
+        if (rhm.Avatar.gender == AvatarModel.Gender.Male)
         {
             maleIcon.SetActive(true);
             femaleIcon.SetActive(false);

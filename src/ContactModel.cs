@@ -1,5 +1,4 @@
 using System;
-using PlayerPrefsStorage;
 
 public class ContactModel : BaseModel
 {

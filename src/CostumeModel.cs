@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
-using PlayerPrefsStorage;
 
 public class CostumeModel : BaseModel
 {
+	// MstCostume.rarity values; 0 is the basic costume of a gender.
+	public enum Rarity { N = 1, R, SR, SSR, UGN_N, UGN_R, UGN_SR, UGN_SSR, UGN_LR }
+
 	public int userId;
 	public int? avatarId;
 	public int mstCostumeId;

@@ -1,5 +1,4 @@
 using System;
-using PlayerPrefsStorage;
 using UnityEngine;
 
 public class CostumePatternLineupModel : BaseModel

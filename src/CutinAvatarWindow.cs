@@ -97,7 +97,7 @@ public class CutinAvatarWindow : CutinWindowBase
 			ageLabel.text = model.AgeToString() + "歳";
 		}
 		// Every gender other than Male shows the female icon.
-		if (model.gender == Gender.Male)
+		if (model.gender == AvatarModel.Gender.Male)
 		{
 			if (maleIcon != null)
 			{

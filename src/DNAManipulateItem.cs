@@ -44,8 +44,8 @@ public class DNAManipulateItem : MonoBehaviour {
 	/// </summary>
 	void Start() {
 		
-		// The TraitData is built only to look up the trait's thumbnail paths from the ids.
-		AvatarModel.TraitData td = new AvatarModel.TraitData ();
+		// The Gene is built only to look up the trait's thumbnail paths from the ids.
+		AvatarModel.Traits.Gene td = new AvatarModel.Traits.Gene ();
 
 		td.mstAvatarTraitId = this.mstTrait.id;
 		td.mstAvatarTraitColorId = this.mstTraitColor.id;

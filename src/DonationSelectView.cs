@@ -87,7 +87,7 @@ public class DonationSelectView : BaseUI
 
         // アバター名・性別
         avatarNameLabel.text = unbestowed.name;
-        if (this.unbestowed.gender == Avatar.Gender.Male)
+        if (this.unbestowed.gender == AvatarModel.Gender.Male)
         {
             this.maleIcon.SetActive(true);
             this.femaleIcon.SetActive(false);

@@ -35,7 +35,7 @@ public class DonationTarget : MonoBehaviour
         unbestowed = model;
         this.nameLabel.text = unbestowed.name;
         // Any gender other than Male shows the female icon.
-        if (this.unbestowed.gender == Avatar.Gender.Male)
+        if (this.unbestowed.gender == AvatarModel.Gender.Male)
         {
             this.maleIcon.SetActive(true);
             this.femaleIcon.SetActive(false);

@@ -1,7 +1,4 @@
 using System.Collections.Generic;
-using ConvertExtensionMethods;
-using PlayerPrefsStorage;
-using SimpleJson;
 using UnityEngine;
 
 public class EvtBalloon

@@ -1,6 +1,3 @@
-using ConvertExtensionMethods;
-using PlayerPrefsStorage;
-using SimpleJson;
 
 public class EvtBalloonFever
 {

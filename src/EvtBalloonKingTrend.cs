@@ -1,6 +1,4 @@
 using System;
-using ConvertExtensionMethods;
-using SimpleJson;
 
 /// <summary>
 /// Points per counted facility, capped at amountMax, as summed by EvtBalloon.GetTotalKingTrend.

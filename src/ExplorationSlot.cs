@@ -212,7 +212,7 @@ public class ExplorationSlot
 	{
 		if (!SingletonBehaviour<GameController>.Instance.Items.CanObtain(mstItem.id, amount))
 		{
-			string notice = (mstItem.stored == MstItem.Stored.Barn) ? Localization.Get("FieldMessage.BarnInventoryMax") : Localization.Get("FieldMessage.SiloInventoryMax");
+			string notice = (mstItem.stored == ItemStoreType.InBarn) ? Localization.Get("FieldMessage.BarnInventoryMax") : Localization.Get("FieldMessage.SiloInventoryMax");
 			SingletonBehaviour<FieldMessageNoticer>.Instance.NoticeMessage(notice, facility.transform.position, 2);
 			return false;
 		}

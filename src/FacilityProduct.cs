@@ -1,5 +1,4 @@
 using UnityEngine;
-using Obnonix;
 
 /// <summary>
 /// Icon shown over a building. A tap invokes the callback given to whichever Initialize overload

@@ -298,7 +298,7 @@ public class FacilitySlot : FieldObject
 		MstItemRecipe mstItemRecipe = facilitySlotModel.MstItemRecipe;
 		if (!SingletonBehaviour<GameController>.Instance.Items.CanObtain(mstItemRecipe.productId, mstItemRecipe.producedAmount))
 		{
-			if (mstItemRecipe.MstItem.stored == Stored.BOX)
+			if (mstItemRecipe.MstItem.stored == ItemStoreType.InBarn)
 			{
 				SingletonBehaviour<FieldMessageNoticer>.Instance.NoticeMessage("納屋の容量が一杯です", base.transform.position);
 			}

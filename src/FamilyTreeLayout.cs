@@ -1,5 +1,4 @@
 using UnityEngine;
-using rallaren;
 using System;
 
 [Serializable]

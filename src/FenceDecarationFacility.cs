@@ -1,4 +1,3 @@
-using Extensions;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -211,11 +210,11 @@ public class FenceDecarationFacility : DecorationFacility
 
     private void CrossPieceSetActive(CrossPieceDirection direction, bool active) {
         GameObject[] pieces;
-        // When facing UPPER_LEFT the logical side maps straight to its array. Other directions
+        // When facing Front the logical side maps straight to its array. Other directions
         // swap left and right.
         if(direction == CrossPieceDirection.Left)
         {
-            if(Direction == FacilityDirection.Direction.UPPER_LEFT)
+            if(Direction == FacilityModel.Direction.Front)
             {
                 pieces = LeftCrossPieces;
             }
@@ -226,7 +225,7 @@ public class FenceDecarationFacility : DecorationFacility
         }
         else
         {
-            if (Direction == FacilityDirection.Direction.UPPER_LEFT)
+            if (Direction == FacilityModel.Direction.Front)
             {
                 pieces = RightCrossPieces;
             }

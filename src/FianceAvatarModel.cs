@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using P31RestKit;
 using UnityEngine;
 using UniRx;
 
@@ -11,7 +10,7 @@ public class FianceAvatarModel : NpcAvatarModel
 	/// <summary>
 	/// Emits the whole array once, then completes.
 	/// </summary>
-	public static IObservable<FianceAvatarModel[]> Index ()
+	public static UniRx.IObservable<FianceAvatarModel[]> Index ()
 	{
 		return Observable.Create<FianceAvatarModel[]>((observer) => {
 			Net.HTTP.GetAndParse<FianceAvatarModel[]> (ResourcePath, null, delegate (FianceAvatarModel[] models) {
@@ -30,7 +29,7 @@ public class FianceAvatarModel : NpcAvatarModel
 		});
 	}
 
-	public static IObservable<FianceAvatarModel[]> Candidates (int avatarId, Action<string> onConflict = null)
+	public static UniRx.IObservable<FianceAvatarModel[]> Candidates (int avatarId, Action<string> onConflict = null)
 	{
 		WWWForm param = new WWWForm ();
 		param.AddField ("avatar_id", avatarId);

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using P31RestKit;
 using UnityEngine;
-using RequestManager;
 
 public class FriendModel : BaseModel
 {

@@ -1,8 +1,6 @@
 using System;
-using P31RestKit;
 using BestHTTP;
 using UnityEngine;
-using RequestManager;
 
 public class FriendRequestModel : BaseModel
 {

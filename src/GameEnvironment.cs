@@ -1,9 +1,7 @@
 using System;
-using P31RestKit;
 using BestHTTP;
 using UnityEngine;
 using UniRx;
-using RequestManager;
 
 public class GameEnvironment
 {

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using Net;
+using HTTP = ZaldeTia.HTTP;
 
 #if UNITY_ANDROID
 using MiniJSON;
@@ -94,7 +94,7 @@ public class InAppPurchase
             WWWForm form = new WWWForm();
             form.AddField("unity", "1");
             form.AddField("platform", "google_play");
-            HTTP.Get(InAppPurchase.basePath, form, (HTTP http) => {
+            Net.HTTP.Get(InAppPurchase.basePath, form, (HTTP http) => {
                 Debug.Log("List of Products: " + http.response.DataAsText);
                 List<string> skus = Prime31.JsonExtensions.listFromJson(http.response.DataAsText).ConvertAll((object s) => (string)s);
                 GoogleIAB.queryInventory(skus.ToArray());
@@ -173,7 +173,7 @@ public class InAppPurchase
 				return false;
 			};
 			
-			HTTP.PostAndParse<ServerReceipt>(basePath + "/dispense.json", form, (ServerReceipt receipt) => {
+			Net.HTTP.PostAndParse<ServerReceipt>(basePath + "/dispense.json", form, (ServerReceipt receipt) => {
 				Debug.Log(string.Format("Enqueue purchase: {0}", purchase.productId));
 				EnqueueJob(new GooglePlayJob(new InAppPurchase(purchase), receipt, onSuccess, onError, onCancel));
 			}, null, onFail);

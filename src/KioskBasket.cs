@@ -446,7 +446,7 @@ public class KioskBasket : MonoBehaviour
 					string message;
 					// Items stored in the barn and those stored elsewhere get different
 					// full-storage messages.
-					if (mstItem.stored == MstItem.Stored.Barn) { // 納屋
+					if (mstItem.stored == ItemStoreType.InBarn) { // 納屋
 						message = Localization.Get ("Kiosk.Basket.BarnInventoryMax.Message");
 					} else {
 						message = Localization.Get ("Kiosk.Basket.SiloInventoryMax.Message");

@@ -1,4 +1,3 @@
-using rallaren;
 using System;
 using UnityEngine;
 

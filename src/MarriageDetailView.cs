@@ -91,7 +91,7 @@ public class MarriageDetailView : BaseUI {
         avatarNameLabel.text = avatar.name;
         ageLabel.text = avatar.AgeToString();
 
-        if (avatar.gender == AvatarGender.eMALE) {
+        if (avatar.gender == AvatarModel.Gender.Male) {
             maleIcon.SetActive(true);
             femaleIcon.SetActive(false);
         }

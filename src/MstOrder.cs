@@ -1,5 +1,4 @@
 using System;
-using Upsight.Model;
 
 [Serializable]
 public class MstOrderItem {

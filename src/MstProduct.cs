@@ -1,5 +1,4 @@
 using System;
-using Upsight.Model;
 
 public class MstProduct {
   public int id;

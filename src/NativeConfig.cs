@@ -1,6 +1,5 @@
 using UnityEngine;
 using com.adjust.sdk;
-using Model.NetData;
 
 /// <summary>
 /// Settings read by the native bindings; RegisterPushToken passes GooglePlay.senderId to GCM.

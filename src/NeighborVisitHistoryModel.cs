@@ -42,7 +42,7 @@ public class NeighborVisitHistoryModel : BaseModel
 	/// A request starts on each Subscribe. It emits once and then completes, and disposing the
 	/// subscription does not cancel the request.
 	/// </summary>
-	public static IObservable<Neghbors> Index()
+	public static UniRx.IObservable<Neghbors> Index()
 	{
 		return Observable.Create<Neghbors>(
 			observer => {

@@ -46,7 +46,7 @@ public class NpcAvatarModel : AvatarModel
 	/// Gives each candidate without a skill an empty Skill, so readers need no null check. It emits
 	/// once and completes, and disposing does not cancel the request.
 	/// </summary>
-	public static IObservable<NpcAvatarModel[]> Candidates()
+	public static UniRx.IObservable<NpcAvatarModel[]> Candidates()
 	{
 		return Observable.Create<NpcAvatarModel[]>(
 			observer => {

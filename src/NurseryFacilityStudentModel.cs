@@ -86,7 +86,7 @@ public class NurseryFacilityStudentModel : BaseModel
 	}
 
 
-	public static IObservable<NurseryFacilityStudentModel[]> Index()
+	public static UniRx.IObservable<NurseryFacilityStudentModel[]> Index()
 	{
 		return Observable.Create<NurseryFacilityStudentModel[]>(
 			observer => {

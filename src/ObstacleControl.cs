@@ -83,7 +83,7 @@ public class ObstacleControl : SingletonBehaviour<ObstacleControl>
 			{
 				GameObject obstacleGameObject = UnityEngine.Object.Instantiate(prefab, position, Quaternion.identity) as GameObject;
 				ObstacleObject obstacleObject = obstacleGameObject.GetComponent<ObstacleObject>();
-				if (mstObs.direction == Direction.FRONT)
+				if (mstObs.direction == ObstacleDirection.Front)
 				{
 					obstacleObject.SetFront();
 				}

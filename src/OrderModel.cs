@@ -128,7 +128,7 @@ public class OrderModel : BaseModel
     /// princess order is incomplete, a new one is created before the list is emitted. Unsubscribing
     /// does not cancel the request.
     /// </summary>
-    public static IObservable<OrderModel[]> Load(UserModel user)
+    public static UniRx.IObservable<OrderModel[]> Load(UserModel user)
     {
         return Observable.Create<OrderModel[]>(observer =>
         {

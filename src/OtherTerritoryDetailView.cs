@@ -136,7 +136,7 @@ public class OtherTerritoryDetailView : BaseUI {
 		// 固有情報のアップデート
 		nameLabel.text = otherAvatar.name;
 		ageLabel.text = otherAvatar.AgeToString();
-		if(otherAvatar.gender == Gender.Male) {
+		if(otherAvatar.gender == AvatarModel.Gender.Male) {
 			maleIcon.SetActive(true);
 			femaleIcon.SetActive(false);
 		} else {

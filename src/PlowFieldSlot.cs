@@ -1,6 +1,4 @@
 using System;
-using Obnonix;
-using Obnonix.Locale;
 using UnityEngine;
 
 /// <summary>

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using rallaren;
 
 /// <summary>
 /// Lists the recipes the user's level unlocks, four to a page by default, and starts production

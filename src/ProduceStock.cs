@@ -1,5 +1,4 @@
 using UnityEngine;
-using rallaren;
 
 /// <summary>
 /// Shows one facility slot as a drop target, with its product icon and remaining time.

@@ -28,7 +28,7 @@ public class ProposalStorage : BaseStorage<ProposalStorage, ProposalRecord>
 				continue;
 			
 			var r = GetOrCreate(p.id.Value);
-			if (p.state != ProposalModel.ProposalState.proposing) {
+			if (p.state != ProposalModel.State.Pending) {
 				r.showedOffer = true;
 			}
 		}

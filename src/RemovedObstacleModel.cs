@@ -1,6 +1,5 @@
 using System;
 using ZaldeTia;
-using Carat;
 using Color = UnityEngine.Color;
 using UniRx;
 using UnityEngine;

@@ -41,7 +41,7 @@ public class SchoolAvatarItem : MonoBehaviour
 		// Age text followed by the years suffix.
 		this.ageLabel.text = this.avatar.AgeToString() + "歳";
 		// Any gender other than Male shows the female icon.
-		if (this.avatar.gender == Gender.Male)
+		if (this.avatar.gender == AvatarModel.Gender.Male)
 		{
 			this.maleIcon.SetActive(true);
 			this.femaleIcon.SetActive(false);

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using ZaldeTia;
-using Carat;
 using UniRx;
 
 

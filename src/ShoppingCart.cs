@@ -296,7 +296,7 @@ public class ShoppingCart : FieldObject
 		// The full-storage message depends on where the item is stored: Barn or otherwise.
 		if (!SingletonBehaviour<GameController>.Instance.Items.CanObtain (
 			    mstProduct.productId, model.amount)) {
-			if (mstProduct.MstItem.stored == ItemModel.StoredType.Barn) {
+			if (mstProduct.MstItem.stored == ItemStoreType.InBarn) {
 				FieldMessage (Localization.Get ("FacilitySlot.InventoryMax.Barn"));
 			} else {
 				FieldMessage (Localization.Get ("FacilitySlot.InventoryMax.Silo"));

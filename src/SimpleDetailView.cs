@@ -81,7 +81,7 @@ public class SimpleDetailView : BaseUI
 
         avatarNameLabel.text = avatar.name;
         ageLabel.text = avatar.AgeToString ();
-        if (avatar.gender == Gender.Male) {
+        if (avatar.gender == AvatarModel.Gender.Male) {
             maleIcon.SetActive (true);
             femaleIcon.SetActive (false);
         } else {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Obnonix;
 using System.Linq;
 
 /// <summary>

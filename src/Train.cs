@@ -410,7 +410,7 @@ public class Train : FieldObject
     {
         bool isContains = mvpTrophies.Exists(r => r.Model.Equals(helper));
 
-        if (helper.received || helper.trophy == TrophyType.NONE || isContains)
+        if (helper.received || helper.trophy == BusinessRequestHelperModel.Trophy.Nothing || isContains)
         {            
             return;
         }

@@ -1,7 +1,5 @@
 using UnityEngine;
 using System;
-using P31RestKit;
-using MaterialUI;
 
 #pragma warning disable 0109
 #pragma warning disable 0219

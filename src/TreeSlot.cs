@@ -1,6 +1,4 @@
 using UnityEngine;
-using Obnonix;
-using Obnonix.Locale;
 
 /// <summary>
 /// Fruit tree slot. Taps go to the facility, and the slot manages its own timing without a server

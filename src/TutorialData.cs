@@ -11,6 +11,7 @@ public class TutorialData : MonoBehaviour
   public List<TutorialScene> scenes;
   public List<SupplementalTutorial> supplements;
 
+#if UNITY_EDITOR
   /// <summary>
   /// スプレッドシートからデータを作成
   /// </summary>
@@ -121,4 +122,5 @@ public class TutorialData : MonoBehaviour
       supplements.Add(tutorial);
     }
   }
+#endif
 }

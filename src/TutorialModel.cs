@@ -27,7 +27,7 @@ public class TutorialModel : AvatarModel
 	{
 		WWWForm form = new WWWForm();
 		// Any gender other than male is sent as "female".
-		string genderString = gender == Gender.male ? "male" : "female";
+		string genderString = gender == Gender.Male ? "male" : "female";
 		form.AddField("gender", genderString);
 		Net.HTTP.PostAndParse<AvatarModel[]>(ResourcePath + "/head_avatar_candidates", form, (AvatarModel[] models)=>{
 			onSuccess(models);

@@ -13,7 +13,7 @@ public class WeedModel : BaseModel
 	
 	private static readonly string ResourcePath = "/api/weeds";
 	
-	public static IObservable<WeedModel[]> Index()
+	public static UniRx.IObservable<WeedModel[]> Index()
 	{
 		// The request is sent on each subscription, which gets the array once and then completion.
 		// Disposing does not cancel the request.

@@ -1,8 +1,6 @@
 using BestHTTP;
 using BestHTTP.Caching;
-using BestHTTP.Extensions;
 using Newtonsoft.Json;
-using P31RestKit;
 using ZaldeTia;
 using System;
 using System.Security.Cryptography;

@@ -1,0 +1,308 @@
+// Stands in for the Unity engine's assets: the game ships no prefab, scene or art, so an asset asked for by a
+// name that has none is a blank placeholder. Placeholder is the stand-in's own API (not a Unity class), used
+// by Resources, AssetBundle and the program's own Prefab and UIDB:
+// - Asset(name): a cached template GameObject named as asked, kept out of the scene and never woken;
+//   Instantiate copies it into the scene.
+// - Asset(name, type): the same for any asset type (a blank Sprite, Texture2D, AudioClip, ... with the name;
+//   for a component type, that component on the template).
+// - Is(gameObject): whether an object is a placeholder or a copy of one.
+// Asking a placeholder for a component it lacks adds the class named like the object where that class fits,
+// else the asked type itself; a component added to a placeholder gets its null serialized fields filled and
+// the values that Assets/prefabs.json gives for the object's name.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Newtonsoft.Json.Serialization;
+
+namespace UnityEngine
+{
+	public static class Placeholder
+	{
+		static readonly Dictionary<string, GameObject> s_Templates = new Dictionary<string, GameObject>();
+		static readonly Dictionary<(string, Type), Object> s_Assets = new Dictionary<(string, Type), Object>();
+		static Dictionary<string, Type> s_ComponentTypes;
+		static int s_AssemblyCount;
+		static JObject s_Data;
+
+		public static GameObject Asset(string name)
+		{
+			if (name == null) name = "";
+			if (s_Templates.TryGetValue(name, out GameObject template) && template != null) return template;
+			template = new GameObject(BaseName(name), false);
+			template.m_IsAsset = true;
+			template.m_IsPlaceholder = true;
+			s_Templates[name] = template;
+			return template;
+		}
+
+		public static Object Asset(string name, Type type)
+		{
+			if (type == null || type == typeof(Object) || type == typeof(GameObject)) return Asset(name);
+			if (typeof(Component).IsAssignableFrom(type)) return Asset(name).GetComponent(type);
+			if (s_Assets.TryGetValue((name, type), out Object asset) && asset != null) return asset;
+			if (type.IsAbstract || type.IsInterface || !typeof(Object).IsAssignableFrom(type)) return null;
+			if (typeof(ScriptableObject).IsAssignableFrom(type))
+			{
+				asset = ScriptableObject.CreateInstance(type);
+				Fill(asset);
+			}
+			else asset = (Object)Activator.CreateInstance(type, true);
+			asset.m_Name = BaseName(name);
+			ApplyData(asset, BaseName(name));
+			s_Assets[(name, type)] = asset;
+			return asset;
+		}
+
+		public static bool Is(GameObject gameObject)
+		{
+			return (object)gameObject != null && gameObject.m_IsPlaceholder;
+		}
+
+		// "UI/Windows/ChurchWindow" -> "ChurchWindow", as an asset is named after its file.
+		static string BaseName(string path)
+		{
+			int slash = path.LastIndexOf('/');
+			return slash >= 0 ? path.Substring(slash + 1) : path;
+		}
+
+		// The name of the placeholder an object was copied from: "ChurchWindow(Clone)" -> "ChurchWindow".
+		static string TemplateName(string name)
+		{
+			while (true)
+			{
+				string trimmed = name.TrimEnd();
+				if (!trimmed.EndsWith("(Clone)", StringComparison.Ordinal)) return trimmed;
+				name = trimmed.Substring(0, trimmed.Length - "(Clone)".Length);
+			}
+		}
+
+		//==== Components asked of a placeholder
+
+		// The component that GetComponent(type) finds on a placeholder lacking one: the class named like the
+		// object where it is a type, else type itself when that is a concrete component class.
+		internal static Component AddFor(GameObject go, Type type)
+		{
+			Type named = ComponentType(TemplateName(go.m_Name));
+			if (named != null && type.IsAssignableFrom(named)) return go.AddComponent(named);
+			if (s_UsualKind.TryGetValue(type, out Type usual)) return go.AddComponent(usual);
+			// An Animator is not grown on request: with no animation assets its controller has no states, so
+			// code that finds one would wait for a state that never comes; without one it goes on directly
+			// (as BaseUI does for a screen without an Animator).
+			if (type == typeof(Animator)) return null;
+			if (IsAddable(type)) return go.AddComponent(type);
+			return null;
+		}
+
+		static bool IsAddable(Type type)
+		{
+			return typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && !type.IsInterface && type != typeof(Transform);
+		}
+
+		// For the engine's abstract kinds, what a 2D game's object carries.
+		static readonly Dictionary<Type, Type> s_UsualKind = new Dictionary<Type, Type>
+		{
+			{ typeof(Renderer), typeof(SpriteRenderer) },
+			{ typeof(Collider), typeof(BoxCollider) },
+			{ typeof(Collider2D), typeof(PolygonCollider2D) }
+		};
+
+		static Type ComponentType(string name)
+		{
+			Assembly[] assemblies = AppDomain.CurrentDomain.GetAssemblies();
+			if (s_ComponentTypes == null || s_AssemblyCount != assemblies.Length)
+			{
+				s_AssemblyCount = assemblies.Length;
+				Dictionary<string, Type> types = new Dictionary<string, Type>();
+				foreach (Assembly a in assemblies)
+				{
+					if (a.IsDynamic) continue;
+					Type[] all;
+					try { all = a.GetTypes(); }
+					catch (ReflectionTypeLoadException e) { all = Array.FindAll(e.Types, t => t != null); }
+					foreach (Type t in all)
+					{
+						if (t.IsAbstract || t.IsGenericTypeDefinition || !typeof(Component).IsAssignableFrom(t)) continue;
+						// A class of the global namespace wins over a namesake in another namespace.
+						if (!types.ContainsKey(t.Name) || t.Namespace == null) types[t.Name] = t;
+					}
+				}
+				s_ComponentTypes = types;
+			}
+			s_ComponentTypes.TryGetValue(name, out Type found);
+			return found;
+		}
+
+		//==== Filling a component added to a placeholder
+
+		internal static void Fill(Object target)
+		{
+			Component component = target as Component;
+			for (Type t = target.GetType(); t != null && !Serialization.IsEngineBase(t); t = t.BaseType)
+			{
+				if (Serialization.IsStandIn(t)) continue;
+				foreach (FieldInfo f in t.GetFields(Serialization.DeclaredFields))
+				{
+					if (!Serialization.IsSerialized(f) || f.GetValue(target) != null) continue;
+					object value = (object)component != null ? FillValue(component, f) : Blank(f.FieldType, 0);
+					if (value != null) f.SetValue(target, value);
+				}
+			}
+			if ((object)component != null) ApplyData(component, TemplateName(component.gameObject.m_Name));
+		}
+
+		static object FillValue(Component owner, FieldInfo f)
+		{
+			Type ft = f.FieldType;
+			if (ft == typeof(GameObject)) return Child(owner, f.Name);
+			if (ft == typeof(Transform)) return Child(owner, f.Name).transform;
+			if (typeof(Component).IsAssignableFrom(ft))
+			{
+				for (Transform t = owner.transform; (object)t != null; t = t.m_Parent)
+				{
+					GameObject g = t.m_GameObject;
+					if (g.m_FillType == ft) return null;
+					foreach (Component c in g.m_Components)
+						if (c.GetType() == ft) return null;
+				}
+				GameObject child = Child(owner, ft.Name);
+				child.m_FillType = ft;
+				Component added = AddFor(child, ft);
+				if (added == null && IsAddable(ft)) added = child.AddComponent(ft);
+				return added;
+			}
+			if (typeof(Object).IsAssignableFrom(ft)) return null;
+			return Blank(ft, 0);
+		}
+
+		static GameObject Child(Component owner, string name)
+		{
+			GameObject child = new GameObject(name, false);
+			child.m_IsPlaceholder = true;
+			child.m_Transform.SetParentRaw(owner.transform);
+			return child;
+		}
+
+		// What Unity's serializer leaves in a field it has no data for: "" for a string, an empty array or list,
+		// a new instance of a [Serializable] class (its own fields treated alike).
+		static object Blank(Type t, int depth)
+		{
+			if (t == typeof(string)) return "";
+			if (t.IsArray) return Array.CreateInstance(t.GetElementType(), 0);
+			if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(t);
+			if (t.IsValueType || typeof(Object).IsAssignableFrom(t) || depth >= 7) return null;
+			if (!Serialization.IsSerializableType(t, 1)) return null;
+			object value = Serialization.New(t);
+			for (Type bt = t; bt != null && bt != typeof(object); bt = bt.BaseType)
+			{
+				foreach (FieldInfo f in bt.GetFields(Serialization.DeclaredFields))
+				{
+					if (!Serialization.IsSerialized(f) || f.GetValue(value) != null) continue;
+					object v = Blank(f.FieldType, depth + 1);
+					if (v != null) f.SetValue(value, v);
+				}
+			}
+			return value;
+		}
+
+		//==== Assets/prefabs.json
+
+		static JObject Data
+		{
+			get
+			{
+				if (s_Data == null)
+				{
+					s_Data = new JObject();
+					string path = Path.Combine(AppContext.BaseDirectory, "Assets", "prefabs.json");
+					if (File.Exists(path))
+					{
+						try { s_Data = JObject.Parse(File.ReadAllText(path)); }
+						catch (Exception e) { Debug.LogException(e); }
+					}
+				}
+				return s_Data;
+			}
+		}
+
+		// Applies { "ObjectName": { "ComponentClassName": { "field": value } } } to target.
+		static void ApplyData(Object target, string objectName)
+		{
+			if (!(Data[objectName] is JObject entry)) return;
+			for (Type t = target.GetType(); t != null && t != typeof(Object); t = t.BaseType)
+			{
+				if (!(entry[t.Name] is JObject values)) continue;
+				foreach (JProperty p in values.Properties())
+				{
+					FieldInfo f = FindField(target.GetType(), p.Name);
+					if (f == null)
+					{
+						Debug.LogWarning("prefabs.json: " + objectName + "." + t.Name + " has no field " + p.Name);
+						continue;
+					}
+					try
+					{
+						f.SetValue(target, ReadValue(p.Value, f.FieldType, f.GetValue(target)));
+					}
+					catch (Exception e)
+					{
+						Debug.LogWarning("prefabs.json: " + objectName + "." + t.Name + "." + p.Name + ": " + e.Message);
+					}
+				}
+			}
+		}
+
+		static FieldInfo FindField(Type type, string name)
+		{
+			for (Type t = type; t != null && t != typeof(Object); t = t.BaseType)
+			{
+				FieldInfo f = t.GetField(name, Serialization.DeclaredFields);
+				if (f != null && !f.IsStatic) return f;
+			}
+			return null;
+		}
+
+		static readonly JsonSerializer s_Serializer = JsonSerializer.Create(new JsonSerializerSettings
+		{
+			ContractResolver = new FieldResolver(),
+			ObjectCreationHandling = ObjectCreationHandling.Replace
+		});
+
+		static object ReadValue(JToken token, Type type, object current)
+		{
+			if (token is JObject && current != null && !(current is string) && !type.IsValueType)
+			{
+				using (JsonReader reader = token.CreateReader()) s_Serializer.Populate(reader, current);
+				return current;
+			}
+			return token.ToObject(type, s_Serializer);
+		}
+
+		// Reads and writes the fields Unity serializes (public or [SerializeField]) of the program's classes.
+		sealed class FieldResolver : DefaultContractResolver
+		{
+			protected override IList<JsonProperty> CreateProperties(Type type, MemberSerialization memberSerialization)
+			{
+				if (type.Namespace != null && type.Namespace.StartsWith("System")) return base.CreateProperties(type, memberSerialization);
+				List<JsonProperty> list = new List<JsonProperty>();
+				HashSet<string> seen = new HashSet<string>();
+				for (Type t = type; t != null && t != typeof(object) && !Serialization.IsEngineBase(t); t = t.BaseType)
+				{
+					foreach (FieldInfo f in t.GetFields(Serialization.DeclaredFields))
+					{
+						if (!Serialization.IsSerialized(f) || !seen.Add(f.Name)) continue;
+						JsonProperty p = CreateProperty(f, memberSerialization);
+						p.Readable = true;
+						p.Writable = true;
+						p.Ignored = false;
+						list.Add(p);
+					}
+				}
+				return list;
+			}
+		}
+	}
+}
