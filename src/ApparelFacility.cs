@@ -44,7 +44,7 @@ public class ApparelFacility : UtilityFacility
 
         // Candidates must be workable, available and not already working. They are then sorted for
         // this facility's master data.
-        var avatars = SingletonBehaviour<AvatarManager>.Instance.Workers.FindAll((a) => a.Workable && a.IsAvailable && a.IsWorking() == false);
+        List<AvatarModel> avatars = SingletonBehaviour<AvatarManager>.Instance.Workers.FindAll((a) => a.Workable && a.IsAvailable && a.IsWorking() == false);
         avatars = AvatarCollection.SortAvatarListToWork(avatars, this.Model.Mst);
 
         if (avatars.Count == 0)

@@ -212,7 +212,7 @@ public class ApparelWorkshopSlot : FacilitySlot
 		MstCostume tmpItem = MstCostume.FindByID(recipe.productId);
 		// Expects the colour id set by CostumeUtilize or CostumeAlchemize. If it is null, .Value
 		// throws.
-		SingletonBehaviour<IconLauncher>.Instance.CreateHomingCostumeIcon(pos, tmpItem.id, facilitySlotModel.supplement.mstCostumeColorId.Value);
+		SingletonBehaviour<IconLauncher>.Instance.CreateHomingCostumeIcon(pos, tmpItem.id, facilitySlotModel.supplement.mstCostumeColorId.Value, 1);
 
 		var inventory = SingletonBehaviour<GameController>.Instance.CostumeInventory;
 		inventory.Add(tmpItem.id, facilitySlotModel.supplement.mstCostumeColorId.Value);

@@ -893,7 +893,7 @@ public class AvatarControl : FieldObject
 		}
 
 		// Waiting children are left exactly as they are, including their facing.
-		if (model.state == NurseryFacilityStudentModel.States.Default) {
+		if (model.state == NurseryFacilityStudentModel.States.Pleasure) {
 			return; // 待機中園児
 		}
 
@@ -936,7 +936,7 @@ public class AvatarControl : FieldObject
 		if (model.state == NurseryFacilityStudentModel.States.Angry) {
 			SetActionStatus(ActionStatus.Sleep);
 		}
-		else if (model.state == NurseryFacilityStudentModel.States.Default) {
+		else if (model.state == NurseryFacilityStudentModel.States.Pleasure) {
 			SetActionStatus(ActionStatus.Preasure);
 			// updateの処理でOverrideAnimation呼んでるので
 			// ここでVegetableFace呼ぶのは禁止
@@ -5997,7 +5997,7 @@ public class AvatarControl : FieldObject
 				}
 
 				if (attr.Facility == null) {
-					if (attr.GetTileType(tileObj: null) == TerritoryTileType.ROAD) {
+					if (attr.GetTileType(target: null) == TerritoryTileType.ROAD) {
 						return true;
 					}
 				}

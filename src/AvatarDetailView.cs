@@ -224,7 +224,7 @@ public class AvatarDetailView : BaseUI {
         var uiSkillsObj = Util.InstantiateTo(uiAvatarSkillsPos, uiAvatarSkillsPrefab);
         uiSkills = uiSkillsObj.GetComponent<UIAvatarSkills>();
         uiSkills.ReceiveSettings(avatarModels, avatar);
-        uiSkills.SetView(false);
+        uiSkills.SetView(false, false);
 
         // Abilities
         Util.DeleteAllChildren(uiAvatarAbilitiesPos.transform);
@@ -237,7 +237,7 @@ public class AvatarDetailView : BaseUI {
         }
         else
         {
-            uiAbilities.ReceiveSettings(avatar);
+            uiAbilities.ReceiveSettings(avatar, true);
         }
         uiAbilities.onUpdateStatus = (AvatarModel powerUpAvatar) => 
         {
@@ -254,7 +254,7 @@ public class AvatarDetailView : BaseUI {
                 uiSkills = uiSkillsObj.GetComponent<UIAvatarSkills>();
             }
             uiSkills.ReceiveSettings(avatarModels, avatar);
-            uiSkills.SetView(false);
+            uiSkills.SetView(false, false);
 
             // 保存中データを更新
             avatar.UpdateSkillRecord();

@@ -139,9 +139,9 @@ public class AvatarIconManager : SingletonBehaviour<AvatarIconManager>
 
         TakeRenderingFlag(rendering);
         
-        AtlasCache.CacheLevel cl;
+        AtlasCache.CacheLevel cl = new AtlasCache.CacheLevel();
         // The setter releases the previous atlas and retains this one.
-        this.RenderAtlas = SingletonBehaviour<AvatarManager>.Instance.GetAtlas(rendering.model, out cl);
+        this.RenderAtlas = SingletonBehaviour<AvatarManager>.Instance.GetAtlas(rendering.model, cl);
 
         while (RenderAtlas.IsReady == false)
             yield return null;

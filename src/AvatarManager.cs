@@ -590,13 +590,13 @@ public class AvatarManager : SingletonBehaviour<AvatarManager> {
 	private IEnumerator GotoTargetRoutine(AvatarControl control, FacilityBase facility) {
 		while(control.IsActionGroup(ActionGroup.EnterFacility))
 			yield return null;
-		control.StartFromMyHouse(facility);
+		control.StartFromMyHouse(facility, 0f);
 	}
 
 	private IEnumerator GotoTargetRoutine(AvatarControl control, Vector2 targetPos) {
 		while(control.IsActionGroup(ActionGroup.EnterFacility))
 			yield return null;
-		control.StartFromMyHouse(targetPos);
+		control.StartFromMyHouse(targetPos, 0f);
 	}
 
 	public void ReturnToMyHouse(AvatarControl control, FacilityBase fromFacility, float delaySeconds) {

@@ -10,16 +10,6 @@ public class AvatarPanel : MonoBehaviour
 	[SerializeField]
 	protected UIAvatar uiAvatar;
 
-	protected AvatarModel avatarModel;
-
-	public AvatarModel Model
-	{
-		get
-		{
-			return avatarModel;
-		}
-	}
-
 	/// <summary>
 	/// Valid only after Initialize, which builds the portrait.
 	/// </summary>
@@ -37,7 +27,6 @@ public class AvatarPanel : MonoBehaviour
 	/// </summary>
 	public void Initialize(float avatarScale, AvatarModel model, List<ProposalModel> proposalModels = null, bool flip = false, AnimationStatus? animStatus = null)
 	{
-		avatarModel = model;
 		uiAvatar.NguiAvatarPos.transform.localScale = new Vector3(avatarScale, avatarScale, 1f);
 		uiAvatar.ReceiveSetting(model, proposalModels, flip, animStatus);
 	}

@@ -28,22 +28,6 @@ public class BalloonRewardItem : EvtRewardItemBase
 
 	private bool isReceive;
 
-	public EvtBalloonReward Reward
-	{
-		get
-		{
-			return reward;
-		}
-	}
-
-	public bool IsReceive
-	{
-		get
-		{
-			return isReceive;
-		}
-	}
-
 	private bool IsReceivable
 	{
 		get

@@ -274,7 +274,7 @@ public class BringFriendView : BaseUI {
             //「各関係」のリングを所有していれば
             if (ringItem != null && havingAmount > 0 && !SingletonBehaviour<TutorialManager>.Instance.InTutorial) {
                 ringWindow.InitializeItem(ringItem, havingAmount);
-                ringWindow.onItemRing = (Action<System.Action<int, Vector3>> applyItemMethod) => {
+                ringWindow.onItemRing = (System.Action<int, Vector3> applyItemMethod) => {
                     ConfirmDialog dialog = ConfirmDialog.Generate(
                         string.Format(Localization.Get("BringFriendView.UseItemRing.Message"), ringItem.name),
                         Localization.Get("BringFriendView.UseItemRing.OK"),
@@ -292,7 +292,7 @@ public class BringFriendView : BaseUI {
             else {
                 ringWindow.InitializeCrystal(needCrystal);
 
-                ringWindow.onExpensiveRing = (Action<System.Action<int, Vector3>> applyCrystalMethod) => {
+                ringWindow.onExpensiveRing = (System.Action<int, Vector3> applyCrystalMethod) => {
                     // The tutorial skips the cost confirmation.
                     if (SingletonBehaviour<TutorialManager>.Instance.InTutorial) {
                         OnRingSelected(needCrystal, applyCrystalMethod, null);

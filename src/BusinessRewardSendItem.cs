@@ -40,14 +40,6 @@ public class BusinessRewardSendItem : BusinessRewardItemBase
 		}
 	}
 
-	public EvtBusinessReward Reward
-	{
-		get
-		{
-			return reward;
-		}
-	}
-
 	public bool IsReceive
 	{
 		get

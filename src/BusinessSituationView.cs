@@ -179,7 +179,7 @@ public class BusinessSituationView : BaseUI
 			businessRewardView = SingletonBehaviour<UIManager>.Instance.GenerateUI<BusinessRewardView> ("BusinessRewardView");
 		}
 		navigation.BaseUI.AddChild (businessRewardView);
-		navigation.PushUI (businessRewardView, immediate:true);
+		navigation.PushUI (businessRewardView, animation:false);
 		businessRewardView.Initialize ();
 	}
 

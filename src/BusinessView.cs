@@ -206,7 +206,7 @@ public class BusinessView : BaseUI
 			businessRewardView = SingletonBehaviour<UIManager>.Instance.GenerateUI<BusinessRewardView> ("BusinessRewardView");
 		}
 		navigation.BaseUI.AddChild (businessRewardView);
-		navigation.PushUI (businessRewardView, immediate: true);
+		navigation.PushUI (businessRewardView, animation: false);
 		businessRewardView.Initialize ();
 	}
 

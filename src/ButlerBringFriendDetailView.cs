@@ -109,7 +109,7 @@ public class ButlerBringFriendDetailView : BaseUI
         var instObj = Util.InstantiateTo(this.skillsPos, this.uiAvatarSkills);
         var skills = instObj.GetComponent<UIAvatarSkills>();
         skills.ReceiveSettings(SingletonBehaviour<AvatarManager>.Instance.Workers, this.npcAvatar);
-        skills.SetView(false);
+        skills.SetView(false, false);
 
         Util.DeleteAllChildren(this.abilitiesPos.transform);
         var instObj2 = Util.InstantiateTo(this.abilitiesPos, this.uiAvatarAbilities);

@@ -12,16 +12,6 @@ public class ButlerUseMoneyWindow : ConfirmDialog
 	[SerializeField]
 	private UILabel moneyAmountLabel;
 
-	private int needMoney;
-
-	public int NeedMoney
-	{
-		get
-		{
-			return needMoney;
-		}
-	}
-
 	public static ButlerUseMoneyWindow GenerateDialog(int needMoney, string message, string okString, string cancelString = null)
 	{
 		ButlerUseMoneyWindow window = UIManager.Instance.PresentUI<ButlerUseMoneyWindow>("ButlerUseMoneyWindow");
@@ -31,7 +21,6 @@ public class ButlerUseMoneyWindow : ConfirmDialog
 
 	private void Initialize(int needMoney, string message, string okString, string cancelString)
 	{
-		this.needMoney = needMoney;
 		UpdateView(message, okString, cancelString);
 		moneyAmountLabel.text = needMoney.ToString();
 		AvatarManager.Instance.AcquireNGUIAvatar(AvatarModel.Dummy.Butler, NGUIAvatar, 0, false, false);

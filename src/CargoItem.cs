@@ -308,7 +308,7 @@ public class CargoItem : MonoBehaviour
 					applyMethod(needCrystal, Vector3.zero);
 				}
 			},
-			onError: (string error) =>
+			onConflict: (string error) =>
 			{
 				SingletonBehaviour<UIManager>.Instance.Unlock();
 				remainingTime.CloseDiamondWindow();

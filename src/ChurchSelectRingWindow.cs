@@ -49,7 +49,7 @@ public class ChurchSelectRingWindow : WindowUI
 				System.Action<int, Vector3> t = (amount, pos) => { applyMethod (amount, pos); };
 				onExpensiveRing (avatarModel, t);
 			}
-		});
+		}, null);
 	}
 
 	#endregion

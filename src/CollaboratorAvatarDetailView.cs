@@ -144,7 +144,7 @@ public class CollaboratorAvatarDetailView : BaseUI {
         GameObject skillsObj = Util.InstantiateTo(skillsPos, uiAvatarSkills);
         UIAvatarSkills skills = skillsObj.GetComponent<UIAvatarSkills>();
         skills.ReceiveSettings(SingletonBehaviour<AvatarManager>.Instance.Workers, avatar);
-        skills.SetView(false);
+        skills.SetView(false, false);
 
         // 能力値
         Util.DeleteAllChildren(abilitiesPos.transform);

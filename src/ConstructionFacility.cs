@@ -224,7 +224,7 @@ public class ConstructionFacility : FacilityBase
         {
             switch (Model.ConstructionStatus)
             {
-                case FacilityModel.Construction.Status.NotStarted:
+                case FacilityModel.Construction.Status.Waiting:
                     // アバターメニューの表示.
                     OpenAvatarMenu();
                     break;
@@ -665,7 +665,7 @@ public class ConstructionFacility : FacilityBase
         }
 
         // FacilityModelで建設のビルダーを設定してもらいましょう
-        List<FacilityModel.Builder> newBuilderList = Model.CreateBuilders(selectAvatars);
+        List<FacilityModel.Builder> newBuilderList = Model.CreateBuilders(selectAvatars, null);
 
         // 接続するアバターは「未作業で施設の中にいる」になることを「施設の外にいる」に修正する.
         for (int i = 0; i < newBuilderList.Count; i++)

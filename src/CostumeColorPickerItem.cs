@@ -22,23 +22,11 @@ public class CostumeColorPickerItem : MonoBehaviour
 	[SerializeField]
 	private Color emptyColor = Color.gray;
 
-	private MstCostume mstCostume;
-
 	private int mstCostumeColorId;
-
-	private int amount;
 
 	private bool selectable;
 
 	public Action<CostumeColorPickerItem> onSelect;
-
-	public MstCostume MstCostume
-	{
-		get
-		{
-			return mstCostume;
-		}
-	}
 
 	public int MstCostumeColorId
 	{
@@ -48,22 +36,12 @@ public class CostumeColorPickerItem : MonoBehaviour
 		}
 	}
 
-	public int Amount
-	{
-		get
-		{
-			return amount;
-		}
-	}
-
 	/// <summary>
 	/// A colour that is not owned is drawn grey. A colour that is not selectable ignores taps.
 	/// </summary>
 	public void Initialize(MstCostume mstCostume, int mstCostumeColorId, int amount, bool selectable)
 	{
-		this.mstCostume = mstCostume;
 		this.mstCostumeColorId = mstCostumeColorId;
-		this.amount = amount;
 		this.selectable = selectable;
 
 		icon.sprite2D = null;

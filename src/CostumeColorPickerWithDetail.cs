@@ -58,14 +58,6 @@ public class CostumeColorPickerWithDetail : BaseUI
 		}
 	}
 
-	public CostumeItemModel Costume
-	{
-		get
-		{
-			return costume;
-		}
-	}
-
 	/// <summary>
 	/// Set ProduceScale and FlipPosProduceDetail first. The popup is placed at positionSource.
 	/// </summary>

@@ -107,7 +107,7 @@ public class CostumeDetailView : BaseUI
 			skillLabel.color = Color.red;
 		}
 
-		int completeSeconds = (int)recipe.CompleteSeconds();
+		int completeSeconds = (int)recipe.CompleteSeconds(null);
 		durationLabel.text = GameTimeHelper.GetTimeText(completeSeconds);
 	}
 

@@ -11,19 +11,8 @@ public class CostumeIconSprites : MonoBehaviour
 	[SerializeField]
 	private UI2DSprite genderIcon;
 
-	private CostumeModel costume;
-
-	public CostumeModel Costume
-	{
-		get
-		{
-			return costume;
-		}
-	}
-
 	public void Initialize(CostumeModel model)
 	{
-		costume = model;
 		icon.sprite2D = null;
 		genderIcon.sprite2D = null;
 		LoadSprite(icon, model.ThumbnailPath(true));

@@ -14,14 +14,6 @@ public class CutinWindowBase : WindowUI
 
 	protected CutinType type = CutinType.Invalid;
 
-	public CutinType Type
-	{
-		get
-		{
-			return type;
-		}
-	}
-
 	/// <summary>
 	/// Call before the avatars are set up, since their cut-in animation is chosen by this type.
 	/// </summary>

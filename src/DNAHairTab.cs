@@ -22,25 +22,6 @@ public class DNAHairTab : MonoBehaviour
 
 	public Action<DNAHairTabType> OnTabChanged;
 
-	public DNAHairTabType CurrentDNAHairTabType
-	{
-		get
-		{
-			return currentDNAHairTabType;
-		}
-	}
-
-	/// <summary>
-	/// The trait category the current side stands for.
-	/// </summary>
-	public MstAvatarTrait.Category CurrentCategory
-	{
-		get
-		{
-			return currentDNAHairTabType == DNAHairTabType.FrontHair ? MstAvatarTrait.Category.FrontHair : MstAvatarTrait.Category.BackHair;
-		}
-	}
-
 	/// <summary>
 	/// Starts on the front hair without reporting a change.
 	/// </summary>

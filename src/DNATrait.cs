@@ -36,14 +36,6 @@ public class DNATrait : MonoBehaviour
 		}
 	}
 
-	public bool Available
-	{
-		get
-		{
-			return available;
-		}
-	}
-
 	/// <summary>
 	/// isOrigin marks the trait the avatar had before any change.
 	/// </summary>

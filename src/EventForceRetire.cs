@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using ZaldeTia.Data;
 
 /// <summary>
 /// 無家の人がひとり家を去るイベント

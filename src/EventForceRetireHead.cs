@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using ZaldeTia.Data;
 
 /// <summary>
 /// 戸主が死亡し、新たに戸主を決めるイベント

@@ -34,7 +34,7 @@ public class EventRetire : EventBase
             _avatar.Retire((calReport) =>
             {
                 // 隠居で評判ポイント増加
-                var eve = IngameController.Instance.IncreaseRankPoint(calReport.increaseRankPoint);
+                var eve = IngameController.Instance.IncreaseRankPoint(calReport.increaseRankPoint, Vector3.zero);
 
                 if (eve != null)
                 {

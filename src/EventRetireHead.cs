@@ -169,7 +169,7 @@ public class EventRetireHead : EventBase
             () =>
             {
                 // 相続で評判ポイント増加
-                var eve = IngameController.Instance.IncreaseRankPoint(calReport.increaseRankPoint);
+                var eve = IngameController.Instance.IncreaseRankPoint(calReport.increaseRankPoint, Vector3.zero);
 
                 if (eve != null)
                 {

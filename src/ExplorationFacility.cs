@@ -442,7 +442,7 @@ public class ExplorationFacility : FacilityBase
 
     protected override void RenewalAvatarWorkHistory(AvatarModel avatarModel)
     {
-        avatarModel.RenewalWorkHistory();
+        avatarModel.RenewalWorkHistory(null);
     }
 
     private void OnCollected()

@@ -13,55 +13,13 @@ public class ExtensionInventoryItem : MonoBehaviour
 	[SerializeField]
 	private Color shortageColor = Color.red;
 
-	private InventoryItem inventoryItem;
-
-	private int needAmount;
-
-	private int mstFacilityId;
-
-	public ItemModel Item
-	{
-		get
-		{
-			return inventoryItem.Item;
-		}
-	}
-
-	public int NeedAmount
-	{
-		get
-		{
-			return needAmount;
-		}
-	}
-
 	/// <summary>
-	/// The facility that is being expanded.
-	/// </summary>
-	public int MstFacilityId
-	{
-		get
-		{
-			return mstFacilityId;
-		}
-	}
-
-	public bool IsEnough
-	{
-		get
-		{
-			return inventoryItem.Item.IsEnough(needAmount);
-		}
-	}
-
-	/// <summary>
-	/// Shows e.g. "3/5" for 3 held of 5 needed.
+	/// Shows e.g. "3/5" for 3 held of 5 needed. mstFacilityId names the facility being expanded; the
+	/// item's detail is the same whichever facility asks for it.
 	/// </summary>
 	public void Initialize(ItemModel item, int needAmount, int mstFacilityId)
 	{
-		this.needAmount = needAmount;
-		this.mstFacilityId = mstFacilityId;
-		inventoryItem = GetComponent<InventoryItem>();
+		InventoryItem inventoryItem = GetComponent<InventoryItem>();
 		inventoryItem.Initialize(item);
 		string text = string.Format("{0}/{1}", item.amount, needAmount);
 		inventoryItem.SetAmountLabelText(text, item.IsEnough(needAmount) ? enoughColor : shortageColor);

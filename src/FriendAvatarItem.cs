@@ -112,7 +112,7 @@ public class FriendAvatarItem : MonoBehaviour
         else
         {
             // つぐとも依頼
-            if (request.status == FriendRequestModel.Status.created)
+            if (request.status == FriendRequestModel.Status.sent)
             {
                 status = FriendStatus.TugutomoRequestSent;
             }

@@ -5,14 +5,6 @@ public class FriendListWindow : WindowUI
 {
 	private FriendListView listView;
 
-	public FriendListView View
-	{
-		get
-		{
-			return listView;
-		}
-	}
-
 	private void Start()
 	{
 		if (listView == null)

@@ -144,4 +144,12 @@ public struct GameTime
 		return InGameOffset.ToString("o", CultureInfo.InvariantCulture);
 	}
 
+	/// <summary>
+	/// The moment in BaseTime's offset, in a date format such as "M/d" (or "R", the HTTP date in UTC).
+	/// </summary>
+	public string ToString(string format)
+	{
+		return InGameOffset.ToString(format, CultureInfo.InvariantCulture);
+	}
+
 }

@@ -187,7 +187,7 @@ public class HarborFacility : FacilityBase
     private void InitShip(Ship.ActionStateType state)
     {
         // Each call creates a new ship. Taps on it are routed to this facility's OnTap.
-        ship = SingletonBehaviour<IngameTerritory>.Instance.Instantiate(shipPrefab) as Ship;
+        ship = SingletonBehaviour<IngameTerritory>.Instance.Instantiate<Ship>(shipPrefab);
         ship.ExecuteAction(state);
         ship.OnTapListener = OnTap;
         if(state == Ship.ActionStateType.Entering)

@@ -17,24 +17,11 @@ public class InventoryCostumeItem : MonoBehaviour
 
 	private CostumeItemModel costumeItem;
 
-	private int? mstCostumeColorId;
-
 	public CostumeItemModel CostumeItem
 	{
 		get
 		{
 			return costumeItem;
-		}
-	}
-
-	/// <summary>
-	/// The colour shown, or null when the costume is shown in its first colour with the total amount.
-	/// </summary>
-	public int? MstCostumeColorId
-	{
-		get
-		{
-			return mstCostumeColorId;
 		}
 	}
 
@@ -105,7 +92,6 @@ public class InventoryCostumeItem : MonoBehaviour
 	public void Initialize(CostumeItemModel costume, int? mstCostumeColorId = null)
 	{
 		costumeItem = costume;
-		this.mstCostumeColorId = mstCostumeColorId;
 		// Cleared first so a reused icon does not show the previous costume while the new one loads.
 		icon.sprite2D = null;
 		genderIcon.sprite2D = null;
@@ -128,7 +114,6 @@ public class InventoryCostumeItem : MonoBehaviour
 	public void InitializePrincess()
 	{
 		costumeItem = null;
-		mstCostumeColorId = null;
 		icon.sprite2D = null;
 		genderIcon.sprite2D = null;
 		LoadSprite(genderIcon, CostumeModel.GetPrincessIconPath());

@@ -52,7 +52,7 @@ public class InventoryItemDetailUI : BaseUI
 			? Color.black
 			: Color.red;
 		// A zero duration or required level shows "-".
-		produceDurationLabel.text = recipe.requiredDuration > 0 ? GameTimeHelper.GetTimeText((int)recipe.CompleteSeconds()) : "-";
+		produceDurationLabel.text = recipe.requiredDuration > 0 ? GameTimeHelper.GetTimeText((int)recipe.CompleteSeconds(null)) : "-";
 		requiredLevelLabel.text = recipe.requiredLevel > 0 ? recipe.requiredLevel.ToString() : "-";
 
 

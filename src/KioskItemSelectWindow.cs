@@ -140,7 +140,8 @@ public class KioskItemSelectWindow : WindowUI
 	}
 
 	/// <summary>
-	/// Holding a costume shows its colours and production detail until it is released.
+	/// Only costume cells report a long press. Holding one shows its colours and production detail
+	/// until it is released.
 	/// </summary>
 	private void OnLongPressItem(KioskInventoryItem item, bool isDown)
 	{
@@ -149,10 +150,7 @@ public class KioskItemSelectWindow : WindowUI
 			CloseColorPicker();
 			return;
 		}
-		if (item.CostumeItemModel != null)
-		{
-			OpenColorPicker(item, null);
-		}
+		OpenColorPicker(item, null);
 	}
 
 	private void OpenColorPicker(KioskInventoryItem item, Action<CostumeItemModel, int> onDecide)

@@ -27,7 +27,7 @@ public class LoginBonusButlerItem : MonoBehaviour
 		messageLabel.text = message;
 		messageBalloon.SetActive(!string.IsNullOrEmpty(message));
 		Util.DeleteAllChildren(avatarPos.transform);
-		control = SingletonBehaviour<AvatarManager>.Instance.AcquireNGUIAvatar(AvatarModel.Dummy.Butler, avatarPos, depth, true, false);
+		control = SingletonBehaviour<AvatarManager>.Instance.AcquireNGUIAvatar(AvatarModel.Dummy.Butler, avatarPos, depth, false, false);
 		control.AnimationChange(animStatus);
 	}
 

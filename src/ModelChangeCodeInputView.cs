@@ -49,7 +49,7 @@ public class ModelChangeCodeInputView : BaseUI
 	void Link (ColorMessageConfirmDialog confirmationDialog)
 	{
 		// The UI stays locked for the authenticate round trip and is released only in
-		// onPostAuthenticate.
+		// onComplete.
 		SingletonBehaviour<UIManager>.Instance.Lock(
 			UIManager.LockType.Normal
 		);
@@ -66,7 +66,7 @@ public class ModelChangeCodeInputView : BaseUI
 		});
 
 		Net.HTTP.Authenticate(
-			onComplete: () => {
+			onSuccess: () => {
 				var dialog = ConfirmDialog.Generate(
 					Localization.Get("ModelChangeCodeInputView.ModelChange.Complete"),
 					Localization.Get("ModelChangeCodeInputView.ModelChange.Complete.OK"), 
@@ -80,7 +80,7 @@ public class ModelChangeCodeInputView : BaseUI
 					SceneController.Current.ReturnToTitle();
 				};
 			},
-			onError: (error) => {
+			onConflict: (error) => {
 				ConfirmDialog.Generate(
 					error, 
 					"OK",
@@ -89,11 +89,11 @@ public class ModelChangeCodeInputView : BaseUI
 					false
 				);
 			},
-			onPreAuthenticate: onPreAuthenticate,
-			onPostAuthenticate: _ => {
+			onBeforeSend: onPreAuthenticate,
+			onComplete: _ => {
 				SingletonBehaviour<UIManager>.Instance.Unlock();
 			},
-			onServerError: onServerError
+			onError: onServerError
 		);
 	}
 }

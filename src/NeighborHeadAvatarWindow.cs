@@ -62,7 +62,7 @@ public class NeighborHeadAvatarWindow : WindowUI
         SingletonBehaviour<AvatarManager>.Instance.AcquireNGUIAvatar(
             history.avatar,
             nguiAvatarPos,
-            layer: 0
+            depth: 0
         );
 
         Destroy(loadingIcon);

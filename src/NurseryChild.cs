@@ -275,7 +275,7 @@ public class NurseryChild : FieldObject
 	}
 
 	/// <summary>
-	/// Only in the Pleasure state. Personality grants 1 exp instead of a message. Other stats raise
+	/// Only in the Pleasure state. ExpPoint grants 1 exp instead of a message. Other stats raise
 	/// the local ability by 1, including the Max variants, which only change the text. Unknown
 	/// statuses show nothing.
 	/// </summary>
@@ -285,7 +285,7 @@ public class NurseryChild : FieldObject
 			return;
 		}
 		Vector3 position;
-		if (model.increasedStatus == NurseryFacilityStudentModel.IncreasedStatuses.Personality) {
+		if (model.increasedStatus == NurseryFacilityStudentModel.IncreasedStatuses.ExpPoint) {
 			position = SingletonBehaviour<IconLauncher>.Instance.WorldToUIPoint (transform);
 			IngameController.Instance.IncreaseExp (
 				1,

@@ -43,7 +43,7 @@ public class NurseryChildMessagePopup : WindowUI {
 		var ngui = SingletonBehaviour<AvatarManager>.Instance.AcquireNGUIAvatar(model, NGUIAvatar, 0, false, false);
 
 		//指定した動きに
-		ngui.AnimationChange(animStatus, false);
+		ngui.AnimationChange(animStatus);
 		//メッセージ設定
 		this.label.text = message;
 

@@ -233,7 +233,7 @@ public class NurseryFacility : RankUpFacilityBase
 
     protected override void RenewalAvatarWorkHistory(AvatarModel avatarModel)
     {
-        avatarModel.RenewalWorkHistory();
+        avatarModel.RenewalWorkHistory(null);
     }
 
     //================================================================================
@@ -432,7 +432,7 @@ public class NurseryFacility : RankUpFacilityBase
             var showRank = SupplementalTutorialModel.SHOW_MAID_APPEARED_RANK;
             if (showRank <= rank) {
                 npcMaidAvatar = SingletonBehaviour<NPCAvatarManager>.Instance.CallAvatar(NPCAvatar.Maid, this.MaidPos, true);
-                npcMaidAvatar.SetDirection(true);
+                npcMaidAvatar.SetDirection(true, npcMaidAvatar.IsLeft);
             }
         } else {
             if (this.IsMaidTutorialDone) {
@@ -446,10 +446,10 @@ public class NurseryFacility : RankUpFacilityBase
                     npcMaidAvatar.SetComStatus(ComStatus.MaidWalk);
                     npcMaidAvatar.onArrivedTargetFacility = (c)=>{
                         c.Facility = null;
-                        c.SetDirection(true);
+                        c.SetDirection(true, c.IsLeft);
                     };
                 }
-                npcMaidAvatar.SetDirection(true);
+                npcMaidAvatar.SetDirection(true, npcMaidAvatar.IsLeft);
                 npcMaidAvatar.extraTapTrigger = this.OnMaidTap;
             }
         }

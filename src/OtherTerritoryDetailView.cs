@@ -419,7 +419,7 @@ public class OtherTerritoryDetailView : BaseUI {
 		var proposals = GameController.Instance.Proposals;
 		var proposal = proposals.Sent.Find(m => m.fromAvatarId == myId && m.toAvatarId == otherId);
 		proposal.Cancel(
-			wantToUseCrystal:false,
+			isUseCrystal:false,
 			onSuccess:delegate() {
 				// The callback can arrive after this view is gone. In that case, removal and
 				// redraw are skipped.
@@ -428,7 +428,7 @@ public class OtherTerritoryDetailView : BaseUI {
 					UpdateView();
 				}
 			},
-			onFailure:delegate(string err) {
+			onConflict:delegate(string err) {
 				var errorMessages = ProposalModel.ErrorMassageSplit(err);
 				var window = SingletonBehaviour<UIManager>.Instance.PresentUI<AvatarCommentWindow>("AvatarCommentWindow");
 				window.Initialize(myAvatar, errorMessages["AvatarComment"], errorMessages["WindowComment"], AnimationStatus.Hate);
@@ -446,7 +446,7 @@ public class OtherTerritoryDetailView : BaseUI {
 		// The crystal path is chosen only by whether applyMethod was given.
 		bool isUseCrystal = (applyMethod != null);
 		proposal.Cancel(
-			wantToUseCrystal:isUseCrystal,
+			isUseCrystal:isUseCrystal,
 			onSuccess:delegate() {
 				if(!AlreadyDestroyed()) {
 					if(applyMethod != null) {
@@ -465,7 +465,7 @@ public class OtherTerritoryDetailView : BaseUI {
 					UpdateView();
 				}
 			},
-			onFailure:delegate(string err) {
+			onConflict:delegate(string err) {
 				var errorMessages = ProposalModel.ErrorMassageSplit(err);
 				var window = SingletonBehaviour<UIManager>.Instance.PresentUI<AvatarCommentWindow>("AvatarCommentWindow");
 				window.Initialize(avatar, errorMessages["AvatarComment"], errorMessages["WindowComment"], AnimationStatus.Hate);

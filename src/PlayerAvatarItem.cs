@@ -20,19 +20,8 @@ public class PlayerAvatarItem : MonoBehaviour
 	[SerializeField]
 	private RankIcon rankIcon;
 
-	private PlayerModel player;
-
-	public PlayerModel Player
-	{
-		get
-		{
-			return player;
-		}
-	}
-
 	public void Initialize(PlayerModel player)
 	{
-		this.player = player;
 		Util.DeleteAllChildren(thumbnailObj.transform);
 		if (player.thumbnail != null)
 		{

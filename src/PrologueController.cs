@@ -1,6 +1,5 @@
 using System.Collections;
 using UnityEngine;
-using ZaldeTia.Data;
 
 public class PrologueController : SceneController {
 	TOSWindow tosWindow = null;

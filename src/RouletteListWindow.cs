@@ -9,7 +9,7 @@ public class RouletteListWindow : WindowUI
 		// Builds the list view once and makes it the window's root UI.
 		if (this.view == null)
 		{
-			this.view = SingletonBehaviour<UIManager>.Instance.GenerateUI<RouletteListView>("RouletteListView", false);
+			this.view = SingletonBehaviour<UIManager>.Instance.GenerateUI<RouletteListView>("RouletteListView");
 			base.SetRootUI(this.view);
 		}
 	}

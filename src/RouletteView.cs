@@ -138,7 +138,7 @@ public class RouletteView : BaseUI
 	{
 		if (this.listWindow == null)
 		{
-			this.listWindow = SingletonBehaviour<UIManager>.Instance.PresentUI<RouletteListWindow>("RouletteListWindow", true);
+			this.listWindow = SingletonBehaviour<UIManager>.Instance.PresentUI<RouletteListWindow>("RouletteListWindow");
 		}
 	}
 
@@ -234,7 +234,7 @@ public class RouletteView : BaseUI
 	private void OnWheelStop()
 	{
 		SingletonBehaviour<UIManager>.Instance.Unlock();
-		RouletteResultView rouletteResultView = SingletonBehaviour<UIManager>.Instance.PresentUI<RouletteResultView>("RouletteResultView", true);
+		RouletteResultView rouletteResultView = SingletonBehaviour<UIManager>.Instance.PresentUI<RouletteResultView>("RouletteResultView");
 		rouletteResultView.Initialize(this.resultPrize.MstShop);
 		// The prize is granted only once the result view has disappeared.
 		rouletteResultView.OnDisappeared = new Action(this.RecievePrize);

@@ -9,7 +9,7 @@ public class RouletteWindow : WindowUI
 	{
 		if (this.view == null)
 		{
-			this.view = SingletonBehaviour<UIManager>.Instance.GenerateUI<RouletteView>("RouletteView", false);
+			this.view = SingletonBehaviour<UIManager>.Instance.GenerateUI<RouletteView>("RouletteView");
 			// The window's buttons stay locked from the start of play until the prize has been
 			// received.
 			this.view.OnPlay = new Action(this.OnRoulettePlay);

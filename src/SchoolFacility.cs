@@ -205,7 +205,7 @@ public class SchoolFacility : FacilityBase
 
 	void OnReturnHome(AvatarControl avatar)
 	{
-		this.LeaveAvatar(avatar);
+		this.LeaveAvatar(avatar, 0);
 		avatar.ResetAnimator();
 
 		// The window closes only when its top view is the select view for the avatar that just

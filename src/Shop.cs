@@ -482,19 +482,20 @@ public class Shop : BaseUI
 	}
 
 	/// <summary>
-	/// Opens the menu again on the next frame, once the TransferUI that called has closed.
+	/// Opens the menu again on the next frame, once the TransferUI that called has closed. The
+	/// hidden shop is inactive, so the scene controller runs the wait.
 	/// </summary>
 	private void ReopenLater()
 	{
 		status = Status.Close;
 		reopen = true;
-		StartCoroutine(ReopenRoutine());
+		IngameController.Instance.StartCoroutine(ReopenRoutine());
 	}
 
 	private IEnumerator ReopenRoutine()
 	{
 		yield return null;
-		if (reopen)
+		if (reopen && this != null)
 		{
 			Open();
 		}

@@ -93,7 +93,7 @@ public class ShoppingAvatarWindow : WindowUI
     private void UpdateView(bool isSold)
     {
         // アバター表示
-        var ngui = SingletonBehaviour<AvatarManager>.Instance.AcquireNGUIAvatar(model.avatar, nguiAvatarPos, depth: 0, mirror: false, useCoordinateTranslation : false);
+        var ngui = SingletonBehaviour<AvatarManager>.Instance.AcquireNGUIAvatar(model.avatar, nguiAvatarPos, depth: 0, flip: false);
 
         playerName.text = model.user.Nickname;
         generation.text = model.avatar.name;
@@ -227,7 +227,7 @@ public class ShoppingAvatarWindow : WindowUI
             // The lock blocks input while Sell is in flight. Both callbacks unlock first, before
             // anything else.
             SingletonBehaviour<UIManager>.Instance.Lock(UIManager.LockType.Normal);
-            ShoppingCartModel.Sell(model, success: () =>
+            ShoppingCartModel.Sell(model, onSuccess: () =>
             {
                 SingletonBehaviour<UIManager>.Instance.Unlock();
                 IngameController.Instance.Achieve(MstAchievement.Category.PurchaseFriendCart); // 近所の買い物アチーブメント-必須度:低
@@ -246,10 +246,10 @@ public class ShoppingAvatarWindow : WindowUI
                     Close(); // 消す
                 }
             },
-            failure: (error) =>
+            onConflict: (error) =>
             {
                 SingletonBehaviour<UIManager>.Instance.Unlock();
-                // Every Sell failure is shown as another player having sold first; the error
+                // Every Sell conflict is shown as another player having sold first; the error
                 // itself is not inspected.
                 var dialog = ConfirmDialog.Generate("他の人が売ってくれたようです", "OK", null, null);
                 dialog.onOK = delegate (ConfirmDialog content)

@@ -332,7 +332,7 @@ public class ShoppingCartItem : MonoBehaviour
                 return;
             }
 
-            abeles = AvatarCollection.SortAvatarListToWork(abeles);
+            abeles = AvatarCollection.SortAvatarListToWork(abeles, null);
 
             // 今が活動時間で働ける状態のキャラから選択して買い物を始める
             avatarSelectWindow = SingletonBehaviour<UIManager>.Instance.PresentUI<AvatarSelectWindow>("AvatarSelectWindow");

@@ -196,9 +196,7 @@ public class ShoppingCartModel : BaseModel
 							observer.OnCompleted();
 						},
 						onError: null,
-						onCreated: null,
-						onConflicted: null,
-						onOffline: null);
+						onConflict: null);
 				// Disposing the subscription does not cancel the request. An error never reaches
 				// the observer, because no error handler is passed.
 				return UniRx.Disposable.Empty;

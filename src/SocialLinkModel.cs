@@ -36,8 +36,6 @@ public class SocialLinkModel : BaseModel
 				{
 					if(onSuccess != null) onSuccess();
 				}
-				// Returning true tells Net.HTTP the response was handled.
-				return true;
 			}, 
 			(errorMessage) => {
 				if(onConflict != null) onConflict(errorMessage);
@@ -69,7 +67,6 @@ public class SocialLinkModel : BaseModel
 				{
 					if(onSuccess != null) onSuccess();
 				}
-				return true;
 			}, 
 			(error) => {
 				if(onConfrict != null) onConfrict(error);
@@ -97,7 +94,6 @@ public class SocialLinkModel : BaseModel
 		Net.HTTP.Delete(string.Format("{0}/{1}", ResourcePath, "unlink"), null,
 			(http) => {
 				if(onSuccess != null) onSuccess();
-				return true;
 			},
 			null,
 			null,
@@ -126,7 +122,6 @@ public class SocialLinkModel : BaseModel
 			(http) =>
 			{ 
 				if(onSuccess != null) onSuccess();
-				return true;
 			}, null, null, null, null, null);
 	}
 

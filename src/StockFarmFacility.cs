@@ -152,7 +152,7 @@ public class StockFarmFacility : UtilityFacility
 		}
 
 		//仕事可能で、手の空いている作業員のリストを作成する
-		var list = SingletonBehaviour<AvatarManager>.Instance.Workers.FindAll(a => a.Workable && a.IsAvailable && !a.IsWorking());
+		List<AvatarModel> list = SingletonBehaviour<AvatarManager>.Instance.Workers.FindAll(a => a.Workable && a.IsAvailable && !a.IsWorking());
 		if (list.Count == 0)
 		{
 			SingletonBehaviour<FieldMessageNoticer>.Instance.NoticeMessage(Localization.Get("DoseNotHaveAnyWorkableAvatar"), GetCenterPoint());

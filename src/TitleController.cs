@@ -2,8 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using ZaldeTia.Data;
-using ZaldeTia.Extension;
 
 public class TitleController : SceneController
 {

@@ -91,10 +91,10 @@ public class Train : FieldObject
         //リロード時の業者情報復帰
         bool isDispatched = businessModel.state == BusinessModel.State.Dispatched;
 
-        // Pending avatars are restored only while the event is active. Only dispatched ones are
+        // Ready avatars are restored only while the event is active. Only dispatched ones are
         // also marked as assigned.
         if (isDispatched ||
-            (businessModel.state == BusinessModel.State.Pending && EvtBusiness.Current.IsActive))
+            (businessModel.state == BusinessModel.State.Ready && EvtBusiness.Current.IsActive))
         {
             //電車に客がいるなら
             RestoreAvatars(businessModel.UniteRequests, isDispatched);
@@ -328,7 +328,7 @@ public class Train : FieldObject
         }
         else
         {
-            control = AvatarManager.Instance.GoToTarget(avatar, EntrancePos.position);
+            control = AvatarManager.Instance.GoToTarget(avatar, EntrancePos.position, 0f);
         }
 
         return control;

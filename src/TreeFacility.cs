@@ -126,7 +126,7 @@ public class TreeFacility : UtilityFacility {
 		}
 		else{
 			foreach(FacilitySlot slot in Slots){
-				slot.Utilize(GetTreeItemRecipe());
+				slot.Utilize(GetTreeItemRecipe(), null, null);
 			}
 		}
 	}
@@ -230,7 +230,7 @@ public class TreeFacility : UtilityFacility {
 	protected override void OnModelCreated(){
 		base.OnModelCreated();
 		foreach(FacilitySlot slot in Slots){
-			slot.Utilize(GetTreeItemRecipe());
+			slot.Utilize(GetTreeItemRecipe(), null, null);
 		}
 	}
 
@@ -395,7 +395,7 @@ public class TreeFacility : UtilityFacility {
 			Localization.Get("Obstacle.UseDiamondWindow.OK"),
 			Localization.Get("Obstacle.UseDiamondWindow.Cancel"), Localization.Get("Obstacle.UseDiamondWindow.NoticeMessage"));
 
-		window.onUseCrystal = (Action<Action<int,Vector3>> applyMethod) => {
+		window.onUseCrystal = (Action<int,Vector3> applyMethod) => {
 			PlayCuttingEffect();
 
 			if(isHome){

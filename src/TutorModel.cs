@@ -25,7 +25,7 @@ public class TutorModel : BaseModel
             observer =>
             {
 				Net.HTTP.GetAndParse<Tutor>(ApiPath,
-										predicate: null,
+										param: null,
 										onSuccess: tutor =>
 										{
 											TutorModel tutorModel = tutor.tutor;

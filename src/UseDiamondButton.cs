@@ -22,14 +22,6 @@ public class UseDiamondButton : MonoBehaviour
 
 	private UseDiamondWindow window;
 
-	public int NeedCrystal
-	{
-		get
-		{
-			return needCrystal;
-		}
-	}
-
 	public void Initialize(int needCrystal)
 	{
 		this.needCrystal = needCrystal;

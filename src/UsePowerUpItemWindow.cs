@@ -53,14 +53,6 @@ public class UsePowerUpItemWindow : WindowUI
 
 	private UseAvatarPowerUpItem selectedItem;
 
-	public ItemType CurrentItemType
-	{
-		get
-		{
-			return itemType;
-		}
-	}
-
 	public void Initialize(ItemType type, AvatarModel avatar)
 	{
 		this.avatar = avatar;

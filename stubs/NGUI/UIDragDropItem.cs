@@ -45,8 +45,17 @@ public class UIDragDropItem : MonoBehaviour
 
 	protected virtual void OnDragEnd()
 	{
+		StopDragging(null);
+	}
+
+	// Ends a drag in progress, as a drop on surface; dialogs call it when they close while an item is
+	// held. mDragging is cleared first, so a release handler that closes its dialog (which calls this
+	// again) does not release the item twice.
+	public void StopDragging(GameObject surface = null)
+	{
 		if (!mDragging) return;
-		OnDragDropRelease(null);
+		mDragging = false;
+		OnDragDropRelease(surface);
 	}
 
 	// Takes the item out of its place: under the drag root, with its button or collider off so that it

@@ -12,12 +12,10 @@ namespace UnityEngine
 		static LogCallback s_LogCallback;
 		static LogCallback s_LogCallbackThreaded;
 		internal static string s_LoadedLevelName = "";
-		internal static int s_LoadedLevel = -1;
 
 		//==== Scenes
 
 		public static string loadedLevelName { get { return s_LoadedLevelName; } }
-		public static int loadedLevel { get { return s_LoadedLevel; } }
 
 		// The scene is built at the start of the next frame, after every object not kept by DontDestroyOnLoad
 		// is destroyed.
@@ -71,7 +69,6 @@ namespace UnityEngine
 		public static string persistentDataPath { get { return Folder("files"); } }
 		public static string temporaryCachePath { get { return Folder("cache"); } }
 		public static string dataPath { get { return AppContext.BaseDirectory.TrimEnd('/', '\\'); } }
-		public static string streamingAssetsPath { get { return Path.Combine(dataPath, "StreamingAssets"); } }
 
 		static string Folder(string name)
 		{
@@ -83,15 +80,11 @@ namespace UnityEngine
 		public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
 		public static bool isEditor { get { return false; } }
 		public static bool isPlaying { get { return true; } }
-		public static bool isMobilePlatform { get { return true; } }
 		// Unity's default player settings: bundle identifier "com.Company.ProductName", version "1.0".
 		public static string bundleIdentifier { get { return "com.Company.ProductName"; } }
 		public static string version { get { return "1.0"; } }
-		public static string unityVersion { get { return "4.6.9f1"; } }
 		public static SystemLanguage systemLanguage { get { return SystemLanguage.Japanese; } }
 		public static int targetFrameRate { get; set; } = -1;
-		public static bool runInBackground { get; set; }
-		public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
 
 		public static void OpenURL(string url)
 		{
@@ -105,12 +98,5 @@ namespace UnityEngine
 				root.BroadcastMessage("OnApplicationQuit", SendMessageOptions.DontRequireReceiver);
 			EngineLoop.QuitRequested = true;
 		}
-	}
-
-	public enum NetworkReachability
-	{
-		NotReachable = 0,
-		ReachableViaCarrierDataNetwork = 1,
-		ReachableViaLocalAreaNetwork = 2
 	}
 }

@@ -23,8 +23,6 @@ namespace UnityEngine
 			return request;
 		}
 
-		public static AssetBundle CreateFromMemoryImmediate(byte[] binary) { return Read(binary); }
-
 		static AssetBundle Read(byte[] binary)
 		{
 			if (binary == null || binary.Length == 0) return null;
@@ -42,7 +40,6 @@ namespace UnityEngine
 			Type type = FindType((string)descriptor["type"]);
 			AssetBundle bundle = new AssetBundle();
 			bundle.m_Name = name;
-			texture.m_Name = name;
 			bundle.m_MainAsset = Placeholder.Asset(name, type);
 			return bundle;
 		}

@@ -31,13 +31,6 @@ namespace UnityEngine
 		public TooltipAttribute(string tooltip) { this.tooltip = tooltip; }
 	}
 
-	public class SpaceAttribute : PropertyAttribute
-	{
-		public readonly float height;
-		public SpaceAttribute() { height = 8f; }
-		public SpaceAttribute(float height) { this.height = height; }
-	}
-
 	public sealed class MultilineAttribute : PropertyAttribute
 	{
 		public readonly int lines;
@@ -74,9 +67,6 @@ namespace UnityEngine
 
 	[AttributeUsage(AttributeTargets.Class)]
 	public sealed class ExecuteInEditMode : Attribute { }
-
-	[AttributeUsage(AttributeTargets.Class)]
-	public sealed class DisallowMultipleComponent : Attribute { }
 
 	[AttributeUsage(AttributeTargets.Class)]
 	public sealed class AddComponentMenu : Attribute

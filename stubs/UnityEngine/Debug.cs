@@ -9,17 +9,12 @@ namespace UnityEngine
 	{
 		static readonly object s_Lock = new object();
 
-		public static bool isDebugBuild { get { return true; } }
-
 		public static void Log(object message) { Write(LogType.Log, message, null); }
 		public static void Log(object message, Object context) { Write(LogType.Log, message, context); }
-		public static void LogFormat(string format, params object[] args) { Write(LogType.Log, string.Format(format, args), null); }
 		public static void LogWarning(object message) { Write(LogType.Warning, message, null); }
 		public static void LogWarning(object message, Object context) { Write(LogType.Warning, message, context); }
-		public static void LogWarningFormat(string format, params object[] args) { Write(LogType.Warning, string.Format(format, args), null); }
 		public static void LogError(object message) { Write(LogType.Error, message, null); }
 		public static void LogError(object message, Object context) { Write(LogType.Error, message, context); }
-		public static void LogErrorFormat(string format, params object[] args) { Write(LogType.Error, string.Format(format, args), null); }
 
 		public static void LogException(Exception exception) { LogException(exception, null); }
 		public static void LogException(Exception exception, Object context)
@@ -28,20 +23,6 @@ namespace UnityEngine
 			string message = exception.GetType().Name + ": " + exception.Message;
 			Emit(LogType.Exception, message, exception.StackTrace ?? "");
 		}
-
-		public static void Assert(bool condition)
-		{
-			if (!condition) Emit(LogType.Assert, "Assertion failed", new StackTrace(1, true).ToString());
-		}
-		public static void Assert(bool condition, object message)
-		{
-			if (!condition) Emit(LogType.Assert, message != null ? message.ToString() : "Null", new StackTrace(1, true).ToString());
-		}
-
-		public static void DrawLine(Vector3 start, Vector3 end) { }
-		public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
-		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
-		public static void Break() { }
 
 		static void Write(LogType type, object message, Object context)
 		{

@@ -152,7 +152,6 @@ namespace UnityEngine
 				if (!root.m_Destroyed && !root.m_DontDestroyOnLoad) Lifecycle.DestroyNow(root);
 			}
 			Application.s_LoadedLevelName = name;
-			Application.s_LoadedLevel = SceneIndex(name);
 			Time.levelLoadTime = Time.time;
 			try { s_Scenes[name](); }
 			catch (Exception e) { Debug.LogException(e); }

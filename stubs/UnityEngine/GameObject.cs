@@ -250,24 +250,5 @@ namespace UnityEngine
 		//==== Find
 
 		public static GameObject Find(string name) { return EngineLoop.Find(name); }
-
-		public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
-		public static GameObject FindGameObjectWithTag(string tag)
-		{
-			GameObject[] all = FindGameObjectsWithTag(tag);
-			return all.Length > 0 ? all[0] : null;
-		}
-		public static GameObject[] FindGameObjectsWithTag(string tag)
-		{
-			List<GameObject> found = new List<GameObject>();
-			foreach (GameObject root in EngineLoop.Roots) CollectTagged(root, tag, found);
-			return found.ToArray();
-		}
-		static void CollectTagged(GameObject go, string tag, List<GameObject> found)
-		{
-			if (!go.activeInHierarchy) return;
-			if (go.tag == tag) found.Add(go);
-			foreach (Transform child in go.m_Transform.m_Children) CollectTagged(child.m_GameObject, tag, found);
-		}
 	}
 }

@@ -13,10 +13,6 @@ namespace UnityEngine
 		internal bool m_EnableCalled;
 		internal bool m_Started;
 
-		public bool useGUILayout { get; set; } = true;
-
-		public static void print(object message) { Debug.Log(message); }
-
 		//==== Coroutines
 
 		public Coroutine StartCoroutine(IEnumerator routine)
@@ -47,8 +43,6 @@ namespace UnityEngine
 			}
 			return Coroutines.Start(this, (IEnumerator)result, methodName);
 		}
-
-		public Coroutine StartCoroutine_Auto(IEnumerator routine) { return StartCoroutine(routine); }
 
 		public void StopCoroutine(IEnumerator routine) { Coroutines.Stop(this, routine); }
 		public void StopCoroutine(Coroutine routine) { Coroutines.Stop(this, routine); }

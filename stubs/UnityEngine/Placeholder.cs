@@ -7,8 +7,10 @@
 //   for a component type, that component on the template).
 // - Is(gameObject): whether an object is a placeholder or a copy of one.
 // Asking a placeholder for a component it lacks adds the class named like the object where that class fits,
-// else the asked type itself; a component added to a placeholder gets its null serialized fields filled and
-// the values that Assets/prefabs.json gives for the object's name.
+// else the asked type itself; a component added to a placeholder gets its null serialized fields filled (a
+// component field: a child placeholder carrying one, once per type along the path; a GameObject field: a
+// child placeholder named after the field; another asset: a blank one; a string: ""; an array or list: an
+// empty one; a [Serializable] class: a new one) and the values Assets/prefabs.json gives for the object's name.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -45,14 +47,21 @@ namespace UnityEngine
 			if (typeof(Component).IsAssignableFrom(type)) return Asset(name).GetComponent(type);
 			if (s_Assets.TryGetValue((name, type), out Object asset) && asset != null) return asset;
 			if (type.IsAbstract || type.IsInterface || !typeof(Object).IsAssignableFrom(type)) return null;
+			string assetName = BaseName(name);
 			if (typeof(ScriptableObject).IsAssignableFrom(type))
 			{
-				asset = ScriptableObject.CreateInstance(type);
-				Fill(asset);
+				asset = ScriptableObject.CreateInstance(type, so =>
+				{
+					so.m_Name = assetName;
+					Fill(so);
+					ApplyData(so, assetName);
+				});
 			}
-			else asset = (Object)Activator.CreateInstance(type, true);
-			asset.m_Name = BaseName(name);
-			ApplyData(asset, BaseName(name));
+			else
+			{
+				asset = (Object)Activator.CreateInstance(type, true);
+				asset.m_Name = assetName;
+			}
 			s_Assets[(name, type)] = asset;
 			return asset;
 		}
@@ -174,7 +183,10 @@ namespace UnityEngine
 				if (added == null && IsAddable(ft)) added = child.AddComponent(ft);
 				return added;
 			}
-			if (typeof(Object).IsAssignableFrom(ft)) return null;
+			// Any other asset is a blank one: a data asset (ScriptableObject) named after its class, so that
+			// Assets/prefabs.json can give its values, a sprite, texture, clip or controller after the field.
+			if (typeof(Object).IsAssignableFrom(ft))
+				return Asset(typeof(ScriptableObject).IsAssignableFrom(ft) ? ft.Name : f.Name, ft);
 			return Blank(ft, 0);
 		}
 

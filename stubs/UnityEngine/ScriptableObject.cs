@@ -6,26 +6,17 @@ namespace UnityEngine
 {
 	public class ScriptableObject : Object
 	{
-		public static ScriptableObject CreateInstance(string className)
-		{
-			foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
-			{
-				Type t = a.GetType(className, false);
-				if (t != null && typeof(ScriptableObject).IsAssignableFrom(t)) return CreateInstance(t);
-			}
-			Debug.LogError("Instance of " + className + " couldn't be created because there is no script with that name.");
-			return null;
-		}
+		public static ScriptableObject CreateInstance(Type type) { return CreateInstance(type, null); }
 
-		public static ScriptableObject CreateInstance(Type type)
+		// deserialize fills the fields before Awake, as loading an asset does.
+		internal static ScriptableObject CreateInstance(Type type, Action<ScriptableObject> deserialize)
 		{
 			ScriptableObject so = (ScriptableObject)Activator.CreateInstance(type, true);
+			if (deserialize != null) deserialize(so);
 			Call(so, "Awake");
 			Call(so, "OnEnable");
 			return so;
 		}
-
-		public static T CreateInstance<T>() where T : ScriptableObject { return (T)CreateInstance(typeof(T)); }
 
 		static void Call(ScriptableObject so, string name)
 		{

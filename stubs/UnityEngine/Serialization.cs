@@ -25,7 +25,9 @@ namespace UnityEngine
 
 		internal static bool IsSerialized(FieldInfo f)
 		{
+#pragma warning disable SYSLIB0050 // [NonSerialized] is what Unity's serializer reads, too.
 			if (f.IsStatic || f.IsInitOnly || f.IsLiteral || f.IsNotSerialized) return false;
+#pragma warning restore SYSLIB0050
 			if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), false)) return false;
 			return IsSerializableType(f.FieldType, 0);
 		}
@@ -46,12 +48,13 @@ namespace UnityEngine
 			return t.IsDefined(typeof(SerializableAttribute), false) && (t.Namespace == null || !t.Namespace.StartsWith("System"));
 		}
 
-		// The fields Unity would keep, from the most derived class down to the engine's base classes.
-		internal static IEnumerable<FieldInfo> Fields(Type type, bool all)
+		// The fields Unity would keep, from the most derived class down to the engine's base classes (of a
+		// stand-in's class, every field that is not readonly).
+		static IEnumerable<FieldInfo> Fields(Type type)
 		{
 			for (Type t = type; t != null && !IsEngineBase(t); t = t.BaseType)
 			{
-				bool standIn = all || IsStandIn(t);
+				bool standIn = IsStandIn(t);
 				foreach (FieldInfo f in t.GetFields(DeclaredFields))
 				{
 					if (f.IsStatic || f.IsLiteral) continue;
@@ -64,7 +67,7 @@ namespace UnityEngine
 
 		internal static void CopyFields(Component source, Component target, Dictionary<Object, Object> map)
 		{
-			foreach (FieldInfo f in Fields(source.GetType(), false))
+			foreach (FieldInfo f in Fields(source.GetType()))
 			{
 				f.SetValue(target, CopyValue(f.GetValue(source), map, 0, IsStandIn(f.DeclaringType)));
 			}

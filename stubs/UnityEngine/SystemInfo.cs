@@ -24,6 +24,5 @@ namespace UnityEngine
 		}
 		public static int systemMemorySize { get { return (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / (1024 * 1024)); } }
 		public static int graphicsMemorySize { get { return 512; } }
-		public static int processorCount { get { return Environment.ProcessorCount; } }
 	}
 }

@@ -9,27 +9,20 @@ namespace UnityEngine
 		internal int m_Width;
 		internal int m_Height;
 
-		public virtual int width { get { return m_Width; } set { m_Width = value; } }
-		public virtual int height { get { return m_Height; } set { m_Height = value; } }
-		public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-		public TextureWrapMode wrapMode { get; set; }
-		public int anisoLevel { get; set; } = 1;
+		public int width { get { return m_Width; } }
+		public int height { get { return m_Height; } }
 	}
 
 	public class Texture2D : Texture
 	{
 		byte[] m_Encoded;
-		Color32[] m_Pixels;
 
-		public TextureFormat format { get; private set; } = TextureFormat.RGBA32;
-
-		public Texture2D() : this(2, 2) { }
+		internal Texture2D() : this(2, 2) { }
 		public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
 		public Texture2D(int width, int height, TextureFormat format, bool mipmap)
 		{
 			m_Width = width;
 			m_Height = height;
-			this.format = format;
 		}
 
 		public bool LoadImage(byte[] data)
@@ -39,7 +32,6 @@ namespace UnityEngine
 			m_Width = w;
 			m_Height = h;
 			m_Encoded = data;
-			m_Pixels = null;
 			return true;
 		}
 
@@ -113,60 +105,20 @@ namespace UnityEngine
 			return rects;
 		}
 
-		public Color32[] GetPixels32()
-		{
-			if (m_Pixels == null) m_Pixels = new Color32[Math.Max(0, m_Width * m_Height)];
-			return (Color32[])m_Pixels.Clone();
-		}
-		public void SetPixels32(Color32[] colors) { m_Pixels = (Color32[])colors.Clone(); }
-		public Color GetPixel(int x, int y)
-		{
-			if (m_Pixels == null || x < 0 || y < 0 || x >= m_Width || y >= m_Height) return Color.clear;
-			return m_Pixels[y * m_Width + x];
-		}
-		public void SetPixel(int x, int y, Color color)
-		{
-			if (x < 0 || y < 0 || x >= m_Width || y >= m_Height) return;
-			if (m_Pixels == null) m_Pixels = new Color32[m_Width * m_Height];
-			m_Pixels[y * m_Width + x] = color;
-		}
-		public void ReadPixels(Rect source, int destX, int destY) { ReadPixels(source, destX, destY, true); }
-		public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps)
-		{
-			if (m_Pixels == null) m_Pixels = new Color32[Math.Max(0, m_Width * m_Height)];
-		}
+		// Nothing is rendered, so there are no pixels to read.
+		public void ReadPixels(Rect source, int destX, int destY) { }
 		public void Apply() { }
-		public void Apply(bool updateMipmaps) { }
-		public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
 		public bool Resize(int width, int height)
 		{
 			m_Width = width;
 			m_Height = height;
-			m_Pixels = null;
 			return true;
 		}
 	}
 
 	public enum TextureFormat
 	{
-		Alpha8 = 1,
-		ARGB4444 = 2,
-		RGB24 = 3,
 		RGBA32 = 4,
-		ARGB32 = 5,
-		RGB565 = 7
-	}
-
-	public enum FilterMode
-	{
-		Point = 0,
-		Bilinear = 1,
-		Trilinear = 2
-	}
-
-	public enum TextureWrapMode
-	{
-		Repeat = 0,
-		Clamp = 1
+		ARGB32 = 5
 	}
 }

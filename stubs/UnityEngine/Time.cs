@@ -14,9 +14,8 @@ namespace UnityEngine
 		public static float unscaledDeltaTime { get; internal set; }
 		public static float timeSinceLevelLoad { get { return time - levelLoadTime; } }
 		public static float fixedDeltaTime { get; set; } = 0.02f;
-		public static float fixedTime { get; internal set; }
+		internal static float fixedTime { get; set; }
 		public static float maximumDeltaTime { get; set; } = 0.3333333f;
-		public static float smoothDeltaTime { get { return deltaTime; } }
 		public static int frameCount { get; internal set; }
 		public static float realtimeSinceStartup { get { return (float)s_Clock.Elapsed.TotalSeconds; } }
 		public static float timeScale

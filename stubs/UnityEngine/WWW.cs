@@ -74,7 +74,6 @@ namespace UnityEngine
 		public string url { get { return m_Url; } }
 		public bool isDone { get { return m_IsDone; } }
 		public float progress { get { return m_IsDone ? 1f : 0f; } }
-		public float uploadProgress { get { return m_IsDone ? 1f : 0f; } }
 		public string error { get { return m_IsDone ? m_Error : null; } }
 		public byte[] bytes { get { return m_IsDone ? m_Bytes : new byte[0]; } }
 		public string text { get { return m_IsDone && m_Bytes != null ? Encoding.UTF8.GetString(m_Bytes) : ""; } }
@@ -109,13 +108,6 @@ namespace UnityEngine
 				else sb.Append((char)b);
 			}
 			return sb.ToString();
-		}
-
-		public static string UnEscapeURL(string s) { return UnEscapeURL(s, Encoding.UTF8); }
-		public static string UnEscapeURL(string s, Encoding e)
-		{
-			if (s == null) return null;
-			return Uri.UnescapeDataString(s.Replace('+', ' '));
 		}
 	}
 }

@@ -14,8 +14,6 @@ namespace UnityEngine
 
 	public sealed class WaitForEndOfFrame : YieldInstruction { }
 
-	public sealed class WaitForFixedUpdate : YieldInstruction { }
-
 	// Waited for until keepWaiting turns false.
 	public abstract class CustomYieldInstruction : IEnumerator
 	{
