@@ -76,7 +76,7 @@ public class OfficialSite
 	/// </summary>
 	public static string PolicyAssetUrl{
 		get{ 
-			string baseUrl = "http://asset.game.example";
+			string baseUrl = Net.HTTP.AssetBaseUrl;
 			return baseUrl + "/policies";
 		}
 	}

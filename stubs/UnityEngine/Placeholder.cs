@@ -7,7 +7,7 @@
 //   for a component type, that component on the template).
 // - Is(gameObject): whether an object is a placeholder or a copy of one.
 // Asking a placeholder for a component it lacks adds the class named like the object where that class fits,
-// else the asked type itself; a component added to a placeholder gets its null serialized fields filled (a
+// else the asked type itself; asking it for a child it lacks (transform.Find) gives a blank child of that name; a component added to a placeholder gets its null serialized fields filled (a
 // component field: a child placeholder carrying one, once per type along the path; a GameObject field: a
 // child placeholder named after the field; another asset: a blank one; a string: ""; an array or list: an
 // empty one; a [Serializable] class: a new one) and the values Assets/prefabs.json gives for the object's name.
@@ -190,7 +190,7 @@ namespace UnityEngine
 			return Blank(ft, 0);
 		}
 
-		static GameObject Child(Component owner, string name)
+		internal static GameObject Child(Component owner, string name)
 		{
 			GameObject child = new GameObject(name, false);
 			child.m_IsPlaceholder = true;
@@ -280,7 +280,8 @@ namespace UnityEngine
 		static readonly JsonSerializer s_Serializer = JsonSerializer.Create(new JsonSerializerSettings
 		{
 			ContractResolver = new FieldResolver(),
-			ObjectCreationHandling = ObjectCreationHandling.Replace
+			ObjectCreationHandling = ObjectCreationHandling.Replace,
+			Converters = { new AssetNameConverter() }
 		});
 
 		static object ReadValue(JToken token, Type type, object current)
@@ -291,6 +292,18 @@ namespace UnityEngine
 				return current;
 			}
 			return token.ToObject(type, s_Serializer);
+		}
+
+		// An asset reference given by its name, as in "uis": ["ConfirmDialog", ...]: that asset's placeholder.
+		sealed class AssetNameConverter : JsonConverter
+		{
+			public override bool CanConvert(Type objectType) { return typeof(Object).IsAssignableFrom(objectType); }
+			public override bool CanWrite { get { return false; } }
+			public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+			{
+				return reader.TokenType == JsonToken.String ? Asset((string)reader.Value, objectType) : null;
+			}
+			public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer) { throw new NotSupportedException(); }
 		}
 
 		// Reads and writes the fields Unity serializes (public or [SerializeField]) of the program's classes.

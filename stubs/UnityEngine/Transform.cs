@@ -156,7 +156,12 @@ namespace UnityEngine
 				{
 					if (!child.m_GameObject.m_Destroyed && child.name == part) { next = child; break; }
 				}
-				if ((object)next == null) return null;
+				if ((object)next == null)
+				{
+					// A placeholder stands in for a prefab whose children are unknown: it has the child asked for.
+					if (!current.m_GameObject.m_IsPlaceholder) return null;
+					next = Placeholder.Child(current, part).transform;
+				}
 				current = next;
 			}
 			return current;
