@@ -4,8 +4,7 @@ using UnityEngine;
 /// <summary>
 /// A prefab reference as a scene or prefab serializes it. It stands for its GameObject wherever one
 /// is expected (Instantiate, Util.InstantiateTo, UIManager.GenerateUI). With no asset assigned it
-/// gives the placeholder of the name it carries; with neither, gameObject is null, as for a scene
-/// that has no loading prefab.
+/// gives the placeholder of the name it carries, or with no name a blank placeholder of its own.
 /// </summary>
 [Serializable]
 public class Prefab
@@ -38,9 +37,9 @@ public class Prefab
 	{
 		get
 		{
-			if (prefab == null && !string.IsNullOrEmpty(name))
+			if (prefab == null)
 			{
-				prefab = Placeholder.Asset(name);
+				prefab = string.IsNullOrEmpty(name) ? Placeholder.New("Prefab") : Placeholder.Asset(name);
 			}
 			return prefab;
 		}

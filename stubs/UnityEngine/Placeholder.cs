@@ -5,6 +5,7 @@
 //   Instantiate copies it into the scene.
 // - Asset(name, type): the same for any asset type (a blank Sprite, Texture2D, AudioClip, ... with the name;
 //   for a component type, that component on the template).
+// - New(name): a template like Asset(name), but a new one each time.
 // - Is(gameObject): whether an object is a placeholder or a copy of one.
 // Asking a placeholder for a component it lacks adds the class named like the object where that class fits,
 // else the asked type itself; asking it for a child it lacks (transform.Find) gives a blank child of that name; a component added to a placeholder gets its null serialized fields filled (a
@@ -38,6 +39,15 @@ namespace UnityEngine
 			template.m_IsAsset = true;
 			template.m_IsPlaceholder = true;
 			s_Templates[name] = template;
+			return template;
+		}
+
+		// A template of its own, not shared with others of the same name: for a prefab field that names no asset.
+		public static GameObject New(string name)
+		{
+			GameObject template = new GameObject(name, false);
+			template.m_IsAsset = true;
+			template.m_IsPlaceholder = true;
 			return template;
 		}
 
