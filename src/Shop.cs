@@ -183,10 +183,6 @@ public class Shop : BaseUI
 			// The grid sorts its children by name.
 			obj.name = string.Format("{0:0000}", items.Count);
 			MenuItem item = obj.GetComponent<MenuItem>();
-			if (item == null)
-			{
-				item = obj.AddComponent<MenuItem>();
-			}
 			item.Initialize(this, mst, HavingAmount(mst), CountOfStored(mst), user.Level, CanSelect(mst));
 			items.Add(item);
 		}

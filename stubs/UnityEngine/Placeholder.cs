@@ -103,6 +103,15 @@ namespace UnityEngine
 
 		// The component that GetComponent(type) finds on a placeholder lacking one: the class named like the
 		// object where it is a type, else type itself when that is a concrete component class.
+		static bool RequiresAnimator(Type type)
+		{
+			foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
+			{
+				if (req.m_Type0 == typeof(Animator) || req.m_Type1 == typeof(Animator) || req.m_Type2 == typeof(Animator)) return true;
+			}
+			return false;
+		}
+
 		internal static Component AddFor(GameObject go, Type type)
 		{
 			Type named = ComponentType(TemplateName(go.m_Name));
@@ -110,8 +119,8 @@ namespace UnityEngine
 			if (s_UsualKind.TryGetValue(type, out Type usual)) return go.AddComponent(usual);
 			// An Animator is not grown on request: with no animation assets its controller has no states, so
 			// code that finds one would wait for a state that never comes; without one it goes on directly
-			// (as BaseUI does for a screen without an Animator).
-			if (type == typeof(Animator)) return null;
+			// (as BaseUI does for a screen without an Animator). Nor is a component that requires one.
+			if (type == typeof(Animator) || RequiresAnimator(type)) return null;
 			if (IsAddable(type)) return go.AddComponent(type);
 			return null;
 		}

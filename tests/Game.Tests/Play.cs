@@ -1,0 +1,64 @@
+using System;
+using System.IO;
+using System.Threading;
+using UnityEngine;
+using Xunit;
+
+// The engine stand-in keeps one game per process, so the tests take turns.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// Runs the program as the host does: the server stand-in on this machine, the scene list, and frames.
+public static class Play
+{
+	static string dataRoot;
+
+	// A fresh server for the given player ("new" or "veteran") and a fresh save folder, then the Title scene.
+	public static void Start(string player)
+	{
+		Environment.SetEnvironmentVariable("GAME_SERVER_PLAYER", player);
+		GameServer.Server.Stop();
+		string url = GameServer.Server.Start(0);
+		Net.HTTP.BaseUrl = url;
+		Net.HTTP.AssetBaseUrl = url;
+		if (dataRoot == null)
+		{
+			dataRoot = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+			EngineLoop.DataRoot = dataRoot;
+			Scenes.Register();
+		}
+		Application.LoadLevel("Title");
+		Until(() => SceneController.Current is TitleController && SceneController.Current.Loaded);
+	}
+
+	// Runs frames until done() holds; false when it still does not after the given seconds.
+	public static bool Until(Func<bool> done, double seconds = 15)
+	{
+		DateTime end = DateTime.UtcNow.AddSeconds(seconds);
+		while (DateTime.UtcNow < end)
+		{
+			EngineLoop.RunFrame();
+			if (done())
+			{
+				return true;
+			}
+			Thread.Sleep(2);
+		}
+		return false;
+	}
+
+	// Starts as the player and presses Start; true once GameController has signed in and loaded the data.
+	public static bool SignIn(string player)
+	{
+		Start(player);
+		GameObject.Find("TitleController").SendMessage("OnStartButtonClicked");
+		return Until(() => SingletonBehaviour<GameController>.Instance.IsReady, 30);
+	}
+
+	// Starts as the player and presses Start, as the Title scene's button does; true once the next scene is loaded.
+	public static bool Login(string player, string scene)
+	{
+		Start(player);
+		GameObject.Find("TitleController").SendMessage("OnStartButtonClicked");
+		return Until(() => Application.loadedLevelName == scene && SceneController.Current != null && SceneController.Current.Loaded, 30);
+	}
+}
