@@ -21,9 +21,14 @@ public static class Scenes
 			Add("AvatarCreateController");
 		});
 		EngineLoop.RegisterScene("Ingame", () => {
-			UIRootWithCamera();
-			Add("IngameCamera");
-			Add("IngameTerritory");
+			GameObject uiCamera = UIRootWithCamera();
+			// The field's camera is the main camera (Camera.main), which field objects are drawn and tapped through.
+			Add("IngameCamera").tag = "MainCamera";
+			// The field's collider spans the grid's tiles (87 x 87 diamonds of 128 x 64 from TerritorySettings.gridBase):
+			// OrderInLayerManager sorts what stands on the field by where it lies in these bounds.
+			BoxCollider field = Add("IngameTerritory").AddComponent<BoxCollider>();
+			field.center = new Vector3(29f, 9f, 0f);
+			field.size = new Vector3(11136f, 5568f, 0f);
 			Add("FacilityManager");
 			Add("ObstacleControl");
 			Add("UntappedLandControl");
@@ -37,7 +42,8 @@ public static class Scenes
 			Add("AvatarEventChecker");
 			Add("VisitedAvatarManager");
 			Add("KioskManager");
-			Add("IngameController");
+			// The HUD that the controller's ingameUIRoot names sits under the UI root's camera, as NGUI draws it.
+			Add("IngameController").transform.Find("IngameUIRoot").parent = uiCamera.transform;
 		});
 		EngineLoop.RegisterScene("FamilyTree", () => {
 			UIRootWithCamera();
@@ -63,7 +69,7 @@ public static class Scenes
 	}
 
 	// The NGUI root every scene has, with its camera on layer 8, where UICamera.FindCameraForLayer(8) finds it.
-	static void UIRootWithCamera()
+	static GameObject UIRootWithCamera()
 	{
 		GameObject root = new GameObject("UI Root");
 		root.AddComponent<UIRoot>();
@@ -72,13 +78,15 @@ public static class Scenes
 		camera.transform.parent = root.transform;
 		camera.AddComponent<Camera>();
 		camera.AddComponent<UICamera>();
+		return camera;
 	}
 
 	// An object named after the class it carries: asking the placeholder for a MonoBehaviour adds that class.
-	static void Add(string name)
+	static GameObject Add(string name)
 	{
 		GameObject gameObject = Object.Instantiate(Placeholder.Asset(name));
 		gameObject.name = name;
 		gameObject.GetComponent<MonoBehaviour>();
+		return gameObject;
 	}
 }

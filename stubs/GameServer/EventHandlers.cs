@@ -287,7 +287,17 @@ namespace GameServer
 				}
 				return null;
 			});
+			// A crystal-locked slot opens for the order board's next expansion, priced by its first ingredient.
 			Server.Add("PATCH", "/api/orders/expand", r => {
+				var board = S.FacilityOf("Board");
+				var expansion = board == null || board["mstFacilityExpansionId"].Type == JTokenType.Null ? null
+					: S.MstRow("mstFacilityExpansion", (int)board["mstFacilityExpansionId"]);
+				if (expansion != null)
+				{
+					S.Crystal(-(int)expansion["mstFacilityExpansionIngredient"][0]["amount"]);
+					var next = S.MstRow("mstFacilityExpansion", (int)expansion["id"] + 1);
+					board["mstFacilityExpansionId"] = next != null && JToken.DeepEquals(next["mstFacilityId"], board["mstFacilityId"]) ? next["id"] : null;
+				}
 				S.Status["orderLimit"] = Math.Max((int)S.Status["orderLimit"], r.Int("number"));
 				return NewOrder(r.Int("number"), -1);
 			});
@@ -557,20 +567,20 @@ namespace GameServer
 				business["endAt"] = Store.After(3600);
 				business["startCount"] = (int)business["startCount"] + 1;
 				foreach (var request in business["businessRequests"]) if (request["avatar"].Type != JTokenType.Null) request["endAt"] = Store.After(3600);
-				var state = S.Player["businessState"];
-				state["sumStartedCount"] = (int)state["sumStartedCount"] + 1;
-				return business;
-			});
-			Server.Add("PATCH", "/api/businesses/{id}/complete", r => {
-				var business = Business();
-				if (business == null || (int)business["id"] != r.Id) return Server.Conflict("No such business.");
+				// The train pays its rewards as it starts, as the client's BusinessView gains them then.
 				int workers = business["businessRequests"].Count(q => q["avatar"].Type != JTokenType.Null);
 				var reward = business["avgReward"];
 				S.Money((int)reward["avgMoney"] * workers);
 				S.RankPoint((int)reward["avgRankPoint"] * workers);
 				S.Exp((int)reward["avgExpPoint"] * workers);
 				var state = S.Player["businessState"];
+				state["sumStartedCount"] = (int)state["sumStartedCount"] + 1;
 				state["businessPoint"] = (int)state["businessPoint"] + (int)reward["avgBusinessPoint"] * workers;
+				return business;
+			});
+			Server.Add("PATCH", "/api/businesses/{id}/complete", r => {
+				var business = Business();
+				if (business == null || (int)business["id"] != r.Id) return Server.Conflict("No such business.");
 				business["state"] = "Finished";
 				return business;
 			});

@@ -239,8 +239,8 @@ namespace GameServer
 				foreach (string key in new[] { "relationship", "rankLevel", "hashCode", "forAvatarId", "expiresAt" }) heir.Remove(key);
 				heir["origin"] = "Adopted";
 				heir["familyId"] = 1;
-				heir["isHead"] = true;
-				foreach (JObject avatar in S.List("avatars")) avatar["isHead"] = false;
+				// The heir joins the family here; PUT inherit then makes it head and retires the old head.
+				heir["isHead"] = false;
 				S.List("avatars").Add(heir);
 				candidate.Remove();
 				return heir;

@@ -71,11 +71,27 @@ namespace GameServer
 			S.Exp((int)recipe["gainedExpPoint"]);
 			var facility = S.Facility((int)slot["facilityId"]);
 			if (facility != null) facility["totalCollected"] = (int)facility["totalCollected"] + 1;
+			if (facility != null && S.IsTree(facility))
+			{
+				// A tree's fruit grows again at once; the client restarts it without asking.
+				S.Grow(slot, recipe);
+				return;
+			}
 			slot["mstItemRecipeId"] = null;
 			slot["startAt"] = null;
 			slot["endAt"] = null;
 			slot["completed"] = false;
 			slot["supplement"] = null;
+		}
+
+		/// <summary>
+		/// What felling a tree gives, as TreeFacility's rewards show it: one experience point and the
+		/// tree's drop.
+		/// </summary>
+		static void Fell(JObject tree)
+		{
+			S.Exp(1);
+			if (tree["mstFacilityDropId"].Type != JTokenType.Null) Drop(S.MstRow("mstFacilityDrop", (int)tree["mstFacilityDropId"]));
 		}
 
 		/// <summary>
@@ -192,7 +208,22 @@ namespace GameServer
 				return null;
 			});
 			Server.Add("POST", "/api/facilities/{id}/builders/reduce", r => {
-				Store.Must(S.Facility(r.Id), "facility")["operationalAt"] = Store.Now;
+				var facility = Store.Must(S.Facility(r.Id), "facility");
+				var construction = Store.FindBy(S.Mst["mstFacilityConstruction"], "mstFacilityId", facility["mstFacilityId"]);
+				if (construction != null)
+				{
+					// The share of the work load still to do, rounded up, times the multiplier; each
+					// builder works for at most four game years.
+					double done = 0;
+					foreach (var builder in facility["builders"])
+					{
+						double seconds = Math.Min(-Store.Remaining(builder["startAt"]), 4 * S.GameYear);
+						done += (double)builder["velocity"] * seconds;
+					}
+					int workLoad = (int)construction["workLoad"];
+					S.Crystal(-Math.Max(0, (int)Math.Ceiling((workLoad - (int)done) / (double)workLoad * (int)construction["crystalMultiplier"])));
+				}
+				facility["operationalAt"] = Store.Now;
 				return null;
 			});
 			Server.Add("PATCH", "/api/facilities/{id}/builders/complete", r => {
@@ -207,6 +238,8 @@ namespace GameServer
 				var recipe = S.Mst["mstItemRecipe"].First(x => JToken.DeepEquals(x["mstFacilityId"], facility["mstFacilityId"]));
 				var drops = Store.FindAll(S.Mst["mstFacilityDrop"], "mstFacilityId", facility["mstFacilityId"]);
 				var list = new JArray();
+				// A new party replaces the last one, whose finds have been collected.
+				facility["explorers"] = new JArray();
 				foreach (var row in Rows(r, "explorers"))
 				{
 					bool tool = row.ContainsKey("use_tool") && row["use_tool"] == "true";
@@ -230,8 +263,9 @@ namespace GameServer
 				foreach (var explorer in explorers) explorer["returnAt"] = Store.Now;
 				return null;
 			});
+			// The explorers stay until their finds are collected.
 			Server.Add("PATCH", "/api/facilities/{id}/explorers/complete", r => {
-				Store.Must(S.Facility(r.Id), "facility")["explorers"] = new JArray();
+				Store.Must(S.Facility(r.Id), "facility");
 				return null;
 			});
 			Server.Add("PATCH", "/api/facilities/{facility}/explorers/{id}/collect", r => {
@@ -306,24 +340,32 @@ namespace GameServer
 			//======================================================================
 			// Trees
 			//======================================================================
+			// The whole tree ripens at once, priced by the time its fruit still needs.
 			Server.Add("POST", "/api/trees/{id}/force_ripen", r => {
-				foreach (var slot in Store.Must(S.Facility(r.Id), "facility")["slots"])
+				var slots = Store.Must(S.Facility(r.Id), "facility")["slots"];
+				S.Crystal(-Store.ReduceTime(slots.Select(slot => Store.Remaining(slot["endAt"])).DefaultIfEmpty(0).Max()));
+				foreach (var slot in slots)
 				{
-					S.Crystal(-Store.ReduceTime(Store.Remaining(slot["endAt"])));
 					slot["endAt"] = Store.Now;
 					slot["completed"] = true;
 				}
 				return null;
 			});
+			// A tree that a neighbour felled is cleared away, with the felling's rewards.
 			Server.Add("DELETE", "/api/trees/{id}/collect", r => {
-				foreach (JObject slot in Store.Must(S.Facility(r.Id), "facility")["slots"]) Collect(slot);
+				var tree = Store.Must(S.Facility(r.Id), "facility");
+				Fell(tree);
+				tree.Remove();
 				return null;
 			});
+			// A withered tree is felled with the tool its drop names, or with crystals.
 			Func<Req, bool, object> chop = (r, crystal) => {
 				var tree = S.Facility(r.Id);
 				if (tree == null) return Server.Conflict(new JObject { ["message"] = "The tree is gone.", ["nickname"] = "" }.ToString(Newtonsoft.Json.Formatting.None));
 				if (crystal) S.Crystal(-(int)S.Mst["mstConfig"]["prices"]["obstacleRemoveCost"]);
-				else S.AddItem(31, -1);
+				else if (tree["mstFacilityDropId"].Type != JTokenType.Null)
+					S.AddItem((int)S.MstRow("mstFacilityDrop", (int)tree["mstFacilityDropId"])["requiredMstItemId"], -1);
+				Fell(tree);
 				tree.Remove();
 				return null;
 			};
@@ -350,6 +392,7 @@ namespace GameServer
 				if (obstacle == null) return Server.Conflict("No such obstacle.");
 				if (crystal) S.Crystal(-(int)S.Mst["mstConfig"]["prices"]["obstacleRemoveCost"]);
 				else S.AddItem((int)obstacle["mstItemId"], -1);
+				S.RankPoint(1);
 				string[] categories = { "BroadleafTree", "ConiferousTree", "Stone", "Weed" };
 				var drop = ObstacleDrop(Array.IndexOf(categories, (string)obstacle["category"]));
 				Drop(drop);
@@ -363,7 +406,10 @@ namespace GameServer
 			Func<Req, bool, object> removeWeed = (r, crystal) => {
 				var weed = Store.Find(S.Player["weeds"], r.Id);
 				if (weed == null) return Server.Conflict("No such weed.");
+				int tool = (int)S.MstRow("mstObstacle", (int)weed["mstObstacleId"])["mstItemId"];
 				if (crystal) S.Crystal(-(int)S.Mst["mstConfig"]["prices"]["obstacleRemoveCost"]);
+				else if (tool != 0) S.AddItem(tool, -1);
+				S.RankPoint(1);
 				Drop(S.MstRow("mstObstacleDrop", (int)weed["mstObstacleDropId"]));
 				// The weed grows again somewhere later.
 				var drop = ObstacleDrop(3);
@@ -390,6 +436,7 @@ namespace GameServer
 				var required = S.Mst["mstUntappedLandSetting"]["requiredItems"];
 				if (crystal) Alchemize(required);
 				else foreach (var item in required) S.AddItem((int)item["mstItemId"], -(int)item["amount"]);
+				S.RankPoint(10);
 				var land = new JObject { ["id"] = S.NewId(), ["landId"] = r.Int("land_id") };
 				S.List("lands").Add(land);
 				return land;
@@ -455,7 +502,11 @@ namespace GameServer
 			//======================================================================
 			// Kiosk: goods put out sell to a passing buyer after a while
 			//======================================================================
-			Server.Add("GET", "/api/kiosks", r => r.Int("user_id", S.UserId) == S.UserId ? S.List("kiosks") : new JArray());
+			// A neighbour's goods are the "kiosks" of that player in neighbors.json.
+			Server.Add("GET", "/api/kiosks", r => {
+				var owner = S.OwnerOfUser(r.Int("user_id", S.UserId));
+				return owner == null || owner["kiosks"] == null ? new JArray() : owner["kiosks"];
+			});
 			Server.Add("POST", "/api/kiosks", r => {
 				int item = r.Int("mst_item_id"), costume = r.Int("mst_costume_id"), color = r.Int("mst_costume_color_id"), amount = r.Int("amount");
 				if (item != 0) S.AddItem(item, -amount);
@@ -474,7 +525,18 @@ namespace GameServer
 				product.Remove();
 				return null;
 			});
-			Server.Add("PATCH", "/api/kiosks/{id}/purchase", r => Server.Conflict("The goods are already sold."));
+			Server.Add("PATCH", "/api/kiosks/{id}/purchase", r => {
+				var product = S.Others.Select(o => Store.Find(o["kiosks"], r.Id)).FirstOrDefault(k => k != null);
+				if (product == null || (bool)product["purchased"] || Store.Passed(product["npcPurchasedAt"])) return Server.Conflict("The goods are already sold.");
+				product["purchased"] = true;
+				product["purchasedUserName"] = S.User["nickname"];
+				product["npcPurchasedAt"] = null;
+				S.Money(-(int)product["price"]);
+				if ((int)product["mstItemId"] != 0) S.AddItem((int)product["mstItemId"], (int)product["amount"]);
+				for (int i = 0; (int)product["mstCostumeId"] != 0 && i < (int)product["amount"]; i++)
+					S.AddCostume((int)product["mstCostumeId"], (int)product["mstCostumeColorId"]);
+				return null;
+			});
 			Server.Add("DELETE", "/api/kiosks/dispose", r => {
 				var product = S.MstRow("mstProduct", r.Int("mst_product_id"));
 				int amount = r.Int("amount");
@@ -496,7 +558,7 @@ namespace GameServer
 			});
 
 			//======================================================================
-			// Shopping carts: an avatar takes goods out and comes back with the money
+			// Shopping carts: an avatar goes out with the money and comes back with the goods
 			//======================================================================
 			Server.Add("GET", "/api/shopping_carts", r => S.List("shoppingCarts"));
 			Func<int, JObject> cart = number => {
@@ -529,8 +591,7 @@ namespace GameServer
 				var product = S.MstRow("mstProduct", r.Int("mst_product_id"));
 				var avatar = Store.Must(S.Avatar(r.Int("avatar_id")), "avatar");
 				int amount = r.Int("amount");
-				if ((string)product["productType"] == "Mst::Item") S.AddItem((int)product["productId"], -amount);
-				else S.RemoveCostumes((int)product["productId"], r.Int("mst_costume_color_id"), amount);
+				S.Money(-(int)product["kioskDefaultMoney"] * amount);
 				double velocity = (100 + (int)avatar["ability"]["intelligence"]) / 10 / 10.0f;
 				c["avatarId"] = avatar["id"];
 				c["mstProductId"] = product["id"];
@@ -555,7 +616,13 @@ namespace GameServer
 			Server.Add("POST", "/api/shopping_carts/collect", r => {
 				var c = cart(r.Int("cart_number"));
 				if (c["mstProductId"].Type != JTokenType.Null)
-					S.Money((int)S.MstRow("mstProduct", (int)c["mstProductId"])["shoppingCartMoney"] * (int)c["amount"]);
+				{
+					var product = S.MstRow("mstProduct", (int)c["mstProductId"]);
+					int amount = (int)c["amount"];
+					if ((string)product["productType"] == "Mst::Item") S.AddItem((int)product["productId"], amount);
+					else for (int i = 0; i < amount; i++) S.AddCostume((int)product["productId"], (int?)c["mstCostumeColorId"] ?? 1);
+					S.Exp(amount);
+				}
 				foreach (var key in new[] { "avatarId", "mstProductId", "mstCostumeColorId", "shoppingStartAt", "shoppingEndAt", "soldUserName" }) c[key] = null;
 				c["amount"] = 0;
 				c["completed"] = false;
@@ -567,9 +634,9 @@ namespace GameServer
 				if (shopper == null) return Server.Conflict("The shopper has left.");
 				var product = S.MstRow("mstProduct", r.Int("mst_product_id"));
 				int amount = r.Int("amount");
-				S.Money(-(int)product["shoppingCartMoney"] * amount);
-				if ((string)product["productType"] == "Mst::Item") S.AddItem((int)product["productId"], amount);
-				else for (int i = 0; i < amount; i++) S.AddCostume((int)product["productId"], r.Int("mst_costume_color_id", 1));
+				S.Money((int)product["shoppingCartMoney"] * amount);
+				if ((string)product["productType"] == "Mst::Item") S.AddItem((int)product["productId"], -amount);
+				else S.RemoveCostumes((int)product["productId"], r.Int("mst_costume_color_id"), amount);
 				shopper.Remove();
 				return null;
 			});

@@ -218,7 +218,7 @@ namespace GameServer
 					["sentProposals"] = new JArray(),
 					["tappedLands"] = new JArray(),
 					["nurseryFacilityStudents"] = new JArray(),
-					["kioskProductExist"] = false,
+					["kioskProductExist"] = owner["kiosks"] != null && owner["kiosks"].Any(k => !(bool)k["purchased"]),
 					["tutor"] = null,
 				};
 			});

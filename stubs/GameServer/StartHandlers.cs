@@ -31,7 +31,7 @@ namespace GameServer
 		/// A bundle's body, as the engine stand-in reads one: {"name": ..., "type": ...}. The type
 		/// comes from bundles.json by the longest matching start of the path; the name is the path's
 		/// last part, for a rank facility without its rank suffix ("Prefabs/RankFacility/0/
-		/// MyHouseFacility_0" holds a "MyHouseFacility").
+		/// MyHouseFacility_0" holds a "MyHouseFacility"), unless the rule names it.
 		/// </summary>
 		static JObject Bundle(string path)
 		{
@@ -78,9 +78,9 @@ namespace GameServer
 				["increaseCrystals"] = S.Opr["increaseCrystals"],
 			});
 
-			// Assets: the manifest, the bundles it lists, the banner and the terms of service.
+			// Assets: the manifest, the bundles it lists, the banners (each the same image) and the terms of service.
 			Server.Add("GET", "/assets/android/manifest.json", r => S.Manifest);
-			Server.Add("GET", "/assets/images/collaboration/image.png", r => new Reply { ContentType = "image/png", Bytes = BannerPng });
+			Server.Add("GET", "/assets/images/.+\\.png", r => new Reply { ContentType = "image/png", Bytes = BannerPng });
 			Server.Add("GET", "/policies/TermsOfService.txt", r => new Reply {
 				ContentType = "text/plain; charset=utf-8", Bytes = Encoding.UTF8.GetBytes(S.TermsOfService) });
 			Server.Add("GET", "/assets/android/.+\\.unity3d", r => {
@@ -125,7 +125,13 @@ namespace GameServer
 				int mstId = r.Int("mst_achievement_id");
 				var tracker = Store.FindBy(S.User["achievementTrackers"], "mstAchievementId", mstId);
 				var mst = S.MstRow("mstAchievement", mstId);
-				if (tracker == null || mst == null) return Server.Conflict("No such achievement.");
+				if (mst == null) return Server.Conflict("No such achievement.");
+				// The client counts progress itself and makes a tracker when it first needs one.
+				if (tracker == null)
+				{
+					tracker = new JObject { ["id"] = S.NewId(), ["mstAchievementId"] = mstId, ["grade"] = 1, ["amount"] = 0 };
+					((JArray)S.User["achievementTrackers"]).Add(tracker);
+				}
 				var grade = Store.FindBy(mst["grades"], "number", (int)tracker["grade"]);
 				if (grade != null)
 				{

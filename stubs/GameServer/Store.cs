@@ -415,8 +415,30 @@ namespace GameServer
 			var slotConfig = mst["slotConfig"] as JObject;
 			int slots = slotConfig == null ? 0 : (int)slotConfig["initial"];
 			for (int i = 0; i < slots; i++) ((JArray)facility["slots"]).Add(NewSlot(id));
+			if (IsTree(facility))
+			{
+				// A tree bears its fruit from the start, as TreeFacility grows it once created.
+				var recipe = FindBy(Mst["mstItemRecipe"], "mstFacilityId", mstFacilityId);
+				foreach (JObject slot in facility["slots"]) Grow(slot, recipe);
+			}
 			List("facilities").Add(facility);
 			return facility;
+		}
+
+		public bool IsTree(JObject facility)
+		{
+			return (string)MstRow("mstFacility", (int)facility["mstFacilityId"])["type"] == "Mst::TreeFacility";
+		}
+
+		/// <summary>
+		/// Starts a slot on the recipe from now, for its plain duration (no worker).
+		/// </summary>
+		public void Grow(JObject slot, JObject recipe)
+		{
+			slot["mstItemRecipeId"] = recipe["id"];
+			slot["startAt"] = Now;
+			slot["endAt"] = After((int)recipe["requiredDuration"]);
+			slot["completed"] = false;
 		}
 
 		public JObject NewSlot(int facilityId)

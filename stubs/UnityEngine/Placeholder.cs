@@ -7,11 +7,13 @@
 //   for a component type, that component on the template).
 // - New(name): a template like Asset(name), but a new one each time.
 // - Is(gameObject): whether an object is a placeholder or a copy of one.
-// Asking a placeholder for a component it lacks adds the class named like the object where that class fits,
-// else the asked type itself; asking it for a child it lacks (transform.Find) gives a blank child of that name; a component added to a placeholder gets its null serialized fields filled (a
+// Asking a placeholder for a component it lacks adds the class named like the object (or one that Assets/prefabs.json
+// gives the object) where that class fits,
+// else the asked type itself; asking it for a child it lacks gives a blank child (transform.Find: of that name; GetChild(i): named as a new object is, with blank ones before it); a component added to a placeholder gets its null serialized fields filled (a
 // component field: a child placeholder carrying one, once per type along the path; a GameObject field: a
 // child placeholder named after the field; another asset: a blank one; a string: ""; an array or list: an
-// empty one; a [Serializable] class: a new one) and the values Assets/prefabs.json gives for the object's name.
+// empty one; a [Serializable] class: a new one) and the values Assets/prefabs.json gives for the object's name (a Transform given by name: the
+// object's child at that path).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -116,10 +118,22 @@ namespace UnityEngine
 		{
 			Type named = ComponentType(TemplateName(go.m_Name));
 			if (named != null && type.IsAssignableFrom(named)) return go.AddComponent(named);
+			// An object that Assets/prefabs.json gives a component class of its own ("AvatarCreate_Base":
+			// { "AvatarCreateWindow": {} }) has that one where it fits.
+			if (Data[TemplateName(go.m_Name)] is JObject given)
+			{
+				foreach (JProperty p in given.Properties())
+				{
+					Type carried = ComponentType(p.Name);
+					if (carried != null && carried != typeof(Animator) && type.IsAssignableFrom(carried)) return go.AddComponent(carried);
+				}
+			}
 			if (s_UsualKind.TryGetValue(type, out Type usual)) return go.AddComponent(usual);
 			// An Animator is not grown on request: with no animation assets its controller has no states, so
 			// code that finds one would wait for a state that never comes; without one it goes on directly
-			// (as BaseUI does for a screen without an Animator). Nor is a component that requires one.
+			// (as BaseUI does for a screen without an Animator). Nor is a component that requires one. An object
+			// that Assets/prefabs.json gives an Animator ("Animator": {}) has one.
+			if (type == typeof(Animator) && Data[TemplateName(go.m_Name)] is JObject entry && entry["Animator"] != null) return go.AddComponent(type);
 			if (type == typeof(Animator) || RequiresAnimator(type)) return null;
 			if (IsAddable(type)) return go.AddComponent(type);
 			return null;
@@ -189,12 +203,13 @@ namespace UnityEngine
 			if (ft == typeof(Transform)) return Child(owner, f.Name).transform;
 			if (typeof(Component).IsAssignableFrom(ft))
 			{
+				// One the object itself carries (such as an Animator that a RequireComponent added) is that one.
 				for (Transform t = owner.transform; (object)t != null; t = t.m_Parent)
 				{
 					GameObject g = t.m_GameObject;
 					if (g.m_FillType == ft) return null;
 					foreach (Component c in g.m_Components)
-						if (c.GetType() == ft) return null;
+						if (c.GetType() == ft) return (object)t == (object)owner.transform && (object)c != (object)owner ? c : null;
 				}
 				GameObject child = Child(owner, ft.Name);
 				child.m_FillType = ft;
@@ -206,7 +221,7 @@ namespace UnityEngine
 			// Assets/prefabs.json can give its values, a sprite, texture, clip or controller after the field.
 			if (typeof(Object).IsAssignableFrom(ft))
 				return Asset(typeof(ScriptableObject).IsAssignableFrom(ft) ? ft.Name : f.Name, ft);
-			return Blank(ft, 0);
+			return Blank(ft, 0, owner);
 		}
 
 		internal static GameObject Child(Component owner, string name)
@@ -218,8 +233,10 @@ namespace UnityEngine
 		}
 
 		// What Unity's serializer leaves in a field it has no data for: "" for a string, an empty array or list,
-		// a new instance of a [Serializable] class (its own fields treated alike).
-		static object Blank(Type t, int depth)
+		// a new instance of a [Serializable] class (its own fields treated alike; in a class that a component
+		// declares for itself, such as MyHouseFacility.Icons, a GameObject, Transform or component field is a
+		// part of the component's object, as in the component's own fields).
+		static object Blank(Type t, int depth, Component owner = null)
 		{
 			if (t == typeof(string)) return "";
 			if (t.IsArray) return Array.CreateInstance(t.GetElementType(), 0);
@@ -227,12 +244,15 @@ namespace UnityEngine
 			if (t.IsValueType || typeof(Object).IsAssignableFrom(t) || depth >= 7) return null;
 			if (!Serialization.IsSerializableType(t, 1)) return null;
 			object value = Serialization.New(t);
+			bool own = (object)owner != null && t.DeclaringType != null && t.DeclaringType.IsAssignableFrom(owner.GetType());
 			for (Type bt = t; bt != null && bt != typeof(object); bt = bt.BaseType)
 			{
 				foreach (FieldInfo f in bt.GetFields(Serialization.DeclaredFields))
 				{
 					if (!Serialization.IsSerialized(f) || f.GetValue(value) != null) continue;
-					object v = Blank(f.FieldType, depth + 1);
+					Type ft = f.FieldType;
+					bool part = ft == typeof(GameObject) || ft == typeof(Transform) || typeof(Component).IsAssignableFrom(ft);
+					object v = part && own ? FillValue(owner, f) : Blank(ft, depth + 1, owner);
 					if (v != null) f.SetValue(value, v);
 				}
 			}
@@ -276,7 +296,9 @@ namespace UnityEngine
 					}
 					try
 					{
-						f.SetValue(target, ReadValue(p.Value, f.FieldType, f.GetValue(target)));
+						Component owner = target as Component;
+						bool child = (object)owner != null && (f.FieldType == typeof(Transform) || f.FieldType == typeof(Transform[]));
+						f.SetValue(target, child ? Children(owner, p.Value, f.FieldType) : ReadValue(p.Value, f.FieldType, f.GetValue(target)));
 					}
 					catch (Exception e)
 					{
@@ -284,6 +306,15 @@ namespace UnityEngine
 					}
 				}
 			}
+		}
+
+		// A Transform of a component given by name is a part of its object: the child at that path (Transform.Find).
+		static object Children(Component owner, JToken token, Type type)
+		{
+			if (type == typeof(Transform)) return token.Type == JTokenType.String ? owner.transform.Find((string)token) : null;
+			List<Transform> children = new List<Transform>();
+			foreach (JToken name in (JArray)token) children.Add(owner.transform.Find((string)name));
+			return children.ToArray();
 		}
 
 		static FieldInfo FindField(Type type, string name)

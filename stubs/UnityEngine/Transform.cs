@@ -120,6 +120,12 @@ namespace UnityEngine
 
 		public Transform GetChild(int index)
 		{
+			// A placeholder stands in for a prefab whose children are unknown: it has the child asked for, a
+			// blank one named as a new object is (with blank ones before it, so that the index holds).
+			if (index >= m_Children.Count && index >= 0 && m_GameObject.m_IsPlaceholder)
+			{
+				while (m_Children.Count <= index) Placeholder.Child(this, "New Game Object");
+			}
 			if (index < 0 || index >= m_Children.Count) throw new UnityException("Transform child out of bounds");
 			return m_Children[index];
 		}

@@ -1,0 +1,240 @@
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+// Jobs A2-A9: title settings, device transfer, terms and prologue, the first family, the tutorial,
+// error dialogs and leaving the app.
+public class AccountTests
+{
+	// Job 2: title settings, cache clear
+	[Fact]
+	public void CacheClearFromTitleSettingsEndsWithItsNoticeAndUnlocksInput()
+	{
+		Play.Start("new");
+		GameObject.Find("TitleController").SendMessage("OnTitleSettingButton");
+		Assert.True(Play.Until(() => Shown<TitleSettingView>() != null));
+
+		Shown<TitleSettingView>().OnCacheClearButton();
+		Shown<AttentionConfirmDialog>().OnOKButtonClicked();
+
+		Assert.True(SceneController.Current.IsInputLocked);
+		Assert.True(Play.Until(() => Shown<ConfirmDialog>(d => Label(d) == "TitleSettingView.Confirm.Message") != null, 10));
+		Assert.False(SceneController.Current.IsInputLocked);
+	}
+
+	// Job 3: device transfer by code, entered on the title screen
+	[Fact]
+	public void LinkingCodeOnTheTitleLinksTheDeviceAndReturnsToTitle()
+	{
+		Play.Start("veteran");
+		GameObject.Find("TitleController").SendMessage("OnTitleSettingButton");
+		Assert.True(Play.Until(() => Shown<TitleSettingView>() != null));
+		Shown<TitleSettingView>().OnModelChangeButton();
+		var input = Shown<ModelChangeCodeInputView>();
+
+		Field<UIInput>(input, "codeInput").value = "LINK0001";
+		input.OnDecideButton();
+		Shown<ColorMessageConfirmDialog>().OnOKButtonClicked();
+
+		Assert.True(Play.Until(() => Shown<ConfirmDialog>(d => Label(d) == "ModelChangeCodeInputView.ModelChange.Complete") != null));
+		Shown<ConfirmDialog>(d => Label(d) == "ModelChangeCodeInputView.ModelChange.Complete").OnOKButtonClicked();
+		Assert.True(Play.Until(() => SceneController.Current is TitleController && SceneController.Current.Loaded && Shown<TitleSettingView>() == null));
+	}
+
+	// Job 3: a code that matches no player is refused with the server's message
+	[Fact]
+	public void WrongLinkingCodeShowsTheServersRefusal()
+	{
+		Play.Start("veteran");
+		GameObject.Find("TitleController").SendMessage("OnTitleSettingButton");
+		Assert.True(Play.Until(() => Shown<TitleSettingView>() != null));
+		Shown<TitleSettingView>().OnModelChangeButton();
+		var input = Shown<ModelChangeCodeInputView>();
+
+		Field<UIInput>(input, "codeInput").value = "NOSUCHCODE";
+		input.OnDecideButton();
+		Shown<ColorMessageConfirmDialog>().OnOKButtonClicked();
+
+		Assert.True(Play.Until(() => Shown<ConfirmDialog>(d => Label(d) == "The code does not match any player.") != null));
+		Assert.Null(Shown<ErrorWindow>());
+	}
+
+	// Job 3: the own code is shown from the settings' model change menu
+	[Fact]
+	public void CodeCheckViewShowsTheOwnLinkingCode()
+	{
+		Assert.True(Play.Login("new", "Prologue"));
+		SingletonBehaviour<UIManager>.Instance.PresentUI<SettingWindow>("SettingWindow");
+		Assert.True(Play.Until(() => Shown<SettingView>() != null));
+
+		Shown<SettingView>().OnModelChangeButtonClicked();
+		Shown<ModelChangeMenuView>().OnCordConfirmationButton();
+
+		Assert.True(Play.Until(() => Field<UILabel>(Shown<CodeCheckView>(), "codeLabel").text == "LINK0001"));
+	}
+
+	// Job 4: terms of service, prologue, next_state to avatar creation
+	[Fact]
+	public void AgreeingToTheTermsAndFinishingThePrologueMovesToAvatarCreate()
+	{
+		Assert.True(Play.Login("new", "Prologue"));
+		Assert.True(Play.Until(() => Shown<TOSWindow>() != null && Field<UIButton>(Shown<TOSWindow>(), "okButton").isEnabled));
+		Assert.Contains("Terms", Field<UILabel>(Shown<TOSWindow>(), "text").text);
+
+		Shown<TOSWindow>().OnAgreeButton();
+		Assert.True(Play.Until(() => Shown<PrologueView>() != null));
+		Shown<PrologueView>().PrologueFinish();
+
+		Assert.True(Play.Until(() => Application.loadedLevelName == "AvatarCreate" && SceneController.Current.Loaded));
+		Assert.Equal(UserTutorialStatus.AvatarCreate, ServerUser().tutorialState);
+	}
+
+	// Job 5: the first family: gender, checked name, head candidates, created avatars, into the game
+	[Fact]
+	public void AvatarCreationMakesTheNamedFamilyAndEndsTheStep()
+	{
+		ToAvatarCreate();
+		Assert.True(Play.Until(() => Shown<GenderSelectView>() != null));
+
+		Shown<GenderSelectView>().OnFemaleButton();
+		Field<UIInput>(Shown<AvatarNameSelectView>(), "input").value = "Hanako";
+		Shown<AvatarNameSelectView>().OnOKButtonClicked();
+		Assert.True(Play.Until(() => Shown<AvatarCreateConfirmView>() != null && Field<AvatarModel[]>(Shown<AvatarCreateConfirmView>(), "headModels") != null));
+		Shown<AvatarCreateConfirmView>().OnOkButton();
+		Assert.True(Play.Until(() => Shown<BrotherView>() != null));
+
+		var created = Field<AvatarModel[]>(Shown<BrotherView>(), "avatarModels");
+		Assert.Equal(AvatarModel.Gender.Female, created.Single(a => a.isHead).gender);
+		Assert.Equal("Hanako", SingletonBehaviour<GameController>.Instance.User.nickname);
+		Shown<BrotherView>().OnOkButton();
+		Shown<AvatarCreateStartView>().OnOkButton();
+		Assert.Equal(UserTutorialStatus.Seed1, SingletonBehaviour<GameController>.Instance.User.tutorialState);
+	}
+
+	// Job 5: a blank name is refused before any request
+	[Fact]
+	public void BlankFamilyNameIsRefusedWithANotice()
+	{
+		ToAvatarCreate();
+		Assert.True(Play.Until(() => Shown<GenderSelectView>() != null));
+		Shown<GenderSelectView>().OnMaleButton();
+
+		Field<UIInput>(Shown<AvatarNameSelectView>(), "input").value = "   ";
+		Shown<AvatarNameSelectView>().OnOKButtonClicked();
+
+		Assert.NotNull(Shown<ConfirmDialog>(d => Label(d) == "AvatarNameSelectView.UserName.NoChange"));
+		Play.Until(() => false, 0.3);
+		Assert.Null(Shown<AvatarCreateConfirmView>());
+	}
+
+	// Job 7: a one-time help page before a task, recorded on the server; the second time the task runs at once
+	[Fact]
+	public void SupplementalTutorialIsShownOnceThenTheTaskRunsDirectly()
+	{
+		Assert.True(Play.Login("new", "Prologue"));
+		var tutorials = SingletonBehaviour<TutorialManager>.Instance;
+		int runs = 0;
+
+		tutorials.InsertSupplementTutorialBeforeTask(SupplementalTutorialModel.Categories.OpenFriend, () => runs++);
+		Assert.True(Play.Until(() => Shown<SupplementTutorialWindow>() != null && Field<GameObject>(Shown<SupplementTutorialWindow>(), "closeButton").activeSelf));
+		Assert.Equal(0, runs);
+		Shown<SupplementTutorialWindow>().OnCloseButtonClicked();
+		Assert.True(Play.Until(() => runs == 1));
+
+		Assert.True(Play.Until(() => ServerUser().supplementalTutorials.Exists(m => m.category == SupplementalTutorialModel.Categories.OpenFriend), 3));
+		tutorials.InsertSupplementTutorialBeforeTask(SupplementalTutorialModel.Categories.OpenFriend, () => runs++);
+		Assert.Equal(2, runs);
+		Assert.Null(Shown<SupplementTutorialWindow>());
+	}
+
+	// Job 8: a request the server refuses shows the error window; closing it restarts the scene
+	[Fact]
+	public void ServerRefusalShowsTheErrorWindowAndClosingRestartsTheScene()
+	{
+		Assert.True(Play.Login("new", "Prologue"));
+		var scene = SceneController.Current;
+
+		Net.HTTP.Get("/api/no_such_path");
+
+		Assert.True(Play.Until(() => Shown<ErrorWindow>() != null));
+		Assert.Equal("ErrorWindow.ConnectionError300", Field<UILabel>(Shown<ErrorWindow>(), "errorLabel").text);
+		Assert.True(SingletonBehaviour<GameController>.Instance.IsError);
+		Shown<ErrorWindow>().OnOKButton();
+		Assert.True(Play.Until(() => SceneController.Current != scene && SceneController.Current is PrologueController && SceneController.Current.Loaded));
+		Assert.False(SingletonBehaviour<GameController>.Instance.IsError);
+	}
+
+	// Job 8: an error in the client's own code is shown as a client error
+	[Fact]
+	public void ClientErrorShowsTheClientErrorWindow()
+	{
+		Assert.True(Play.Login("new", "Prologue"));
+
+		Debug.LogError("something went wrong");
+
+		Assert.True(Play.Until(() => Shown<ErrorWindow>() != null));
+		Assert.Equal("ErrorWindow.ClientError", Field<UILabel>(Shown<ErrorWindow>(), "errorLabel").text);
+		Assert.True(SingletonBehaviour<GameController>.Instance.IsError);
+		Shown<ErrorWindow>().OnOKButton();
+	}
+
+	// Job 9: the back key on the title asks before leaving; cancel stays, OK quits
+	[Fact]
+	public void BackKeyOnTheTitleAsksAndQuitsOnlyOnOk()
+	{
+		Play.Start("new");
+
+		SceneController.Current.Escape();
+		Shown<ConfirmDialog>(d => Label(d) == "Exit.Message").OnCancelButtonClicked();
+		Play.Until(() => false, 0.2);
+		Assert.False(EngineLoop.QuitRequested);
+		SceneController.Current.Escape();
+		Shown<ConfirmDialog>(d => Label(d) == "Exit.Message").OnOKButtonClicked();
+
+		Assert.True(EngineLoop.QuitRequested);
+	}
+
+	//======================================================================
+	// Helpers
+	//======================================================================
+	// A new player past the terms and the prologue, in the AvatarCreate scene.
+	static void ToAvatarCreate()
+	{
+		Assert.True(Play.Login("new", "Prologue"));
+		((PrologueController)SceneController.Current).PrologueFinish();
+		Assert.True(Play.Until(() => Application.loadedLevelName == "AvatarCreate" && SceneController.Current.Loaded));
+	}
+
+	// The user as the server now has it (GET /api/user).
+	static UserModel ServerUser()
+	{
+		UserModel user = null;
+		UserModel.Show(u => user = u);
+		Assert.True(Play.Until(() => user != null));
+		return user;
+	}
+
+	static T Shown<T>(System.Func<T, bool> which = null) where T : Object
+	{
+		return Object.FindObjectsOfType<T>().LastOrDefault(t => which == null || which(t));
+	}
+
+	static string Label(ConfirmDialog dialog)
+	{
+		return dialog.DescriptionLabel.text;
+	}
+
+	static T Field<T>(object owner, string name)
+	{
+		for (var type = owner.GetType(); type != null; type = type.BaseType)
+		{
+			var field = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
+			if (field != null)
+			{
+				return (T)field.GetValue(owner);
+			}
+		}
+		throw new System.MissingFieldException(owner.GetType().Name, name);
+	}
+}

@@ -1,0 +1,133 @@
+using System.Collections.Generic;
+using System.Linq;
+using UniRx;
+using UnityEngine;
+using Xunit;
+
+// Building the town (jobs 51-53): opening land, constructing, moving and storing facilities, read
+// back from the server through the program's own models.
+public class ConstructionTests
+{
+	static GameController Game { get { return SingletonBehaviour<GameController>.Instance; } }
+
+	static TappedLandModel[] Lands()
+	{
+		TappedLandModel[] lands = null;
+		TappedLandModel.Index().Subscribe(list => lands = list);
+		Assert.True(Play.Until(() => lands != null));
+		return lands;
+	}
+
+	// UntappedLandControl.Tapped: the land opens, then the required items are used.
+	static void OpenWithItems(int landId)
+	{
+		FarmTests.Wait(done => TappedLandModel.Create(landId, done));
+		foreach (var item in Mst.Instance.mstUntappedLandSetting.requiredItems)
+		{
+			Game.Items.UseItem(item.mstItemId, item.amount);
+		}
+	}
+
+	// Job 51: expand the territory with the required items
+	[Fact]
+	public void ALandOpenedWithItsItemsStaysOpen()
+	{
+		FarmTests.SignIn();
+		int rankPoint = Game.User.RankPoint;
+
+		OpenWithItems(2);
+
+		Assert.Contains(Lands(), land => land.landId == 2);
+		var after = FarmTests.Reload();
+		Assert.All(Mst.Instance.mstUntappedLandSetting.requiredItems, item => Assert.Equal(0, after.items.FindByMstID(item.mstItemId).amount));
+		Assert.Equal(rankPoint + MstUntappedLandSetting.obtainRankPoint, after.user.RankPoint);
+	}
+
+	// Job 51: with the items used up, the land window offers the shortage for crystals
+	[Fact]
+	public void ALandOpenedWithoutItsItemsCostsTheirPriceInCrystals()
+	{
+		FarmTests.SignIn();
+		OpenWithItems(2);
+		int crystals = Game.User.Crystal;
+		int price = Mst.Instance.mstUntappedLandSetting.requiredItems.Sum(item => item.amount * item.MstItem.crystal);
+
+		var window = UIManager.Instance.PresentUI<TappedLandWindow>("TappedLandWindow");
+		// UntappedLandControl.TappedWithUseCrystal
+		window.TappedWithUseCrystalCallback = (need, apply) => TappedLandModel.CreateByCrystal(3, () => apply(need, Vector3.zero));
+		window.OnOKButtonClicked();
+		FarmTests.Shown<ShortageItemDialog>().OnOKButtonClicked();
+
+		Assert.True(Play.Until(() => Game.User.Crystal == crystals - price));
+		Assert.Contains(Lands(), land => land.landId == 3);
+		Assert.Equal(crystals - price, FarmTests.Reload().user.Crystal);
+	}
+
+	// Job 52: construct a facility with workers, speed it up with crystals, unwrap it
+	[Fact]
+	public void ABakeryBuiltByAWorkerAndSpedUpIsUnwrapped()
+	{
+		FarmTests.SignIn();
+		var bakery = FarmTests.Facility(2033);
+		Assert.Equal(FacilityModel.Construction.Status.Waiting, bakery.ConstructionStatus);
+		bool hired = false;
+
+		bakery.CreateBuilders(new List<AvatarModel> { FarmTests.Worker() }, () => hired = true);
+		Assert.True(Play.Until(() => hired));
+		Assert.Equal(FacilityModel.Construction.Status.Constructing, bakery.ConstructionStatus);
+
+		// ConstructingView's shorten button, as ConstructionFacility.ChopTime answers it.
+		var counter = new ConstructionCounter(bakery.builders, bakery.Mst.Construction);
+		int price = counter.CalculateAmountOfCrystal();
+		int crystals = Game.User.Crystal;
+		var window = UseDiamondWindow.Generate("", counter, "OK", "Cancel");
+		window.onUseCrystal = apply => bakery.ReduceBuilders(() => apply(price, Vector3.zero));
+		window.OnOKButtonClicked();
+		Assert.True(Play.Until(() => bakery.IsOperational));
+		Assert.Equal(FacilityModel.Construction.Status.Completed, bakery.ConstructionStatus);
+
+		FarmTests.Wait(done => bakery.Activate(done));
+
+		var after = FarmTests.Reload();
+		var built = after.facilities.First(f => f.id == 2033);
+		Assert.True(built.activated && built.IsOperational);
+		Assert.True(price > 0);
+		Assert.Equal(crystals - price, Game.User.Crystal);
+		Assert.Equal(crystals - price, after.user.Crystal);
+	}
+
+	// Job 53: move and rotate a facility
+	[Fact]
+	public void AMovedAndTurnedCoopStaysWhereItWasPut()
+	{
+		FarmTests.SignIn();
+		var coop = FarmTests.Facility(2031);
+
+		coop.SetTransform(coop.U + 4, coop.V - 2, FacilityModel.Direction.Back);
+		FarmTests.Wait(done => coop.Move(done));
+
+		var moved = FarmTests.Reload().facilities.First(f => f.id == 2031);
+		Assert.Equal(coop.U, moved.U);
+		Assert.Equal(coop.V, moved.V);
+		Assert.Equal(FacilityModel.Direction.Back, moved.direction);
+	}
+
+	// Job 53: put a decoration back in storage, and set it out again
+	[Fact]
+	public void AStoredBenchIsKeptUnsetAndCanBeSetOutAgain()
+	{
+		FarmTests.SignIn();
+		var bench = FarmTests.Facility(2041);
+
+		FarmTests.Wait(done => bench.Unset(done));
+
+		var stored = FarmTests.Reload().facilities;
+		Assert.Same(stored.First(f => f.id == 2041), stored.FindUnset(bench.mstFacilityId));
+		bench.SetTransform(44, 52, FacilityModel.Direction.Back);
+		FarmTests.Wait(done => bench.Set(done));
+		var setOut = FarmTests.Reload().facilities.First(f => f.id == 2041);
+		Assert.False(setOut.IsUnseted);
+		Assert.Equal(44, setOut.U);
+		Assert.Equal(52, setOut.V);
+	}
+}

@@ -1,0 +1,195 @@
+using System.Linq;
+using Xunit;
+
+// Events and competition (jobs 67-70): the roulette, the balloon event, the business event and the
+// rankings board.
+public class EventTests
+{
+	static GameController Game { get { return SingletonBehaviour<GameController>.Instance; } }
+
+	// Signed in as the veteran, on the Title scene. Signed in, the Title scene moves on to the town
+	// and cancels the requests in flight as it goes, so that move is held back while the models are
+	// called on their own.
+	static void SignIn()
+	{
+		Assert.True(Play.SignIn("veteran"));
+		SceneController.Current.StopAllCoroutines();
+	}
+
+	static UserModel ReloadUser()
+	{
+		UserModel user = null;
+		UserModel.Show(u => user = u);
+		Assert.True(Play.Until(() => user != null));
+		return user;
+	}
+
+	static int ItemAmount(int mstItemId)
+	{
+		ItemModel[] items = null;
+		ItemModel.Index(models => items = models);
+		Assert.True(Play.Until(() => items != null));
+		var item = items.FirstOrDefault(i => i.mstItemId == mstItemId);
+		return item == null ? 0 : item.amount;
+	}
+
+	static OprRoulette.Result Spin(OprRoulette roulette)
+	{
+		OprRoulette.Result result = null;
+		roulette.Play(r => result = r, m => { });
+		Assert.True(Play.Until(() => result != null));
+		return result;
+	}
+
+	// Job 67: the roulette's first spin is discounted, the next costs full price, and each wins a decoration
+	[Fact]
+	public void RouletteSpinsWinDecorationsForCrystals()
+	{
+		SignIn();
+		var roulette = OprRoulette.Current;
+		Assert.True(roulette.IsActive());
+		int plays = Game.User.roulette.roulettePlayCount;
+		int crystal = Game.User.status.crystal;
+
+		var first = Spin(roulette);
+		var second = Spin(roulette);
+
+		Assert.True(roulette.Discounted(plays));
+		Assert.False(roulette.Discounted(plays + 1));
+		var user = ReloadUser();
+		Assert.Equal(crystal - roulette.Price(plays) - roulette.Price(plays + 1), user.status.crystal);
+		Assert.Equal(plays + 2, user.roulette.roulettePlayCount);
+		Assert.Equal(first.prize.MstShop.purchasableId, first.decorationFacility.mstFacilityId);
+		Assert.True(second.decorationFacility.IsUnseted);
+		FacilityModel[] facilities = null;
+		FacilityModel.Index(models => facilities = models);
+		Assert.True(Play.Until(() => facilities != null));
+		Assert.Contains(facilities, f => f.id == first.decorationFacility.id);
+	}
+
+	// Job 68: the balloon's cargo is packed with goods and shipped, and the event points add up
+	[Fact]
+	public void PackedBalloonShipsAndEarnsItsPoints()
+	{
+		SignIn();
+		BalloonModel balloon = null;
+		BalloonModel.Create(b => balloon = b, m => { });
+		Assert.True(Play.Until(() => balloon != null));
+		int money = Game.User.status.money;
+		int earned = 0, points = 0;
+
+		foreach (var cargo in balloon.Cargos)
+		{
+			int held = ItemAmount(cargo.MstItem.id);
+			BalloonModel.Point? point = null;
+			if (held >= cargo.amount) cargo.Pack(true, p => point = p, c => { });
+			else cargo.AlchemizePack(true, p => point = p, c => { });
+			Assert.True(Play.Until(() => point != null));
+			Assert.True(cargo.IsPacked);
+			Assert.Equal(System.Math.Max(0, held - cargo.amount), ItemAmount(cargo.MstItem.id));
+			earned += point.Value.money;
+			points += point.Value.balloonPoint;
+		}
+		BalloonModel.Point? shipped = null;
+		balloon.Shipping(p => shipped = p, m => { });
+		Assert.True(Play.Until(() => shipped != null));
+		BalloonRewardModel.CurrentState? state = null;
+		BalloonRewardModel.Index(s => state = s);
+		Assert.True(Play.Until(() => state != null));
+
+		Assert.Equal(1, state.Value.sumShippingCount);
+		Assert.Equal(points + shipped.Value.balloonPoint, state.Value.balloonPoint);
+		Assert.Equal(money + earned + shipped.Value.money, ReloadUser().status.money);
+	}
+
+	// Job 68: a cargo already packed cannot be packed again
+	[Fact]
+	public void PackedCargoIsNotPackedTwice()
+	{
+		SignIn();
+		BalloonModel balloon = null;
+		BalloonModel.Create(b => balloon = b, m => { });
+		Assert.True(Play.Until(() => balloon != null));
+		var cargo = balloon.Cargos[0];
+		BalloonModel.Point? point = null;
+		cargo.AlchemizePack(true, p => point = p, c => { });
+		Assert.True(Play.Until(() => point != null));
+
+		BalloonCargoModel.Conflict? conflict = null;
+		cargo.Pack(true, p => { }, c => conflict = c);
+		Assert.True(Play.Until(() => conflict != null));
+
+		Assert.True(conflict.Value.IsCommon);
+		Assert.True(cargo.IsPacked);
+	}
+
+	// Job 69: an avatar is sent on the business train, whose start pays the event's rewards
+	[Fact]
+	public void BusinessTrainStartedWithAnAvatarPaysItsRewards()
+	{
+		SignIn();
+		BusinessModel business = null;
+		BusinessModel.LoadOrCreate(Game.User.id.Value, true, b => business = b);
+		Assert.True(Play.Until(() => business != null));
+		Assert.Equal(BusinessModel.State.Ready, business.state);
+		var request = business.businessRequests[0];
+		bool assigned = false;
+		request.Assign(business, Game.Avatars.First(a => a.name == "Ellen"), () => assigned = true, m => { });
+		Assert.True(Play.Until(() => assigned));
+		var rewards = business.Rewards;
+		Assert.True(rewards.avgMoney > 0);
+		int money = Game.User.status.money;
+
+		BusinessModel started = null;
+		business.Start(b => started = b, m => { });
+		Assert.True(Play.Until(() => started != null));
+		BusinessRewardModel.CurrentState? state = null;
+		BusinessRewardModel.Index(s => state = s);
+		Assert.True(Play.Until(() => state != null));
+
+		Assert.Equal(BusinessModel.State.Dispatched, started.state);
+		Assert.NotNull(started.businessRequests.First(q => q.id == request.id).endAt);
+		Assert.Equal(1, state.Value.sumStartedCount);
+		Assert.Equal(rewards.avgBusinessPoint, state.Value.businessPoint);
+		Assert.Equal(money + rewards.avgMoney, ReloadUser().status.money);
+	}
+
+	// Job 70: the rankings board lists the players by level, and the player's own place agrees
+	[Fact]
+	public void RankingsListPlayersByLevelWithThePlayersOwnPlace()
+	{
+		SignIn();
+		RankingModel[] rankings = null;
+		RankingModel.LoadRankings(1, RankingModel.Genre.Global, RankingModel.Category.Level, r => rankings = r, m => { });
+		Assert.True(Play.Until(() => rankings != null));
+		RankingModel own = null;
+		RankingModel.LoadOwnRanking(RankingModel.Genre.Global, RankingModel.Category.Level, r => own = r, m => { });
+		Assert.True(Play.Until(() => own != null));
+
+		Assert.True(rankings.Length > 1);
+		Assert.Equal(rankings.Select(r => r.playerLevel).OrderByDescending(l => l), rankings.Select(r => r.playerLevel));
+		Assert.Equal(Enumerable.Range(1, rankings.Length), rankings.Select(r => r.rankingNumber));
+		Assert.Equal(Game.User.id, own.player.id);
+		Assert.Equal(Game.User.status.level, own.playerLevel);
+		Assert.Equal(own.rankingNumber, rankings.Single(r => r.player.id == Game.User.id).rankingNumber);
+	}
+
+	// Job 70: the friends' rankings hold only the player and the player's friends
+	[Fact]
+	public void FriendRankingsLeaveOutPlayersWhoAreNoFriends()
+	{
+		SignIn();
+		RankingModel[] everyone = null;
+		RankingModel.LoadRankings(1, RankingModel.Genre.Global, RankingModel.Category.RankPoint, r => everyone = r, m => { });
+		Assert.True(Play.Until(() => everyone != null));
+		RankingModel[] friends = null;
+		RankingModel.LoadRankings(1, RankingModel.Genre.Friend, RankingModel.Category.RankPoint, r => friends = r, m => { });
+		Assert.True(Play.Until(() => friends != null));
+		FriendModel[] mine = null;
+		FriendModel.Index(f => mine = f);
+		Assert.True(Play.Until(() => mine != null));
+
+		Assert.True(friends.Length < everyone.Length);
+		Assert.All(friends, r => Assert.True(r.player.id == Game.User.id || mine.Any(f => f.toUserId == r.player.id)));
+	}
+}

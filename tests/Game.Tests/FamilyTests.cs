@@ -1,0 +1,391 @@
+using System;
+using System.Linq;
+using UniRx;
+using UnityEngine;
+using Xunit;
+
+// Jobs D (26-38): the family, the avatar detail and its actions, retirement, children, fiancés and NPC spouses.
+// The veteran's family: Arthur (1001, head, 25) and Beth (1002, 23, from Ivan's family, player 3) married; their
+// children Cody (1003, 5) and Dora (1004, 12, abilities not yet clarified); Ellen (1005, 20, single, seeking a
+// partner), to whom Henry (1103, of player 2) has proposed and for whom the NPC Noah ("npc1301") is a candidate.
+// 100 crystals.
+public class FamilyTests
+{
+	// Job 26: the family list of My House: a row for each working member, the head first, and the house count.
+	[Fact]
+	public void FamilyListShowsTheWorkingMembersAndTheHouseCount()
+	{
+		var game = Veteran();
+		int capacity = game.Facilities.MyHouse.Capacity;
+
+		var list = SingletonBehaviour<UIManager>.Instance.PresentUI<AvatarListWindow>("AvatarListWindow");
+
+		Assert.True(Play.Until(() => list.GetComponentsInChildren<RetirableAvatarItem>().Length > 0));
+		var rows = list.GetComponentsInChildren<RetirableAvatarItem>().Select(row => Texts(row)).ToList();
+		Assert.Contains("Arthur", rows[0]);
+		Assert.Equal(new[] { "Arthur", "Beth", "Dora", "Ellen" }, rows.Select(row => row.First(Names.Contains)).OrderBy(name => name));
+		Assert.Contains("4/" + capacity, Texts(list));
+	}
+
+	// Job 27: rename an avatar from the avatar detail (NameInputWindow's OK).
+	[Fact]
+	public void RenamedAvatarKeepsItsNewName()
+	{
+		var game = Veteran();
+		var dora = game.Avatars.FindByID(1004);
+
+		Await(done => dora.Update("Doris", done, message => { }));
+
+		Assert.Equal("Doris", dora.name);
+		Assert.Equal("Doris", Reloaded(1004).name);
+	}
+
+	// Job 27: the seek-marriage check box of the avatar detail.
+	[Fact]
+	public void SeekMarriageToggleTurnsSeekingOff()
+	{
+		var game = Veteran();
+		var ellen = game.Avatars.FindByID(1005);
+
+		Await(done => ellen.ToggleMarriageActivity(done));
+
+		Assert.False(ellen.MarriageActivity);
+		Assert.False(Reloaded(1005).MarriageActivity);
+	}
+
+	// Job 28: clarifying a member's abilities for crystals (UIAvatarAbilities' clarify button and its UseDiamondWindow).
+	[Fact]
+	public void ClarifiedMemberShowsItsAbilitiesForCrystals()
+	{
+		var game = Veteran();
+		var dora = game.Avatars.FindByID(1004);
+		Assert.False(dora.clarified);
+
+		ClarifyWithCrystals(dora).OnOKButtonClicked();
+
+		Assert.True(Play.Until(() => dora.clarified));
+		Assert.Equal(100 - CrystalCalculator.AvatarClarify, game.User.Crystal);
+		Assert.True(Reloaded(1004).clarified);
+		Assert.Equal(100 - CrystalCalculator.AvatarClarify, ReloadedUser().Crystal);
+	}
+
+	// Job 28: with too few crystals the clarify is not sent; the crystal shop opens instead.
+	[Fact]
+	public void ClarifyWithTooFewCrystalsOpensTheCrystalShop()
+	{
+		var game = Veteran();
+		var dora = game.Avatars.FindByID(1004);
+		game.User.Crystal = CrystalCalculator.AvatarClarify - 1;
+
+		ClarifyWithCrystals(dora).OnOKButtonClicked();
+
+		Assert.True(Play.Until(() => GameObject.Find("DiamondChargeWindow(Clone)") != null));
+		Assert.False(dora.clarified);
+		Assert.False(Reloaded(1004).clarified);
+		Assert.Equal(100, ReloadedUser().Crystal);
+	}
+
+	// Job 28: a power-up item used on a member (UIAvatarAbilities' item button opens UsePowerUpItemWindow).
+	[Fact]
+	public void PowerUpItemRaisesTheAbilityAndIsUsedUp()
+	{
+		var game = Veteran();
+		var arthur = game.Avatars.FindByID(1001);
+		var window = SingletonBehaviour<UIManager>.Instance.PresentUI<UsePowerUpItemWindow>("UsePowerUpItemWindow");
+		window.Initialize(UsePowerUpItemWindow.ItemType.Ability, arthur);
+		bool raised = false;
+		window.onPowerUp = (avatar, item, result) => raised = true;
+
+		window.transform.GetComponentsInChildren<UseAvatarPowerUpItem>().Single(cell => cell.Model.mstItemId == 51).OnUseAvatarPowerUpItem();
+		window.OnUseButton();
+
+		Assert.True(Play.Until(() => raised));
+		Assert.Equal(55, arthur.ability.vitality);
+		Assert.Equal(0, game.Items.FindByMstID(51).amount);
+		Assert.Equal(55, Reloaded(1001).ability.vitality);
+	}
+
+	// Job 28: an item the player does not have is refused, and the refusal reaches the window's onConflict.
+	[Fact]
+	public void PowerUpWithoutTheItemReachesOnConflict()
+	{
+		var game = Veteran();
+		var arthur = game.Avatars.FindByID(1001);
+		string conflict = null;
+
+		arthur.PowerUp(52, result => { }, message => conflict = message);
+
+		Assert.True(Play.Until(() => conflict != null));
+		Assert.Equal(45, Reloaded(1001).ability.intelligence);
+	}
+
+	// Job 29: the relatives of a member (AvatarDetailView's family button), and the owner of the family a spouse
+	// came from (the row's owner button opens OwnerInfoWindow).
+	[Fact]
+	public void RelativesListShowsTheFamilyAndTheSpousesOwner()
+	{
+		var game = Veteran();
+		var dora = game.Avatars.FindByID(1004);
+		string ivan = "Ivan" + Localization.Get("User.NickName");
+
+		var window = SingletonBehaviour<UIManager>.Instance.PresentUI<FamilyListWindow>("FamilyListWindow");
+		window.Initialize(dora, game.Avatars);
+
+		Assert.True(Play.Until(() => Texts(window).Contains(ivan)));
+		var rows = window.GetComponentsInChildren<FamilyListItem>();
+		Assert.Equal(new[] { "Arthur", "Beth", "Dora", "Cody" }, rows.Select(row => Texts(row).First(Names.Contains)));
+		Assert.Contains(ivan, Texts(rows[1]));
+
+		Assert.True(UICamera.Tap(rows[1].transform.Find("ownerButtonObject").gameObject));
+		Assert.True(Play.Until(() => GameObject.Find("OwnerInfoWindow(Clone)") != null));
+		Assert.Contains(ivan, Texts(GameObject.Find("OwnerInfoWindow(Clone)").transform));
+	}
+
+	// Job 30: the DNA reference (SettingView's DNA button): every face of the master, the one no member has under a
+	// cover, and only the face colours the family has (the master's third face and colour are nobody's).
+	[Fact]
+	public void DnaReferenceCoversTheTraitsTheFamilyLacks()
+	{
+		Veteran();
+
+		IngameController.Instance.MoveDNAReference();
+
+		Assert.True(Play.Until(() => SceneController.Current is DNAReferenceController && SingletonBehaviour<DNACommon>.Instance.IsInitialized));
+		var traits = SingletonBehaviour<DNACommon>.Instance.GetComponentsInChildren<DNATrait>();
+		Assert.Equal(new[] { "DNATRait_1", "DNATRait_2", "DNATRait_15" }, traits.Select(t => t.name));
+		Assert.Equal(new[] { false, false, true }, traits.Select(t => t.transform.Find("notAvailableObj").gameObject.activeSelf));
+		Assert.Equal(new[] { "DNAColor_1", "DNAColor_2" }, SingletonBehaviour<DNACommon>.Instance.GetComponentsInChildren<DNAColor>().Select(c => c.name));
+	}
+
+	// Job 31: a child's traits changed for crystals (DNAManipulate's crystal button).
+	[Fact]
+	public void ManipulatedTraitIsKeptAndCharged()
+	{
+		var game = Veteran();
+		var cody = game.Avatars.FindByID(1003);
+		var before = cody.Clone();
+		cody.trait[(int)AvatarModel.Traits.Protocol.Mouth] = 6;
+		int price = cody.traits.DNAChangeSumCrystal(before);
+
+		Await(done => cody.TraitManipulate(done));
+
+		Assert.Equal(CrystalCalculator.ManipulateTrait, price);
+		Assert.Equal(6, Reloaded(1003).trait[(int)AvatarModel.Traits.Protocol.Mouth]);
+		Assert.Equal(100 - price, ReloadedUser().Crystal);
+	}
+
+	// Job 32: change clothes (AvatarDetailView's clothes button): the dressing scene for the member, and a costume of
+	// the inventory put on.
+	[Fact]
+	public void ChangedCostumeIsWornByTheAvatar()
+	{
+		Veteran();
+		SingletonBehaviour<AvatarManager>.Instance.ChangeClothesAvatarId = 1001;
+		IngameController.Instance.MoveChangeClothes();
+		Assert.True(Play.Until(() => SceneController.Current is ChangeClothesController && SceneController.Current.Loaded));
+		var shirt = Await<CostumeModel[]>(done => CostumeModel.Inventory(done)).First(c => c.mstCostumeId == 3);
+
+		Await(done => shirt.Change(1001, done));
+
+		Assert.Equal(3, Reloaded(1001).costume.mstCostumeId);
+		Assert.Equal(1001, Await<CostumeModel[]>(done => CostumeModel.Index(done)).First(c => c.id == shirt.id).avatarId);
+	}
+
+	// Job 33: voluntary retirement of a member (RetireConfirmWindow -> EventRetire).
+	[Fact]
+	public void RetiredMemberLeavesAndRaisesTheRankPoints()
+	{
+		var game = Veteran();
+		var beth = game.Avatars.FindByID(1002);
+
+		var report = Await<CalculatedModel>(done => beth.Retire(done));
+
+		Assert.True(report.increaseRankPoint > 0);
+		Assert.True(Reloaded(1002).retired);
+		Assert.Equal(200 + report.increaseRankPoint, ReloadedUser().status.rankPoint);
+	}
+
+	// Job 33: the head retires and hands the house to the heir chosen (InheritSelectView -> EventRetireHead).
+	[Fact]
+	public void HeirBecomesHeadWhenTheHeadRetires()
+	{
+		var game = Veteran();
+		var ellen = game.Avatars.FindByID(1005);
+
+		Await<CalculatedModel>(done => ellen.Inherit(done, message => { }));
+
+		var avatars = Avatars();
+		Assert.True(avatars.First(a => a.id == 1005).IsHead);
+		Assert.True(avatars.First(a => a.id == 1001).retired);
+	}
+
+	// Job 34: forced retirement of a head without heirs: an heir taken from the candidates (EventForceRetireHead).
+	[Fact]
+	public void HeirFromTheCandidatesTakesOverTheHouse()
+	{
+		Veteran();
+		var candidates = Await<NpcAvatarModel[]>(done => AvatarModel.InheritanceCandidates(done, message => { }));
+		var heir = Await<AvatarModel>(done => AvatarModel.InheritanceCreate(candidates[0], done));
+
+		Await<CalculatedModel>(done => heir.Inherit(done, message => { }));
+
+		var avatars = Avatars();
+		Assert.True(avatars.First(a => a.id == heir.id).IsHead);
+		Assert.True(avatars.First(a => a.id == 1001).retired);
+		Assert.Equal(AvatarModel.Origin.Adopted, heir.origin);
+	}
+
+	// Job 34: adopting a child from the candidates (AdoptedChildSelectView).
+	[Fact]
+	public void AdoptedChildJoinsTheFamily()
+	{
+		Veteran();
+		var candidates = Await<NpcAvatarModel[]>(done => AvatarModel.AdoptionCandidates(done, message => { }));
+
+		var child = Await<AvatarModel>(done => AvatarModel.AdoptionCreate(candidates[0], done));
+
+		Assert.Equal(AvatarModel.Origin.Adopted, child.origin);
+		Assert.Contains(Avatars(), a => a.id == child.id && a.IsAdopted);
+		Assert.Equal(100, ReloadedUser().Crystal);
+	}
+
+	// Job 34: a candidate already taken cannot be adopted again; the view hears of it through onConflict.
+	[Fact]
+	public void AdoptingATakenCandidateReachesOnConflict()
+	{
+		Veteran();
+		var candidates = Await<NpcAvatarModel[]>(done => AvatarModel.AdoptionCandidates(done, message => { }));
+		Await<AvatarModel>(done => AvatarModel.AdoptionCreate(candidates[0], done));
+		string conflict = null;
+
+		AvatarModel.AdoptionCreate(candidates[0], child => { }, message => conflict = message);
+
+		Assert.True(Play.Until(() => conflict != null));
+	}
+
+	// Job 35: a child for crystals (ButlerMenuView -> MarriedCoupleSelectWindow -> UseDiamondWindow).
+	[Fact]
+	public void ConceptionPrayBringsABabyForItsPrice()
+	{
+		var game = Veteran();
+		var beth = game.Avatars.FindByID(1002);
+		int price = Await<int>(done => beth.NextChildrenCrystal(done));
+
+		var baby = Await<AvatarModel>(done => beth.CreateChildren(price, done, message => { }));
+
+		Assert.Equal(1002, baby.motherId);
+		Assert.Equal(1001, baby.fatherId);
+		Assert.Contains(Avatars(), a => a.id == baby.id);
+		Assert.Equal(100 - price, ReloadedUser().Crystal);
+	}
+
+	// Job 36: the butler's fiancé: candidates for crystals, then a proposal to one of them.
+	[Fact]
+	public void ButlerFianceMarriesTheChosenMember()
+	{
+		var game = Veteran();
+		var candidates = Await<FianceAvatarModel[]>(done => FianceAvatarModel.Candidates(1005).Subscribe(done));
+		var fiance = candidates.First();
+
+		var spouse = Await<FianceAvatarModel>(done => fiance.Propose(done, message => { }));
+
+		Assert.Equal(AvatarModel.Gender.Male, fiance.gender);
+		Assert.Equal(1005, Avatars().First(a => a.id == spouse.id).spouseId);
+		Assert.Equal(100 - Mst.Instance.mstConfig.prices.fianceCandidates, ReloadedUser().Crystal);
+	}
+
+	// Job 36: passing on the butler's candidates: a proposal to one of them afterwards is refused.
+	[Fact]
+	public void PassedFianceCannotBeProposedTo()
+	{
+		Veteran();
+		var fiance = Await<FianceAvatarModel[]>(done => FianceAvatarModel.Candidates(1005).Subscribe(done)).First();
+		Await(done => FianceAvatarModel.FriendPass(1005, done));
+		string conflict = null;
+
+		fiance.Propose(spouse => { }, message => conflict = message);
+
+		Assert.True(Play.Until(() => conflict != null));
+		Assert.Null(Reloaded(1005).spouseId);
+	}
+
+	// Job 38: bring a friend: the NPC candidate proposed to with the dreamboat ring (BringFriendView).
+	[Fact]
+	public void NpcSpouseProposedToWithTheRingMarries()
+	{
+		var game = Veteran();
+		var noah = Await<NpcAvatarModel[]>(done => NpcAvatarModel.Candidates().Subscribe(done)).First(n => n.forAvatarId == 1005);
+
+		var spouse = Await<NpcAvatarModel>(done => noah.ProposeWithItem(done, message => { }));
+
+		Assert.True(spouse.id.HasValue);
+		Assert.Equal(1005, Avatars().First(a => a.id == spouse.id).spouseId);
+		Assert.Empty(Await<NpcAvatarModel[]>(done => NpcAvatarModel.Candidates().Subscribe(done)));
+		Assert.Equal(0, Await<ItemModel[]>(done => ItemModel.Index(done)).Single(i => i.mstItemId == 41).amount);
+	}
+
+	//======================================================================
+	// Helpers
+	//======================================================================
+
+	// Signs in as the veteran and lets the start settle: the Title scene goes on to the Ingame scene, whose
+	// requests (and an error, if its loading fails) should not overlap the test's.
+	static GameController Veteran()
+	{
+		Assert.True(Play.SignIn("veteran"));
+		var game = SingletonBehaviour<GameController>.Instance;
+		Play.Until(() => game.IsError || (SceneController.Current is IngameController && SceneController.Current.Loaded), 30);
+		return game;
+	}
+
+	static readonly string[] Names = { "Arthur", "Beth", "Cody", "Dora", "Ellen" };
+
+	// What the labels under an object read.
+	static string[] Texts(Component root)
+	{
+		return root.GetComponentsInChildren<UILabel>(true).Select(label => label.text).ToArray();
+	}
+
+	// What UIAvatarAbilities' clarify button does: a UseDiamondWindow for the price, whose payment clarifies.
+	static UseDiamondWindow ClarifyWithCrystals(AvatarModel avatar)
+	{
+		int needCrystal = CrystalCalculator.AvatarClarify;
+		var window = UseDiamondWindow.Generate("clarify", needCrystal, "OK", "Cancel", string.Empty);
+		window.onUseCrystal = applyMethod => avatar.Clarify(() => {
+			applyMethod(needCrystal, Vector3.zero);
+			avatar.clarified = true;
+		});
+		return window;
+	}
+
+	static void Await(Action<Action> start)
+	{
+		bool done = false;
+		start(() => done = true);
+		Assert.True(Play.Until(() => done));
+	}
+
+	static T Await<T>(Action<Action<T>> start)
+	{
+		T result = default(T);
+		bool done = false;
+		start(value => { result = value; done = true; });
+		Assert.True(Play.Until(() => done));
+		return result;
+	}
+
+	static AvatarModel[] Avatars()
+	{
+		return Await<AvatarModel[]>(done => AvatarModel.Index(done));
+	}
+
+	static AvatarModel Reloaded(int id)
+	{
+		return Avatars().First(a => a.id == id);
+	}
+
+	static UserModel ReloadedUser()
+	{
+		return Await<UserModel>(done => UserModel.Show(done));
+	}
+}

@@ -1,0 +1,163 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+// Jobs B10-B13: announcements, the event board, the login bonus and its history, level-up cut-ins.
+public class NewsTests
+{
+	const string CheckedAnnouncementDateKey = "Zaldetia/tugume/Checked Announcement Date";
+
+	// Job 10: the day's first login at home shows the server's announcements
+	[Fact]
+	public void FirstLoginOfTheDayShowsTheAnnouncements()
+	{
+		PlayerPrefs.DeleteKey(CheckedAnnouncementDateKey);
+
+		Assert.True(Play.Login("veteran", "Ingame"));
+
+		Assert.True(Play.Until(() => Shown<AnnouncementItem>() != null));
+		var messages = UnityEngine.Object.FindObjectsOfType<AnnouncementItem>().Select(i => Field<AnnouncementModel>(i, "model").message).ToList();
+		Assert.Equal(2, messages.Count);
+		Assert.Contains("Welcome to the town! Plant wheat in your fields to get started.", messages);
+	}
+
+	// Job 10: within the same six hours, with nothing new, the announcements are not shown again
+	[Fact]
+	public void AnnouncementsAreNotShownAgainWithinSixHours()
+	{
+		PlayerPrefs.DeleteKey(CheckedAnnouncementDateKey);
+		Home();
+
+		Assert.True(Play.Login("veteran", "Ingame"));
+
+		Assert.False(Play.Until(() => Shown<AnnouncementWindow>() != null, 2));
+	}
+
+	// Job 11: the event board lists only the announcements of events
+	[Fact]
+	public void EventBoardListsOnlyEventAnnouncements()
+	{
+		Home();
+
+		SingletonBehaviour<UIManager>.Instance.PresentUI<EventBoardWindow>("EventBoardWindow");
+
+		Assert.True(Play.Until(() => Shown<AnnouncementItem>() != null));
+		var shown = UnityEngine.Object.FindObjectsOfType<AnnouncementItem>().Select(i => Field<AnnouncementModel>(i, "model")).ToList();
+		Assert.Single(shown);
+		Assert.True(shown[0].eventFlg);
+	}
+
+	// Job 12: the first login of the day receives the day's bonus; closing its result grants it
+	[Fact]
+	public void LoginBonusIsReceivedAndGrantedOnClosingTheResult()
+	{
+		Assert.True(Play.Login("veteran", "Ingame"));
+		int money = SingletonBehaviour<GameController>.Instance.User.Money;
+
+		Assert.True(Play.Until(() => { CloseNews(typeof(LoginBonusResultWindow)); return Shown<LoginBonusResultWindow>() != null; }, 20));
+		Shown<LoginBonusResultWindow>().OnCloseButtonClicked();
+
+		Assert.True(Play.Until(() => SingletonBehaviour<GameController>.Instance.User.Money == money + 100));
+		Assert.Equal(money + 100, ServerUser().status.money);
+	}
+
+	// Job 12: the history shows the received day without receiving again
+	[Fact]
+	public void LoginBonusHistoryShowsTheReceivedDay()
+	{
+		Home();
+		int money = SingletonBehaviour<GameController>.Instance.User.Money;
+		SingletonBehaviour<UIManager>.Instance.PresentUI<SettingWindow>("SettingWindow");
+		Assert.True(Play.Until(() => Shown<SettingView>() != null));
+
+		Shown<SettingView>().OnLoginBonusButtonClicked();
+
+		Assert.True(Play.Until(() => Shown<LoginBonusView>() != null));
+		Assert.Equal(1, Field<LoginBonusModel.Reward>(Shown<LoginBonusView>(), "reward").currentDay);
+		Play.Until(() => false, 3);
+		Assert.Null(Shown<LoginBonusResultWindow>());
+		Assert.Equal(money, ServerUser().status.money);
+	}
+
+	// Job 13: enough experience for a new level plays the level-up cut-in
+	[Fact]
+	public void LevelUpPlaysTheLevelUpCutIn()
+	{
+		Home();
+		var user = SingletonBehaviour<GameController>.Instance.User;
+		int level = user.Level;
+
+		IngameController.Instance.IncreaseExp(MstLevel.GetLevelUpSumExpPoint(level + 1) - user.ExpPoint, Vector3.zero);
+
+		Assert.True(Play.Until(() => Shown<CutinLevelUpWindow>() != null));
+		Assert.Equal(level.ToString(), Field<UILabel>(Shown<CutinLevelUpWindow>(), "oldLevelLabel").text);
+		Assert.Equal((level + 1).ToString(), Field<UILabel>(Shown<CutinLevelUpWindow>(), "newLevelLabel").text);
+	}
+
+	//======================================================================
+	// Helpers
+	//======================================================================
+	// The veteran at home, once the day's first news have been seen and closed.
+	static void Home()
+	{
+		Assert.True(Play.Login("veteran", "Ingame"));
+		Assert.True(Play.Until(() => { CloseNews(null); return IngameState() == "Normal"; }, 30));
+	}
+
+	// Closes the news window on top, as the player would, unless it is the one waited for.
+	static void CloseNews(Type waitedFor)
+	{
+		var passing = Shown<ConfirmDialog>(d => d.DescriptionLabel.text == "BringFriendWindow.CheckCloseDialog.Message");
+		if (passing != null)
+		{
+			passing.OnOKButtonClicked();
+			return;
+		}
+		foreach (var news in new[] { typeof(AnnouncementWindow), typeof(LoginBonusResultWindow), typeof(LoginBonusWindow), typeof(BringFriendWindow), typeof(ButlerBringFriendWindow) })
+		{
+			if (news == waitedFor) return;
+			var window = (WindowUI)UnityEngine.Object.FindObjectsOfType(news).LastOrDefault();
+			// The login bonus window waits for its result to be closed first; it holds the screen lock till then.
+			if (window != null && !window.IsAnimating && !(window is LoginBonusWindow && Field<ScreenLock>(SingletonBehaviour<UIManager>.Instance, "screenLock") != null))
+			{
+				window.OnCloseButtonClicked();
+				return;
+			}
+		}
+	}
+
+	static string IngameState()
+	{
+		object state = Field<object>(IngameController.Instance, "state");
+		return state.GetType().GetProperty("Current").GetValue(state).ToString();
+	}
+
+	// The user as the server now has it (GET /api/user).
+	static UserModel ServerUser()
+	{
+		UserModel user = null;
+		UserModel.Show(u => user = u);
+		Assert.True(Play.Until(() => user != null));
+		return user;
+	}
+
+	static T Shown<T>(Func<T, bool> which = null) where T : UnityEngine.Object
+	{
+		return UnityEngine.Object.FindObjectsOfType<T>().LastOrDefault(t => which == null || which(t));
+	}
+
+	static T Field<T>(object owner, string name)
+	{
+		for (var type = owner.GetType(); type != null; type = type.BaseType)
+		{
+			var field = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
+			if (field != null)
+			{
+				return (T)field.GetValue(owner);
+			}
+		}
+		throw new MissingFieldException(owner.GetType().Name, name);
+	}
+}
