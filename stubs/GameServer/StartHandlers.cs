@@ -173,6 +173,8 @@ namespace GameServer
 				foreach (var sibling in S.Templates["siblings"]) family.Add(S.FromTemplate(sibling));
 				foreach (JObject avatar in family) S.List("avatars").Add(avatar);
 				S.Player.Remove("headCandidates");
+				// The family made, the AvatarCreate state is over (its scene sends no next_state).
+				if ((string)S.User["tutorialState"] == "AvatarCreate") S.User["tutorialState"] = TutorialStates[Array.IndexOf(TutorialStates, "AvatarCreate") + 1];
 				return family;
 			});
 			Server.Add("POST", "/api/tutorials/spouse_avatar_candidates", r => {

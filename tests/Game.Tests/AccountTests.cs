@@ -95,21 +95,16 @@ public class AccountTests
 	public void AvatarCreationMakesTheNamedFamilyAndEndsTheStep()
 	{
 		ToAvatarCreate();
-		Assert.True(Play.Until(() => Shown<GenderSelectView>() != null));
 
-		Shown<GenderSelectView>().OnFemaleButton();
-		Field<UIInput>(Shown<AvatarNameSelectView>(), "input").value = "Hanako";
-		Shown<AvatarNameSelectView>().OnOKButtonClicked();
-		Assert.True(Play.Until(() => Shown<AvatarCreateConfirmView>() != null && Field<AvatarModel[]>(Shown<AvatarCreateConfirmView>(), "headModels") != null));
-		Shown<AvatarCreateConfirmView>().OnOkButton();
-		Assert.True(Play.Until(() => Shown<BrotherView>() != null));
+		CreateFamily("Hanako");
 
 		var created = Field<AvatarModel[]>(Shown<BrotherView>(), "avatarModels");
 		Assert.Equal(AvatarModel.Gender.Female, created.Single(a => a.isHead).gender);
 		Assert.Equal("Hanako", SingletonBehaviour<GameController>.Instance.User.nickname);
+		Assert.Equal(UserTutorialStatus.Seed1, ServerUser().tutorialState);
 		Shown<BrotherView>().OnOkButton();
 		Shown<AvatarCreateStartView>().OnOkButton();
-		Assert.Equal(UserTutorialStatus.Seed1, SingletonBehaviour<GameController>.Instance.User.tutorialState);
+		Assert.True(Play.Until(() => Application.loadedLevelName == "Ingame"));
 	}
 
 	// Job 5: a blank name is refused before any request
@@ -126,6 +121,28 @@ public class AccountTests
 		Assert.NotNull(Shown<ConfirmDialog>(d => Label(d) == "AvatarNameSelectView.UserName.NoChange"));
 		Play.Until(() => false, 0.3);
 		Assert.Null(Shown<AvatarCreateConfirmView>());
+	}
+
+	// Job 6: the new family's town starts the tutorial at its field; the step done, the next state is entered on the server
+	[Fact]
+	public void ATutorialStepDoneMovesTheTutorialToItsNextState()
+	{
+		ToAvatarCreate();
+		CreateFamily("Hanako");
+		Shown<BrotherView>().OnOkButton();
+		Shown<AvatarCreateStartView>().OnOkButton();
+		Assert.True(Play.Until(() => IngameController.Instance != null && IngameController.Instance.Loaded, 20));
+		var tutorials = SingletonBehaviour<TutorialManager>.Instance;
+		Assert.True(Play.Until(() => tutorials.CurrentTutorial != null && Shown<Indicator>() != null));
+		Assert.Equal("Seed", tutorials.CurrentTutorial.topic);
+		Assert.NotNull(tutorials.CurrentTutorial.target.GetObject().GetComponent<PlowFieldFacility>());
+
+		// What the field's slot does once it is sown (PlowFieldSlot.OnUtilize).
+		tutorials.CompleteOneStep();
+
+		Assert.Equal(UserTutorialStatus.Seed2, SingletonBehaviour<GameController>.Instance.User.tutorialState);
+		Assert.True(Play.Until(() => ServerUser().tutorialState == UserTutorialStatus.Seed2, 5));
+		Assert.True(Play.Until(() => Shown<Indicator>() != null));
 	}
 
 	// Job 7: a one-time help page before a task, recorded on the server; the second time the task runs at once
@@ -204,6 +221,18 @@ public class AccountTests
 		Assert.True(Play.Login("new", "Prologue"));
 		((PrologueController)SceneController.Current).PrologueFinish();
 		Assert.True(Play.Until(() => Application.loadedLevelName == "AvatarCreate" && SceneController.Current.Loaded));
+	}
+
+	// A girl heads the family of the given name: gender, name, the first candidate, the created family.
+	static void CreateFamily(string name)
+	{
+		Assert.True(Play.Until(() => Shown<GenderSelectView>() != null));
+		Shown<GenderSelectView>().OnFemaleButton();
+		Field<UIInput>(Shown<AvatarNameSelectView>(), "input").value = name;
+		Shown<AvatarNameSelectView>().OnOKButtonClicked();
+		Assert.True(Play.Until(() => Shown<AvatarCreateConfirmView>() != null && Field<AvatarModel[]>(Shown<AvatarCreateConfirmView>(), "headModels") != null));
+		Shown<AvatarCreateConfirmView>().OnOkButton();
+		Assert.True(Play.Until(() => Shown<BrotherView>() != null));
 	}
 
 	// The user as the server now has it (GET /api/user).

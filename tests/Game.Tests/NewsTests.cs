@@ -102,6 +102,7 @@ public class NewsTests
 	// The veteran at home, once the day's first news have been seen and closed.
 	static void Home()
 	{
+		IngameController.ResetVisit();
 		Assert.True(Play.Login("veteran", "Ingame"));
 		Assert.True(Play.Until(() => { CloseNews(null); return IngameState() == "Normal"; }, 30));
 	}

@@ -1,0 +1,469 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using UnityEngine;
+using Xunit;
+
+// Jobs C14-C25: settings, push notices, crystals, popularity, achievements, friends, visits,
+// the family tree, the shop, external links and the Facebook link.
+public class SocialTests
+{
+	// Job 14: the settings' name change is sent and shown back
+	[Fact]
+	public void RenamingInSettingsChangesTheNicknameOnTheServer()
+	{
+		var view = OpenSettings();
+
+		Field<UIInput>(view, "nameInput").value = "Tsugumi";
+		view.OnNameChangeButtonClicked();
+
+		Assert.True(Play.Until(() => Shown<ConfirmDialog>(d => Label(d) == "Setting.UserName.Confirm.Success") != null));
+		Assert.Equal("Tsugumi", ServerUser().nickname);
+		Shown<ConfirmDialog>(d => Label(d) == "Setting.UserName.Confirm.Success").OnOKButtonClicked();
+		Assert.Equal("Tsugumi", Field<UIInput>(view, "nameInput").value);
+	}
+
+	// Job 14: a blank name is refused locally and the stored one comes back
+	[Fact]
+	public void BlankNameInSettingsIsRefusedAndTheOldNameRestored()
+	{
+		var view = OpenSettings();
+		string before = SingletonBehaviour<GameController>.Instance.User.nickname;
+
+		Field<UIInput>(view, "nameInput").value = "  ";
+		view.OnNameChangeButtonClicked();
+		Shown<ConfirmDialog>(d => Label(d) == "Setting.UserName.NoChange").OnOKButtonClicked();
+
+		Assert.Equal(before, Field<UIInput>(view, "nameInput").value);
+		Assert.Equal(before, ServerUser().nickname);
+	}
+
+	// Job 15: push notice preferences list their kinds under category headings
+	[Fact]
+	public void PushNoticeViewListsTheKindsUnderTheirCategories()
+	{
+		var view = OpenSettings();
+
+		view.OnPushNoticeButtonClicked();
+		Assert.True(Play.Until(() => Shown<PushNoticeItem>() != null));
+
+		var grid = Field<UIGrid>(Shown<PushNoticeView>(), "itemGrid").transform;
+		var rows = Enumerable.Range(0, grid.childCount).Select(i => grid.GetChild(i)).OrderBy(t => t.name).ToList();
+		var headings = rows.Select(r => r.GetComponents<PushNoticeSubtitle>().FirstOrDefault()).Where(h => h != null).Select(h => Field<UILabel>(h, "label").text);
+		var kinds = rows.Select(r => r.GetComponents<PushNoticeItem>().FirstOrDefault()).Where(i => i != null).ToList();
+		Assert.Equal(new[] { "PushNoticeView.CategoryAvatar", "PushNoticeView.CategoryFarm", "PushNoticeView.CategoryEvent" }, headings);
+		Assert.Equal(12, kinds.Count);
+		Assert.Equal(PushNoticeView.Type.NoticeEvent, Field<PushNoticeView.Type>(kinds.Last(), "type"));
+	}
+
+	// Job 24: the contact page opens with the user's code, name and contact id from the server
+	[Fact]
+	public void ContactButtonOpensTheContactPageWithTheContactCode()
+	{
+		var view = OpenSettings();
+		string user = SingletonBehaviour<GameController>.Instance.User.userCode;
+
+		string opened = OpenedUrls(() => {
+			view.OnQuestionButtonClicked();
+			Play.Until(() => false, 0.5);
+		});
+
+		Assert.Contains(OfficialSite.ContactURL + "?user_code=" + user, opened);
+		Assert.Contains("&contact_id=" + user, opened);
+	}
+
+	// Job 25: linking Facebook asks the SDK to sign in; with no sign-in nothing is linked and the button is free again
+	[Fact]
+	public void FacebookButtonAsksForSignInAndStaysUnlinked()
+	{
+		OpenSettings();
+		var button = UnityEngine.Object.Instantiate(Placeholder.Asset("FacebookButton")).GetComponent<FacebookButton>();
+		Assert.True(Play.Until(() => Field<UIButton>(button, "facebookButton").isEnabled));
+
+		string asked = Printed(() => {
+			button.OnFacebookButtonClicked();
+			Play.Until(() => false, 0.3);
+		});
+
+		Assert.Contains("[Facebook] Login public_profile,user_friends", asked);
+		Assert.True(Field<UIButton>(button, "facebookButton").isEnabled);
+		Assert.False(Field<GameObject>(button, "facebookCheck").activeSelf);
+		Assert.Null(Field<ScreenLock>(SingletonBehaviour<UIManager>.Instance, "screenLock"));
+	}
+
+	// Job 16: the purchase history reloads the user and shows the paid and free crystals
+	[Fact]
+	public void PurchaseHistoryReloadsTheCrystalBalance()
+	{
+		Home();
+		SingletonBehaviour<UIManager>.Instance.PresentUI<SettingWindow>("SettingWindow");
+		Assert.True(Play.Until(() => Shown<SettingView>() != null));
+
+		var known = IngameController.Instance.User.status;
+
+		Shown<SettingView>().OnPurchaseHistoryButtonClicked();
+
+		var history = Shown<PurchaseHistoryView>();
+		Assert.Equal("", Field<UILabel>(history, "freeCrystalLabel").text);
+		Assert.True(Play.Until(() => Field<UILabel>(history, "freeCrystalLabel").text != ""));
+		Assert.Equal("PurchaseHistoryView.CrystalAmount", Field<UILabel>(history, "purchaseCrystalLabel").text);
+		Assert.NotSame(known, IngameController.Instance.User.status);
+		Assert.Equal(0, IngameController.Instance.User.status.paidCrystal);
+		Assert.Equal(100, IngameController.Instance.User.status.freeCrystal);
+		Assert.Null(Field<ScreenLock>(SingletonBehaviour<UIManager>.Instance, "screenLock"));
+	}
+
+	// Job 17: buying crystals: the store answers unpaid, so the purchase is cancelled and nothing is credited
+	[Fact]
+	public void BuyingCrystalsUnpaidCreditsNothing()
+	{
+		Home();
+		int crystal = SingletonBehaviour<GameController>.Instance.User.Crystal;
+		IngameController.Instance.IngameUIRoot.OnChargeButtonClicked();
+		Assert.True(Play.Until(() => Shown<AgeVerificationView>() != null));
+
+		Shown<AgeVerificationView>().OnOver20ButtonClicked();
+		Assert.True(Play.Until(() => Shown<DiamondChargeContent>() != null));
+		Shown<DiamondChargeContent>(c => c.Product.productId == "com.example.game.crystal100").OnButtonClicked();
+
+		Assert.True(Play.Until(() => Shown<ConfirmDialog>(d => Label(d) == "GameController.Crystal.Cancel.Message") != null));
+		Assert.Equal(crystal, SingletonBehaviour<GameController>.Instance.User.Crystal);
+		Assert.Equal(crystal, ServerUser().Crystal);
+	}
+
+	// Job 17: for a player under 16, products past this month's limit of 5000 are disabled
+	[Fact]
+	public void UnderSixteenCannotPickProductsPastTheMonthlyLimit()
+	{
+		Home();
+		IngameController.Instance.IngameUIRoot.OnChargeButtonClicked();
+		Assert.True(Play.Until(() => Shown<AgeVerificationView>() != null));
+
+		Shown<AgeVerificationView>().OnUnder16ButtonClicked();
+		Shown<ConfirmDialog>().OnOKButtonClicked();
+
+		Assert.True(Play.Until(() => UnityEngine.Object.FindObjectsOfType<DiamondChargeContent>().Length == 3));
+		Assert.False(Field<UIButton>(Shown<DiamondChargeContent>(c => c.Product.productId == "com.example.game.crystal5000"), "button").isEnabled);
+		Assert.True(Field<UIButton>(Shown<DiamondChargeContent>(c => c.Product.productId == "com.example.game.crystal500"), "button").isEnabled);
+	}
+
+	// Job 18: the popularity window shows the player's friends, bookmarks and visitors
+	[Fact]
+	public void PopularityWindowShowsTheCounts()
+	{
+		Home();
+
+		IngameController.Instance.IngameUIRoot.OnPopularityUIClicked();
+
+		var window = Shown<PopularityWindow>();
+		Assert.Equal("1", Field<UILabel>(window, "friendNumLabel").text);
+		Assert.Equal("0", Field<UILabel>(window, "bookmarkNumLabel").text);
+		Assert.Equal("0", Field<UILabel>(window, "visitorNumLabel").text);
+	}
+
+	// Job 19: an achieved grade is shown collectable; collecting it gives the crystals and the next grade on the server
+	[Fact]
+	public void CollectingAnAchievementGivesCrystalsAndTheNextGrade()
+	{
+		Home();
+		int crystal = ServerUser().Crystal;
+		IngameController.Instance.Achieve(MstAchievement.Category.SendProposal);
+
+		UnityEngine.Object.FindObjectsOfType<AchievementButton>().Single().OnAchievementButtonClicked();
+		CloseSupplementalTutorial();
+		Func<AchievementItem> proposals = () => Shown<AchievementItem>(i => Field<AchievementTrackerModel>(i, "trackerModel").mstAchievementId == 1);
+		Assert.True(Play.Until(() => proposals() != null));
+		Assert.True(Field<UIButton>(proposals(), "collectButton").gameObject.activeSelf);
+		Assert.False(Field<GameObject>(proposals(), "nonattainment").activeSelf);
+		// What the item's collect button sends (its homing effect needs the icons a prefab would carry).
+		bool received = false;
+		Field<AchievementTrackerModel>(proposals(), "trackerModel").ReceiveReward(() => received = true);
+
+		Assert.True(Play.Until(() => received));
+		Assert.Equal(2, ServerUser().achievementTrackers.Find(t => t.mstAchievementId == 1).grade);
+		Assert.Equal(crystal + 2, ServerUser().Crystal);
+	}
+
+	// Job 20: a received friend request is accepted from the friend list; the friend joins the companions
+	[Fact]
+	public void AcceptingAFriendRequestAddsTheCompanion()
+	{
+		Home();
+		IngameController.Instance.IngameUIRoot.OnFriendButtonClicked();
+		CloseSupplementalTutorial();
+		Assert.True(Play.Until(() => Listed(Shown<FriendListView>())));
+
+		Shown<FriendTab>().OnReceivedTab();
+		Assert.True(Play.Until(() => Shown<FriendAvatarItem>(i => Player(i).nickname == "Ivan") != null));
+		Shown<FriendAvatarItem>(i => Player(i).nickname == "Ivan").OnAcceptButton();
+		Shown<ConfirmDialog>().OnOKButtonClicked();
+
+		Assert.True(Play.Until(() => SingletonBehaviour<GameController>.Instance.User.popularity.friendCount == 2));
+		Assert.Contains(FriendsOnServer(), f => f.toUser.nickname == "Ivan");
+		Assert.Null(Shown<FriendAvatarItem>(i => Player(i).nickname == "Ivan" && Field<FriendRequestModel>(i, "requestModel") != null));
+	}
+
+	// Job 21: visiting a companion's town with one of the family, then going back home
+	[Fact]
+	public void VisitingACompanionAndComingBackHome()
+	{
+		Home();
+		int points = Matching().currentVisitPoint;
+		// The one the avatar select window offers first (its rows are drawn when its show animation ends).
+		AvatarModel visitor = SingletonBehaviour<AvatarManager>.Instance.GetAbleToGoOutAvatarModels()[0];
+
+		var home = IngameController.Instance;
+		IngameController.Instance.VisitFriend(visitor, 2);
+
+		Assert.True(Play.Until(() => NewField(home), 20));
+		Assert.False(IngameController.IsHome);
+		Assert.Equal("Hanna", IngameController.Instance.User.nickname);
+		Assert.Equal(points - 1, Matching().currentVisitPoint);
+		var away = IngameController.Instance;
+		IngameController.Instance.IngameUIRoot.OnHomeButtonClicked();
+		Assert.True(Play.Until(() => NewField(away), 20));
+		Assert.True(IngameController.IsHome);
+		Assert.Equal(SingletonBehaviour<GameController>.Instance.User.nickname, IngameController.Instance.User.nickname);
+	}
+
+	// Job 22: the family tree scene shows the family's records; back returns to the town
+	[Fact]
+	public void FamilyTreeShowsTheFamilyAndBackReturnsHome()
+	{
+		Home();
+
+		IngameController.Instance.IngameUIRoot.OnFamilyTreeButtonClicked();
+
+		Assert.True(Play.Until(() => SceneController.Current is FamilyTreeController && SceneController.Current.Loaded, 20));
+		var names = UnityEngine.Object.FindObjectsOfType<FamilyRecord>().Select(r => Field<UILabel>(r, "avatarNameLabel").text).ToList();
+		Assert.Contains("Arthur", names);
+		Assert.Contains("Beth", names);
+		Assert.Contains("Cody", names);
+		SceneController.Current.Escape();
+		Assert.True(Play.Until(() => IngameController.Instance != null && IngameController.Instance.Loaded, 20));
+	}
+
+	// Job 23: a decoration bought in the shop is placed on the field and built on the server
+	[Fact]
+	public void ADecorationBoughtInTheShopIsPlacedAndBuilt()
+	{
+		Home();
+		int money = SingletonBehaviour<GameController>.Instance.User.Money;
+		int before = ServerState().facilities.Count(f => f.mstFacilityId == 31);
+		IngameController.Instance.IngameUIRoot.OnShopButton();
+		var shop = Shown<Shop>();
+		shop.OnSelectCategory("Decoration");
+		var item = Shown<Shop.MenuItem>(i => Field<MstShop>(i, "mst").purchasableId == 31);
+		int price = Field<MstShop>(item, "mst").Price(before);
+
+		item.OnClick();
+		Assert.True(Play.Until(() => Shown<TransferUI>() != null));
+		Shown<TransferUI>().OnMoveEnd();
+
+		Assert.True(Play.Until(() => ServerState().facilities.Count(f => f.mstFacilityId == 31) == before + 1, 5));
+		Assert.Equal(money - price, SingletonBehaviour<GameController>.Instance.User.Money);
+		Assert.True(Play.Until(() => shop.CurrentStatus == Shop.Status.Open));
+	}
+
+	// Job 24: the beginner's help opens only after its dialog is confirmed
+	[Fact]
+	public void BeginnerButtonOpensTheHelpOnlyWhenConfirmed()
+	{
+		Home();
+		var beginner = Field<BeginnerButton>(IngameController.Instance.IngameUIRoot, "beginnerButton");
+
+		string cancelled = OpenedUrls(() => {
+			beginner.OnClick();
+			Shown<ConfirmDialog>(d => Label(d) == "BeginnerButton.Confirm.Message").OnCancelButtonClicked();
+			Play.Until(() => false, 0.3);
+		});
+		string confirmed = OpenedUrls(() => {
+			beginner.OnClick();
+			Shown<ConfirmDialog>(d => Label(d) == "BeginnerButton.Confirm.Message").OnOKButtonClicked();
+			Play.Until(() => false, 0.3);
+		});
+
+		Assert.Equal("", cancelled);
+		Assert.Equal(OfficialSite.HelpURL, confirmed);
+	}
+
+	// Job 24: the Lobi button opens the community page once confirmed
+	[Fact]
+	public void LobiButtonOpensTheCommunityPage()
+	{
+		Home();
+
+		string opened = OpenedUrls(() => {
+			IngameController.Instance.IngameUIRoot.OnLobiButtonClicked();
+			Shown<ConfirmDialog>(d => Label(d) == "IngameUIRoot.LobiButton.Dialog.Message").OnOKButtonClicked();
+			Play.Until(() => false, 0.3);
+		});
+
+		Assert.Equal(OfficialSite.LobiURL, opened);
+	}
+
+	//======================================================================
+	// Helpers
+	//======================================================================
+	// The veteran at home, once the day's first news have been seen and closed.
+	static void Home()
+	{
+		IngameController.ResetVisit();
+		Assert.True(Play.Login("veteran", "Ingame"));
+		Assert.True(Play.Until(() => { CloseNews(); return IngameState() == "Normal"; }, 30));
+	}
+
+	// Closes the news window on top, as the player would.
+	static void CloseNews()
+	{
+		var passing = Shown<ConfirmDialog>(d => Label(d) == "BringFriendWindow.CheckCloseDialog.Message");
+		if (passing != null)
+		{
+			passing.OnOKButtonClicked();
+			return;
+		}
+		foreach (var news in new[] { typeof(AnnouncementWindow), typeof(LoginBonusResultWindow), typeof(LoginBonusWindow), typeof(BringFriendWindow), typeof(ButlerBringFriendWindow) })
+		{
+			var window = (WindowUI)UnityEngine.Object.FindObjectsOfType(news).LastOrDefault();
+			// The login bonus window waits for its result to be closed first; it holds the screen lock till then.
+			if (window != null && !window.IsAnimating && !(window is LoginBonusWindow && Field<ScreenLock>(SingletonBehaviour<UIManager>.Instance, "screenLock") != null))
+			{
+				window.OnCloseButtonClicked();
+				return;
+			}
+		}
+	}
+
+	// A one-time help page shown before a task is read to its end and closed.
+	static void CloseSupplementalTutorial()
+	{
+		Assert.True(Play.Until(() => Shown<SupplementTutorialWindow>() != null && Field<GameObject>(Shown<SupplementTutorialWindow>(), "closeButton").activeSelf));
+		Shown<SupplementTutorialWindow>().OnCloseButtonClicked();
+	}
+
+	static string IngameState()
+	{
+		object state = Field<object>(IngameController.Instance, "state");
+		return state.GetType().GetProperty("Current").GetValue(state).ToString();
+	}
+
+	// The friend list has its first tab's rows (its loading icon is gone).
+	static bool Listed(FriendListView view)
+	{
+		return view != null && Field<bool>(view, "initialized") && Field<GameObject>(view, "loadingIcon").transform.childCount == 0;
+	}
+
+	static PlayerModel Player(FriendAvatarItem item)
+	{
+		return Field<PlayerModel>(item, "playerModel");
+	}
+
+	// Another Ingame scene than the one left has loaded.
+	static bool NewField(IngameController left)
+	{
+		return IngameController.Instance != null && IngameController.Instance != left && IngameController.Instance.Loaded;
+	}
+
+	// The player's whole state as the server now has it, through the model the game signs in with.
+	static ModernizeModel ServerState()
+	{
+		ModernizeModel state = null;
+		ModernizeModel.Load(m => state = m);
+		Assert.True(Play.Until(() => state != null));
+		return state;
+	}
+
+	// The visit points as the server now has them (GET /api/neighbor/matching).
+	static NeighborMatchingModel Matching()
+	{
+		NeighborMatchingModel matching = null;
+		NeighborMatchingModel.Matching(SingletonBehaviour<GameController>.Instance.User, m => matching = m);
+		Assert.True(Play.Until(() => matching != null));
+		return matching;
+	}
+
+	// The companions (game friends) as the server now has them.
+	static FriendModel[] FriendsOnServer()
+	{
+		FriendModel[] friends = null;
+		FriendModel.GameUsers(1, (models, pages) => friends = models);
+		Assert.True(Play.Until(() => friends != null));
+		return friends;
+	}
+
+	// A signed-in player with the settings window open, as the HUD's settings button opens it.
+	static SettingView OpenSettings()
+	{
+		Assert.True(Play.Login("new", "Prologue"));
+		SingletonBehaviour<UIManager>.Instance.PresentUI<SettingWindow>("SettingWindow");
+		Assert.True(Play.Until(() => Shown<SettingView>() != null));
+		return Shown<SettingView>();
+	}
+
+	// The user as the server now has it (GET /api/user).
+	static UserModel ServerUser()
+	{
+		UserModel user = null;
+		UserModel.Show(u => user = u);
+		Assert.True(Play.Until(() => user != null));
+		return user;
+	}
+
+	// The URLs opened while act ran: Application.OpenURL prints "[OpenURL] url".
+	static string OpenedUrls(Action act)
+	{
+		return string.Join("\n", Printed(act).Split('\n').Where(l => l.StartsWith("[OpenURL] ")).Select(l => l.Substring(10).Trim()));
+	}
+
+	// What the program printed while act ran.
+	static string Printed(Action act)
+	{
+		var seen = new StringWriter();
+		var original = Console.Out;
+		Console.SetOut(new Tee(original, seen));
+		try
+		{
+			act();
+		}
+		finally
+		{
+			Console.SetOut(original);
+		}
+		return seen.ToString();
+	}
+
+	sealed class Tee : TextWriter
+	{
+		readonly TextWriter a, b;
+		public Tee(TextWriter a, TextWriter b) { this.a = a; this.b = b; }
+		public override Encoding Encoding { get { return a.Encoding; } }
+		public override void Write(char value) { lock (this) { a.Write(value); b.Write(value); } }
+		public override void Write(string value) { lock (this) { a.Write(value); b.Write(value); } }
+		public override void WriteLine(string value) { lock (this) { a.WriteLine(value); b.WriteLine(value); } }
+	}
+
+	static T Shown<T>(Func<T, bool> which = null) where T : UnityEngine.Object
+	{
+		return UnityEngine.Object.FindObjectsOfType<T>().LastOrDefault(t => which == null || which(t));
+	}
+
+	static string Label(ConfirmDialog dialog)
+	{
+		return dialog.DescriptionLabel.text;
+	}
+
+	static T Field<T>(object owner, string name)
+	{
+		for (var type = owner.GetType(); type != null; type = type.BaseType)
+		{
+			var field = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
+			if (field != null)
+			{
+				return (T)field.GetValue(owner);
+			}
+		}
+		throw new MissingFieldException(owner.GetType().Name, name);
+	}
+}
