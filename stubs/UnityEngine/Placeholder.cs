@@ -298,12 +298,48 @@ namespace UnityEngine
 					{
 						Component owner = target as Component;
 						bool child = (object)owner != null && (f.FieldType == typeof(Transform) || f.FieldType == typeof(Transform[]));
-						f.SetValue(target, child ? Children(owner, p.Value, f.FieldType) : ReadValue(p.Value, f.FieldType, f.GetValue(target)));
+						object value = child ? Children(owner, p.Value, f.FieldType) : ReadValue(p.Value, f.FieldType, f.GetValue(target));
+						if ((object)owner != null && value is IList items) FillParts(owner, f, items);
+						f.SetValue(target, value);
 					}
 					catch (Exception e)
 					{
 						Debug.LogWarning("prefabs.json: " + objectName + "." + t.Name + "." + p.Name + ": " + e.Message);
 					}
+				}
+			}
+		}
+
+		// The entries of a list that prefabs.json gives get the parts the data leaves out: a null entry of a
+		// component list ("labels": [null, null]) a child placeholder carrying one, as a component field gets; an
+		// entry of a [Serializable] class ("stars": [{}, {}]) what a blank one of that class gets: in a class the
+		// component declares, the parts of the component's object.
+		static void FillParts(Component owner, FieldInfo field, IList items)
+		{
+			Type et = field.FieldType.IsArray ? field.FieldType.GetElementType() : null;
+			if (et != null && typeof(Component).IsAssignableFrom(et) && et != typeof(Transform))
+			{
+				for (int i = 0; i < items.Count; i++)
+				{
+					if (items[i] != null) continue;
+					GameObject child = Child(owner, field.Name);
+					Component added = AddFor(child, et);
+					if (added == null && IsAddable(et)) added = child.AddComponent(et);
+					items[i] = added;
+				}
+				return;
+			}
+			foreach (object item in items)
+			{
+				Type t = item == null ? null : item.GetType();
+				if (t == null || t.DeclaringType == null || !t.DeclaringType.IsAssignableFrom(owner.GetType())) continue;
+				foreach (FieldInfo f in t.GetFields(Serialization.DeclaredFields))
+				{
+					Type ft = f.FieldType;
+					bool part = ft == typeof(GameObject) || ft == typeof(Transform) || typeof(Component).IsAssignableFrom(ft);
+					if (!part || !Serialization.IsSerialized(f) || f.GetValue(item) != null) continue;
+					object v = FillValue(owner, f);
+					if (v != null) f.SetValue(item, v);
 				}
 			}
 		}
