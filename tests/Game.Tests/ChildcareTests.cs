@@ -7,23 +7,6 @@ public class ChildcareTests
 {
 	static GameController Game { get { return SingletonBehaviour<GameController>.Instance; } }
 
-	// Signed in as the veteran, on the Title scene. Signed in, the Title scene moves on to the town
-	// and cancels the requests in flight as it goes, so that move is held back while the models are
-	// called on their own.
-	static void SignIn()
-	{
-		Assert.True(Play.SignIn("veteran"));
-		SceneController.Current.StopAllCoroutines();
-	}
-
-	static UserModel ReloadUser()
-	{
-		UserModel user = null;
-		UserModel.Show(u => user = u);
-		Assert.True(Play.Until(() => user != null));
-		return user;
-	}
-
 	static AvatarModel ReloadAvatar(int id)
 	{
 		AvatarModel avatar = null;
@@ -52,7 +35,7 @@ public class ChildcareTests
 	[Fact]
 	public void ChildFetchedEarlyFromTheNurseryBringsAReportThatRaisesItsAbilities()
 	{
-		SignIn();
+		Play.Veteran();
 		var child = Game.Avatars.First(a => a.name == "Cody");
 		int vitality = child.ability.vitality;
 		int crystal = Game.User.status.crystal;
@@ -75,14 +58,14 @@ public class ChildcareTests
 
 		Assert.Empty(LoadTutor().nurseryReports);
 		Assert.Equal(vitality + report.vitality + report.bonusVitality, ReloadAvatar(child.id.Value).ability.vitality);
-		Assert.True(ReloadUser().status.crystal < crystal);
+		Assert.True(Play.ReloadUser().status.crystal < crystal);
 	}
 
 	// Job 65: the first tutor is hired free and dismissed; the next one costs crystals
 	[Fact]
 	public void FirstTutorIsFreeAndTheNextCostsCrystals()
 	{
-		SignIn();
+		Play.Veteran();
 		Assert.True(LoadTutor().freeFlg);
 		var prices = Mst.Instance.mstConfig.tutorPrices;
 		int crystal = Game.User.status.crystal;
@@ -93,7 +76,7 @@ public class ChildcareTests
 		var hired = LoadTutor();
 		Assert.False(hired.freeFlg);
 		Assert.Equal(MstTutorCategory.Vitality, hired.tutor.category);
-		Assert.Equal(crystal, ReloadUser().status.crystal);
+		Assert.Equal(crystal, Play.ReloadUser().status.crystal);
 		NurseryReportModel[] reports = null;
 		hired.tutor.Leave(r => reports = r);
 		Assert.True(Play.Until(() => reports != null));
@@ -103,14 +86,14 @@ public class ChildcareTests
 		Assert.True(Play.Until(() => second != null));
 
 		Assert.Equal(MstTutorCategory.Charm, LoadTutor().tutor.category);
-		Assert.Equal(crystal - prices.lowerPrice, ReloadUser().status.crystal);
+		Assert.Equal(crystal - prices.lowerPrice, Play.ReloadUser().status.crystal);
 	}
 
 	// Job 66: an avatar attends a class for money and, graduated early, gains its skill points
 	[Fact]
 	public void AvatarGraduatedFromSchoolGainsTheCoursesSkillPoints()
 	{
-		SignIn();
+		Play.Veteran();
 		var avatar = Game.Avatars.First(a => a.name == "Beth");
 		var course = MstSkillCurriculum.FindByNextLevelCurriculum(Skill.Type.Cooking, 1);
 		int cooking = avatar.skill.cookingPoint;
@@ -120,7 +103,7 @@ public class ChildcareTests
 		SchoolFacilityStudentModel.Attend(avatar, course, s => student = s);
 		Assert.True(Play.Until(() => student != null));
 		Assert.Contains(LoadSchool(), s => s.avatarId == avatar.id && s.mstSkillCurriculumId == course.id);
-		Assert.Equal(money - course.requiredMoney, ReloadUser().status.money);
+		Assert.Equal(money - course.requiredMoney, Play.ReloadUser().status.money);
 		bool graduated = false;
 		student.ForceGraduate(() => graduated = true);
 		Assert.True(Play.Until(() => graduated));

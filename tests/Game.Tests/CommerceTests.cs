@@ -11,32 +11,6 @@ public class CommerceTests
 {
 	static GameController Game { get { return SingletonBehaviour<GameController>.Instance; } }
 
-	// Signed in as the veteran, on the Title scene. Signed in, the Title scene moves on to the town
-	// and cancels the requests in flight as it goes, so that move is held back while the models are
-	// called on their own.
-	static void SignIn()
-	{
-		Assert.True(Play.SignIn("veteran"));
-		SceneController.Current.StopAllCoroutines();
-	}
-
-	static UserModel ReloadUser()
-	{
-		UserModel user = null;
-		UserModel.Show(u => user = u);
-		Assert.True(Play.Until(() => user != null));
-		return user;
-	}
-
-	static int ItemAmount(int mstItemId)
-	{
-		ItemModel[] items = null;
-		ItemModel.Index(models => items = models);
-		Assert.True(Play.Until(() => items != null));
-		var item = items.FirstOrDefault(i => i.mstItemId == mstItemId);
-		return item == null ? 0 : item.amount;
-	}
-
 	static int CostumeAmount(int mstCostumeId, int mstCostumeColorId)
 	{
 		CostumeModel[] costumes = null;
@@ -105,10 +79,10 @@ public class CommerceTests
 	[Fact]
 	public void DeliveredOrderUsesItsGoodsAndTheTruckBringsItsMoney()
 	{
-		SignIn();
+		Play.Veteran();
 		var order = LoadOrders().First(o => !o.IsPrincessOrder && o.IsEnabled && o.IsPossible(Game.Items));
 		var required = order.mstOrder.requiredItems[0];
-		int held = ItemAmount(required.mstItemId);
+		int held = Play.ItemAmount(required.mstItemId);
 		int money = Game.User.status.money;
 
 		OrderModel next = null;
@@ -120,15 +94,15 @@ public class CommerceTests
 
 		Assert.Equal(order.number, next.number);
 		Assert.False(next.IsEnabled);
-		Assert.Equal(held - required.amount, ItemAmount(required.mstItemId));
-		Assert.Equal(money + order.mstOrder.money, ReloadUser().status.money);
+		Assert.Equal(held - required.amount, Play.ItemAmount(required.mstItemId));
+		Assert.Equal(money + order.mstOrder.money, Play.ReloadUser().status.money);
 	}
 
 	// Job 55: an order thrown in the dust box is replaced by another one in its slot
 	[Fact]
 	public void DiscardedOrderLeavesTheBoard()
 	{
-		SignIn();
+		Play.Veteran();
 		var order = LoadOrders().First(o => !o.IsPrincessOrder && !o.IsKingOrder);
 
 		OrderModel next = null;
@@ -144,7 +118,7 @@ public class CommerceTests
 	[Fact]
 	public void DeliveredPrincessOrderRewardsRankPoints()
 	{
-		SignIn();
+		Play.Veteran();
 		PrincessOrderModel order = null;
 		PrincessOrderModel.Create(m => order = m);
 		Assert.True(Play.Until(() => order != null));
@@ -165,14 +139,14 @@ public class CommerceTests
 		Assert.Equal(PrincessOrderModel.States.Ready, ((PrincessOrderModel)next).princessOrderState);
 		Assert.Equal(order.GainedRankPoint(Game.User.status.rankLevel), reward.Value.rankPoint);
 		Assert.True(reward.Value.rankPoint > 0);
-		Assert.Equal(rankPoint + reward.Value.rankPoint, ReloadUser().status.rankPoint);
+		Assert.Equal(rankPoint + reward.Value.rankPoint, Play.ReloadUser().status.rankPoint);
 	}
 
 	// Job 57: a crystal-locked slot of the board is bought open and gets an order
 	[Fact]
 	public void UnlockedOrderSlotGetsAnOrderForItsCrystals()
 	{
-		SignIn();
+		Play.Veteran();
 		var board = Game.Facilities.OrderBoard;
 		int price = board.NextExpansion.Ingredients[0].amount;
 		int crystal = Game.User.status.crystal;
@@ -184,7 +158,7 @@ public class CommerceTests
 
 		Assert.Equal(OrderModel.lockOrderNumberMin, order.number);
 		Assert.Contains(LoadOrders(), o => o.id == order.id);
-		Assert.Equal(crystal - price, ReloadUser().status.crystal);
+		Assert.Equal(crystal - price, Play.ReloadUser().status.crystal);
 		Assert.Equal(board.mstFacilityExpansionId, LoadFacility(board.id.Value).mstFacilityExpansionId);
 	}
 
@@ -192,12 +166,12 @@ public class CommerceTests
 	[Fact]
 	public void KioskShowsGoodsPutOutAndPaysForGoodsSold()
 	{
-		SignIn();
+		Play.Veteran();
 		int userId = Game.User.id.Value;
 		var sold = LoadKiosk(userId).First(k => k.IsNpcSold);
 		int takings = sold.SellPrice;
 		int money = Game.User.status.money;
-		int wheat = ItemAmount(1);
+		int wheat = Play.ItemAmount(1);
 
 		bool collected = false;
 		sold.Collect(() => collected = true);
@@ -212,18 +186,18 @@ public class CommerceTests
 		Assert.True(kiosk[0].IsExhibit);
 		Assert.False(kiosk[0].IsNpcSold);
 		Assert.Equal(4, kiosk[0].amount);
-		Assert.Equal(wheat - 4, ItemAmount(1));
-		Assert.Equal(money + takings, ReloadUser().status.money);
+		Assert.Equal(wheat - 4, Play.ItemAmount(1));
+		Assert.Equal(money + takings, Play.ReloadUser().status.money);
 	}
 
 	// Job 58: buying from a neighbour's kiosk brings the goods for the money; goods sold are gone
 	[Fact]
 	public void GoodsBoughtFromANeighboursKioskCannotBeBoughtAgain()
 	{
-		SignIn();
+		Play.Veteran();
 		var goods = LoadKiosk(2).First(k => k.IsExhibit && !k.IsSold && !k.IsNpcSold);
 		int money = Game.User.status.money;
-		int held = ItemAmount(goods.mstItemId);
+		int held = Play.ItemAmount(goods.mstItemId);
 
 		bool bought = false;
 		goods.Purchase(Game.User.nickname, () => bought = true, m => { });
@@ -235,21 +209,21 @@ public class CommerceTests
 
 		Assert.True(again.IsSold);
 		Assert.Equal(Game.User.nickname, again.purchasedUserName);
-		Assert.Equal(held + goods.amount, ItemAmount(goods.mstItemId));
-		Assert.Equal(money - goods.price, ReloadUser().status.money);
+		Assert.Equal(held + goods.amount, Play.ItemAmount(goods.mstItemId));
+		Assert.Equal(money - goods.price, Play.ReloadUser().status.money);
 	}
 
 	// Job 59: an avatar goes shopping with the free cart, is called back, and the goods are collected
 	[Fact]
 	public void ShoppingCartBringsBackTheGoodsPaidFor()
 	{
-		SignIn();
+		Play.Veteran();
 		var cart = LoadCarts()[0];
 		var avatar = Game.Avatars.First(a => a.name == "Beth");
 		var product = MstProduct.FindById(3);
 		int money = Game.User.status.money;
 		int crystal = Game.User.status.crystal;
-		int held = ItemAmount(product.productId);
+		int held = Play.ItemAmount(product.productId);
 
 		bool rented = false;
 		cart.FreeRental(RentalCartCourse.Free(cart), () => rented = true);
@@ -268,8 +242,8 @@ public class CommerceTests
 
 		Assert.True(LoadCarts()[0].IsGoToShopping);
 		Assert.True(LoadCarts()[0].IsRented);
-		Assert.Equal(held + 3, ItemAmount(product.productId));
-		var user = ReloadUser();
+		Assert.Equal(held + 3, Play.ItemAmount(product.productId));
+		var user = Play.ReloadUser();
 		Assert.Equal(money - product.kioskDefaultMoney * 3, user.status.money);
 		Assert.True(user.status.crystal < crystal);
 	}
@@ -278,10 +252,10 @@ public class CommerceTests
 	[Fact]
 	public void SellingToANeighboursShopperPaysTheCartPrice()
 	{
-		SignIn();
+		Play.Veteran();
 		var shopper = LoadHistory().shoppingCart[0];
 		int mstItemId = shopper.GetProduct(Game.Items).mstItemId;
-		int held = ItemAmount(mstItemId);
+		int held = Play.ItemAmount(mstItemId);
 		int money = Game.User.status.money;
 
 		bool sold = false;
@@ -292,19 +266,19 @@ public class CommerceTests
 		Assert.True(Play.Until(() => conflict != null));
 
 		Assert.Empty(LoadHistory().shoppingCart);
-		Assert.Equal(held - shopper.amount, ItemAmount(mstItemId));
-		Assert.Equal(money + shopper.Price, ReloadUser().status.money);
+		Assert.Equal(held - shopper.amount, Play.ItemAmount(mstItemId));
+		Assert.Equal(money + shopper.Price, Play.ReloadUser().status.money);
 	}
 
 	// Job 61: a costume pattern is traded from the ship for goods
 	[Fact]
 	public void HarborTradesAPatternForGoods()
 	{
-		SignIn();
+		Play.Veteran();
 		var lineup = LoadHarbor().First(l => l.IsItemTrade && l.IsTradable(Game.User.status.crystal, Game.Items));
 		var ingredient = lineup.MstItemRecipe.ingredients[0];
-		int held = ItemAmount(ingredient.mstItemId);
-		int patterns = ItemAmount(lineup.mstItemId);
+		int held = Play.ItemAmount(ingredient.mstItemId);
+		int patterns = Play.ItemAmount(lineup.mstItemId);
 
 		GameTime? operationalAt = null;
 		bool traded = false;
@@ -313,15 +287,15 @@ public class CommerceTests
 
 		Assert.NotNull(operationalAt);
 		Assert.True(LoadHarbor().First(l => l.id == lineup.id).soldout);
-		Assert.Equal(patterns + lineup.MstItemRecipe.producedAmount, ItemAmount(lineup.mstItemId));
-		Assert.Equal(held - ingredient.amount, ItemAmount(ingredient.mstItemId));
+		Assert.Equal(patterns + lineup.MstItemRecipe.producedAmount, Play.ItemAmount(lineup.mstItemId));
+		Assert.Equal(held - ingredient.amount, Play.ItemAmount(ingredient.mstItemId));
 	}
 
 	// Job 61: calling the ship in early for crystals brings a fresh lineup
 	[Fact]
 	public void ShipCalledInEarlyRestocksTheLineup()
 	{
-		SignIn();
+		Play.Veteran();
 		var lineup = LoadHarbor().First(l => l.IsCrystalTrade);
 		bool traded = false;
 		lineup.TradeByCrystal(at => traded = true);
@@ -339,14 +313,14 @@ public class CommerceTests
 	[Fact]
 	public void ExplorersBringBackTheMountainsFind()
 	{
-		SignIn();
+		Play.Veteran();
 		var mountain = Game.Facilities.First(f => f.Mst.category == FacilityCategory.Mountain);
 		// The Ingame scene's facility manager knows the town's facilities; explorers time their trip by it.
 		SingletonBehaviour<FacilityManager>.Instance.facilityCollection.Add(mountain);
 		var avatar = Game.Avatars.First(a => a.name == "Arthur");
 		var explorer = new FacilityModel.Explorer { avatarId = avatar.id.Value, facilityId = mountain.id.Value };
 		var recipe = MstItemRecipe.FindAllRecipeByFacilityID(mountain.mstFacilityId)[0];
-		int held = ItemAmount(recipe.productId);
+		int held = Play.ItemAmount(recipe.productId);
 		int crystal = Game.User.status.crystal;
 
 		List<FacilityModel.Explorer> sent = null;
@@ -365,17 +339,17 @@ public class CommerceTests
 		explorer.CollectObtainItem(() => collected = true);
 		Assert.True(Play.Until(() => collected));
 
-		Assert.Equal(held + recipe.producedAmount, ItemAmount(recipe.productId));
-		Assert.True(ReloadUser().status.crystal < crystal);
+		Assert.Equal(held + recipe.producedAmount, Play.ItemAmount(recipe.productId));
+		Assert.True(Play.ReloadUser().status.crystal < crystal);
 	}
 
 	// Job 63: a letter's present is received once, and the letter can then be thrown away
 	[Fact]
 	public void LetterPresentIsReceivedOnceAndTheLetterDeleted()
 	{
-		SignIn();
+		Play.Veteran();
 		var letter = LoadLetters().First(l => !l.read && l.mstItemId != null);
-		int held = ItemAmount(letter.mstItemId.Value);
+		int held = Play.ItemAmount(letter.mstItemId.Value);
 
 		LetterModel opened = null;
 		letter.Receive(l => opened = l);
@@ -383,9 +357,9 @@ public class CommerceTests
 		LetterModel again = null;
 		letter.Receive(l => again = l);
 		Assert.True(Play.Until(() => again != null));
-		Assert.Equal(held + letter.mstItemAmount.Value, ItemAmount(letter.mstItemId.Value));
+		Assert.Equal(held + letter.mstItemAmount.Value, Play.ItemAmount(letter.mstItemId.Value));
 		Assert.True(opened.read);
-		Assert.Equal(0, ReloadUser().popularity.unreadLetterCount);
+		Assert.Equal(0, Play.ReloadUser().popularity.unreadLetterCount);
 		bool deleted = false;
 		letter.Destroy(() => deleted = true);
 		Assert.True(Play.Until(() => deleted));

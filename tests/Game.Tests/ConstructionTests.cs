@@ -32,7 +32,7 @@ public class ConstructionTests
 	[Fact]
 	public void ALandOpenedWithItsItemsStaysOpen()
 	{
-		FarmTests.SignIn();
+		Play.Veteran();
 		int rankPoint = Game.User.RankPoint;
 
 		OpenWithItems(2);
@@ -47,7 +47,7 @@ public class ConstructionTests
 	[Fact]
 	public void ALandOpenedWithoutItsItemsCostsTheirPriceInCrystals()
 	{
-		FarmTests.SignIn();
+		Play.Veteran();
 		OpenWithItems(2);
 		int crystals = Game.User.Crystal;
 		int price = Mst.Instance.mstUntappedLandSetting.requiredItems.Sum(item => item.amount * item.MstItem.crystal);
@@ -67,7 +67,7 @@ public class ConstructionTests
 	[Fact]
 	public void ABakeryBuiltByAWorkerAndSpedUpIsUnwrapped()
 	{
-		FarmTests.SignIn();
+		Play.Veteran();
 		var bakery = FarmTests.Facility(2033);
 		Assert.Equal(FacilityModel.Construction.Status.Waiting, bakery.ConstructionStatus);
 		bool hired = false;
@@ -100,7 +100,7 @@ public class ConstructionTests
 	[Fact]
 	public void AMovedAndTurnedCoopStaysWhereItWasPut()
 	{
-		FarmTests.SignIn();
+		Play.Veteran();
 		var coop = FarmTests.Facility(2031);
 
 		coop.SetTransform(coop.U + 4, coop.V - 2, FacilityModel.Direction.Back);
@@ -116,7 +116,7 @@ public class ConstructionTests
 	[Fact]
 	public void AStoredBenchIsKeptUnsetAndCanBeSetOutAgain()
 	{
-		FarmTests.SignIn();
+		Play.Veteran();
 		var bench = FarmTests.Facility(2041);
 
 		FarmTests.Wait(done => bench.Unset(done));

@@ -7,32 +7,6 @@ public class EventTests
 {
 	static GameController Game { get { return SingletonBehaviour<GameController>.Instance; } }
 
-	// Signed in as the veteran, on the Title scene. Signed in, the Title scene moves on to the town
-	// and cancels the requests in flight as it goes, so that move is held back while the models are
-	// called on their own.
-	static void SignIn()
-	{
-		Assert.True(Play.SignIn("veteran"));
-		SceneController.Current.StopAllCoroutines();
-	}
-
-	static UserModel ReloadUser()
-	{
-		UserModel user = null;
-		UserModel.Show(u => user = u);
-		Assert.True(Play.Until(() => user != null));
-		return user;
-	}
-
-	static int ItemAmount(int mstItemId)
-	{
-		ItemModel[] items = null;
-		ItemModel.Index(models => items = models);
-		Assert.True(Play.Until(() => items != null));
-		var item = items.FirstOrDefault(i => i.mstItemId == mstItemId);
-		return item == null ? 0 : item.amount;
-	}
-
 	static OprRoulette.Result Spin(OprRoulette roulette)
 	{
 		OprRoulette.Result result = null;
@@ -45,7 +19,7 @@ public class EventTests
 	[Fact]
 	public void RouletteSpinsWinDecorationsForCrystals()
 	{
-		SignIn();
+		Play.Veteran();
 		var roulette = OprRoulette.Current;
 		Assert.True(roulette.IsActive());
 		int plays = Game.User.roulette.roulettePlayCount;
@@ -56,7 +30,7 @@ public class EventTests
 
 		Assert.True(roulette.Discounted(plays));
 		Assert.False(roulette.Discounted(plays + 1));
-		var user = ReloadUser();
+		var user = Play.ReloadUser();
 		Assert.Equal(crystal - roulette.Price(plays) - roulette.Price(plays + 1), user.status.crystal);
 		Assert.Equal(plays + 2, user.roulette.roulettePlayCount);
 		Assert.Equal(first.prize.MstShop.purchasableId, first.decorationFacility.mstFacilityId);
@@ -71,7 +45,7 @@ public class EventTests
 	[Fact]
 	public void PackedBalloonShipsAndEarnsItsPoints()
 	{
-		SignIn();
+		Play.Veteran();
 		BalloonModel balloon = null;
 		BalloonModel.Create(b => balloon = b, m => { });
 		Assert.True(Play.Until(() => balloon != null));
@@ -80,13 +54,13 @@ public class EventTests
 
 		foreach (var cargo in balloon.Cargos)
 		{
-			int held = ItemAmount(cargo.MstItem.id);
+			int held = Play.ItemAmount(cargo.MstItem.id);
 			BalloonModel.Point? point = null;
 			if (held >= cargo.amount) cargo.Pack(true, p => point = p, c => { });
 			else cargo.AlchemizePack(true, p => point = p, c => { });
 			Assert.True(Play.Until(() => point != null));
 			Assert.True(cargo.IsPacked);
-			Assert.Equal(System.Math.Max(0, held - cargo.amount), ItemAmount(cargo.MstItem.id));
+			Assert.Equal(System.Math.Max(0, held - cargo.amount), Play.ItemAmount(cargo.MstItem.id));
 			earned += point.Value.money;
 			points += point.Value.balloonPoint;
 		}
@@ -99,14 +73,14 @@ public class EventTests
 
 		Assert.Equal(1, state.Value.sumShippingCount);
 		Assert.Equal(points + shipped.Value.balloonPoint, state.Value.balloonPoint);
-		Assert.Equal(money + earned + shipped.Value.money, ReloadUser().status.money);
+		Assert.Equal(money + earned + shipped.Value.money, Play.ReloadUser().status.money);
 	}
 
 	// Job 68: a cargo already packed cannot be packed again
 	[Fact]
 	public void PackedCargoIsNotPackedTwice()
 	{
-		SignIn();
+		Play.Veteran();
 		BalloonModel balloon = null;
 		BalloonModel.Create(b => balloon = b, m => { });
 		Assert.True(Play.Until(() => balloon != null));
@@ -127,7 +101,7 @@ public class EventTests
 	[Fact]
 	public void BusinessTrainStartedWithAnAvatarPaysItsRewards()
 	{
-		SignIn();
+		Play.Veteran();
 		BusinessModel business = null;
 		BusinessModel.LoadOrCreate(Game.User.id.Value, true, b => business = b);
 		Assert.True(Play.Until(() => business != null));
@@ -151,14 +125,14 @@ public class EventTests
 		Assert.NotNull(started.businessRequests.First(q => q.id == request.id).endAt);
 		Assert.Equal(1, state.Value.sumStartedCount);
 		Assert.Equal(rewards.avgBusinessPoint, state.Value.businessPoint);
-		Assert.Equal(money + rewards.avgMoney, ReloadUser().status.money);
+		Assert.Equal(money + rewards.avgMoney, Play.ReloadUser().status.money);
 	}
 
 	// Job 70: the rankings board lists the players by level, and the player's own place agrees
 	[Fact]
 	public void RankingsListPlayersByLevelWithThePlayersOwnPlace()
 	{
-		SignIn();
+		Play.Veteran();
 		RankingModel[] rankings = null;
 		RankingModel.LoadRankings(1, RankingModel.Genre.Global, RankingModel.Category.Level, r => rankings = r, m => { });
 		Assert.True(Play.Until(() => rankings != null));
@@ -178,7 +152,7 @@ public class EventTests
 	[Fact]
 	public void FriendRankingsLeaveOutPlayersWhoAreNoFriends()
 	{
-		SignIn();
+		Play.Veteran();
 		RankingModel[] everyone = null;
 		RankingModel.LoadRankings(1, RankingModel.Genre.Global, RankingModel.Category.RankPoint, r => everyone = r, m => { });
 		Assert.True(Play.Until(() => everyone != null));

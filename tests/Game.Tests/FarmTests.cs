@@ -10,15 +10,6 @@ public class FarmTests
 {
 	internal static GameController Game { get { return SingletonBehaviour<GameController>.Instance; } }
 
-	// Signed in as the veteran, on the Title scene. Signed in, the Title scene moves on to the town
-	// and cancels the requests in flight as it goes, so that move is held back while the models are
-	// called on their own.
-	internal static void SignIn()
-	{
-		Assert.True(Play.SignIn("veteran"));
-		SceneController.Current.StopAllCoroutines();
-	}
-
 	internal static FacilityModel Facility(int id)
 	{
 		return Game.Facilities.First(f => f.id == id);
@@ -75,7 +66,7 @@ public class FarmTests
 	[Fact]
 	public void APlantedFieldGrowsAndItsHarvestGoesToTheSilo()
 	{
-		SignIn();
+		Play.Veteran();
 		var que = Que();
 		var slot = Facility(2021).slots[0];
 
@@ -97,7 +88,7 @@ public class FarmTests
 	[Fact]
 	public void BothChickensFedTogetherLayAnEggEach()
 	{
-		SignIn();
+		Play.Veteran();
 		var que = Que();
 		var coop = Facility(2031);
 		int fed = 0;
@@ -133,7 +124,7 @@ public class FarmTests
 	[Fact]
 	public void TheMillsFinishedFeedIsCollectedAndTheNextBatchUsesBothGrains()
 	{
-		SignIn();
+		Play.Veteran();
 		var que = Que();
 		var mill = Facility(2032);
 		var finished = mill.slots[0];
@@ -156,7 +147,7 @@ public class FarmTests
 	[Fact]
 	public void ASewnShirtInTheChosenColourJoinsTheCostumes()
 	{
-		SignIn();
+		Play.Veteran();
 		var que = Que();
 		var slot = Facility(2010).slots[0];
 
@@ -176,7 +167,7 @@ public class FarmTests
 	[Fact]
 	public void ShorteningAGrowingFieldCompletesItForItsCrystalPrice()
 	{
-		SignIn();
+		Play.Veteran();
 		var slot = Facility(2021).slots[0];
 		Wait(done => Start(Que(), slot, 2, done));
 		var counter = new RemainingCounter();
@@ -203,7 +194,7 @@ public class FarmTests
 	[Fact]
 	public void ShorteningWithTooFewCrystalsOpensTheCrystalShopInstead()
 	{
-		SignIn();
+		Play.Veteran();
 		var slot = Facility(2021).slots[0];
 		Wait(done => Start(Que(), slot, 2, done));
 		var counter = new RemainingCounter();
@@ -227,7 +218,7 @@ public class FarmTests
 	[Fact]
 	public void SewingWithoutThePatternPaysTheShortageInCrystals()
 	{
-		SignIn();
+		Play.Veteran();
 		var workshop = Facility(2010);
 		var recipe = MstItemRecipe.FindByID(8);
 		workshop.slots[0].MstItemRecipe = recipe;
@@ -254,7 +245,7 @@ public class FarmTests
 	[Fact]
 	public void ARipenedTreeIsPickedAndBearsAgain()
 	{
-		SignIn();
+		Play.Veteran();
 		var tree = Facility(2034);
 		Assert.All(tree.slots, s => Assert.True(s.IsUtilizing));
 		var counter = new RemainingCounter();
@@ -292,7 +283,7 @@ public class FarmTests
 	[Fact]
 	public void AWitheredTreeIsFelledWithAnAxeForItsDrop()
 	{
-		SignIn();
+		Play.Veteran();
 		var tree = Facility(2035);
 		Assert.True(tree.IsWithered);
 		int axes = Game.Items.FindByMstID(tree.Drop.requiredMstItemId).amount;
@@ -311,7 +302,7 @@ public class FarmTests
 	[Fact]
 	public void ChoppingATreeThatIsGoneReachesTheConflictHandler()
 	{
-		SignIn();
+		Play.Veteran();
 		var tree = Facility(2035);
 		Wait(done => tree.ChopDown(done, conflict => { }));
 		FacilityModel.ChopDownConflict? answer = null;
@@ -328,7 +319,7 @@ public class FarmTests
 	[Fact]
 	public void AnObstacleClearedWithItsToolGivesItsDropAndStaysCleared()
 	{
-		SignIn();
+		Play.Veteran();
 		var obstacle = Mst.Instance.mstObstacle.First(o => o.category == ObstacleCategory.BroadleafTree);
 		int tools = Game.Items.FindByMstID(obstacle.mstItemId).amount;
 		RemovedObstacleModel removed = null;
@@ -352,7 +343,7 @@ public class FarmTests
 	[Fact]
 	public void AWeedRemovedWithCrystalsGivesItsDropAndGrowsAgainLater()
 	{
-		SignIn();
+		Play.Veteran();
 		WeedModel[] weeds = null;
 		WeedModel.Index().Subscribe(list => weeds = list);
 		Assert.True(Play.Until(() => weeds != null));
@@ -379,7 +370,7 @@ public class FarmTests
 	[Fact]
 	public void ExpandingTheBarnRaisesItsCapacityAndUsesTheMaterials()
 	{
-		SignIn();
+		Play.Veteran();
 		var barn = Game.Facilities.Barn;
 		int capacity = barn.Capacity;
 		var expansion = barn.NextExpansion;
@@ -401,7 +392,7 @@ public class FarmTests
 	[Fact]
 	public void AFullBarnRefusesEggsUntilItIsExpanded()
 	{
-		SignIn();
+		Play.Veteran();
 		var items = Game.Items;
 		var barn = Game.Facilities.Barn;
 		items.ObtainItem(13, barn.Capacity - items.BarnCount());

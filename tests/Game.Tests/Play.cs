@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using UnityEngine;
 using Xunit;
@@ -44,6 +45,33 @@ public static class Play
 			Thread.Sleep(2);
 		}
 		return false;
+	}
+
+	// Signed in as the veteran, held on the Title scene: signed in, the Title scene moves on to the town and
+	// cancels the requests in flight as it goes, so that move is held back while the models are called on their own.
+	public static void Veteran()
+	{
+		Assert.True(SignIn("veteran"));
+		SceneController.Current.StopAllCoroutines();
+	}
+
+	// The player as the server now has it.
+	public static UserModel ReloadUser()
+	{
+		UserModel user = null;
+		UserModel.Show(u => user = u);
+		Assert.True(Until(() => user != null));
+		return user;
+	}
+
+	// How many of an item the server says the player holds.
+	public static int ItemAmount(int mstItemId)
+	{
+		ItemModel[] items = null;
+		ItemModel.Index(models => items = models);
+		Assert.True(Until(() => items != null));
+		var item = items.FirstOrDefault(i => i.mstItemId == mstItemId);
+		return item == null ? 0 : item.amount;
 	}
 
 	// Starts as the player and presses Start; true once GameController has signed in and loaded the data.
