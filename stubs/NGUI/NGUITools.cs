@@ -1,6 +1,7 @@
 // Stand-in for NGUI's NGUITools: helpers for NGUI objects (finding a component above an object, adding a
 // child from a prefab, fitting a widget's collider, asking whether a component is active).
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 public static class NGUITools
@@ -23,6 +24,20 @@ public static class NGUITools
 
 	// The component of type T that the object has, if any. Unlike GetComponent, this adds none to a
 	// placeholder object of the engine stand-in.
+	// The children that a grid or table lays out, in the order it lays them out in: the active ones (or all), sorted
+	// stably by comparison, so that children that compare equal keep their hierarchy order.
+	internal static List<Transform> ChildList(Transform parent, bool hideInactive, System.Comparison<Transform> comparison)
+	{
+		List<Transform> list = new List<Transform>();
+		for (int i = 0; i < parent.childCount; ++i)
+		{
+			Transform t = parent.GetChild(i);
+			if (!hideInactive || (t != null && t.gameObject.activeSelf)) list.Add(t);
+		}
+		if (comparison != null) list = list.OrderBy(t => t, Comparer<Transform>.Create(comparison)).ToList();
+		return list;
+	}
+
 	internal static T Existing<T>(GameObject go) where T : Component
 	{
 		if (go == null) return null;

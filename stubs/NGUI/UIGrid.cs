@@ -3,7 +3,6 @@
 // onCustomSort when the program gives one, else as sorting says; None keeps the hierarchy order), puts
 // them in that order in the hierarchy too, places them and runs onReposition.
 using System.Collections.Generic;
-using System.Linq;
 using UnityEngine;
 
 public class UIGrid : MonoBehaviour
@@ -54,23 +53,13 @@ public class UIGrid : MonoBehaviour
 	// The children that are laid out, in the order they are laid out in.
 	public List<Transform> GetChildList()
 	{
-		Transform myTrans = transform;
-		List<Transform> list = new List<Transform>();
-		for (int i = 0; i < myTrans.childCount; ++i)
-		{
-			Transform t = myTrans.GetChild(i);
-			if (!hideInactive || (t != null && t.gameObject.activeSelf)) list.Add(t);
-		}
-
 		System.Comparison<Transform> comparison = null;
 		if (onCustomSort != null) comparison = onCustomSort;
 		else if (sorting == Sorting.Alphabetic) comparison = (a, b) => string.Compare(a.name, b.name);
 		else if (sorting == Sorting.Horizontal) comparison = (a, b) => a.localPosition.x.CompareTo(b.localPosition.x);
 		else if (sorting == Sorting.Vertical) comparison = (a, b) => b.localPosition.y.CompareTo(a.localPosition.y);
 
-		// A stable sort: children that compare equal keep their hierarchy order.
-		if (comparison != null) list = list.OrderBy(t => t, Comparer<Transform>.Create(comparison)).ToList();
-		return list;
+		return NGUITools.ChildList(transform, hideInactive, comparison);
 	}
 
 	// The place of a child in the layout order.
