@@ -899,6 +899,8 @@ public class IngameController : SceneController
 		SingletonBehaviour<UntappedLandControl>.Instance.Initialize(tappedLandModels);
 		SingletonBehaviour<IngameTerritory>.Instance.PutExtraFacilities();
 		SingletonBehaviour<IngameTerritory>.Instance.PutRoulette();
+		if(IsHome)
+			UnbestowedModel.Index(SingletonBehaviour<IngameTerritory>.Instance.PutDonation);
 
 		AvatarControl avatar;
 

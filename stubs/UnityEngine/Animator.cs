@@ -1,6 +1,7 @@
 // Stands in for the Unity engine: UnityEngine.Animator and its controllers. There are no animation assets,
-// so a controller has no states or transitions: Play enters the named state, which, its clip being blank,
-// has played to its end (normalizedTime 1) from the next frame on; triggers and parameters lead nowhere.
+// so a controller has no clips, and only the states and trigger transitions that Assets/prefabs.json gives it
+// (its default state, and the state each trigger leads to): Play or a trigger enters the state, which, its clip
+// being blank, has played to its end (normalizedTime 1) from the next frame on; other parameters lead nowhere.
 using System.Collections.Generic;
 using System.Text;
 
@@ -10,8 +11,10 @@ namespace UnityEngine
 	{
 		int m_StateHash;
 		int m_EnterFrame;
+		bool m_Entered;
+		RuntimeAnimatorController m_Controller;
 
-		public RuntimeAnimatorController runtimeAnimatorController { get; set; }
+		public RuntimeAnimatorController runtimeAnimatorController { get { return m_Controller; } set { m_Controller = value; Rebind(); } }
 		public float speed { get; set; } = 1f;
 
 		// Unity's hash of a state or parameter name: CRC-32 of its UTF-8 bytes.
@@ -30,22 +33,32 @@ namespace UnityEngine
 		public void Play(string stateName) { Play(StringToHash(stateName.Contains(".") ? stateName : "Base Layer." + stateName)); }
 		public void Play(int stateNameHash)
 		{
+			m_Entered = true;
 			m_StateHash = stateNameHash;
 			m_EnterFrame = Time.frameCount;
 		}
 
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
 		{
+			if (!m_Entered) Rebind();
 			AnimatorStateInfo info = new AnimatorStateInfo();
 			info.m_FullPath = m_StateHash;
 			info.m_NormalizedTime = m_StateHash == 0 ? 0f : (Time.frameCount > m_EnterFrame ? 1f : 0f);
 			return info;
 		}
 
-		// Back to the controller's entry: no state.
-		public void Rebind() { m_StateHash = 0; }
+		// Back to the controller's entry: its default state, if it has one.
+		public void Rebind()
+		{
+			m_Entered = true;
+			string state = m_Controller != null ? m_Controller.m_DefaultState : null;
+			m_StateHash = string.IsNullOrEmpty(state) ? 0 : StringToHash("Base Layer." + state);
+		}
 
-		public void SetTrigger(string name) { }
+		public void SetTrigger(string name)
+		{
+			if (m_Controller != null && m_Controller.m_Transitions != null && m_Controller.m_Transitions.TryGetValue(name, out string state)) Play(state);
+		}
 		public void SetBool(string name, bool value) { }
 		public void SetInteger(string name, int value) { }
 		public void SetFloat(string name, float value) { }
@@ -62,6 +75,10 @@ namespace UnityEngine
 
 	public class RuntimeAnimatorController : Object
 	{
+		internal string m_DefaultState;
+		// Trigger name -> the state it leads to.
+		internal Dictionary<string, string> m_Transitions;
+
 		// A blank controller has no clips.
 		internal virtual AnimationClip[] Clips { get { return new AnimationClip[0]; } }
 	}

@@ -24,7 +24,9 @@ namespace UnityEngine
 
 		public float orthographicSize { get; set; } = 1f;
 		public int cullingMask { get; set; } = -1;
-		public RenderTexture targetTexture { get; set; }
+		// An icon camera's texture, given by Assets/prefabs.json as a prefab would.
+		RenderTexture m_TargetTexture;
+		public RenderTexture targetTexture { get { return m_TargetTexture; } set { m_TargetTexture = value; } }
 		int pixelWidth { get { return targetTexture != null ? targetTexture.width : Screen.width; } }
 		int pixelHeight { get { return targetTexture != null ? targetTexture.height : Screen.height; } }
 		float aspect { get { return (float)pixelWidth / pixelHeight; } }

@@ -276,6 +276,7 @@ namespace UnityEngine
 			GameObject copy = new GameObject(source.m_Name, false);
 			copy.m_ActiveSelf = source.m_ActiveSelf;
 			copy.m_IsPlaceholder = source.m_IsPlaceholder;
+			copy.m_Template = source.m_Template;
 			copy.layer = source.layer;
 			copy.tag = source.tag;
 			map[source] = copy;

@@ -7,7 +7,7 @@
 //   for a component type, that component on the template).
 // - New(name): a template like Asset(name), but a new one each time.
 // - Is(gameObject): whether an object is a placeholder or a copy of one.
-// Asking a placeholder for a component it lacks adds the class named like the object (or one that Assets/prefabs.json
+// Asking a placeholder for a component it lacks adds the class named like the object or its asset (or one that Assets/prefabs.json
 // gives the object) where that class fits,
 // else the asked type itself; asking it for a child it lacks gives a blank child (transform.Find: of that name; GetChild(i): named as a new object is, with blank ones before it); a component added to a placeholder gets its null serialized fields filled (a
 // component field: a child placeholder carrying one, once per type along the path; a GameObject field: a
@@ -40,6 +40,7 @@ namespace UnityEngine
 			template = new GameObject(BaseName(name), false);
 			template.m_IsAsset = true;
 			template.m_IsPlaceholder = true;
+			template.m_Template = template.m_Name;
 			s_Templates[name] = template;
 			return template;
 		}
@@ -50,6 +51,7 @@ namespace UnityEngine
 			GameObject template = new GameObject(name, false);
 			template.m_IsAsset = true;
 			template.m_IsPlaceholder = true;
+			template.m_Template = template.m_Name;
 			return template;
 		}
 
@@ -73,6 +75,7 @@ namespace UnityEngine
 			{
 				asset = (Object)Activator.CreateInstance(type, true);
 				asset.m_Name = assetName;
+				ApplyData(asset, assetName);
 			}
 			s_Assets[(name, type)] = asset;
 			return asset;
@@ -117,6 +120,9 @@ namespace UnityEngine
 		internal static Component AddFor(GameObject go, Type type)
 		{
 			Type named = ComponentType(TemplateName(go.m_Name));
+			if (named != null && type.IsAssignableFrom(named)) return go.AddComponent(named);
+			// A copy the program renamed ("OrderItem00") has the class named like its asset.
+			named = go.m_Template == null ? null : ComponentType(go.m_Template);
 			if (named != null && type.IsAssignableFrom(named)) return go.AddComponent(named);
 			// An object that Assets/prefabs.json gives a component class of its own ("AvatarCreate_Base":
 			// { "AvatarCreateWindow": {} }) has that one where it fits.
@@ -316,7 +322,8 @@ namespace UnityEngine
 		// component declares, the parts of the component's object.
 		static void FillParts(Component owner, FieldInfo field, IList items)
 		{
-			Type et = field.FieldType.IsArray ? field.FieldType.GetElementType() : null;
+			Type lt = field.FieldType;
+			Type et = lt.IsArray ? lt.GetElementType() : lt.IsGenericType && lt.GetGenericTypeDefinition() == typeof(List<>) ? lt.GetGenericArguments()[0] : null;
 			if (et != null && typeof(Component).IsAssignableFrom(et) && et != typeof(Transform))
 			{
 				for (int i = 0; i < items.Count; i++)

@@ -119,6 +119,9 @@ namespace UnityEngine
 			m_Height = height;
 		}
 
+		// A render texture asset, of the size a new one has in the editor.
+		RenderTexture() : this(256, 256, 24) { }
+
 		public bool Create() { return true; }
 		public void Release() { }
 	}

@@ -1,6 +1,9 @@
 // Stands in for the Unity engine: UnityEngine.Texture and Texture2D. Nothing is drawn; LoadImage reads the
-// size of a PNG or JPEG and keeps its bytes.
+// size of a PNG or JPEG and keeps its bytes, and EncodeToPNG gives those bytes, or a blank PNG of the texture's size.
 using System;
+using System.IO;
+using System.IO.Compression;
+using System.Text;
 
 namespace UnityEngine
 {
@@ -66,7 +69,48 @@ namespace UnityEngine
 			return false;
 		}
 
-		public byte[] EncodeToPNG() { return m_Encoded; }
+		public byte[] EncodeToPNG() { return m_Encoded ?? BlankPng(m_Width, m_Height); }
+
+		// Transparent RGBA rows, each led by filter byte 0.
+		static byte[] BlankPng(int w, int h)
+		{
+			MemoryStream png = new MemoryStream();
+			png.Write(new byte[] { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A });
+			byte[] header = new byte[13];
+			BigEndian(header, 0, (uint)w);
+			BigEndian(header, 4, (uint)h);
+			header[8] = 8;
+			header[9] = 6;
+			Chunk(png, "IHDR", header);
+			MemoryStream pixels = new MemoryStream();
+			using (ZLibStream z = new ZLibStream(pixels, CompressionLevel.Optimal, true)) z.Write(new byte[(w * 4 + 1) * h]);
+			Chunk(png, "IDAT", pixels.ToArray());
+			Chunk(png, "IEND", new byte[0]);
+			return png.ToArray();
+		}
+
+		static void Chunk(Stream png, string type, byte[] data)
+		{
+			byte[] body = new byte[4 + data.Length], word = new byte[4];
+			Encoding.ASCII.GetBytes(type, 0, 4, body, 0);
+			data.CopyTo(body, 4);
+			BigEndian(word, 0, (uint)data.Length);
+			png.Write(word);
+			png.Write(body);
+			uint crc = 0xFFFFFFFF;
+			foreach (byte b in body)
+			{
+				crc ^= b;
+				for (int k = 0; k < 8; k++) crc = (crc >> 1) ^ (0xEDB88320u & (0u - (crc & 1)));
+			}
+			BigEndian(word, 0, ~crc);
+			png.Write(word);
+		}
+
+		static void BigEndian(byte[] to, int at, uint value)
+		{
+			for (int i = 0; i < 4; i++) to[at + i] = (byte)(value >> (24 - 8 * i));
+		}
 
 		// Places the textures in rows (tallest first), each padding pixels apart, on the smallest
 		// power-of-two sheet that holds them, resizes this texture to that sheet and returns each

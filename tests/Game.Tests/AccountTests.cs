@@ -2,6 +2,7 @@ using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
+using static Play;
 
 // Jobs A2-A9: title settings, device transfer, terms and prologue, the first family, the tutorial,
 // error dialogs and leaving the app.
@@ -87,7 +88,7 @@ public class AccountTests
 		Shown<PrologueView>().PrologueFinish();
 
 		Assert.True(Play.Until(() => Application.loadedLevelName == "AvatarCreate" && SceneController.Current.Loaded));
-		Assert.Equal(UserTutorialStatus.AvatarCreate, ServerUser().tutorialState);
+		Assert.Equal(UserTutorialStatus.AvatarCreate, ReloadUser().tutorialState);
 	}
 
 	// Job 5: the first family: gender, checked name, head candidates, created avatars, into the game
@@ -101,7 +102,7 @@ public class AccountTests
 		var created = Field<AvatarModel[]>(Shown<BrotherView>(), "avatarModels");
 		Assert.Equal(AvatarModel.Gender.Female, created.Single(a => a.isHead).gender);
 		Assert.Equal("Hanako", SingletonBehaviour<GameController>.Instance.User.nickname);
-		Assert.Equal(UserTutorialStatus.Seed1, ServerUser().tutorialState);
+		Assert.Equal(UserTutorialStatus.Seed1, ReloadUser().tutorialState);
 		Shown<BrotherView>().OnOkButton();
 		Shown<AvatarCreateStartView>().OnOkButton();
 		Assert.True(Play.Until(() => Application.loadedLevelName == "Ingame"));
@@ -141,7 +142,7 @@ public class AccountTests
 		tutorials.CompleteOneStep();
 
 		Assert.Equal(UserTutorialStatus.Seed2, SingletonBehaviour<GameController>.Instance.User.tutorialState);
-		Assert.True(Play.Until(() => ServerUser().tutorialState == UserTutorialStatus.Seed2, 5));
+		Assert.True(Play.Until(() => ReloadUser().tutorialState == UserTutorialStatus.Seed2, 5));
 		Assert.True(Play.Until(() => Shown<Indicator>() != null));
 	}
 
@@ -159,7 +160,7 @@ public class AccountTests
 		Shown<SupplementTutorialWindow>().OnCloseButtonClicked();
 		Assert.True(Play.Until(() => runs == 1));
 
-		Assert.True(Play.Until(() => ServerUser().supplementalTutorials.Exists(m => m.category == SupplementalTutorialModel.Categories.OpenFriend), 3));
+		Assert.True(Play.Until(() => ReloadUser().supplementalTutorials.Exists(m => m.category == SupplementalTutorialModel.Categories.OpenFriend), 3));
 		tutorials.InsertSupplementTutorialBeforeTask(SupplementalTutorialModel.Categories.OpenFriend, () => runs++);
 		Assert.Equal(2, runs);
 		Assert.Null(Shown<SupplementTutorialWindow>());
@@ -235,35 +236,10 @@ public class AccountTests
 		Assert.True(Play.Until(() => Shown<BrotherView>() != null));
 	}
 
-	// The user as the server now has it (GET /api/user).
-	static UserModel ServerUser()
-	{
-		UserModel user = null;
-		UserModel.Show(u => user = u);
-		Assert.True(Play.Until(() => user != null));
-		return user;
-	}
-
-	static T Shown<T>(System.Func<T, bool> which = null) where T : Object
-	{
-		return Object.FindObjectsOfType<T>().LastOrDefault(t => which == null || which(t));
-	}
 
 	static string Label(ConfirmDialog dialog)
 	{
 		return dialog.DescriptionLabel.text;
 	}
 
-	static T Field<T>(object owner, string name)
-	{
-		for (var type = owner.GetType(); type != null; type = type.BaseType)
-		{
-			var field = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
-			if (field != null)
-			{
-				return (T)field.GetValue(owner);
-			}
-		}
-		throw new System.MissingFieldException(owner.GetType().Name, name);
-	}
 }

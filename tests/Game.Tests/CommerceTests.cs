@@ -142,23 +142,25 @@ public class CommerceTests
 		Assert.Equal(rankPoint + reward.Value.rankPoint, Play.ReloadUser().status.rankPoint);
 	}
 
-	// Job 57: a crystal-locked slot of the board is bought open and gets an order
+	// Job 57: a crystal-locked slot of the board is bought open and gets an order (OrderBoardWindow's lock button
+	// -> UseDiamondWindow)
 	[Fact]
 	public void UnlockedOrderSlotGetsAnOrderForItsCrystals()
 	{
-		Play.Veteran();
+		Play.Home();
 		var board = Game.Facilities.OrderBoard;
-		int price = board.NextExpansion.Ingredients[0].amount;
+		var expansion = board.NextExpansion;
 		int crystal = Game.User.status.crystal;
+		UnityEngine.Object.FindObjectOfType<OrderBoardFacility>().OnTap(true);
+		Assert.True(Play.Until(() => Play.Shown<UseDiamondButton>() != null));
 
-		OrderModel order = null;
-		OrderModel.Expand(OrderModel.lockOrderNumberMin, m => order = m);
-		Assert.True(Play.Until(() => order != null));
-		board.UpdateNextExpansion();
+		UnityEngine.Object.FindObjectsOfType<UseDiamondButton>().First().OnClick();
+		Play.Shown<UseDiamondWindow>().OnOKButtonClicked();
 
-		Assert.Equal(OrderModel.lockOrderNumberMin, order.number);
-		Assert.Contains(LoadOrders(), o => o.id == order.id);
-		Assert.Equal(crystal - price, Play.ReloadUser().status.crystal);
+		Assert.True(Play.Until(() => board.NextExpansion != expansion));
+		var order = LoadOrders().Single(o => o.number == OrderModel.lockOrderNumberMin);
+		Assert.Equal(order.id, OrderBoardManager.Instance.FindOrInitializeByIndex(OrderModel.lockOrderNumberMin).id);
+		Assert.Equal(crystal - expansion.Ingredients[0].amount, Play.ReloadUser().status.crystal);
 		Assert.Equal(board.mstFacilityExpansionId, LoadFacility(board.id.Value).mstFacilityExpansionId);
 	}
 

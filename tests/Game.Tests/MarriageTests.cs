@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using UnityEngine;
+using Object = UnityEngine.Object;
 using Xunit;
 
 // Jobs E (39-43): the church's search and arranged proposals, following up sent proposals, answering received
@@ -115,19 +116,27 @@ public class MarriageTests
 		Assert.Equal(100, ReloadedUser().Crystal);
 	}
 
-	// Job 43: costumes gifted to a newly wed avatar from the donation box (DonationSelectView's OK).
+	// Job 43: costumes gifted to a newly wed avatar at the donation box (Donation -> DonationWindow -> DonationListView
+	// -> DonationSelectView's slot and OK -> GiftCostumeDialog), after the help page its first tap shows.
 	[Fact]
 	public void GiftedCostumesLeaveTheInventory()
 	{
 		Veteran();
-		var finn = Await<UnbestowedModel[]>(done => UnbestowedModel.Index(done)).Single();
-		var gifts = Await<CostumeModel[]>(done => CostumeModel.Index(done))
-			.Where(c => c.avatarId == null && c.MstCostume.gender == finn.gender && c.MstCostume.rarity != 0).ToArray();
+		Assert.True(Play.Until(() => Object.FindObjectOfType<Donation>() != null));
+		Object.FindObjectOfType<Donation>().OnTap(true);
+		Play.CloseSupplementalTutorial();
+		Assert.True(Play.Until(() => Object.FindObjectOfType<DonationTarget>() != null));
+		Object.FindObjectOfType<DonationTarget>().OnDonation();
+		var select = Object.FindObjectOfType<DonationSelectView>();
+		Assert.True(Play.Until(() => select.CostumeLoadFinishFlg));
 
-		Await(done => finn.Delete(gifts.Select(c => c.id.Value).ToArray(), done));
+		Object.FindObjectOfType<CostumeSelectSlot>().OnSlotButton();
+		var gift = select.SelectCostumes.Single();
+		select.OnDonationButton();
+		Object.FindObjectOfType<GiftCostumeDialog>().OnOKButtonClicked();
 
-		Assert.NotEmpty(gifts);
-		Assert.DoesNotContain(Await<CostumeModel[]>(done => CostumeModel.Index(done)), c => gifts.Any(g => g.id == c.id));
+		Assert.True(Play.Until(() => Object.FindObjectOfType<DonationTarget>() == null));
+		Assert.DoesNotContain(Await<CostumeModel[]>(done => CostumeModel.Index(done)), c => c.id == gift.id);
 		Assert.Empty(Await<UnbestowedModel[]>(done => UnbestowedModel.Index(done)));
 	}
 

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
+using static Play;
 
 // Jobs B10-B13: announcements, the event board, the login bonus and its history, level-up cut-ins.
 public class NewsTests
@@ -60,7 +61,7 @@ public class NewsTests
 		Shown<LoginBonusResultWindow>().OnCloseButtonClicked();
 
 		Assert.True(Play.Until(() => SingletonBehaviour<GameController>.Instance.User.Money == money + 100));
-		Assert.Equal(money + 100, ServerUser().status.money);
+		Assert.Equal(money + 100, ReloadUser().status.money);
 	}
 
 	// Job 12: the history shows the received day without receiving again
@@ -78,7 +79,7 @@ public class NewsTests
 		Assert.Equal(1, Field<LoginBonusModel.Reward>(Shown<LoginBonusView>(), "reward").currentDay);
 		Play.Until(() => false, 3);
 		Assert.Null(Shown<LoginBonusResultWindow>());
-		Assert.Equal(money, ServerUser().status.money);
+		Assert.Equal(money, ReloadUser().status.money);
 	}
 
 	// Job 13: enough experience for a new level plays the level-up cut-in
@@ -99,66 +100,5 @@ public class NewsTests
 	//======================================================================
 	// Helpers
 	//======================================================================
-	// The veteran at home, once the day's first news have been seen and closed.
-	static void Home()
-	{
-		IngameController.ResetVisit();
-		Assert.True(Play.Login("veteran", "Ingame"));
-		Assert.True(Play.Until(() => { CloseNews(null); return IngameState() == "Normal"; }, 30));
-	}
 
-	// Closes the news window on top, as the player would, unless it is the one waited for.
-	static void CloseNews(Type waitedFor)
-	{
-		var passing = Shown<ConfirmDialog>(d => d.DescriptionLabel.text == "BringFriendWindow.CheckCloseDialog.Message");
-		if (passing != null)
-		{
-			passing.OnOKButtonClicked();
-			return;
-		}
-		foreach (var news in new[] { typeof(AnnouncementWindow), typeof(LoginBonusResultWindow), typeof(LoginBonusWindow), typeof(BringFriendWindow), typeof(ButlerBringFriendWindow) })
-		{
-			if (news == waitedFor) return;
-			var window = (WindowUI)UnityEngine.Object.FindObjectsOfType(news).LastOrDefault();
-			// The login bonus window waits for its result to be closed first; it holds the screen lock till then.
-			if (window != null && !window.IsAnimating && !(window is LoginBonusWindow && Field<ScreenLock>(SingletonBehaviour<UIManager>.Instance, "screenLock") != null))
-			{
-				window.OnCloseButtonClicked();
-				return;
-			}
-		}
-	}
-
-	static string IngameState()
-	{
-		object state = Field<object>(IngameController.Instance, "state");
-		return state.GetType().GetProperty("Current").GetValue(state).ToString();
-	}
-
-	// The user as the server now has it (GET /api/user).
-	static UserModel ServerUser()
-	{
-		UserModel user = null;
-		UserModel.Show(u => user = u);
-		Assert.True(Play.Until(() => user != null));
-		return user;
-	}
-
-	static T Shown<T>(Func<T, bool> which = null) where T : UnityEngine.Object
-	{
-		return UnityEngine.Object.FindObjectsOfType<T>().LastOrDefault(t => which == null || which(t));
-	}
-
-	static T Field<T>(object owner, string name)
-	{
-		for (var type = owner.GetType(); type != null; type = type.BaseType)
-		{
-			var field = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
-			if (field != null)
-			{
-				return (T)field.GetValue(owner);
-			}
-		}
-		throw new MissingFieldException(owner.GetType().Name, name);
-	}
 }

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using UnityEngine;
 using Xunit;
@@ -88,5 +89,68 @@ public static class Play
 		Start(player);
 		GameObject.Find("TitleController").SendMessage("OnStartButtonClicked");
 		return Until(() => Application.loadedLevelName == scene && SceneController.Current != null && SceneController.Current.Loaded, 30);
+	}
+
+	// The last object of the kind on screen (that which accepts, if given).
+	public static T Shown<T>(Func<T, bool> which = null) where T : UnityEngine.Object
+	{
+		return UnityEngine.Object.FindObjectsOfType<T>().LastOrDefault(t => which == null || which(t));
+	}
+
+	// A field of the program's own, as its window holds it.
+	public static T Field<T>(object owner, string name)
+	{
+		for (var type = owner.GetType(); type != null; type = type.BaseType)
+		{
+			var field = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
+			if (field != null)
+			{
+				return (T)field.GetValue(owner);
+			}
+		}
+		throw new MissingFieldException(owner.GetType().Name, name);
+	}
+
+	// A one-time help page shown before a task is read to its end and closed.
+	public static void CloseSupplementalTutorial()
+	{
+		Assert.True(Until(() => Shown<SupplementTutorialWindow>() != null && Field<GameObject>(Shown<SupplementTutorialWindow>(), "closeButton").activeSelf));
+		Shown<SupplementTutorialWindow>().OnCloseButtonClicked();
+	}
+
+	// The veteran at home, once the day's first news have been seen and closed.
+	public static void Home()
+	{
+		IngameController.ResetVisit();
+		Assert.True(Login("veteran", "Ingame"));
+		Assert.True(Until(() => { CloseNews(null); return IngameState() == "Normal"; }, 30));
+	}
+
+	// Closes the news window on top, as the player would, unless it is the one waited for.
+	public static void CloseNews(Type waitedFor = null)
+	{
+		var passing = Shown<ConfirmDialog>(d => d.DescriptionLabel.text == "BringFriendWindow.CheckCloseDialog.Message");
+		if (passing != null)
+		{
+			passing.OnOKButtonClicked();
+			return;
+		}
+		foreach (var news in new[] { typeof(AnnouncementWindow), typeof(LoginBonusResultWindow), typeof(LoginBonusWindow), typeof(BringFriendWindow), typeof(ButlerBringFriendWindow) })
+		{
+			if (news == waitedFor) return;
+			var window = (WindowUI)UnityEngine.Object.FindObjectsOfType(news).LastOrDefault();
+			// The login bonus window waits for its result to be closed first; it holds the screen lock till then.
+			if (window != null && !window.IsAnimating && !(window is LoginBonusWindow && Field<ScreenLock>(SingletonBehaviour<UIManager>.Instance, "screenLock") != null))
+			{
+				window.OnCloseButtonClicked();
+				return;
+			}
+		}
+	}
+
+	public static string IngameState()
+	{
+		object state = Field<object>(IngameController.Instance, "state");
+		return state.GetType().GetProperty("Current").GetValue(state).ToString();
 	}
 }

@@ -5,6 +5,7 @@ using System.Reflection;
 using System.Text;
 using UnityEngine;
 using Xunit;
+using static Play;
 
 // Jobs C14-C25: settings, push notices, crystals, popularity, achievements, friends, visits,
 // the family tree, the shop, external links and the Facebook link.
@@ -20,7 +21,7 @@ public class SocialTests
 		view.OnNameChangeButtonClicked();
 
 		Assert.True(Play.Until(() => Shown<ConfirmDialog>(d => Label(d) == "Setting.UserName.Confirm.Success") != null));
-		Assert.Equal("Tsugumi", ServerUser().nickname);
+		Assert.Equal("Tsugumi", ReloadUser().nickname);
 		Shown<ConfirmDialog>(d => Label(d) == "Setting.UserName.Confirm.Success").OnOKButtonClicked();
 		Assert.Equal("Tsugumi", Field<UIInput>(view, "nameInput").value);
 	}
@@ -37,7 +38,7 @@ public class SocialTests
 		Shown<ConfirmDialog>(d => Label(d) == "Setting.UserName.NoChange").OnOKButtonClicked();
 
 		Assert.Equal(before, Field<UIInput>(view, "nameInput").value);
-		Assert.Equal(before, ServerUser().nickname);
+		Assert.Equal(before, ReloadUser().nickname);
 	}
 
 	// Job 15: push notice preferences list their kinds under category headings
@@ -130,7 +131,7 @@ public class SocialTests
 
 		Assert.True(Play.Until(() => Shown<ConfirmDialog>(d => Label(d) == "GameController.Crystal.Cancel.Message") != null));
 		Assert.Equal(crystal, SingletonBehaviour<GameController>.Instance.User.Crystal);
-		Assert.Equal(crystal, ServerUser().Crystal);
+		Assert.Equal(crystal, ReloadUser().Crystal);
 	}
 
 	// Job 17: for a player under 16, products past this month's limit of 5000 are disabled
@@ -168,7 +169,7 @@ public class SocialTests
 	public void CollectingAnAchievementGivesCrystalsAndTheNextGrade()
 	{
 		Home();
-		int crystal = ServerUser().Crystal;
+		int crystal = ReloadUser().Crystal;
 		IngameController.Instance.Achieve(MstAchievement.Category.SendProposal);
 
 		UnityEngine.Object.FindObjectsOfType<AchievementButton>().Single().OnAchievementButtonClicked();
@@ -182,8 +183,8 @@ public class SocialTests
 		Field<AchievementTrackerModel>(proposals(), "trackerModel").ReceiveReward(() => received = true);
 
 		Assert.True(Play.Until(() => received));
-		Assert.Equal(2, ServerUser().achievementTrackers.Find(t => t.mstAchievementId == 1).grade);
-		Assert.Equal(crystal + 2, ServerUser().Crystal);
+		Assert.Equal(2, ReloadUser().achievementTrackers.Find(t => t.mstAchievementId == 1).grade);
+		Assert.Equal(crystal + 2, ReloadUser().Crystal);
 	}
 
 	// Job 20: a received friend request is accepted from the friend list; the friend joins the companions
@@ -205,17 +206,30 @@ public class SocialTests
 		Assert.Null(Shown<FriendAvatarItem>(i => Player(i).nickname == "Ivan" && Field<FriendRequestModel>(i, "requestModel") != null));
 	}
 
-	// Job 21: visiting a companion's town with one of the family, then going back home
+	// Job 21: visiting a companion's town with one of the family (the friend list's companions, the visit button,
+	// then the avatar picker), then going back home
 	[Fact]
 	public void VisitingACompanionAndComingBackHome()
 	{
 		Home();
 		int points = Matching().currentVisitPoint;
-		// The one the avatar select window offers first (its rows are drawn when its show animation ends).
-		AvatarModel visitor = SingletonBehaviour<AvatarManager>.Instance.GetAbleToGoOutAvatarModels()[0];
+		IngameController.Instance.IngameUIRoot.OnFriendButtonClicked();
+		CloseSupplementalTutorial();
+		Assert.True(Play.Until(() => Listed(Shown<FriendListView>())));
+
+		var list = Shown<FriendListView>();
+		// The companions' tab, as its toggle's click calls it.
+		UIToggle.current = Field<UIToggle>(list, "tugutomoToggle");
+		UIToggle.current.value = true;
+		list.OnTugutomoButton();
+		UIToggle.current = null;
+		Assert.True(Play.Until(() => Shown<FriendAvatarItem>(i => Player(i).nickname == "Hanna") != null));
 
 		var home = IngameController.Instance;
-		IngameController.Instance.VisitFriend(visitor, 2);
+		Shown<FriendAvatarItem>(i => Player(i).nickname == "Hanna").OnGotoOtherButton();
+		Assert.True(Play.Until(() => Shown<AvatarSelectItem>() != null));
+		Shown<AvatarSelectItem>().OnTap();
+		Shown<AvatarSelectWindow>().OnDecideButton();
 
 		Assert.True(Play.Until(() => NewField(home), 20));
 		Assert.False(IngameController.IsHome);
@@ -307,48 +321,6 @@ public class SocialTests
 	//======================================================================
 	// Helpers
 	//======================================================================
-	// The veteran at home, once the day's first news have been seen and closed.
-	static void Home()
-	{
-		IngameController.ResetVisit();
-		Assert.True(Play.Login("veteran", "Ingame"));
-		Assert.True(Play.Until(() => { CloseNews(); return IngameState() == "Normal"; }, 30));
-	}
-
-	// Closes the news window on top, as the player would.
-	static void CloseNews()
-	{
-		var passing = Shown<ConfirmDialog>(d => Label(d) == "BringFriendWindow.CheckCloseDialog.Message");
-		if (passing != null)
-		{
-			passing.OnOKButtonClicked();
-			return;
-		}
-		foreach (var news in new[] { typeof(AnnouncementWindow), typeof(LoginBonusResultWindow), typeof(LoginBonusWindow), typeof(BringFriendWindow), typeof(ButlerBringFriendWindow) })
-		{
-			var window = (WindowUI)UnityEngine.Object.FindObjectsOfType(news).LastOrDefault();
-			// The login bonus window waits for its result to be closed first; it holds the screen lock till then.
-			if (window != null && !window.IsAnimating && !(window is LoginBonusWindow && Field<ScreenLock>(SingletonBehaviour<UIManager>.Instance, "screenLock") != null))
-			{
-				window.OnCloseButtonClicked();
-				return;
-			}
-		}
-	}
-
-	// A one-time help page shown before a task is read to its end and closed.
-	static void CloseSupplementalTutorial()
-	{
-		Assert.True(Play.Until(() => Shown<SupplementTutorialWindow>() != null && Field<GameObject>(Shown<SupplementTutorialWindow>(), "closeButton").activeSelf));
-		Shown<SupplementTutorialWindow>().OnCloseButtonClicked();
-	}
-
-	static string IngameState()
-	{
-		object state = Field<object>(IngameController.Instance, "state");
-		return state.GetType().GetProperty("Current").GetValue(state).ToString();
-	}
-
 	// The friend list has its first tab's rows (its loading icon is gone).
 	static bool Listed(FriendListView view)
 	{
@@ -402,15 +374,6 @@ public class SocialTests
 		return Shown<SettingView>();
 	}
 
-	// The user as the server now has it (GET /api/user).
-	static UserModel ServerUser()
-	{
-		UserModel user = null;
-		UserModel.Show(u => user = u);
-		Assert.True(Play.Until(() => user != null));
-		return user;
-	}
-
 	// The URLs opened while act ran: Application.OpenURL prints "[OpenURL] url".
 	static string OpenedUrls(Action act)
 	{
@@ -444,26 +407,10 @@ public class SocialTests
 		public override void WriteLine(string value) { lock (this) { a.WriteLine(value); b.WriteLine(value); } }
 	}
 
-	static T Shown<T>(Func<T, bool> which = null) where T : UnityEngine.Object
-	{
-		return UnityEngine.Object.FindObjectsOfType<T>().LastOrDefault(t => which == null || which(t));
-	}
 
 	static string Label(ConfirmDialog dialog)
 	{
 		return dialog.DescriptionLabel.text;
 	}
 
-	static T Field<T>(object owner, string name)
-	{
-		for (var type = owner.GetType(); type != null; type = type.BaseType)
-		{
-			var field = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
-			if (field != null)
-			{
-				return (T)field.GetValue(owner);
-			}
-		}
-		throw new MissingFieldException(owner.GetType().Name, name);
-	}
 }
