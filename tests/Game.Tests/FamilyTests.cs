@@ -3,6 +3,7 @@ using System.Linq;
 using UniRx;
 using UnityEngine;
 using Xunit;
+using static Play;
 
 // Jobs D (26-38): the family, the avatar detail and its actions, retirement, children, fiancés and NPC spouses.
 // The veteran's family: Arthur (1001, head, 25) and Beth (1002, 23, from Ivan's family, player 3) married; their
@@ -15,7 +16,7 @@ public class FamilyTests
 	[Fact]
 	public void FamilyListShowsTheWorkingMembersAndTheHouseCount()
 	{
-		var game = Veteran();
+		var game = VeteranInTown();
 		int capacity = game.Facilities.MyHouse.Capacity;
 
 		var list = SingletonBehaviour<UIManager>.Instance.PresentUI<AvatarListWindow>("AvatarListWindow");
@@ -31,7 +32,7 @@ public class FamilyTests
 	[Fact]
 	public void RenamedAvatarKeepsItsNewName()
 	{
-		var game = Veteran();
+		var game = VeteranInTown();
 		var dora = game.Avatars.FindByID(1004);
 
 		Await(done => dora.Update("Doris", done, message => { }));
@@ -44,7 +45,7 @@ public class FamilyTests
 	[Fact]
 	public void SeekMarriageToggleTurnsSeekingOff()
 	{
-		var game = Veteran();
+		var game = VeteranInTown();
 		var ellen = game.Avatars.FindByID(1005);
 
 		Await(done => ellen.ToggleMarriageActivity(done));
@@ -57,7 +58,7 @@ public class FamilyTests
 	[Fact]
 	public void ClarifiedMemberShowsItsAbilitiesForCrystals()
 	{
-		var game = Veteran();
+		var game = VeteranInTown();
 		var dora = game.Avatars.FindByID(1004);
 		Assert.False(dora.clarified);
 
@@ -66,14 +67,14 @@ public class FamilyTests
 		Assert.True(Play.Until(() => dora.clarified));
 		Assert.Equal(100 - CrystalCalculator.AvatarClarify, game.User.Crystal);
 		Assert.True(Reloaded(1004).clarified);
-		Assert.Equal(100 - CrystalCalculator.AvatarClarify, ReloadedUser().Crystal);
+		Assert.Equal(100 - CrystalCalculator.AvatarClarify, ReloadUser().Crystal);
 	}
 
 	// Job 28: with too few crystals the clarify is not sent; the crystal shop opens instead.
 	[Fact]
 	public void ClarifyWithTooFewCrystalsOpensTheCrystalShop()
 	{
-		var game = Veteran();
+		var game = VeteranInTown();
 		var dora = game.Avatars.FindByID(1004);
 		game.User.Crystal = CrystalCalculator.AvatarClarify - 1;
 
@@ -82,14 +83,14 @@ public class FamilyTests
 		Assert.True(Play.Until(() => GameObject.Find("DiamondChargeWindow(Clone)") != null));
 		Assert.False(dora.clarified);
 		Assert.False(Reloaded(1004).clarified);
-		Assert.Equal(100, ReloadedUser().Crystal);
+		Assert.Equal(100, ReloadUser().Crystal);
 	}
 
 	// Job 28: a power-up item used on a member (UIAvatarAbilities' item button opens UsePowerUpItemWindow).
 	[Fact]
 	public void PowerUpItemRaisesTheAbilityAndIsUsedUp()
 	{
-		var game = Veteran();
+		var game = VeteranInTown();
 		var arthur = game.Avatars.FindByID(1001);
 		var window = SingletonBehaviour<UIManager>.Instance.PresentUI<UsePowerUpItemWindow>("UsePowerUpItemWindow");
 		window.Initialize(UsePowerUpItemWindow.ItemType.Ability, arthur);
@@ -109,7 +110,7 @@ public class FamilyTests
 	[Fact]
 	public void PowerUpWithoutTheItemReachesOnConflict()
 	{
-		var game = Veteran();
+		var game = VeteranInTown();
 		var arthur = game.Avatars.FindByID(1001);
 		string conflict = null;
 
@@ -124,7 +125,7 @@ public class FamilyTests
 	[Fact]
 	public void RelativesListShowsTheFamilyAndTheSpousesOwner()
 	{
-		var game = Veteran();
+		var game = VeteranInTown();
 		var dora = game.Avatars.FindByID(1004);
 		string ivan = "Ivan" + Localization.Get("User.NickName");
 
@@ -146,7 +147,7 @@ public class FamilyTests
 	[Fact]
 	public void DnaReferenceCoversTheTraitsTheFamilyLacks()
 	{
-		Veteran();
+		VeteranInTown();
 
 		IngameController.Instance.MoveDNAReference();
 
@@ -161,7 +162,7 @@ public class FamilyTests
 	[Fact]
 	public void ManipulatedTraitIsKeptAndCharged()
 	{
-		var game = Veteran();
+		var game = VeteranInTown();
 		var cody = game.Avatars.FindByID(1003);
 		var before = cody.Clone();
 		cody.trait[(int)AvatarModel.Traits.Protocol.Mouth] = 6;
@@ -171,7 +172,7 @@ public class FamilyTests
 
 		Assert.Equal(CrystalCalculator.ManipulateTrait, price);
 		Assert.Equal(6, Reloaded(1003).trait[(int)AvatarModel.Traits.Protocol.Mouth]);
-		Assert.Equal(100 - price, ReloadedUser().Crystal);
+		Assert.Equal(100 - price, ReloadUser().Crystal);
 	}
 
 	// Job 32: change clothes (AvatarDetailView's clothes button): the dressing scene for the member, and a costume of
@@ -179,7 +180,7 @@ public class FamilyTests
 	[Fact]
 	public void ChangedCostumeIsWornByTheAvatar()
 	{
-		Veteran();
+		VeteranInTown();
 		SingletonBehaviour<AvatarManager>.Instance.ChangeClothesAvatarId = 1001;
 		IngameController.Instance.MoveChangeClothes();
 		Assert.True(Play.Until(() => SceneController.Current is ChangeClothesController && SceneController.Current.Loaded));
@@ -195,21 +196,21 @@ public class FamilyTests
 	[Fact]
 	public void RetiredMemberLeavesAndRaisesTheRankPoints()
 	{
-		var game = Veteran();
+		var game = VeteranInTown();
 		var beth = game.Avatars.FindByID(1002);
 
 		var report = Await<CalculatedModel>(done => beth.Retire(done));
 
 		Assert.True(report.increaseRankPoint > 0);
 		Assert.True(Reloaded(1002).retired);
-		Assert.Equal(200 + report.increaseRankPoint, ReloadedUser().status.rankPoint);
+		Assert.Equal(200 + report.increaseRankPoint, ReloadUser().status.rankPoint);
 	}
 
 	// Job 33: the head retires and hands the house to the heir chosen (InheritSelectView -> EventRetireHead).
 	[Fact]
 	public void HeirBecomesHeadWhenTheHeadRetires()
 	{
-		var game = Veteran();
+		var game = VeteranInTown();
 		var ellen = game.Avatars.FindByID(1005);
 
 		Await<CalculatedModel>(done => ellen.Inherit(done, message => { }));
@@ -223,7 +224,7 @@ public class FamilyTests
 	[Fact]
 	public void HeirFromTheCandidatesTakesOverTheHouse()
 	{
-		Veteran();
+		VeteranInTown();
 		var candidates = Await<NpcAvatarModel[]>(done => AvatarModel.InheritanceCandidates(done, message => { }));
 		var heir = Await<AvatarModel>(done => AvatarModel.InheritanceCreate(candidates[0], done));
 
@@ -239,21 +240,21 @@ public class FamilyTests
 	[Fact]
 	public void AdoptedChildJoinsTheFamily()
 	{
-		Veteran();
+		VeteranInTown();
 		var candidates = Await<NpcAvatarModel[]>(done => AvatarModel.AdoptionCandidates(done, message => { }));
 
 		var child = Await<AvatarModel>(done => AvatarModel.AdoptionCreate(candidates[0], done));
 
 		Assert.Equal(AvatarModel.Origin.Adopted, child.origin);
 		Assert.Contains(Avatars(), a => a.id == child.id && a.IsAdopted);
-		Assert.Equal(100, ReloadedUser().Crystal);
+		Assert.Equal(100, ReloadUser().Crystal);
 	}
 
 	// Job 34: a candidate already taken cannot be adopted again; the view hears of it through onConflict.
 	[Fact]
 	public void AdoptingATakenCandidateReachesOnConflict()
 	{
-		Veteran();
+		VeteranInTown();
 		var candidates = Await<NpcAvatarModel[]>(done => AvatarModel.AdoptionCandidates(done, message => { }));
 		Await<AvatarModel>(done => AvatarModel.AdoptionCreate(candidates[0], done));
 		string conflict = null;
@@ -267,7 +268,7 @@ public class FamilyTests
 	[Fact]
 	public void ConceptionPrayBringsABabyForItsPrice()
 	{
-		var game = Veteran();
+		var game = VeteranInTown();
 		var beth = game.Avatars.FindByID(1002);
 		int price = Await<int>(done => beth.NextChildrenCrystal(done));
 
@@ -276,14 +277,14 @@ public class FamilyTests
 		Assert.Equal(1002, baby.motherId);
 		Assert.Equal(1001, baby.fatherId);
 		Assert.Contains(Avatars(), a => a.id == baby.id);
-		Assert.Equal(100 - price, ReloadedUser().Crystal);
+		Assert.Equal(100 - price, ReloadUser().Crystal);
 	}
 
 	// Job 36: the butler's fiancé: candidates for crystals, then a proposal to one of them.
 	[Fact]
 	public void ButlerFianceMarriesTheChosenMember()
 	{
-		var game = Veteran();
+		var game = VeteranInTown();
 		var candidates = Await<FianceAvatarModel[]>(done => FianceAvatarModel.Candidates(1005).Subscribe(done));
 		var fiance = candidates.First();
 
@@ -291,14 +292,14 @@ public class FamilyTests
 
 		Assert.Equal(AvatarModel.Gender.Male, fiance.gender);
 		Assert.Equal(1005, Avatars().First(a => a.id == spouse.id).spouseId);
-		Assert.Equal(100 - Mst.Instance.mstConfig.prices.fianceCandidates, ReloadedUser().Crystal);
+		Assert.Equal(100 - Mst.Instance.mstConfig.prices.fianceCandidates, ReloadUser().Crystal);
 	}
 
 	// Job 36: passing on the butler's candidates: a proposal to one of them afterwards is refused.
 	[Fact]
 	public void PassedFianceCannotBeProposedTo()
 	{
-		Veteran();
+		VeteranInTown();
 		var fiance = Await<FianceAvatarModel[]>(done => FianceAvatarModel.Candidates(1005).Subscribe(done)).First();
 		Await(done => FianceAvatarModel.FriendPass(1005, done));
 		string conflict = null;
@@ -313,7 +314,7 @@ public class FamilyTests
 	[Fact]
 	public void NpcSpouseProposedToWithTheRingMarries()
 	{
-		var game = Veteran();
+		var game = VeteranInTown();
 		var noah = Await<NpcAvatarModel[]>(done => NpcAvatarModel.Candidates().Subscribe(done)).First(n => n.forAvatarId == 1005);
 
 		var spouse = Await<NpcAvatarModel>(done => noah.ProposeWithItem(done, message => { }));
@@ -327,16 +328,6 @@ public class FamilyTests
 	//======================================================================
 	// Helpers
 	//======================================================================
-
-	// Signs in as the veteran and lets the start settle: the Title scene goes on to the Ingame scene, whose
-	// requests (and an error, if its loading fails) should not overlap the test's.
-	static GameController Veteran()
-	{
-		Assert.True(Play.SignIn("veteran"));
-		var game = SingletonBehaviour<GameController>.Instance;
-		Play.Until(() => game.IsError || (SceneController.Current is IngameController && SceneController.Current.Loaded), 30);
-		return game;
-	}
 
 	static readonly string[] Names = { "Arthur", "Beth", "Cody", "Dora", "Ellen" };
 
@@ -358,34 +349,4 @@ public class FamilyTests
 		return window;
 	}
 
-	static void Await(Action<Action> start)
-	{
-		bool done = false;
-		start(() => done = true);
-		Assert.True(Play.Until(() => done));
-	}
-
-	static T Await<T>(Action<Action<T>> start)
-	{
-		T result = default(T);
-		bool done = false;
-		start(value => { result = value; done = true; });
-		Assert.True(Play.Until(() => done));
-		return result;
-	}
-
-	static AvatarModel[] Avatars()
-	{
-		return Await<AvatarModel[]>(done => AvatarModel.Index(done));
-	}
-
-	static AvatarModel Reloaded(int id)
-	{
-		return Avatars().First(a => a.id == id);
-	}
-
-	static UserModel ReloadedUser()
-	{
-		return Await<UserModel>(done => UserModel.Show(done));
-	}
 }

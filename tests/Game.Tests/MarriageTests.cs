@@ -3,6 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Object = UnityEngine.Object;
 using Xunit;
+using static Play;
 
 // Jobs E (39-43): the church's search and arranged proposals, following up sent proposals, answering received
 // ones, proposing on a neighbour's field and gifting costumes. The veteran's Ellen (1005, 20, single) has a
@@ -14,7 +15,7 @@ public class MarriageTests
 	[Fact]
 	public void ChurchSearchFindsSinglesAndSendsAnArrangedProposal()
 	{
-		var game = Veteran();
+		var game = VeteranInTown();
 		var found = Await<AvatarModel[]>(done => AvatarModel.Search(18, 30, AvatarModel.Gender.Male, RankCategory.Under,
 			Skill.Type.TypeCount, 0, Skill.Type.TypeCount, 0, Skill.Type.TypeCount, 0, false, done));
 		var ivan = found.First(a => a.id == 1201);
@@ -24,7 +25,7 @@ public class MarriageTests
 		Assert.All(found, a => Assert.Equal(AvatarModel.Gender.Male, a.gender));
 		Assert.DoesNotContain(found, a => a.IsMarried);
 		Assert.Equal("Ivan", proposal.toAvatar.name);
-		var sent = Reloaded(game).Sent.Single();
+		var sent = ReloadedProposals(game).Sent.Single();
 		Assert.Equal(ProposalModel.Approach.Arranged, sent.approach);
 		Assert.True(sent.Pending);
 	}
@@ -33,20 +34,20 @@ public class MarriageTests
 	[Fact]
 	public void CancelledProposalIsGoneAndCharged()
 	{
-		var game = Veteran();
+		var game = VeteranInTown();
 		var proposal = Await<ProposalModel>(done => ProposalModel.Create(1005, 1201, ProposalModel.Approach.Arranged, done, message => { }));
 
 		Await(done => proposal.Cancel(true, done, message => { }));
 
-		Assert.Empty(Reloaded(game).Sent);
-		Assert.Equal(100 - CrystalCalculator.ProposalCancel, ReloadedUser().Crystal);
+		Assert.Empty(ReloadedProposals(game).Sent);
+		Assert.Equal(100 - CrystalCalculator.ProposalCancel, ReloadUser().Crystal);
 	}
 
 	// Job 40: a proposal cancelled already cannot be cancelled again; ChurchView hears of it through onConflict.
 	[Fact]
 	public void CancellingAGoneProposalReachesOnConflict()
 	{
-		Veteran();
+		VeteranInTown();
 		var proposal = Await<ProposalModel>(done => ProposalModel.Create(1005, 1201, ProposalModel.Approach.Arranged, done, message => { }));
 		Await(done => proposal.Cancel(false, done, message => { }));
 		string conflict = null;
@@ -60,7 +61,7 @@ public class MarriageTests
 	[Fact]
 	public void AcceptedProposalBringsTheProposerIntoTheFamily()
 	{
-		var game = Veteran();
+		var game = VeteranInTown();
 		var offer = game.Proposals.Received.Single(p => p.toAvatarId == 1005);
 
 		var accepted = Await<ProposalModel>(done => offer.Accept(done, message => { }));
@@ -68,21 +69,21 @@ public class MarriageTests
 		Assert.Equal(ProposalModel.State.Accepted, offer.state);
 		var henry = Avatars().First(a => a.id == 1103);
 		Assert.Equal(1005, henry.spouseId);
-		Assert.Equal(200 + accepted.toRewardRankPoint, ReloadedUser().status.rankPoint);
-		Assert.Empty(Reloaded(game).Received);
+		Assert.Equal(200 + accepted.toRewardRankPoint, ReloadUser().status.rankPoint);
+		Assert.Empty(ReloadedProposals(game).Received);
 	}
 
 	// Job 41: rejecting a received proposal and blocking its sender's player (MarriageOfferView).
 	[Fact]
 	public void RejectedProposalIsGoneAndTheSenderBlocked()
 	{
-		var game = Veteran();
+		var game = VeteranInTown();
 		var offer = game.Proposals.Received.Single(p => p.toAvatarId == 1005);
 
 		Await<ProposalResultPoint>(done => offer.Reject(null, done, message => { }));
 		Await(done => ProposalBlockUserModel.Block(offer.fromAvatar.user.id.Value, done));
 
-		Assert.Empty(Reloaded(game).Received);
+		Assert.Empty(ReloadedProposals(game).Received);
 		var blocked = Await<FriendModel[]>(done => ProposalBlockUserModel.Index(1, (users, pages) => done(users)));
 		Assert.Equal(2, blocked.Single().toUserId);
 	}
@@ -91,7 +92,7 @@ public class MarriageTests
 	[Fact]
 	public void AcceptingAnAnsweredOfferReachesOnConflict()
 	{
-		var game = Veteran();
+		var game = VeteranInTown();
 		var offer = game.Proposals.Received.Single(p => p.toAvatarId == 1005);
 		Await<ProposalResultPoint>(done => offer.Reject(null, done, message => { }));
 		string conflict = null;
@@ -106,14 +107,14 @@ public class MarriageTests
 	[Fact]
 	public void DirectProposalOnANeighboursFieldIsSentAndGivenUp()
 	{
-		var game = Veteran();
+		var game = VeteranInTown();
 		var proposal = Await<ProposalModel>(done => ProposalModel.Create(1005, 1201, ProposalModel.Approach.Direct, done, message => { }));
-		Assert.Equal(ProposalModel.Approach.Direct, Reloaded(game).Sent.Single().approach);
+		Assert.Equal(ProposalModel.Approach.Direct, ReloadedProposals(game).Sent.Single().approach);
 
 		Await(done => proposal.Cancel(false, done, message => { }));
 
-		Assert.Empty(Reloaded(game).Sent);
-		Assert.Equal(100, ReloadedUser().Crystal);
+		Assert.Empty(ReloadedProposals(game).Sent);
+		Assert.Equal(100, ReloadUser().Crystal);
 	}
 
 	// Job 43: costumes gifted to a newly wed avatar at the donation box (Donation -> DonationWindow -> DonationListView
@@ -121,7 +122,7 @@ public class MarriageTests
 	[Fact]
 	public void GiftedCostumesLeaveTheInventory()
 	{
-		Veteran();
+		VeteranInTown();
 		Assert.True(Play.Until(() => Object.FindObjectOfType<Donation>() != null));
 		Object.FindObjectOfType<Donation>().OnTap(true);
 		Play.CloseSupplementalTutorial();
@@ -144,50 +145,10 @@ public class MarriageTests
 	// Helpers
 	//======================================================================
 
-	// Signs in as the veteran and lets the start settle: the Title scene goes on to the Ingame scene, whose
-	// requests (and an error, if its loading fails) should not overlap the test's.
-	static GameController Veteran()
-	{
-		Assert.True(Play.SignIn("veteran"));
-		var game = SingletonBehaviour<GameController>.Instance;
-		Play.Until(() => game.IsError || (SceneController.Current is IngameController && SceneController.Current.Loaded), 30);
-		return game;
-	}
-
-	static void Await(Action<Action> start)
-	{
-		bool done = false;
-		start(() => done = true);
-		Assert.True(Play.Until(() => done));
-	}
-
-	static T Await<T>(Action<Action<T>> start)
-	{
-		T result = default(T);
-		bool done = false;
-		start(value => { result = value; done = true; });
-		Assert.True(Play.Until(() => done));
-		return result;
-	}
-
 	// The player's proposals reloaded from the server into the game's collection.
-	static ProposalCollection Reloaded(GameController game)
+	static ProposalCollection ReloadedProposals(GameController game)
 	{
 		return Await<ProposalCollection>(done => game.Proposals.Reload(done));
 	}
 
-	static AvatarModel[] Avatars()
-	{
-		return Await<AvatarModel[]>(done => AvatarModel.Index(done));
-	}
-
-	static AvatarModel Reloaded(int id)
-	{
-		return Avatars().First(a => a.id == id);
-	}
-
-	static UserModel ReloadedUser()
-	{
-		return Await<UserModel>(done => UserModel.Show(done));
-	}
 }

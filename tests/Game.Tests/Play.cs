@@ -153,4 +153,40 @@ public static class Play
 		object state = Field<object>(IngameController.Instance, "state");
 		return state.GetType().GetProperty("Current").GetValue(state).ToString();
 	}
+
+	// Signs in as the veteran and lets the start settle: the Title scene goes on to the Ingame scene, whose
+	// requests (and an error, if its loading fails) should not overlap the test's.
+	public static GameController VeteranInTown()
+	{
+		Assert.True(SignIn("veteran"));
+		var game = SingletonBehaviour<GameController>.Instance;
+		Until(() => game.IsError || (SceneController.Current is IngameController && SceneController.Current.Loaded), 30);
+		return game;
+	}
+
+	public static void Await(Action<Action> start)
+	{
+		bool done = false;
+		start(() => done = true);
+		Assert.True(Until(() => done));
+	}
+
+	public static T Await<T>(Action<Action<T>> start)
+	{
+		T result = default(T);
+		bool done = false;
+		start(value => { result = value; done = true; });
+		Assert.True(Until(() => done));
+		return result;
+	}
+
+	public static AvatarModel[] Avatars()
+	{
+		return Await<AvatarModel[]>(done => AvatarModel.Index(done));
+	}
+
+	public static AvatarModel Reloaded(int id)
+	{
+		return Avatars().First(a => a.id == id);
+	}
 }
