@@ -317,13 +317,20 @@ namespace UnityEngine
 		}
 
 		// The entries of a list that prefabs.json gives get the parts the data leaves out: a null entry of a
-		// component list ("labels": [null, null]) a child placeholder carrying one, as a component field gets; an
+		// GameObject list a child placeholder, of a component list ("labels": [null, null]) a child placeholder
+		// carrying one, as a component field gets; an
 		// entry of a [Serializable] class ("stars": [{}, {}]) what a blank one of that class gets: in a class the
 		// component declares, the parts of the component's object.
 		static void FillParts(Component owner, FieldInfo field, IList items)
 		{
 			Type lt = field.FieldType;
 			Type et = lt.IsArray ? lt.GetElementType() : lt.IsGenericType && lt.GetGenericTypeDefinition() == typeof(List<>) ? lt.GetGenericArguments()[0] : null;
+			if (et == typeof(GameObject))
+			{
+				for (int i = 0; i < items.Count; i++)
+					if (items[i] == null) items[i] = Child(owner, field.Name);
+				return;
+			}
 			if (et != null && typeof(Component).IsAssignableFrom(et) && et != typeof(Transform))
 			{
 				for (int i = 0; i < items.Count; i++)
