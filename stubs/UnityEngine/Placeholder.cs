@@ -104,6 +104,13 @@ namespace UnityEngine
 			}
 		}
 
+		// The name Assets/prefabs.json knows an object by: its own, else (a copy the program renamed) its asset's.
+		static string DataName(GameObject go)
+		{
+			string name = TemplateName(go.m_Name);
+			return Data[name] == null && go.m_Template != null ? go.m_Template : name;
+		}
+
 		//==== Components asked of a placeholder
 
 		// The component that GetComponent(type) finds on a placeholder lacking one: the class named like the
@@ -126,7 +133,7 @@ namespace UnityEngine
 			if (named != null && type.IsAssignableFrom(named)) return go.AddComponent(named);
 			// An object that Assets/prefabs.json gives a component class of its own ("AvatarCreate_Base":
 			// { "AvatarCreateWindow": {} }) has that one where it fits.
-			if (Data[TemplateName(go.m_Name)] is JObject given)
+			if (Data[DataName(go)] is JObject given)
 			{
 				foreach (JProperty p in given.Properties())
 				{
@@ -139,7 +146,7 @@ namespace UnityEngine
 			// code that finds one would wait for a state that never comes; without one it goes on directly
 			// (as BaseUI does for a screen without an Animator). Nor is a component that requires one. An object
 			// that Assets/prefabs.json gives an Animator ("Animator": {}) has one.
-			if (type == typeof(Animator) && Data[TemplateName(go.m_Name)] is JObject entry && entry["Animator"] != null) return go.AddComponent(type);
+			if (type == typeof(Animator) && Data[DataName(go)] is JObject entry && entry["Animator"] != null) return go.AddComponent(type);
 			if (type == typeof(Animator) || RequiresAnimator(type)) return null;
 			if (IsAddable(type)) return go.AddComponent(type);
 			return null;
@@ -199,7 +206,7 @@ namespace UnityEngine
 					if (value != null) f.SetValue(target, value);
 				}
 			}
-			if ((object)component != null) ApplyData(component, TemplateName(component.gameObject.m_Name));
+			if ((object)component != null) ApplyData(component, DataName(component.gameObject));
 		}
 
 		static object FillValue(Component owner, FieldInfo f)

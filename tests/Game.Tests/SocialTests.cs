@@ -178,11 +178,9 @@ public class SocialTests
 		Assert.True(Play.Until(() => proposals() != null));
 		Assert.True(Field<UIButton>(proposals(), "collectButton").gameObject.activeSelf);
 		Assert.False(Field<GameObject>(proposals(), "nonattainment").activeSelf);
-		// What the item's collect button sends (its homing effect needs the icons a prefab would carry).
-		bool received = false;
-		Field<AchievementTrackerModel>(proposals(), "trackerModel").ReceiveReward(() => received = true);
+		proposals().OnCollectButtonTap();
 
-		Assert.True(Play.Until(() => received));
+		Assert.True(Play.Until(() => Field<AchievementTrackerModel>(proposals(), "trackerModel").grade == 2));
 		Assert.Equal(2, ReloadUser().achievementTrackers.Find(t => t.mstAchievementId == 1).grade);
 		Assert.Equal(crystal + 2, ReloadUser().Crystal);
 	}
