@@ -313,11 +313,17 @@ namespace GameServer
 		public static object Authenticate(Req r)
 		{
 			if (r.Http.Headers["X-Signature"] != Sign(r.Path + r.Body)) return Reply.Error(401, "bad signature");
-			if (r.Http.Headers["X-ACTION"] == "link-device"
-				&& r.Http.Headers["X-LINKING-CODE"] != (string)Store.Player["linkingCode"])
+			string action = r.Http.Headers["X-ACTION"], device = r.Http.Headers["X-Vendor-Id"];
+			if (action == "link-device" && r.Http.Headers["X-LINKING-CODE"] != (string)Store.Player["linkingCode"])
 			{
 				return Conflict("The code does not match any player.");
 			}
+			// The player plays on one device: the first to sign in, or the last to take the player over by code or by swap.
+			if (action != "link-device" && action != "swap-device" && Store.Player["device"] != null && (string)Store.Player["device"] != device)
+			{
+				return Reply.Error(428, "This player is now playing on another device. Play on this one instead?");
+			}
+			Store.Player["device"] = device;
 			string token = Guid.NewGuid().ToString("N");
 			tokens.Add(token);
 			return new JObject { ["token"] = token };

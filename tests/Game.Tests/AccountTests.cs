@@ -197,6 +197,35 @@ public class AccountTests
 		Shown<ErrorWindow>().OnOKButton();
 	}
 
+	// Job 8: signing in on a device other than the one the player plays on asks to switch; OK takes the player over
+	// (X-ACTION: swap-device) and returns to the title, where the next start signs in
+	[Fact]
+	public void SigningInOnAnotherDeviceAsksToSwitchAndOkTakesThePlayerOver()
+	{
+		Play.Veteran();
+		var vendorId = typeof(Net.HTTP).GetField("vendorId", BindingFlags.NonPublic | BindingFlags.Static);
+		string thisDevice = (string)vendorId.GetValue(null);
+		vendorId.SetValue(null, "another-device");
+		try
+		{
+			Application.LoadLevel("Title");
+			Assert.True(Play.Until(() => SceneController.Current is TitleController && SceneController.Current.Loaded));
+			GameObject.Find("TitleController").SendMessage("OnStartButtonClicked");
+			Assert.True(Play.Until(() => Shown<ConfirmDialog>(d => Label(d).StartsWith("This player is now playing on another device")) != null));
+			Assert.False(SingletonBehaviour<GameController>.Instance.IsReady);
+
+			Shown<ConfirmDialog>().OnOKButtonClicked();
+			Assert.True(Play.Until(() => (string)GameServer.Server.Store.Player["device"] == "another-device"));
+			Assert.True(Play.Until(() => SceneController.Current is TitleController && SceneController.Current.Loaded && Shown<ConfirmDialog>() == null));
+			GameObject.Find("TitleController").SendMessage("OnStartButtonClicked");
+			Assert.True(Play.Until(() => SingletonBehaviour<GameController>.Instance.IsReady, 30));
+		}
+		finally
+		{
+			vendorId.SetValue(null, thisDevice);
+		}
+	}
+
 	// Job 9: the back key on the title asks before leaving; cancel stays, OK quits
 	[Fact]
 	public void BackKeyOnTheTitleAsksAndQuitsOnlyOnOk()

@@ -81,16 +81,20 @@ public class ConstructionTests
 		int price = counter.CalculateAmountOfCrystal();
 		int crystals = Game.User.Crystal;
 		var window = UseDiamondWindow.Generate("", counter, "OK", "Cancel");
-		window.onUseCrystal = apply => bakery.ReduceBuilders(() => apply(price, Vector3.zero));
+		bool reduced = false;
+		window.onUseCrystal = apply => bakery.ReduceBuilders(() => { apply(price, Vector3.zero); reduced = true; });
 		window.OnOKButtonClicked();
-		Assert.True(Play.Until(() => bakery.IsOperational));
+		Assert.True(Play.Until(() => reduced));
+		Assert.True(bakery.IsOperational);
 		Assert.Equal(FacilityModel.Construction.Status.Completed, bakery.ConstructionStatus);
 
 		FarmTests.Wait(done => bakery.Activate(done));
 
 		var after = FarmTests.Reload();
 		var built = after.facilities.First(f => f.id == 2033);
-		Assert.True(built.activated && built.IsOperational);
+		Assert.True(built.activated);
+		// Operational from the server's now, which the client's clock reaches within its sync latency.
+		Assert.True(Play.Until(() => built.IsOperational, 2));
 		Assert.True(price > 0);
 		Assert.Equal(crystals - price, Game.User.Crystal);
 		Assert.Equal(crystals - price, after.user.Crystal);

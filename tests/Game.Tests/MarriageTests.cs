@@ -124,7 +124,8 @@ public class MarriageTests
 	{
 		VeteranInTown();
 		Assert.True(Play.Until(() => Object.FindObjectOfType<Donation>() != null));
-		Object.FindObjectOfType<Donation>().OnTap(true);
+		var box = Object.FindObjectOfType<Donation>();
+		box.OnTap(true);
 		Play.CloseSupplementalTutorial();
 		Assert.True(Play.Until(() => Object.FindObjectOfType<DonationTarget>() != null));
 		Object.FindObjectOfType<DonationTarget>().OnDonation();
@@ -136,7 +137,7 @@ public class MarriageTests
 		select.OnDonationButton();
 		Object.FindObjectOfType<GiftCostumeDialog>().OnOKButtonClicked();
 
-		Assert.True(Play.Until(() => Object.FindObjectOfType<DonationTarget>() == null));
+		Assert.True(Play.Until(() => box.UnbestowedModel.Length == 0));
 		Assert.DoesNotContain(Await<CostumeModel[]>(done => CostumeModel.Index(done)), c => c.id == gift.id);
 		Assert.Empty(Await<UnbestowedModel[]>(done => UnbestowedModel.Index(done)));
 	}

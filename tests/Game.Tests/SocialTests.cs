@@ -180,7 +180,8 @@ public class SocialTests
 		Assert.False(Field<GameObject>(proposals(), "nonattainment").activeSelf);
 		proposals().OnCollectButtonTap();
 
-		Assert.True(Play.Until(() => Field<AchievementTrackerModel>(proposals(), "trackerModel").grade == 2));
+		// The button comes back once the server has answered.
+		Assert.True(Play.Until(() => Field<UIButton>(proposals(), "collectButton").isEnabled));
 		Assert.Equal(2, ReloadUser().achievementTrackers.Find(t => t.mstAchievementId == 1).grade);
 		Assert.Equal(crystal + 2, ReloadUser().Crystal);
 	}
