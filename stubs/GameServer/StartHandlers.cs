@@ -36,7 +36,8 @@ namespace GameServer
 		static JObject Bundle(string path)
 		{
 			string name = path.Split('/').Last();
-			if (path.StartsWith("Prefabs/RankFacility/")) name = Regex.Replace(name, @"_\d+$", "");
+			// A ranked facility's bundle holds the facility's prefab under its folder: "Barn/InventoryFacility".
+			if (path.StartsWith("Prefabs/RankFacility/")) name = Regex.Replace(Regex.Replace(path, @"^Prefabs/RankFacility/\d+/", ""), @"_\d+$", "");
 			var bundle = new JObject { ["name"] = name };
 			string best = null;
 			foreach (var rule in S.Bundles.Properties())

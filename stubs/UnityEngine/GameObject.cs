@@ -14,7 +14,7 @@ namespace UnityEngine
 		internal bool m_IsAsset;
 		// Set on placeholders and on copies of them (see Placeholder).
 		internal bool m_IsPlaceholder;
-		// On a placeholder asset and its copies: the asset's name, which a copy keeps when the program renames it.
+		// On a placeholder asset and its copies: the asset's name or path as asked, which a copy keeps when renamed.
 		internal string m_Template;
 		// On a placeholder child made for a component-typed field: that field's type.
 		internal Type m_FillType;

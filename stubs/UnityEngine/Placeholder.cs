@@ -40,7 +40,7 @@ namespace UnityEngine
 			template = new GameObject(BaseName(name), false);
 			template.m_IsAsset = true;
 			template.m_IsPlaceholder = true;
-			template.m_Template = template.m_Name;
+			template.m_Template = name;
 			s_Templates[name] = template;
 			return template;
 		}
@@ -104,7 +104,8 @@ namespace UnityEngine
 			}
 		}
 
-		// The name Assets/prefabs.json knows an object by: its own, else (a copy the program renamed) its asset's.
+		// The name Assets/prefabs.json knows an object by: its own, else its asset's path ("Barn/InventoryFacility",
+		// also for a copy the program renamed).
 		static string DataName(GameObject go)
 		{
 			string name = TemplateName(go.m_Name);
@@ -129,7 +130,7 @@ namespace UnityEngine
 			Type named = ComponentType(TemplateName(go.m_Name));
 			if (named != null && type.IsAssignableFrom(named)) return go.AddComponent(named);
 			// A copy the program renamed ("OrderItem00") has the class named like its asset.
-			named = go.m_Template == null ? null : ComponentType(go.m_Template);
+			named = go.m_Template == null ? null : ComponentType(BaseName(go.m_Template));
 			if (named != null && type.IsAssignableFrom(named)) return go.AddComponent(named);
 			// An object that Assets/prefabs.json gives a component class of its own ("AvatarCreate_Base":
 			// { "AvatarCreateWindow": {} }) has that one where it fits.

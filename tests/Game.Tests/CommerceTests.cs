@@ -272,23 +272,27 @@ public class CommerceTests
 		Assert.Equal(money + shopper.Price, Play.ReloadUser().status.money);
 	}
 
-	// Job 61: a costume pattern is traded from the ship for goods
+	// Job 61: a costume pattern is traded from the ship for goods (tap the harbor, the window's trade button, OK)
 	[Fact]
 	public void HarborTradesAPatternForGoods()
 	{
-		Play.Veteran();
-		var lineup = LoadHarbor().First(l => l.IsItemTrade && l.IsTradable(Game.User.status.crystal, Game.Items));
+		Play.Home();
+		UnityEngine.Object.FindObjectOfType<HarborFacility>().OnTap(true);
+		Play.CloseSupplementalTutorial();
+		Assert.True(Play.Until(() => Play.Shown<HarborWindow>() != null));
+		var window = Play.Shown<HarborWindow>();
+		var lineups = Play.Field<List<CostumePatternLineupModel>>(window, "lineups");
+		Assert.True(Play.Until(() => lineups.Count > 0 || (lineups = Play.Field<List<CostumePatternLineupModel>>(window, "lineups")).Count > 0));
+		while (!lineups[Play.Field<int>(window, "selectedIndex")].IsItemTrade) window.OnRightButton();
+		var lineup = lineups[Play.Field<int>(window, "selectedIndex")];
 		var ingredient = lineup.MstItemRecipe.ingredients[0];
 		int held = Play.ItemAmount(ingredient.mstItemId);
 		int patterns = Play.ItemAmount(lineup.mstItemId);
 
-		GameTime? operationalAt = null;
-		bool traded = false;
-		lineup.Trade(at => { operationalAt = at; traded = true; });
-		Assert.True(Play.Until(() => traded));
+		window.OnTradeButton();
+		Play.Shown<ConfirmDialog>().OnOKButtonClicked();
 
-		Assert.NotNull(operationalAt);
-		Assert.True(LoadHarbor().First(l => l.id == lineup.id).soldout);
+		Assert.True(Play.Until(() => LoadHarbor().First(l => l.id == lineup.id).soldout));
 		Assert.Equal(patterns + lineup.MstItemRecipe.producedAmount, Play.ItemAmount(lineup.mstItemId));
 		Assert.Equal(held - ingredient.amount, Play.ItemAmount(ingredient.mstItemId));
 	}

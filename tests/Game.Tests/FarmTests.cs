@@ -366,18 +366,22 @@ public class FarmTests
 		Assert.Equal(Game.User.Money + drop.money.Value, after.user.Money);
 	}
 
-	// Job 54: expand the barn
+	// Job 54: expand the barn (tap the barn, its window's expand button, the extension window's confirm)
 	[Fact]
 	public void ExpandingTheBarnRaisesItsCapacityAndUsesTheMaterials()
 	{
-		Play.Veteran();
+		Play.Home();
 		var barn = Game.Facilities.Barn;
 		int capacity = barn.Capacity;
 		var expansion = barn.NextExpansion;
+		UnityEngine.Object.FindObjectsOfType<InventoryFacility>().Single(f => f.Model == barn).OnTap(true);
+		Play.CloseSupplementalTutorial();
 
-		Wait(done => barn.Expand(Game.Items, done));
+		Shown<BarnWindow>().OnExpandButton();
+		Shown<InventoryExtensionWindow>().onExpandButton();
+		Shown<ConfirmDialog>().OnOKButtonClicked();
 
-		Assert.Equal(capacity + expansion.sizeIncrease, barn.Capacity);
+		Assert.True(Play.Until(() => barn.Capacity == capacity + expansion.sizeIncrease && Play.Shown<InventoryExtensionWindow>() == null));
 		var after = Reload();
 		var reloaded = after.facilities.Barn;
 		Assert.Equal(capacity + expansion.sizeIncrease, reloaded.Capacity);
