@@ -202,7 +202,17 @@ namespace UnityEngine
 				if (Serialization.IsStandIn(t)) continue;
 				foreach (FieldInfo f in t.GetFields(Serialization.DeclaredFields))
 				{
-					if (!Serialization.IsSerialized(f) || f.GetValue(target) != null) continue;
+					if (!Serialization.IsSerialized(f)) continue;
+					object current = f.GetValue(target);
+					// A [Serializable] struct of the program's (LevelStars) gets its parts as a class does.
+					if ((object)component != null && f.FieldType.IsValueType && !f.FieldType.IsPrimitive && !f.FieldType.IsEnum
+						&& f.FieldType.IsDefined(typeof(SerializableAttribute), false) && f.FieldType.Namespace == null)
+					{
+						FillPartsOf(component, current);
+						f.SetValue(target, current);
+						continue;
+					}
+					if (current != null) continue;
 					object value = (object)component != null ? FillValue(component, f) : Blank(f.FieldType, 0);
 					if (value != null) f.SetValue(target, value);
 				}
@@ -355,14 +365,20 @@ namespace UnityEngine
 			{
 				Type t = item == null ? null : item.GetType();
 				if (t == null || t.DeclaringType == null || !t.DeclaringType.IsAssignableFrom(owner.GetType())) continue;
-				foreach (FieldInfo f in t.GetFields(Serialization.DeclaredFields))
-				{
-					Type ft = f.FieldType;
-					bool part = ft == typeof(GameObject) || ft == typeof(Transform) || typeof(Component).IsAssignableFrom(ft);
-					if (!part || !Serialization.IsSerialized(f) || f.GetValue(item) != null) continue;
-					object v = FillValue(owner, f);
-					if (v != null) f.SetValue(item, v);
-				}
+				FillPartsOf(owner, item);
+			}
+		}
+
+		// The GameObject, Transform and component fields of a [Serializable] value (boxed, for a struct) that holds none yet.
+		static void FillPartsOf(Component owner, object item)
+		{
+			foreach (FieldInfo f in item.GetType().GetFields(Serialization.DeclaredFields))
+			{
+				Type ft = f.FieldType;
+				bool part = ft == typeof(GameObject) || ft == typeof(Transform) || typeof(Component).IsAssignableFrom(ft);
+				if (!part || !Serialization.IsSerialized(f) || f.GetValue(item) != null) continue;
+				object v = FillValue(owner, f);
+				if (v != null) f.SetValue(item, v);
 			}
 		}
 

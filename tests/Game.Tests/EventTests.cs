@@ -97,32 +97,37 @@ public class EventTests
 		Assert.True(cargo.IsPacked);
 	}
 
-	// Job 69: an avatar is sent on the business train, whose start pays the event's rewards
+	// Job 69: an avatar is sent on the business train (the station's window, a request's appointment window and its
+	// avatar picker, the start button), whose start pays the event's rewards
 	[Fact]
 	public void BusinessTrainStartedWithAnAvatarPaysItsRewards()
 	{
-		Play.Veteran();
-		BusinessModel business = null;
-		BusinessModel.LoadOrCreate(Game.User.id.Value, true, b => business = b);
-		Assert.True(Play.Until(() => business != null));
+		Play.Home();
+		UnityEngine.Object.FindObjectOfType<Station>().OnTap(true);
+		Play.CloseSupplementalTutorial();
+		Play.CloseSupplementalTutorial();
+		Assert.True(Play.Until(() => Play.Shown<BusinessRequestItem>() != null));
+		var business = IngameController.Instance.BusinessModel;
 		Assert.Equal(BusinessModel.State.Ready, business.state);
-		var request = business.businessRequests[0];
-		bool assigned = false;
-		request.Assign(business, Game.Avatars.First(a => a.name == "Ellen"), () => assigned = true, m => { });
-		Assert.True(Play.Until(() => assigned));
-		var rewards = business.Rewards;
-		Assert.True(rewards.avgMoney > 0);
 		int money = Game.User.status.money;
 
-		BusinessModel started = null;
-		business.Start(b => started = b, m => { });
-		Assert.True(Play.Until(() => started != null));
+		Play.Shown<BusinessRequestItem>(i => i.onTapped.Method.Name == "OnRequestItemClicked").OnTap();
+		Play.Shown<BusinessAppointmentWindow>().OnSelectAvatarButton();
+		Assert.True(Play.Until(() => Play.Shown<AvatarSelectItem>() != null));
+		Play.Shown<AvatarSelectItem>().OnTap();
+		Play.Shown<AvatarSelectWindow>().OnDecideButton();
+		Assert.True(Play.Until(() => Play.Shown<AvatarSelectWindow>() == null));
+		Play.Shown<BusinessAppointmentWindow>().OnAppointButton();
+		Assert.True(Play.Until(() => business.AssignedAvatars.Count == 1));
+		var rewards = business.Rewards;
+		Assert.True(rewards.avgMoney > 0);
+		Play.Shown<BusinessView>().OnStartButtonClick();
+
+		Assert.True(Play.Until(() => IngameController.Instance.BusinessModel.state == BusinessModel.State.Dispatched));
 		BusinessRewardModel.CurrentState? state = null;
 		BusinessRewardModel.Index(s => state = s);
 		Assert.True(Play.Until(() => state != null));
-
-		Assert.Equal(BusinessModel.State.Dispatched, started.state);
-		Assert.NotNull(started.businessRequests.First(q => q.id == request.id).endAt);
+		Assert.NotNull(IngameController.Instance.BusinessModel.businessRequests.First(q => q.Avatar != null).endAt);
 		Assert.Equal(1, state.Value.sumStartedCount);
 		Assert.Equal(rewards.avgBusinessPoint, state.Value.businessPoint);
 		Assert.Equal(money + rewards.avgMoney, Play.ReloadUser().status.money);
