@@ -36,13 +36,13 @@ public class NewsTests
 		Assert.False(Play.Until(() => Shown<AnnouncementWindow>() != null, 2));
 	}
 
-	// Job 11: the event board lists only the announcements of events
+	// Job 11: the event board (tapped on the field) lists only the announcements of events
 	[Fact]
 	public void EventBoardListsOnlyEventAnnouncements()
 	{
 		Home();
 
-		SingletonBehaviour<UIManager>.Instance.PresentUI<EventBoardWindow>("EventBoardWindow");
+		UnityEngine.Object.FindObjectOfType<EventBoard>().OnTap(true);
 
 		Assert.True(Play.Until(() => Shown<AnnouncementItem>() != null));
 		var shown = UnityEngine.Object.FindObjectsOfType<AnnouncementItem>().Select(i => Field<AnnouncementModel>(i, "model")).ToList();
