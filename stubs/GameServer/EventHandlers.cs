@@ -499,7 +499,23 @@ namespace GameServer
 				["receivedRewardIds"] = S.Player["businessState"]["receivedRewardIds"],
 			});
 			Server.Add("POST", "/api/businesses/rewards/receive", r => Rewarded("businessState", "evtBusinessRewards", "evtBusiness", r.Int("evt_business_reward_id")));
-			Server.Add("PATCH", "/api/businesses/mvps/{id}/receive", r => Server.Conflict("There is no trophy to receive."));
+			// A trophy pays the trip's average reward, twice over for gold.
+			Server.Add("PATCH", "/api/businesses/mvps/{id}/receive", r => {
+				var business = Business();
+				var helper = business == null ? null : Store.Find(business["myHelpers"], r.Id);
+				if (helper == null || (bool)helper["received"]) return Server.Conflict("There is no trophy to receive.");
+				helper["received"] = true;
+				int times = (string)helper["trophy"] == "Gold" ? 2 : 1;
+				var reward = business["avgReward"];
+				var point = new JObject { ["money"] = times * (int)reward["avgMoney"], ["rankPoint"] = times * (int)reward["avgRankPoint"],
+					["expPoint"] = times * (int)reward["avgExpPoint"], ["businessPoint"] = times * (int)reward["avgBusinessPoint"],
+					["gainedFriendSupportPoint"] = 0, ["resultFriendSupportPoint"] = S.Player["businessState"]["friendSupportPoint"] };
+				S.Money((int)point["money"]);
+				S.RankPoint((int)point["rankPoint"]);
+				S.Exp((int)point["expPoint"]);
+				S.Player["businessState"]["businessPoint"] = (int)S.Player["businessState"]["businessPoint"] + (int)point["businessPoint"];
+				return point;
+			});
 			Server.Add("PATCH", "/api/businesses/my_requests/{id}/assign", r => {
 				var request = MyRequest(r);
 				var avatar = Store.Must(S.Avatar(r.Int("avatar_id")), "avatar");
@@ -582,6 +598,11 @@ namespace GameServer
 				var business = Business();
 				if (business == null || (int)business["id"] != r.Id) return Server.Conflict("No such business.");
 				business["state"] = "Finished";
+				// The members back from the trip are its helpers: the first sent earns the gold trophy, the others silver.
+				business["myHelpers"] = new JArray(business["businessRequests"].Where(q => q["avatar"].Type != JTokenType.Null).Select((q, n) => new JObject {
+					["id"] = S.NewId(), ["friendBusinessRequestId"] = q["id"], ["userId"] = S.UserId, ["userName"] = S.User["nickname"],
+					["trophy"] = n == 0 ? "Gold" : "Silver", ["avatar"] = q["avatar"], ["received"] = false, ["obFlg"] = q["obFlg"] ?? false,
+				}));
 				return business;
 			});
 

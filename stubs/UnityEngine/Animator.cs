@@ -1,7 +1,8 @@
 // Stands in for the Unity engine: UnityEngine.Animator and its controllers. There are no animation assets,
-// so a controller has no clips, and only the states and trigger transitions that Assets/prefabs.json gives it
-// (its default state, and the state each trigger leads to): Play or a trigger enters the state, which, its clip
-// being blank, has played to its end (normalizedTime 1) from the next frame on; other parameters lead nowhere.
+// so a controller has no clips, and only the states, trigger transitions and clip events that Assets/prefabs.json
+// gives it (its default state, the state each trigger leads to, the message a state's clip sends at its end): Play
+// or a trigger enters the state, which, its clip being blank, has played to its end (normalizedTime 1, and its
+// event sent to the object) from the next frame on; other parameters lead nowhere.
 using System.Collections.Generic;
 using System.Text;
 
@@ -30,7 +31,15 @@ namespace UnityEngine
 		}
 
 		// A state's name hash is that of its full path, "Base Layer.Name".
-		public void Play(string stateName) { Play(StringToHash(stateName.Contains(".") ? stateName : "Base Layer." + stateName)); }
+		public void Play(string stateName)
+		{
+			int hash = StringToHash(stateName.Contains(".") ? stateName : "Base Layer." + stateName);
+			Play(hash);
+			if (m_Controller != null && m_Controller.m_Events != null && m_Controller.m_Events.TryGetValue(stateName, out string message))
+			{
+				EngineLoop.Post(() => { if (IsAlive && m_StateHash == hash) SendMessage(message); });
+			}
+		}
 		public void Play(int stateNameHash)
 		{
 			m_Entered = true;
@@ -78,6 +87,8 @@ namespace UnityEngine
 		internal string m_DefaultState;
 		// Trigger name -> the state it leads to.
 		internal Dictionary<string, string> m_Transitions;
+		// State name -> the message its clip's event sends when the clip ends.
+		internal Dictionary<string, string> m_Events;
 
 		// A blank controller has no clips.
 		internal virtual AnimationClip[] Clips { get { return new AnimationClip[0]; } }

@@ -1,4 +1,5 @@
 using System.Linq;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 // Events and competition (jobs 67-70): the roulette, the balloon event, the business event and the
@@ -131,6 +132,32 @@ public class EventTests
 		Assert.Equal(1, state.Value.sumStartedCount);
 		Assert.Equal(rewards.avgBusinessPoint, state.Value.businessPoint);
 		Assert.Equal(money + rewards.avgMoney, Play.ReloadUser().status.money);
+	}
+
+	// Job 69: the train back from its trip brings the gold trophy of the member sent; collecting it shows the MVP
+	// cut-in and pays twice the trip's average reward
+	[Fact]
+	public void TrainBackFromItsTripBringsTheMvpTrophy()
+	{
+		Play.Home();
+		var business = IngameController.Instance.BusinessModel;
+		var ellen = Game.Avatars.First(a => a.name == "Ellen");
+		Play.Await(done => business.businessRequests[0].Assign(business, ellen, done, m => { }));
+		Play.Await<BusinessModel>(done => business.Start(done, m => { }));
+		// The trip ends on the server; the town loaded again finds the train due back.
+		var trip = (JObject)GameServer.Server.Store.Player["business"];
+		trip["endAt"] = GameServer.Store.After(-1);
+		int money = Play.ReloadUser().status.money;
+		var town = IngameController.Instance;
+		UnityEngine.Application.LoadLevel("Ingame");
+		Assert.True(Play.Until(() => IngameController.Instance != town && SceneController.Current.Loaded, 30));
+
+		var train = UnityEngine.Object.FindObjectOfType<Train>();
+		Assert.True(Play.Until(() => train.MvpTrophies.Count == 1));
+		train.MvpTrophies[0].CollectTrophy();
+
+		Assert.True(Play.Until(() => Play.Shown<MvpCutinAvatarWindow>() != null));
+		Assert.Equal(money + 2 * business.avgReward.avgMoney, Play.ReloadUser().status.money);
 	}
 
 	// Job 70: the rankings board lists the players by level, and the player's own place agrees
