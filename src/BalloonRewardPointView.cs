@@ -24,12 +24,12 @@ public class BalloonRewardPointView : BaseUI
 
 	public void InitializeView(EvtBalloon evt, List<int> receivedRewardIds, BalloonRewardModel.CurrentState currentState)
 	{
-		pointLabel.text = currentState.balloonPoint.ToString() + pointUnit;
+		pointLabel.text = Reached(currentState).ToString() + pointUnit;
 		Util.DeleteAllChildren(grid.transform);
 		int index = 0;
 		foreach (EvtBalloonReward reward in evt.evtBalloonRewards)
 		{
-			if (reward.category != EvtBalloonReward.Category.Point)
+			if (reward.category != RewardCategory)
 			{
 				continue;
 			}
@@ -41,5 +41,18 @@ public class BalloonRewardPointView : BaseUI
 		grid.Reposition();
 		scrollView.contentPivot = UIWidget.Pivot.Top;
 		scrollView.ResetPosition();
+	}
+
+	/// <summary>
+	/// What the rewards this view lists are reached by, gathered so far.
+	/// </summary>
+	protected virtual int Reached(BalloonRewardModel.CurrentState currentState)
+	{
+		return currentState.balloonPoint;
+	}
+
+	protected virtual EvtBalloonReward.Category RewardCategory
+	{
+		get { return EvtBalloonReward.Category.Point; }
 	}
 }

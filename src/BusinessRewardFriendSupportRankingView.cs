@@ -1,44 +1,17 @@
-using System.Collections.Generic;
-using UnityEngine;
-
 /// <summary>
 /// The rewards of the best-friend support ranking of a business event, by place, under the user's
 /// current place in that ranking. They are handed out by the server after the event, so the rows
 /// only inform.
 /// </summary>
-public class BusinessRewardFriendSupportRankingView : BaseUI
+public class BusinessRewardFriendSupportRankingView : BusinessRewardRankingView
 {
-	[SerializeField]
-	private Prefab itemPrefab;
-
-	[SerializeField]
-	private UIScrollView scrollView;
-
-	[SerializeField]
-	private UIGrid grid;
-
-	[SerializeField]
-	private UILabel rankingLabel;
-
-	public void InitializeView(EvtBusiness evt, List<int> receivedRewardIds, BusinessRewardModel.CurrentState currentState)
+	protected override int? CurrentPlace(BusinessRewardModel.CurrentState currentState)
 	{
-		rankingLabel.text = currentState.currentFriendSupportRanking.HasValue ? currentState.currentFriendSupportRanking.Value + "位" : "-";
-		Util.DeleteAllChildren(grid.transform);
-		int index = 0;
-		foreach (EvtBusinessReward reward in evt.evtBusinessRewards)
-		{
-			if (reward.category != EvtBusinessReward.Category.FriendSupportRanking)
-			{
-				continue;
-			}
-			GameObject itemObject = Util.InstantiateTo(grid.gameObject, itemPrefab);
-			itemObject.name = string.Format("item{0:000}", index++);
-			BusinessRewardSendItem item = itemObject.GetComponent<BusinessRewardSendItem>();
-			item.Initialize(reward, receivedRewardIds.Contains(reward.id));
-			item.CheckComplete(false);
-		}
-		grid.Reposition();
-		scrollView.contentPivot = UIWidget.Pivot.Top;
-		scrollView.ResetPosition();
+		return currentState.currentFriendSupportRanking;
+	}
+
+	protected override EvtBusinessReward.Category RewardCategory
+	{
+		get { return EvtBusinessReward.Category.FriendSupportRanking; }
 	}
 }

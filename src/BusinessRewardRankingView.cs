@@ -21,12 +21,13 @@ public class BusinessRewardRankingView : BaseUI
 
 	public void InitializeView(EvtBusiness evt, List<int> receivedRewardIds, BusinessRewardModel.CurrentState currentState)
 	{
-		rankingLabel.text = currentState.currentRanking.HasValue ? currentState.currentRanking.Value + "位" : "-";
+		int? place = CurrentPlace(currentState);
+		rankingLabel.text = place.HasValue ? place.Value + "位" : "-";
 		Util.DeleteAllChildren(grid.transform);
 		int index = 0;
 		foreach (EvtBusinessReward reward in evt.evtBusinessRewards)
 		{
-			if (reward.category != EvtBusinessReward.Category.Ranking)
+			if (reward.category != RewardCategory)
 			{
 				continue;
 			}
@@ -39,5 +40,18 @@ public class BusinessRewardRankingView : BaseUI
 		grid.Reposition();
 		scrollView.contentPivot = UIWidget.Pivot.Top;
 		scrollView.ResetPosition();
+	}
+
+	/// <summary>
+	/// The user's place in the ranking this view lists the rewards of.
+	/// </summary>
+	protected virtual int? CurrentPlace(BusinessRewardModel.CurrentState currentState)
+	{
+		return currentState.currentRanking;
+	}
+
+	protected virtual EvtBusinessReward.Category RewardCategory
+	{
+		get { return EvtBusinessReward.Category.Ranking; }
 	}
 }
