@@ -62,6 +62,8 @@ public class NewsTests
 
 		Assert.True(Play.Until(() => SingletonBehaviour<GameController>.Instance.User.Money == money + 100));
 		Assert.Equal(money + 100, ReloadUser().status.money);
+		// The coin flies to the HUD, which then counts up to the new money.
+		Assert.True(Play.Until(() => Hud("moneyLabel") == (money + 100).ToString(), 5));
 	}
 
 	// Job 12: the history shows the received day without receiving again
@@ -95,6 +97,7 @@ public class NewsTests
 		Assert.True(Play.Until(() => Shown<CutinLevelUpWindow>() != null));
 		Assert.Equal(level.ToString(), Field<UILabel>(Shown<CutinLevelUpWindow>(), "oldLevelLabel").text);
 		Assert.Equal((level + 1).ToString(), Field<UILabel>(Shown<CutinLevelUpWindow>(), "newLevelLabel").text);
+		Assert.True(Play.Until(() => Hud("levelLabel") == (level + 1).ToString(), 5));
 	}
 
 	//======================================================================

@@ -148,6 +148,12 @@ public static class Play
 		}
 	}
 
+	// The text of a HUD label (IngameUIRoot's moneyLabel, diamondLabel, levelLabel, ...).
+	public static string Hud(string label)
+	{
+		return Field<UILabel>(IngameController.Instance.IngameUIRoot, label).text;
+	}
+
 	public static string IngameState()
 	{
 		object state = Field<object>(IngameController.Instance, "state");

@@ -277,6 +277,8 @@ public class SocialTests
 
 		Assert.True(Play.Until(() => ServerState().facilities.Count(f => f.mstFacilityId == 31) == before + 1, 5));
 		Assert.Equal(money - price, SingletonBehaviour<GameController>.Instance.User.Money);
+		// The price falls from the HUD, which then counts down to the new money.
+		Assert.True(Play.Until(() => Hud("moneyLabel") == (money - price).ToString(), 5));
 		Assert.True(Play.Until(() => shop.CurrentStatus == Shop.Status.Open));
 	}
 
