@@ -1,8 +1,8 @@
 // Stands in for the Unity engine: UnityEngine.Animator and its controllers. There are no animation assets,
 // so a controller has no clips, and only the states, trigger transitions and clip events that Assets/prefabs.json
-// gives it (its default state, the state each trigger leads to, the message a state's clip sends at its end): Play
-// or a trigger enters the state, which, its clip being blank, has played to its end (normalizedTime 1, and its
-// event sent to the object) from the next frame on; other parameters lead nowhere.
+// gives it (its default state, the state each trigger leads to, the message a state's clip sends at its end): Play,
+// a trigger or the controller's entry (its default state) enters the state, which, its clip being blank, has played
+// to its end (normalizedTime 1, and its event sent to the object) from the next frame on; other parameters lead nowhere.
 using System.Collections.Generic;
 using System.Text;
 
@@ -35,6 +35,12 @@ namespace UnityEngine
 		{
 			int hash = StringToHash(stateName.Contains(".") ? stateName : "Base Layer." + stateName);
 			Play(hash);
+			SendClipEvent(stateName, hash);
+		}
+
+		// The message the state's clip sends at its end, from the next frame on, unless another state is entered first.
+		void SendClipEvent(string stateName, int hash)
+		{
 			if (m_Controller != null && m_Controller.m_Events != null && m_Controller.m_Events.TryGetValue(stateName, out string message))
 			{
 				EngineLoop.Post(() => { if (IsAlive && m_StateHash == hash) SendMessage(message); });
@@ -62,6 +68,7 @@ namespace UnityEngine
 			m_Entered = true;
 			string state = m_Controller != null ? m_Controller.m_DefaultState : null;
 			m_StateHash = string.IsNullOrEmpty(state) ? 0 : StringToHash("Base Layer." + state);
+			if (!string.IsNullOrEmpty(state)) SendClipEvent(state, m_StateHash);
 		}
 
 		public void SetTrigger(string name)
