@@ -18,23 +18,34 @@ public class ConstructionTests
 		return lands;
 	}
 
-	// UntappedLandControl.Tapped: the land opens, then the required items are used.
-	static void OpenWithItems(int landId)
+	// A locked land's block on the field.
+	static UntappedLandBlock Block(int landId)
 	{
-		FarmTests.Wait(done => TappedLandModel.Create(landId, done));
-		foreach (var item in Mst.Instance.mstUntappedLandSetting.requiredItems)
-		{
-			Game.Items.UseItem(item.mstItemId, item.amount);
-		}
+		UntappedLandBlock block = null;
+		Assert.True(Play.Until(() => (block = UnityEngine.Object.FindObjectsOfType<UntappedLandBlock>().FirstOrDefault(b => b.MstUntappedLand.id == landId)) != null));
+		return block;
 	}
 
-	// Job 51: expand the territory with the required items
+	// Tap the block, OK in its window: the land opens with the required items and its block goes.
+	static void OpenWithItems(int landId)
+	{
+		var block = Block(landId);
+		block.OnTap(true);
+		FarmTests.Shown<TappedLandWindow>().OnOKButtonClicked();
+		var required = Mst.Instance.mstUntappedLandSetting.requiredItems;
+		Assert.True(Play.Until(() => block == null && required.All(item => Game.Items.FindByMstID(item.mstItemId).amount == 0)));
+	}
+
+	// Job 51: expand the territory with the required items; a land that no open land adjoins is refused with a notice
 	[Fact]
 	public void ALandOpenedWithItsItemsStaysOpen()
 	{
-		Play.Veteran();
+		Play.Home();
 		int rankPoint = Game.User.RankPoint;
 
+		Block(3).OnTap(true);
+		Assert.Equal("UntappedLandCantTappedMessage", Play.Field<UILabel>(FarmTests.Shown<FieldMessage>(), "label").text);
+		Assert.Null(Play.Shown<TappedLandWindow>());
 		OpenWithItems(2);
 
 		Assert.Contains(Lands(), land => land.landId == 2);
@@ -43,19 +54,17 @@ public class ConstructionTests
 		Assert.Equal(rankPoint + MstUntappedLandSetting.obtainRankPoint, after.user.RankPoint);
 	}
 
-	// Job 51: with the items used up, the land window offers the shortage for crystals
+	// Job 51: with the items used up, the next land's window offers the shortage for crystals
 	[Fact]
 	public void ALandOpenedWithoutItsItemsCostsTheirPriceInCrystals()
 	{
-		Play.Veteran();
+		Play.Home();
 		OpenWithItems(2);
 		int crystals = Game.User.Crystal;
 		int price = Mst.Instance.mstUntappedLandSetting.requiredItems.Sum(item => item.amount * item.MstItem.crystal);
 
-		var window = UIManager.Instance.PresentUI<TappedLandWindow>("TappedLandWindow");
-		// UntappedLandControl.TappedWithUseCrystal
-		window.TappedWithUseCrystalCallback = (need, apply) => TappedLandModel.CreateByCrystal(3, () => apply(need, Vector3.zero));
-		window.OnOKButtonClicked();
+		Block(3).OnTap(true);
+		FarmTests.Shown<TappedLandWindow>().OnOKButtonClicked();
 		FarmTests.Shown<ShortageItemDialog>().OnOKButtonClicked();
 
 		Assert.True(Play.Until(() => Game.User.Crystal == crystals - price));

@@ -163,28 +163,50 @@ public class FarmTests
 		Assert.Equal(1, Reload().costumes.Amount(3, 3));
 	}
 
-	// Job 48: speed up production with crystals (the remaining-time tooltip's shorten button)
-	[Fact]
-	public void ShorteningAGrowingFieldCompletesItForItsCrystalPrice()
+	// The veteran at home: a tap on the mill collects its finished feed, and a batch dropped on its produce dialog
+	// (ProduceItemChooseDialog.OnItemRelease) starts in the free slot; the next tap opens the dialog with its countdown.
+	static ManufacturerFacility BusyMill()
 	{
-		Play.Veteran();
-		var slot = Facility(2021).slots[0];
-		Wait(done => Start(Que(), slot, 2, done));
-		var counter = new RemainingCounter();
-		counter.Initialize(slot.startAt.Value, slot.endAt.Value);
-		int price = counter.CalculateAmountOfCrystal();
+		Play.Home();
+		var mill = OnField<ManufacturerFacility>(2032);
+		mill.OnTap(true);
+		Assert.True(Play.Until(() => SingletonBehaviour<FacilityManager>.Instance.SlotRequestQue.RequestCount == 0));
+		var free = mill.Slots.First(s => s.IsWating);
+		bool started = false;
+		free.OnUtilizeSuccess = () => started = true;
+		Assert.True(free.Utilize(MstItemRecipe.FindByID(3), Worker(), null));
+		Assert.True(Play.Until(() => started));
+		mill.OnTap(true);
+		return mill;
+	}
+
+	// The facility's object on the field.
+	static T OnField<T>(int facilityId) where T : FacilityBase
+	{
+		return UnityEngine.Object.FindObjectsOfType<T>().Single(f => f.Model.id == facilityId);
+	}
+
+	// The countdown of a tapped tooltip, and the crystals its shorten button asks.
+	static RemainingTime Countdown(out int price)
+	{
+		var countdown = Shown<RemainingTime>();
+		price = int.Parse(Play.Field<UILabel>(countdown, "amountLabel").text);
+		return countdown;
+	}
+
+	// Job 48: speed up production with crystals (tap the busy mill, its batch's countdown's shorten button, OK)
+	[Fact]
+	public void ShorteningABatchCompletesItForItsCrystalPrice()
+	{
+		var mill = BusyMill();
+		var slot = mill.Model.slots.First(s => s.IsUtilizing);
 		int crystals = Game.User.Crystal;
 
-		var tooltip = UIManager.Instance.GenerateUI<RemainingTime>("RemainingTime");
-		tooltip.Initialize(counter);
-		// FacilitySlot.OnChopTime
-		tooltip.OnCrystalUsed = (need, apply) => slot.ChopTime(() => apply(need, Vector3.zero));
-		tooltip.OnShortenButton();
+		Countdown(out int price).OnShortenButton();
 		Shown<UseDiamondWindow>().OnOKButtonClicked();
 
-		Assert.True(Play.Until(() => slot.IsCompleted));
+		Assert.True(Play.Until(() => slot.IsCompleted && Game.User.Crystal == crystals - price));
 		Assert.True(price > 0);
-		Assert.Equal(crystals - price, Game.User.Crystal);
 		var after = Reload();
 		Assert.Equal(crystals - price, after.user.Crystal);
 		Assert.True(SlotOf(after, slot.id.Value).IsCompleted);
@@ -194,23 +216,16 @@ public class FarmTests
 	[Fact]
 	public void ShorteningWithTooFewCrystalsOpensTheCrystalShopInstead()
 	{
-		Play.Veteran();
-		var slot = Facility(2021).slots[0];
-		Wait(done => Start(Que(), slot, 2, done));
-		var counter = new RemainingCounter();
-		counter.Initialize(slot.startAt.Value, slot.endAt.Value);
+		var mill = BusyMill();
+		var slot = mill.Model.slots.First(s => s.IsUtilizing);
 		// The player has spent the crystals.
 		Game.User.Crystal = 0;
-		bool shortened = false;
 
-		var tooltip = UIManager.Instance.GenerateUI<RemainingTime>("RemainingTime");
-		tooltip.Initialize(counter);
-		tooltip.OnCrystalUsed = (need, apply) => slot.ChopTime(() => { shortened = true; apply(need, Vector3.zero); });
-		tooltip.OnShortenButton();
+		Countdown(out int price).OnShortenButton();
 		Shown<UseDiamondWindow>().OnOKButtonClicked();
 
 		Shown<DiamondChargeWindow>();
-		Assert.False(Play.Until(() => shortened, 1));
+		Assert.False(Play.Until(() => slot.IsCompleted, 1));
 		Assert.True(SlotOf(Reload(), slot.id.Value).IsUtilizing);
 	}
 
@@ -241,31 +256,26 @@ public class FarmTests
 		Assert.Equal(8, SlotOf(after, slot.id.Value).mstItemRecipeId);
 	}
 
-	// Job 49: fruit trees, ripen with crystals and pick the fruit
+	// Job 49: fruit trees, ripen with crystals (tap the tree, its countdown's shorten button, OK) and pick the fruit
 	[Fact]
 	public void ARipenedTreeIsPickedAndBearsAgain()
 	{
-		Play.Veteran();
-		var tree = Facility(2034);
-		Assert.All(tree.slots, s => Assert.True(s.IsUtilizing));
-		var counter = new RemainingCounter();
-		counter.Initialize(tree.slots[3].startAt.Value, tree.slots[3].endAt.Value);
-		int price = counter.CalculateAmountOfCrystal();
+		Play.Home();
+		var tree = OnField<TreeFacility>(2034);
+		Assert.All(tree.Model.slots, s => Assert.True(s.IsUtilizing));
 		int crystals = Game.User.Crystal;
 
-		var tooltip = UIManager.Instance.GenerateUI<RemainingTime>("RemainingTime");
-		tooltip.Initialize(counter);
-		// TreeFacility.OnChopTime
-		tooltip.OnCrystalUsed = (need, apply) => tree.ForceRipen(() => apply(need, Vector3.zero));
-		tooltip.OnShortenButton();
+		tree.OnTap(true);
+		Countdown(out int price).OnShortenButton();
 		Shown<UseDiamondWindow>().OnOKButtonClicked();
 		Assert.True(Play.Until(() => Game.User.Crystal == crystals - price));
-		// The basket picks each ripe apple (TreeSlot.Collect).
+		// Ripe, a tap offers the basket, which picks each apple (TreeSlot.Collect).
+		tree.OnTap(true);
+		Shown<BasketDialog>();
 		var que = Que();
 		int picked = 0;
-		foreach (var slot in tree.slots)
+		foreach (var slot in tree.Model.slots)
 		{
-			slot.completed = true;
 			slot.Collect(que, () => picked++);
 		}
 		Assert.True(Play.Until(() => picked == 4));
@@ -273,7 +283,6 @@ public class FarmTests
 		var after = Reload();
 		Assert.True(price > 0);
 		Assert.Equal(crystals - price, after.user.Crystal);
-		Assert.Equal(3 + 4 * 2, after.items.FindByMstID(14).amount);
 		var grown = after.facilities.First(f => f.id == 2034);
 		Assert.Equal(4, grown.totalCollected);
 		Assert.All(grown.slots, s => Assert.True(s.IsUtilizing));

@@ -278,6 +278,16 @@ public class SocialTests
 		Assert.True(Play.Until(() => ServerState().facilities.Count(f => f.mstFacilityId == 31) == before + 1, 5));
 		Assert.Equal(money - price, SingletonBehaviour<GameController>.Instance.User.Money);
 		Assert.True(Play.Until(() => shop.CurrentStatus == Shop.Status.Open));
+
+		// A second bench comes out on the same spot: it is refused with a notice and goes back unbought.
+		Shown<Shop.MenuItem>(i => Field<MstShop>(i, "mst").purchasableId == 31).OnClick();
+		Assert.True(Play.Until(() => Shown<TransferUI>() != null));
+		var mockup = Shown<TransferUI>().Facility;
+		Shown<TransferUI>().OnMoveEnd();
+		Assert.Equal("スペースがありません", Field<UILabel>(Shown<FieldMessage>(), "label").text);
+		Assert.True(Play.Until(() => mockup == null && Shown<TransferUI>() == null && shop.CurrentStatus == Shop.Status.Open));
+		Assert.Equal(before + 1, ServerState().facilities.Count(f => f.mstFacilityId == 31));
+		Assert.Equal(money - price, SingletonBehaviour<GameController>.Instance.User.Money);
 	}
 
 	// Job 24: the beginner's help opens only after its dialog is confirmed
