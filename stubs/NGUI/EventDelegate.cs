@@ -1,5 +1,6 @@
 // Stand-in for NGUI's EventDelegate: a callback held in the lists of NGUI components (onClick, onChange,
-// onSubmit, onFinished...), made either from a delegate or from a MonoBehaviour and a method name.
+// onSubmit, onFinished...), made either from a delegate or from a MonoBehaviour and a method name (the two
+// fields a prefab keeps, as Assets/prefabs.json gives them).
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
@@ -9,9 +10,15 @@ public class EventDelegate
 {
 	public delegate void Callback();
 
+	[SerializeField]
 	MonoBehaviour mTarget;
+	[SerializeField]
 	string mMethodName;
 	Callback mCachedCallback;
+
+	public EventDelegate()
+	{
+	}
 
 	public EventDelegate(Callback call)
 	{

@@ -13,7 +13,7 @@
 // component field: a child placeholder carrying one, once per type along the path; a GameObject field: a
 // child placeholder named after the field; another asset: a blank one; a string: ""; an array or list: an
 // empty one; a [Serializable] class: a new one) and the values Assets/prefabs.json gives for the object's name (a Transform given by name: the
-// object's child at that path).
+// object's child at that path; a component given by the object's own name: the object's own, as a prefab refers to itself).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -32,6 +32,7 @@ namespace UnityEngine
 		static Dictionary<string, Type> s_ComponentTypes;
 		static int s_AssemblyCount;
 		static JObject s_Data;
+		static Component s_Owner;
 
 		public static GameObject Asset(string name)
 		{
@@ -307,6 +308,14 @@ namespace UnityEngine
 		static void ApplyData(Object target, string objectName)
 		{
 			if (!(Data[objectName] is JObject entry)) return;
+			Component outer = s_Owner;
+			s_Owner = target as Component;
+			try { ApplyEntry(target, objectName, entry); }
+			finally { s_Owner = outer; }
+		}
+
+		static void ApplyEntry(Object target, string objectName, JObject entry)
+		{
 			for (Type t = target.GetType(); t != null && t != typeof(Object); t = t.BaseType)
 			{
 				if (!(entry[t.Name] is JObject values)) continue;
@@ -425,7 +434,14 @@ namespace UnityEngine
 			public override bool CanWrite { get { return false; } }
 			public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
 			{
-				return reader.TokenType == JsonToken.String ? Asset((string)reader.Value, objectType) : null;
+				if (reader.TokenType != JsonToken.String) return null;
+				string name = (string)reader.Value;
+				if ((object)s_Owner != null && typeof(Component).IsAssignableFrom(objectType) && name == DataName(s_Owner.gameObject))
+				{
+					Type named = ComponentType(TemplateName(BaseName(name)));
+					return s_Owner.gameObject.GetComponent(named != null && objectType.IsAssignableFrom(named) ? named : objectType);
+				}
+				return Asset(name, objectType);
 			}
 			public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer) { throw new NotSupportedException(); }
 		}
