@@ -155,7 +155,11 @@ public static class Program
 	static void Show(string path)
 	{
 		StringBuilder text = new StringBuilder();
-		if (path != null)
+		if (path == "*")
+		{
+			foreach (GameObject root in EngineLoop.Roots) text.AppendLine(root.name + " " + string.Join(",", System.Linq.Enumerable.Select(root.GetComponents<Component>(), c => c.GetType().Name)));
+		}
+		else if (path != null)
 		{
 			GameObject root = Find(path);
 			if (root != null)

@@ -1,8 +1,9 @@
 // Stands in for the Unity engine: UnityEngine.Animator and its controllers. There are no animation assets,
-// so a controller has no clips, and only the states, trigger transitions and clip events that Assets/prefabs.json
-// gives it (its default state, the state each trigger leads to, the message a state's clip sends at its end): Play
-// or a trigger enters the state, which, its clip being blank, has played to its end (normalizedTime 1, and its
-// event sent to the object) from the next frame on; other parameters lead nowhere.
+// so a controller has no clips, and only the states, transitions and clip events that Assets/prefabs.json gives it
+// (its default state, the state each trigger or integer value leads to, the message a state's clip sends at its
+// end): Play, a trigger or an integer set to a value ("State=1") enters the state, which, its clip being blank, has
+// played to its end (normalizedTime 1, and its event sent to the object) from the next frame on; other parameters
+// lead nowhere.
 using System.Collections.Generic;
 using System.Text;
 
@@ -69,7 +70,7 @@ namespace UnityEngine
 			if (m_Controller != null && m_Controller.m_Transitions != null && m_Controller.m_Transitions.TryGetValue(name, out string state)) Play(state);
 		}
 		public void SetBool(string name, bool value) { }
-		public void SetInteger(string name, int value) { }
+		public void SetInteger(string name, int value) { SetTrigger(name + "=" + value); }
 		public void SetFloat(string name, float value) { }
 	}
 
@@ -85,7 +86,7 @@ namespace UnityEngine
 	public class RuntimeAnimatorController : Object
 	{
 		internal string m_DefaultState;
-		// Trigger name -> the state it leads to.
+		// Trigger name (or an integer parameter's "name=value") -> the state it leads to.
 		internal Dictionary<string, string> m_Transitions;
 		// State name -> the message its clip's event sends when the clip ends.
 		internal Dictionary<string, string> m_Events;

@@ -236,6 +236,8 @@ namespace UnityEngine
 					foreach (Component c in g.m_Components)
 						if (c.GetType() == ft) return (object)t == (object)owner.transform && (object)c != (object)owner ? c : null;
 				}
+				// So is one that Assets/prefabs.json gives the object itself (the truck's own Animator).
+				if (Data[DataName(owner.gameObject)] is JObject given && given[ft.Name] != null) return owner.gameObject.GetComponent(ft);
 				GameObject child = Child(owner, ft.Name);
 				child.m_FillType = ft;
 				Component added = AddFor(child, ft);
