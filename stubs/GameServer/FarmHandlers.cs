@@ -604,7 +604,8 @@ namespace GameServer
 			});
 			Func<Req, bool, object> complete = (r, force) => {
 				var c = cart(r.Int("cart_number"));
-				if (force) S.Crystal(-Store.ReduceTime(Store.Remaining(c["shoppingEndAt"])));
+				// The speed-up costs the remaining time's price for each of the goods (ShoppingCartCounter).
+				if (force) S.Crystal(-Store.ReduceTime(Store.Remaining(c["shoppingEndAt"])) * (int)c["amount"]);
 				c["completed"] = true;
 				c["avatarId"] = null;
 				c["shoppingEndAt"] = Store.Now;
