@@ -115,6 +115,37 @@ public class DNACommon : SingletonBehaviour<DNACommon>
 		UpdateView();
 	}
 
+	// The part tabs' buttons.
+	public void OnFaceTab()
+	{
+		OnSelectTabButton(MstAvatarTrait.Category.Face);
+	}
+
+	public void OnEyeTab()
+	{
+		OnSelectTabButton(MstAvatarTrait.Category.Eye);
+	}
+
+	public void OnMouthTab()
+	{
+		OnSelectTabButton(MstAvatarTrait.Category.Mouth);
+	}
+
+	public void OnHairTab()
+	{
+		OnSelectTabButton(MstAvatarTrait.Category.FrontHair);
+	}
+
+	public void OnEyeBrowTab()
+	{
+		OnSelectTabButton(MstAvatarTrait.Category.EyeBrow);
+	}
+
+	public void OnBeardTab()
+	{
+		OnSelectTabButton(MstAvatarTrait.Category.Beard);
+	}
+
 	public virtual void OnHairTabSelect(DNAHairTab.DNAHairTabType selectType)
 	{
 		currentSelectCategory = selectType == DNAHairTab.DNAHairTabType.FrontHair ? MstAvatarTrait.Category.FrontHair : MstAvatarTrait.Category.BackHair;

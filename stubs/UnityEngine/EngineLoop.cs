@@ -66,7 +66,8 @@ namespace UnityEngine
 		}
 
 		// One frame: posted actions, a pending scene load, Starts, FixedUpdates, Updates, Invokes, coroutines,
-		// LateUpdates, end-of-frame coroutines, then the destroys that were asked for.
+		// LateUpdates, OnWillRenderObject on the objects a camera renders, end-of-frame coroutines, then the destroys
+		// that were asked for.
 		public static void RunFrame()
 		{
 			s_MainThreadId = Environment.CurrentManagedThreadId;
@@ -99,16 +100,19 @@ namespace UnityEngine
 			Invokes.Run();
 			Coroutines.RunFrame(false);
 			CallAll("LateUpdate");
+			CallAll("OnWillRenderObject", true);
 			Coroutines.RunFrame(true);
 			Lifecycle.RunDestroys();
 			s_Behaviours.RemoveAll(b => b.m_Destroyed);
 		}
 
-		static void CallAll(string message)
+		// rendered: only to behaviours whose object has an enabled Renderer (every camera sees every such object).
+		static void CallAll(string message, bool rendered = false)
 		{
 			foreach (MonoBehaviour b in s_Behaviours.ToArray())
 			{
-				if (b.m_Started && b.IsAlive && b.isActiveAndEnabled) Messages.CallLifecycle(b, message);
+				if (!b.m_Started || !b.IsAlive || !b.isActiveAndEnabled) continue;
+				if (!rendered || b.gameObject.m_Components.Exists(c => c is Renderer r && r.enabled)) Messages.CallLifecycle(b, message);
 			}
 		}
 

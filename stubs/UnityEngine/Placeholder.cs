@@ -13,7 +13,8 @@
 // component field: a child placeholder carrying one, once per type along the path; a GameObject field: a
 // child placeholder named after the field; another asset: a blank one; a string: ""; an array or list: an
 // empty one; a [Serializable] class: a new one) and the values Assets/prefabs.json gives for the object's name (a Transform given by name: the
-// object's child at that path).
+// object's child at that path); with the class named like it, it gets the other scripts of the program's that
+// Assets/prefabs.json gives it.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -217,7 +218,17 @@ namespace UnityEngine
 					if (value != null) f.SetValue(target, value);
 				}
 			}
-			if ((object)component != null) ApplyData(component, DataName(component.gameObject));
+			if ((object)component == null) return;
+			GameObject go = component.gameObject;
+			ApplyData(component, DataName(go));
+			// A prefab carries the other scripts of the program's that Assets/prefabs.json gives it along with its own
+			// ("FamilyRecord": { "UINoticeOnRender": {} }), asked for or not.
+			if (component.GetType() != ComponentType(TemplateName(go.m_Name)) || !(Data[DataName(go)] is JObject given)) return;
+			foreach (JProperty p in given.Properties())
+			{
+				Type carried = ComponentType(p.Name);
+				if (carried != null && carried.Assembly != typeof(Object).Assembly && go.FindComponent(carried) == null) go.AddComponent(carried);
+			}
 		}
 
 		static object FillValue(Component owner, FieldInfo f)
