@@ -82,7 +82,7 @@ public class TitleController : SceneController
 			yield return null;
 		}
 
-		string eventImageUrl = ServerConfig.AssetBaseUrl + ImageUrl;
+		string eventImageUrl = Net.HTTP.AssetBaseUrl + ImageUrl;
 
 		Action<ZaldeTia.HTTP> OnLoadSuccess = (ZaldeTia.HTTP http) =>
 		{

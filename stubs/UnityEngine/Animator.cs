@@ -1,8 +1,9 @@
 // Stands in for the Unity engine: UnityEngine.Animator and its controllers. There are no animation assets,
 // so a controller has no clips, and only the states, trigger transitions and clip events that Assets/prefabs.json
-// gives it (its default state, the state each trigger leads to, the message a state's clip sends at its end): Play
-// or a trigger enters the state, which, its clip being blank, has played to its end (normalizedTime 1, and its
-// event sent to the object) from the next frame on; other parameters lead nowhere.
+// gives it (its default state, the state each trigger leads to, the message a state's clip sends at its end): Play,
+// a trigger or (for the default state) the object's becoming active enters the state, which, its clip being blank,
+// has played to its end (normalizedTime 1, and its event sent to the object) from the next frame on; other
+// parameters lead nowhere.
 using System.Collections.Generic;
 using System.Text;
 
@@ -33,11 +34,17 @@ namespace UnityEngine
 		// A state's name hash is that of its full path, "Base Layer.Name".
 		public void Play(string stateName)
 		{
-			int hash = StringToHash(stateName.Contains(".") ? stateName : "Base Layer." + stateName);
-			Play(hash);
+			Play(StringToHash(stateName.Contains(".") ? stateName : "Base Layer." + stateName));
+			SendEndEvent(stateName);
+		}
+
+		// The state's clip, blank, ends on the next frame: its event is sent then, if the animator still plays it.
+		void SendEndEvent(string stateName)
+		{
+			int hash = m_StateHash;
 			if (m_Controller != null && m_Controller.m_Events != null && m_Controller.m_Events.TryGetValue(stateName, out string message))
 			{
-				EngineLoop.Post(() => { if (IsAlive && m_StateHash == hash) SendMessage(message); });
+				EngineLoop.Post(() => { if (IsAlive && gameObject.activeInHierarchy && m_StateHash == hash) SendMessage(message); });
 			}
 		}
 		public void Play(int stateNameHash)
@@ -56,12 +63,14 @@ namespace UnityEngine
 			return info;
 		}
 
-		// Back to the controller's entry: its default state, if it has one.
+		// Back to the controller's entry: its default state, if it has one, which plays as Play's does. An animator
+		// enters it when its object becomes active.
 		public void Rebind()
 		{
 			m_Entered = true;
 			string state = m_Controller != null ? m_Controller.m_DefaultState : null;
 			m_StateHash = string.IsNullOrEmpty(state) ? 0 : StringToHash("Base Layer." + state);
+			if (m_StateHash != 0) SendEndEvent(state);
 		}
 
 		public void SetTrigger(string name)

@@ -1,5 +1,5 @@
-// Stands in for the Unity engine: adding components, activation (Awake, OnEnable, OnDisable), destruction
-// (OnDestroy; Destroy at the end of the frame, DestroyImmediate at once) and Instantiate's deep copy.
+// Stands in for the Unity engine: adding components, activation (Awake, OnEnable, OnDisable; an Animator's default
+// state), destruction (OnDestroy; Destroy at the end of the frame, DestroyImmediate at once) and Instantiate's deep copy.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -36,6 +36,7 @@ namespace UnityEngine
 			go.m_Components.Add(c);
 			if (go.m_IsPlaceholder) Placeholder.Fill(c);
 			if (c is MonoBehaviour mb && go.activeInHierarchy) Wake(mb);
+			if (c is Animator animator && go.activeInHierarchy) animator.Rebind();
 			return c;
 		}
 
@@ -79,6 +80,8 @@ namespace UnityEngine
 			foreach (Component c in go.m_Components.ToArray())
 			{
 				if (c is MonoBehaviour mb && !mb.m_Destroyed) Wake(mb);
+				// An animator starts over in its default state when its object becomes active.
+				if (c is Animator animator && animator.m_Enabled && !animator.m_Destroyed) animator.Rebind();
 				if (!go.activeInHierarchy) return;
 			}
 			foreach (Transform child in go.m_Transform.m_Children.ToArray()) WakeTree(child.m_GameObject);

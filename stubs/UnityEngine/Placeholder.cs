@@ -9,7 +9,7 @@
 // - Is(gameObject): whether an object is a placeholder or a copy of one.
 // Asking a placeholder for a component it lacks adds the class named like the object or its asset (or one that Assets/prefabs.json
 // gives the object) where that class fits,
-// else the asked type itself; asking it for a child it lacks gives a blank child (transform.Find: of that name; GetChild(i): named as a new object is, with blank ones before it); a component added to a placeholder gets its null serialized fields filled (a
+// else the asked type itself, and then carries all those that Assets/prefabs.json gives its object; asking it for a child it lacks gives a blank child (transform.Find: of that name; GetChild(i): named as a new object is, with blank ones before it); a component added to a placeholder gets its null serialized fields filled (a
 // component field: a child placeholder carrying one, once per type along the path; a GameObject field: a
 // child placeholder named after the field; another asset: a blank one; a string: ""; an array or list: an
 // empty one; a [Serializable] class: a new one) and the values Assets/prefabs.json gives for the object's name (a Transform given by name: the
@@ -127,6 +127,13 @@ namespace UnityEngine
 
 		internal static Component AddFor(GameObject go, Type type)
 		{
+			Component added = AddAsked(go, type);
+			if ((object)added != null) AddGiven(go);
+			return added;
+		}
+
+		static Component AddAsked(GameObject go, Type type)
+		{
 			Type named = ComponentType(TemplateName(go.m_Name));
 			if (named != null && type.IsAssignableFrom(named)) return go.AddComponent(named);
 			// A copy the program renamed ("OrderItem00") has the class named like its asset.
@@ -151,6 +158,18 @@ namespace UnityEngine
 			if (type == typeof(Animator) || RequiresAnimator(type)) return null;
 			if (IsAddable(type)) return go.AddComponent(type);
 			return null;
+		}
+
+		// A placeholder carries every component that Assets/prefabs.json gives its object, as a prefab carries its
+		// own (IngameController's TutorialEventReceiver), once it is asked for one.
+		static void AddGiven(GameObject go)
+		{
+			if (!(Data[DataName(go)] is JObject given)) return;
+			foreach (JProperty p in given.Properties())
+			{
+				Type carried = ComponentType(p.Name);
+				if (carried != null && IsAddable(carried) && go.FindComponent(carried) == null) go.AddComponent(carried);
+			}
 		}
 
 		static bool IsAddable(Type type)
@@ -227,6 +246,8 @@ namespace UnityEngine
 			if (ft == typeof(Transform)) return Child(owner, f.Name).transform;
 			if (typeof(Component).IsAssignableFrom(ft))
 			{
+				// One that Assets/prefabs.json gives the object itself (PrologueView's Animator) is that one.
+				if (Data[DataName(owner.gameObject)] is JObject given && given[ft.Name] != null) return owner.gameObject.GetComponent(ft);
 				// One the object itself carries (such as an Animator that a RequireComponent added) is that one.
 				for (Transform t = owner.transform; (object)t != null; t = t.m_Parent)
 				{

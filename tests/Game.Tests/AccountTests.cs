@@ -75,17 +75,15 @@ public class AccountTests
 		Assert.True(Play.Until(() => Field<UILabel>(Shown<CodeCheckView>(), "codeLabel").text == "LINK0001"));
 	}
 
-	// Job 4: terms of service, prologue, next_state to avatar creation
+	// Job 4: terms of service, the prologue ending by itself (its clip's end), next_state to avatar creation
 	[Fact]
-	public void AgreeingToTheTermsAndFinishingThePrologueMovesToAvatarCreate()
+	public void AgreeingToTheTermsPlaysThePrologueToItsEndAndMovesToAvatarCreate()
 	{
 		Assert.True(Play.Login("new", "Prologue"));
 		Assert.True(Play.Until(() => Shown<TOSWindow>() != null && Field<UIButton>(Shown<TOSWindow>(), "okButton").isEnabled));
 		Assert.Contains("Terms", Field<UILabel>(Shown<TOSWindow>(), "text").text);
 
 		Shown<TOSWindow>().OnAgreeButton();
-		Assert.True(Play.Until(() => Shown<PrologueView>() != null));
-		Shown<PrologueView>().PrologueFinish();
 
 		Assert.True(Play.Until(() => Application.loadedLevelName == "AvatarCreate" && SceneController.Current.Loaded));
 		Assert.Equal(UserTutorialStatus.AvatarCreate, ReloadUser().tutorialState);
@@ -101,6 +99,9 @@ public class AccountTests
 
 		var created = Field<AvatarModel[]>(Shown<BrotherView>(), "avatarModels");
 		Assert.Equal(AvatarModel.Gender.Female, created.Single(a => a.isHead).gender);
+		// The brother view shows each created avatar in its place, and its OK opens once all are ready.
+		Assert.True(Play.Until(() => Field<UIButton>(Shown<BrotherView>(), "okButton").isEnabled));
+		Assert.Equal(created.Length, Field<GameObject[]>(Shown<BrotherView>(), "uiAvatarPos").Count(p => p.GetComponentsInChildren<UIAvatar>().Length == 1));
 		Assert.Equal("Hanako", SingletonBehaviour<GameController>.Instance.User.nickname);
 		Assert.Equal(UserTutorialStatus.Seed1, ReloadUser().tutorialState);
 		Shown<BrotherView>().OnOkButton();
