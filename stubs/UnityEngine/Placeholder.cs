@@ -9,12 +9,11 @@
 // - Is(gameObject): whether an object is a placeholder or a copy of one.
 // Asking a placeholder for a component it lacks adds the class named like the object or its asset (or one that Assets/prefabs.json
 // gives the object) where that class fits,
-// else the asked type itself; asking it for a child it lacks gives a blank child (transform.Find: of that name; GetChild(i): named as a new object is, with blank ones before it); a component added to a placeholder gets its null serialized fields filled (a
+// else the asked type itself, and then carries all those that Assets/prefabs.json gives its object; asking it for a child it lacks gives a blank child (transform.Find: of that name; GetChild(i): named as a new object is, with blank ones before it); a component added to a placeholder gets its null serialized fields filled (a
 // component field: a child placeholder carrying one, once per type along the path; a GameObject field: a
 // child placeholder named after the field; another asset: a blank one; a string: ""; an array or list: an
 // empty one; a [Serializable] class: a new one) and the values Assets/prefabs.json gives for the object's name (a Transform given by name: the
-// object's child at that path; a component given by the object's own name: the object's own, as a prefab refers to
-// itself); with the class named like it, it gets the other scripts of the program's that Assets/prefabs.json gives it.
+// object's child at that path; a component given by the object's own name: the object's own, as a prefab refers to itself).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -129,6 +128,13 @@ namespace UnityEngine
 
 		internal static Component AddFor(GameObject go, Type type)
 		{
+			Component added = AddAsked(go, type);
+			if ((object)added != null) AddGiven(go);
+			return added;
+		}
+
+		static Component AddAsked(GameObject go, Type type)
+		{
 			Type named = ComponentType(TemplateName(go.m_Name));
 			if (named != null && type.IsAssignableFrom(named)) return go.AddComponent(named);
 			// A copy the program renamed ("OrderItem00") has the class named like its asset.
@@ -153,6 +159,18 @@ namespace UnityEngine
 			if (type == typeof(Animator) || RequiresAnimator(type)) return null;
 			if (IsAddable(type)) return go.AddComponent(type);
 			return null;
+		}
+
+		// A placeholder carries every component that Assets/prefabs.json gives its object, as a prefab carries its
+		// own (IngameController's TutorialEventReceiver), once it is asked for one.
+		static void AddGiven(GameObject go)
+		{
+			if (!(Data[DataName(go)] is JObject given)) return;
+			foreach (JProperty p in given.Properties())
+			{
+				Type carried = ComponentType(p.Name);
+				if (carried != null && IsAddable(carried) && go.FindComponent(carried) == null) go.AddComponent(carried);
+			}
 		}
 
 		static bool IsAddable(Type type)
@@ -219,17 +237,7 @@ namespace UnityEngine
 					if (value != null) f.SetValue(target, value);
 				}
 			}
-			if ((object)component == null) return;
-			GameObject go = component.gameObject;
-			ApplyData(component, DataName(go));
-			// A prefab carries the other scripts of the program's that Assets/prefabs.json gives it along with its own
-			// ("FamilyRecord": { "UINoticeOnRender": {} }), asked for or not.
-			if (component.GetType() != ComponentType(TemplateName(go.m_Name)) || !(Data[DataName(go)] is JObject given)) return;
-			foreach (JProperty p in given.Properties())
-			{
-				Type carried = ComponentType(p.Name);
-				if (carried != null && carried.Assembly != typeof(Object).Assembly && go.FindComponent(carried) == null) go.AddComponent(carried);
-			}
+			if ((object)component != null) ApplyData(component, DataName(component.gameObject));
 		}
 
 		static object FillValue(Component owner, FieldInfo f)
@@ -239,6 +247,8 @@ namespace UnityEngine
 			if (ft == typeof(Transform)) return Child(owner, f.Name).transform;
 			if (typeof(Component).IsAssignableFrom(ft))
 			{
+				// One that Assets/prefabs.json gives the object itself (PrologueView's or the truck's Animator) is that one.
+				if (Data[DataName(owner.gameObject)] is JObject given && given[ft.Name] != null) return owner.gameObject.GetComponent(ft);
 				// One the object itself carries (such as an Animator that a RequireComponent added) is that one.
 				for (Transform t = owner.transform; (object)t != null; t = t.m_Parent)
 				{
@@ -247,8 +257,6 @@ namespace UnityEngine
 					foreach (Component c in g.m_Components)
 						if (c.GetType() == ft) return (object)t == (object)owner.transform && (object)c != (object)owner ? c : null;
 				}
-				// So is one that Assets/prefabs.json gives the object itself (the truck's own Animator).
-				if (Data[DataName(owner.gameObject)] is JObject given && given[ft.Name] != null) return owner.gameObject.GetComponent(ft);
 				GameObject child = Child(owner, ft.Name);
 				child.m_FillType = ft;
 				Component added = AddFor(child, ft);
