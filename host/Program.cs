@@ -74,7 +74,16 @@ public static class Program
 		case "send":
 			string[] send = line.Split(new[] { ' ' }, 4, StringSplitOptions.RemoveEmptyEntries);
 			GameObject target = Find(send[1]);
-			if (target != null)
+			UIToggle toggle = target != null ? Get<UIToggle>(target) : null;
+			if (toggle != null)
+			{
+				// A tab: switched on as its click does, then its onChange's method runs on the view above it.
+				toggle.value = true;
+				UIToggle.current = toggle;
+				target.SendMessageUpwards(send[2]);
+				UIToggle.current = null;
+			}
+			else if (target != null)
 			{
 				if (send.Length > 3)
 				{

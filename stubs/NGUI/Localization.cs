@@ -1,5 +1,6 @@
 // Stand-in for NGUI's Localization: texts looked up by key for the chosen language. No text asset is
-// in the repo, so the dictionary is empty and a key with no text gives the key itself.
+// in the repo, so the dictionary is empty and a key with no text gives the key itself; formatted, the key
+// is followed by the values it was given, so that they are shown.
 using System.Collections.Generic;
 
 public static class Localization
@@ -27,6 +28,7 @@ public static class Localization
 
 	public static string Format(string key, params object[] parameters)
 	{
+		if (!Exists(key) && parameters != null && parameters.Length > 0) return Get(key) + " " + string.Join(" ", parameters);
 		return string.Format(Get(key), parameters);
 	}
 }

@@ -109,7 +109,8 @@ public class SocialTests
 		var history = Shown<PurchaseHistoryView>();
 		Assert.Equal("", Field<UILabel>(history, "freeCrystalLabel").text);
 		Assert.True(Play.Until(() => Field<UILabel>(history, "freeCrystalLabel").text != ""));
-		Assert.Equal("PurchaseHistoryView.CrystalAmount", Field<UILabel>(history, "purchaseCrystalLabel").text);
+		Assert.Equal("PurchaseHistoryView.CrystalAmount 0", Field<UILabel>(history, "purchaseCrystalLabel").text);
+		Assert.Equal("PurchaseHistoryView.CrystalAmount 100", Field<UILabel>(history, "freeCrystalLabel").text);
 		Assert.NotSame(known, IngameController.Instance.User.status);
 		Assert.Equal(0, IngameController.Instance.User.status.paidCrystal);
 		Assert.Equal(100, IngameController.Instance.User.status.freeCrystal);
