@@ -1,5 +1,6 @@
 using System.Linq;
 using Newtonsoft.Json.Linq;
+using UnityEngine;
 using Xunit;
 
 // Events and competition (jobs 67-70): the roulette, the balloon event, the business event and the
@@ -8,38 +9,55 @@ public class EventTests
 {
 	static GameController Game { get { return SingletonBehaviour<GameController>.Instance; } }
 
-	static OprRoulette.Result Spin(OprRoulette roulette)
+	// One spin in the roulette's window: the start button, the crystal prompt's OK, and the result closed, which
+	// hands the prize over.
+	static OprRoulette.Result Spin(RouletteView view)
 	{
-		OprRoulette.Result result = null;
-		roulette.Play(r => result = r, m => { });
-		Assert.True(Play.Until(() => result != null));
+		view.Play();
+		Play.Shown<UseDiamondWindow>().OnOKButtonClicked();
+		Assert.True(Play.Until(() => Play.Shown<RouletteResultView>() != null && !Play.Shown<RouletteResultView>().IsAnimating, 60));
+		var result = Play.Field<OprRoulette.Result>(view, "result");
+		Play.Shown<RouletteResultView>().OnClick();
+		Assert.True(Play.Until(() => Play.Field<OprRoulette.Result>(view, "result") == null));
 		return result;
 	}
 
-	// Job 67: the roulette's first spin is discounted, the next costs full price, and each wins a decoration
+	// Job 67: the roulette tapped on the field spins in its window: the first spin is discounted, the next costs full
+	// price, each wins a decoration that is kept; with too few crystals the spin is refused and the crystal shop opens
 	[Fact]
 	public void RouletteSpinsWinDecorationsForCrystals()
 	{
-		Play.Veteran();
+		Play.Home();
 		var roulette = OprRoulette.Current;
-		Assert.True(roulette.IsActive());
 		int plays = Game.User.roulette.roulettePlayCount;
 		int crystal = Game.User.status.crystal;
+		UnityEngine.Object.FindObjectOfType<Roulette>().OnTap(true);
+		Assert.True(Play.Until(() => Play.Shown<RouletteView>() != null && Play.Field<UILabel>(Play.Shown<RouletteView>(), "periodLabel").text != ""));
+		var view = Play.Shown<RouletteView>();
 
-		var first = Spin(roulette);
-		var second = Spin(roulette);
+		var first = Spin(view);
+		var second = Spin(view);
 
 		Assert.True(roulette.Discounted(plays));
 		Assert.False(roulette.Discounted(plays + 1));
+		int spent = roulette.Price(plays) + roulette.Price(plays + 1);
+		Assert.Equal(crystal - spent, Game.User.Crystal);
 		var user = Play.ReloadUser();
-		Assert.Equal(crystal - roulette.Price(plays) - roulette.Price(plays + 1), user.status.crystal);
+		Assert.Equal(crystal - spent, user.status.crystal);
 		Assert.Equal(plays + 2, user.roulette.roulettePlayCount);
 		Assert.Equal(first.prize.MstShop.purchasableId, first.decorationFacility.mstFacilityId);
 		Assert.True(second.decorationFacility.IsUnseted);
+		Assert.Contains(Game.Facilities, f => f.id == first.decorationFacility.id);
 		FacilityModel[] facilities = null;
 		FacilityModel.Index(models => facilities = models);
 		Assert.True(Play.Until(() => facilities != null));
 		Assert.Contains(facilities, f => f.id == first.decorationFacility.id);
+
+		Game.User.Crystal = roulette.Price(plays + 2) - 1;
+		view.Play();
+		Play.Shown<UseDiamondWindow>().OnOKButtonClicked();
+		Assert.True(Play.Until(() => GameObject.Find("DiamondChargeWindow(Clone)") != null));
+		Assert.Equal(plays + 2, Play.ReloadUser().roulette.roulettePlayCount);
 	}
 
 	// Job 68: the balloon's cargo is packed with goods and shipped, and the event points add up
