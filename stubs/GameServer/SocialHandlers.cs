@@ -87,11 +87,14 @@ namespace GameServer
 			Func<JObject, int> score = p => category == "rankpoint" ? (int)p["user"]["status"]["rankPoint"]
 				: category == "popularity" ? (int)p["user"]["popularity"]["friendCount"] + (int)p["user"]["popularity"]["bookmarkedCount"] + (int)p["user"]["popularity"]["visitorCount"]
 				: (int)p["user"]["status"]["level"];
+			// A page holds ten places (the client's RankingView); with no page asked, every place.
+			int page = r.Int("page");
 			var list = new JArray();
 			int index = 0;
 			foreach (var p in players.OrderByDescending(score))
 			{
 				index++;
+				if (page > 0 && (index - 1) / 10 + 1 != page) continue;
 				var popularity = p["user"]["popularity"];
 				list.Add(new JObject
 				{
@@ -102,7 +105,7 @@ namespace GameServer
 					["playerPopularity"] = (int)popularity["friendCount"] + (int)popularity["bookmarkedCount"] + (int)popularity["visitorCount"],
 					["situation"] = "None",
 					["rankingNumber"] = index,
-					["rankingIndex"] = index - 1,
+					["rankingIndex"] = index,
 				});
 			}
 			return list;

@@ -178,42 +178,43 @@ public class EventTests
 		Assert.Equal(money + 2 * business.avgReward.avgMoney, Play.ReloadUser().status.money);
 	}
 
-	// Job 70: the rankings board lists the players by level, and the player's own place agrees
-	[Fact]
-	public void RankingsListPlayersByLevelWithThePlayersOwnPlace()
+	// The rows the rankings window shows, by place, once its page has come (its buttons are back on).
+	static RankingModel[] Rows()
 	{
-		Play.Veteran();
-		RankingModel[] rankings = null;
-		RankingModel.LoadRankings(1, RankingModel.Genre.Global, RankingModel.Category.Level, r => rankings = r, m => { });
-		Assert.True(Play.Until(() => rankings != null));
-		RankingModel own = null;
-		RankingModel.LoadOwnRanking(RankingModel.Genre.Global, RankingModel.Category.Level, r => own = r, m => { });
-		Assert.True(Play.Until(() => own != null));
-
-		Assert.True(rankings.Length > 1);
-		Assert.Equal(rankings.Select(r => r.playerLevel).OrderByDescending(l => l), rankings.Select(r => r.playerLevel));
-		Assert.Equal(Enumerable.Range(1, rankings.Length), rankings.Select(r => r.rankingNumber));
-		Assert.Equal(Game.User.id, own.player.id);
-		Assert.Equal(Game.User.status.level, own.playerLevel);
-		Assert.Equal(own.rankingNumber, rankings.Single(r => r.player.id == Game.User.id).rankingNumber);
+		if (!Play.Field<UIButton>(Play.Shown<RankingViewFooter>(), "ownersRankingButton").isEnabled) return null;
+		return UnityEngine.Object.FindObjectsOfType<RankingListItem>().Select(i => Play.Field<RankingModel>(i, "model")).OrderBy(m => m.rankingNumber).ToArray();
 	}
 
-	// Job 70: the friends' rankings hold only the player and the player's friends
+	// Job 70: the rankings board tapped on the field lists every player the server holds by level, the player's own
+	// row marked, a page of ten at a time; the owner's button finds the player's page; the friends' tab holds only the
+	// player and the player's friends
 	[Fact]
-	public void FriendRankingsLeaveOutPlayersWhoAreNoFriends()
+	public void RankingsListEveryPlayerWithThePlayersOwnPlace()
 	{
-		Play.Veteran();
-		RankingModel[] everyone = null;
-		RankingModel.LoadRankings(1, RankingModel.Genre.Global, RankingModel.Category.RankPoint, r => everyone = r, m => { });
-		Assert.True(Play.Until(() => everyone != null));
-		RankingModel[] friends = null;
-		RankingModel.LoadRankings(1, RankingModel.Genre.Friend, RankingModel.Category.RankPoint, r => friends = r, m => { });
-		Assert.True(Play.Until(() => friends != null));
-		FriendModel[] mine = null;
-		FriendModel.Index(f => mine = f);
-		Assert.True(Play.Until(() => mine != null));
+		Play.Home();
+		var server = GameServer.Server.Store;
+		int players = 1 + server.Others.Count;
+		UnityEngine.Object.FindObjectOfType<RankingBoard>().OnTap(true);
+		Assert.True(Play.Until(() => Play.Shown<RankingViewFooter>() != null && Rows() != null && Rows().Length == players));
+		var header = Play.Shown<RankingViewHeader>();
+		var footer = Play.Shown<RankingViewFooter>();
 
-		Assert.True(friends.Length < everyone.Length);
-		Assert.All(friends, r => Assert.True(r.player.id == Game.User.id || mine.Any(f => f.toUserId == r.player.id)));
+		header.OnLevelButton();
+		RankingModel[] rows = null;
+		Assert.True(Play.Until(() => (rows = Rows()) != null && rows.Select(r => r.playerLevel).SequenceEqual(rows.Select(r => r.playerLevel).OrderByDescending(l => l))));
+		Assert.Equal(Enumerable.Range(1, players), rows.Select(r => r.rankingNumber));
+		var own = rows.Single(r => r.player.id == Game.User.id);
+		var ownRow = UnityEngine.Object.FindObjectsOfType<RankingListItem>().Single(i => Play.Field<RankingModel>(i, "model") == own);
+		Assert.True(Play.Field<GameObject>(ownRow, "myRankingBg").activeSelf);
+		footer.OnNextPagerButton();
+		Assert.True(Play.Until(() => Play.Field<UILabel>(footer, "pagerLabel").text.StartsWith("2/") && Rows() != null && Rows().Length == 0));
+		footer.OnOwnersRankingButton();
+		Assert.True(Play.Until(() => Rows() != null && Rows().Any(r => r.player.id == Game.User.id)));
+
+		header.OnFriendButton();
+		var friends = server.List("friends").Select(f => (int)f["toUserId"]).ToArray();
+		Assert.True(Play.Until(() => (rows = Rows()) != null && rows.Length == 1 + friends.Length && rows.Length < players));
+		Assert.All(rows, r => Assert.True(r.player.id == Game.User.id || friends.Contains(r.player.id.Value)));
+		Assert.Equal("1/1ページ", Play.Field<UILabel>(footer, "pagerLabel").text);
 	}
 }
