@@ -308,14 +308,9 @@ namespace UnityEngine
 		static void ApplyData(Object target, string objectName)
 		{
 			if (!(Data[objectName] is JObject entry)) return;
+			// While its values are read, a component named by the object's own name is this object's.
 			Component outer = s_Owner;
 			s_Owner = target as Component;
-			try { ApplyEntry(target, objectName, entry); }
-			finally { s_Owner = outer; }
-		}
-
-		static void ApplyEntry(Object target, string objectName, JObject entry)
-		{
 			for (Type t = target.GetType(); t != null && t != typeof(Object); t = t.BaseType)
 			{
 				if (!(entry[t.Name] is JObject values)) continue;
@@ -341,6 +336,7 @@ namespace UnityEngine
 					}
 				}
 			}
+			s_Owner = outer;
 		}
 
 		// The entries of a list that prefabs.json gives get the parts the data leaves out: a null entry of a
@@ -438,7 +434,7 @@ namespace UnityEngine
 				string name = (string)reader.Value;
 				if ((object)s_Owner != null && typeof(Component).IsAssignableFrom(objectType) && name == DataName(s_Owner.gameObject))
 				{
-					Type named = ComponentType(TemplateName(BaseName(name)));
+					Type named = ComponentType(BaseName(name));
 					return s_Owner.gameObject.GetComponent(named != null && objectType.IsAssignableFrom(named) ? named : objectType);
 				}
 				return Asset(name, objectType);
