@@ -3,6 +3,7 @@
 // frames, reading typed commands from standard input between frames.
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
 using System.Threading;
@@ -55,8 +56,11 @@ public static class Program
 		return 0;
 	}
 
+	// How long the host's `press` holds the finger down, in seconds.
+	const float PressSeconds = 1f;
+
 	// Runs one command line; false on quit.
-	static bool Execute(string line)
+	public static bool Execute(string line)
 	{
 		if (line.Length == 0 || line.StartsWith("#"))
 		{
@@ -101,6 +105,20 @@ public static class Program
 			input.value = pathAndText[1];
 			input.Submit();
 			break;
+		case "drag":
+			Drag(Array.ConvertAll(line.Substring(4).Split("->"), path => Find(path.Trim())));
+			break;
+		case "press":
+			GameObject pressed = Find(line.Substring(5).Trim());
+			if (pressed != null && !FingerGestures.RaisePress(pressed, ScreenPoint(pressed), PressSeconds))
+			{
+				Console.WriteLine("press refused (input locked or on the UI)");
+			}
+			waitUntil = Time.realtimeSinceStartup + PressSeconds + 0.1f;
+			break;
+		case "back":
+			Input.PressKey(KeyCode.Escape);
+			break;
 		case "show":
 			Show(words.Length > 1 ? line.Substring(5).Trim() : null);
 			break;
@@ -113,12 +131,107 @@ public static class Program
 
 	static GameObject Find(string path)
 	{
-		GameObject found = GameObject.Find(path);
+		GameObject found = path.Contains('#') ? FindNth(path) : GameObject.Find(path);
 		if (found == null)
 		{
 			Console.WriteLine("not found: " + path);
 		}
 		return found;
+	}
+
+	// A path as GameObject.Find takes it, where NAME#N is the N-th (from 1) active child named NAME among its
+	// siblings.
+	static GameObject FindNth(string path)
+	{
+		string[] names = path.Trim('/').Split('/');
+		List<Transform> roots = new List<Transform>();
+		foreach (GameObject root in EngineLoop.Roots)
+		{
+			roots.Add(root.transform);
+		}
+		return FindNth(roots, names, 0, !path.StartsWith("/"));
+	}
+
+	static GameObject FindNth(List<Transform> siblings, string[] names, int depth, bool anywhere)
+	{
+		string[] nameAndN = names[depth].Split('#');
+		int n = nameAndN.Length > 1 ? int.Parse(nameAndN[1], CultureInfo.InvariantCulture) : 1;
+		List<Transform> active = siblings.FindAll(t => t.gameObject.activeInHierarchy);
+		List<Transform> named = active.FindAll(t => t.name == nameAndN[0]);
+		if (n >= 1 && n <= named.Count)
+		{
+			GameObject found = depth == names.Length - 1 ? named[n - 1].gameObject : FindNth(Children(named[n - 1]), names, depth + 1, false);
+			if (found != null)
+			{
+				return found;
+			}
+		}
+		if (anywhere)
+		{
+			foreach (Transform sibling in active)
+			{
+				GameObject found = FindNth(Children(sibling), names, 0, true);
+				if (found != null)
+				{
+					return found;
+				}
+			}
+		}
+		return null;
+	}
+
+	static List<Transform> Children(Transform parent)
+	{
+		List<Transform> children = new List<Transform>();
+		for (int i = 0; i < parent.childCount; i++)
+		{
+			children.Add(parent.GetChild(i));
+		}
+		return children;
+	}
+
+	static bool OnUI(GameObject target)
+	{
+		for (Transform node = target.transform; node != null; node = node.parent)
+		{
+			if (Get<UIRoot>(node.gameObject) != null)
+			{
+				return true;
+			}
+		}
+		return false;
+	}
+
+	// Where an object is on the screen: through the UI camera under the UI root, else the field's camera.
+	static Vector2 ScreenPoint(GameObject target)
+	{
+		Camera camera = OnUI(target) ? UICamera.mainCamera : Camera.main;
+		return camera != null ? (Vector2)camera.WorldToScreenPoint(target.transform.position) : Vector2.zero;
+	}
+
+	// A finger goes down on the first object, passes over the others and lifts on the last: an item of the
+	// UI is dragged out as NGUI drags it, and FingerGestures follows the finger over the field.
+	static void Drag(GameObject[] over)
+	{
+		if (over.Length < 2 || Array.IndexOf(over, null) >= 0)
+		{
+			return;
+		}
+		Vector2[] at = Array.ConvertAll(over, ScreenPoint);
+		GameObject item = OnUI(over[0]) ? over[0] : null;
+		if (item != null && !UICamera.BeginDrag(item, at[at.Length - 1] - at[0]))
+		{
+			Console.WriteLine("drag refused (inactive, disabled or input locked)");
+			return;
+		}
+		if (!FingerGestures.RaiseDrag(over, at))
+		{
+			Console.WriteLine("drag not followed on the field (input locked or on the UI)");
+		}
+		if (item != null)
+		{
+			UICamera.EndDrag(item);
+		}
 	}
 
 	// An object under the UI root is clicked as NGUI would; a field object is tapped through FingerGestures.
@@ -128,16 +241,13 @@ public static class Program
 		{
 			return;
 		}
-		for (Transform node = target.transform; node != null; node = node.parent)
+		if (OnUI(target))
 		{
-			if (Get<UIRoot>(node.gameObject) != null)
+			if (!UICamera.Tap(target))
 			{
-				if (!UICamera.Tap(target))
-				{
-					Console.WriteLine("tap refused (inactive, disabled or input locked)");
-				}
-				return;
+				Console.WriteLine("tap refused (inactive, disabled or input locked)");
 			}
+			return;
 		}
 		if (!FingerGestures.RaiseTap(target, Vector2.zero))
 		{

@@ -1,5 +1,6 @@
 // Stands in for FingerGestures: the per-finger events FingerDownEvent, FingerUpEvent and
-// FingerConcentrationEvent (a finger held on one spot). The stand-in raises none.
+// FingerConcentrationEvent (a finger held on one spot), which FingerGestures raises for the host's drag and
+// long press.
 using UnityEngine;
 
 public abstract class FingerEvent
@@ -12,17 +13,31 @@ public abstract class FingerEvent
 
 public class FingerDownEvent : FingerEvent
 {
-	FingerDownEvent() { }
+	internal FingerDownEvent(FingerGestures.Finger finger, GameObject selection)
+	{
+		Finger = finger;
+		Selection = selection;
+	}
 }
 
 public class FingerUpEvent : FingerEvent
 {
-	FingerUpEvent() { }
+	internal FingerUpEvent(FingerGestures.Finger finger, GameObject selection)
+	{
+		Finger = finger;
+		Selection = selection;
+	}
 }
 
 public class FingerConcentrationEvent : FingerEvent
 {
-	FingerConcentrationEvent() { }
+	internal FingerConcentrationEvent(FingerGestures.Finger finger, GameObject selection, FingerConcentrationPhase phase, float elapsedTime)
+	{
+		Finger = finger;
+		Selection = selection;
+		Phase = phase;
+		ElapsedTime = elapsedTime;
+	}
 
 	public FingerConcentrationPhase Phase { get; private set; }
 

@@ -1,7 +1,7 @@
 // Stands in for FingerGestures: the FingerGestures singleton. Deactivating its object stops every gesture;
 // GlobalTouchFilter can turn a touch away before any gesture sees it. There is no touch screen here, so the
-// only gesture raised is the host's tap (RaiseTap). The object is made on first use and kept across scene
-// loads.
+// gestures raised are the host's: a tap (RaiseTap), a drag (RaiseDrag) and a long press (RaisePress). The
+// object is made on first use and kept across scene loads.
 using UnityEngine;
 
 public class FingerGestures : MonoBehaviour
@@ -51,6 +51,107 @@ public class FingerGestures : MonoBehaviour
 			root.BroadcastMessage("OnTap", gesture, SendMessageOptions.DontRequireReceiver);
 		}
 		return true;
+	}
+
+	/// <summary>
+	/// Host hook: one finger (index 0) goes down on selections[0] at positions[0], moves over the other
+	/// selections at their positions and lifts on the last. As the scene's finger detectors and drag
+	/// recognizers would, it sends OnFingerDown, the DragGesture (Started on the first selection, Updated on
+	/// each next one, Ended on the last) as OnFingerDrag and OnDrag, and OnFingerUp, to every active script
+	/// that takes them, while gestures run and GlobalTouchFilter lets the touch through where it begins. The
+	/// items that NGUI is dragging (UIDragDropItem.draggedItems) switch a recognizer of their own on for the
+	/// drag: it sends them the gesture as OnFingerGestureDrag wherever the finger began. False when no one
+	/// was sent anything.
+	/// </summary>
+	public static bool RaiseDrag(GameObject[] selections, Vector2[] positions)
+	{
+		if (!Instance.isActiveAndEnabled) {
+			return false;
+		}
+		bool global = GlobalTouchFilter == null || GlobalTouchFilter(0, positions[0]);
+		var items = UIDragDropItem.draggedItems.ToArray();
+		if (!global && items.Length == 0) {
+			return false;
+		}
+		int last = selections.Length - 1;
+		if (global) {
+			Send("OnFingerDown", new FingerDownEvent(new Finger(0, positions[0]), selections[0]));
+		}
+		for (int i = 0; i <= last + 1; i++) {
+			int at = Mathf.Min(i, last);
+			var phase = i == 0 ? ContinuousGesturePhase.Started : i <= last ? ContinuousGesturePhase.Updated : ContinuousGesturePhase.Ended;
+			var gesture = new DragGesture(new Finger(0, positions[at]), selections[at], phase, i == 0 || i > last ? Vector2.zero : positions[i] - positions[i - 1]);
+			if (global) {
+				Send("OnFingerDrag", gesture);
+				Send("OnDrag", gesture);
+			}
+			foreach (var item in items) {
+				if (item != null && item.isActiveAndEnabled) {
+					Messages.SendArgument(item, "OnFingerGestureDrag", gesture);
+				}
+			}
+		}
+		if (global) {
+			Send("OnFingerUp", new FingerUpEvent(new Finger(0, positions[last]), selections[last]));
+		}
+		return true;
+	}
+
+	// The finger of a long press: where it is held, on what, since when and for how long.
+	Finger held;
+	GameObject heldOn;
+	float heldSince;
+	float holdFor;
+
+	/// <summary>
+	/// Host hook: one finger (index 0) goes down on selection at position and is held there for the given
+	/// seconds. As the scene's finger detectors would, it sends OnFingerDown, then OnFingerConcentration
+	/// (Began, then Staying each frame with the time held) and, when it lifts, OnFingerConcentration
+	/// (Canceled) and OnFingerUp, to every active script that takes them. The frames run on while it is
+	/// held; a stop of the gestures holds it too. False, and nothing sent, while gestures are stopped or
+	/// when GlobalTouchFilter turns the touch away.
+	/// </summary>
+	public static bool RaisePress(GameObject selection, Vector2 position, float seconds)
+	{
+		var fg = Instance;
+		if (!fg.isActiveAndEnabled) {
+			return false;
+		}
+		if (GlobalTouchFilter != null && !GlobalTouchFilter(0, position)) {
+			return false;
+		}
+		fg.held = new Finger(0, position);
+		fg.heldOn = selection;
+		fg.heldSince = Time.time;
+		fg.holdFor = seconds;
+		Send("OnFingerDown", new FingerDownEvent(fg.held, selection));
+		Send("OnFingerConcentration", new FingerConcentrationEvent(fg.held, selection, FingerConcentrationPhase.Began, 0f));
+		return true;
+	}
+
+	void Update()
+	{
+		if (held == null) {
+			return;
+		}
+		float elapsed = Time.time - heldSince;
+		if (elapsed < holdFor) {
+			Send("OnFingerConcentration", new FingerConcentrationEvent(held, heldOn, FingerConcentrationPhase.Staying, elapsed));
+			return;
+		}
+		var finger = held;
+		held = null;
+		Send("OnFingerConcentration", new FingerConcentrationEvent(finger, heldOn, FingerConcentrationPhase.Canceled, elapsed));
+		Send("OnFingerUp", new FingerUpEvent(finger, heldOn));
+	}
+
+	// Every active script with a method of that name taking e gets it (a method of the name without one,
+	// such as NGUI's OnDrag(), is not a gesture's).
+	static void Send(string message, object e)
+	{
+		foreach (var behaviour in FindObjectsOfType<MonoBehaviour>()) {
+			Messages.SendArgument(behaviour, message, e);
+		}
 	}
 
 	/// <summary>A finger touching the screen.</summary>

@@ -1,6 +1,7 @@
 // Stand-in for NGUI's UICamera: the component on a UI camera that turns mouse and touch input into NGUI
 // events (OnPress, OnClick, ...) sent to the object under the pointer. Here there is no pointer: the host's
-// `tap` sends a touch's events to an object with Tap, and Notify sends one event.
+// `tap` sends a touch's events to an object with Tap, its `drag` with BeginDrag and EndDrag, and Notify sends
+// one event.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -57,6 +58,33 @@ public class UICamera : MonoBehaviour
 	// False when the touch did not reach it.
 	public static bool Tap(GameObject go)
 	{
+		if (!Reaches(go)) return false;
+		Notify(go, "OnPress", true);
+		Notify(go, "OnPress", false);
+		Notify(go, "OnClick", null);
+		return true;
+	}
+
+	// The stand-in's own entries for the host's `drag` (NGUI has no such methods): a finger presses on an
+	// object and moves by delta, OnPress(true), OnDragStart and OnDrag(delta), as far as Tap reaches; then
+	// it lifts, OnPress(false) and OnDragEnd.
+	public static bool BeginDrag(GameObject go, Vector2 delta)
+	{
+		if (!Reaches(go)) return false;
+		Notify(go, "OnPress", true);
+		Notify(go, "OnDragStart", null);
+		Notify(go, "OnDrag", delta);
+		return true;
+	}
+
+	public static void EndDrag(GameObject go)
+	{
+		Notify(go, "OnPress", false);
+		Notify(go, "OnDragEnd", null);
+	}
+
+	static bool Reaches(GameObject go)
+	{
 		if (go == null || !go.activeInHierarchy) return false;
 		UICamera cam = FindCameraForLayer(go.layer);
 		if (cam != null && !cam.useMouse && !cam.useTouch) return false;
@@ -64,10 +92,6 @@ public class UICamera : MonoBehaviour
 		if (col != null && !col.enabled) return false;
 		foreach (UIButton b in go.GetComponents<UIButton>())
 			if (!b.isEnabled) return false;
-
-		Notify(go, "OnPress", true);
-		Notify(go, "OnPress", false);
-		Notify(go, "OnClick", null);
 		return true;
 	}
 

@@ -71,6 +71,7 @@ namespace UnityEngine
 		{
 			s_MainThreadId = Environment.CurrentManagedThreadId;
 			Time.BeginFrame();
+			Input.BeginFrame();
 
 			RunPosted();
 			if (s_PendingScene != null) LoadPendingScene();

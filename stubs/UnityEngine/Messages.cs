@@ -90,6 +90,16 @@ namespace UnityEngine
 			return received;
 		}
 
+		// A message that only a method taking the value receives (as a gesture recognizer sends its gesture). True if
+		// the behaviour had one.
+		internal static bool SendArgument(MonoBehaviour target, string name, object value)
+		{
+			MethodInfo m = Find(target.GetType(), name, value, false);
+			if (m == null) return false;
+			Call(target, m, value);
+			return true;
+		}
+
 		static void Call(MonoBehaviour target, MethodInfo m, object value)
 		{
 			object result;
