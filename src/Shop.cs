@@ -379,6 +379,7 @@ public class Shop : BaseUI
 				}
 				SingletonBehaviour<FacilityManager>.Instance.AddFacility(facility);
 				UpdateMenuItem();
+				OnBought();
 			}, true);
 		});
 	}
@@ -456,7 +457,7 @@ public class Shop : BaseUI
 			int crystal = mst.Crystal(having);
 			SingletonBehaviour<GameController>.Instance.TryConsumeCrystal(crystal, (applyMethod) =>
 			{
-				farm.AddSlot(true, () => applyMethod(crystal, Vector3.zero));
+				farm.AddSlot(true, () => { applyMethod(crystal, Vector3.zero); OnBought(); });
 				ShopStorage.HideNewIcon(mst);
 				UpdateMenuItem();
 			}, null);
@@ -472,9 +473,21 @@ public class Shop : BaseUI
 
 		user.Money -= price;
 		SingletonBehaviour<IconLauncher>.Instance.CreateFallMoneyIcon(Vector3.zero, price);
-		farm.AddSlot(false, null);
+		farm.AddSlot(false, OnBought);
 		ShopStorage.HideNewIcon(mst);
 		UpdateMenuItem();
+	}
+
+	/// <summary>
+	/// A purchase is the task of the tutorial's buying steps (BuyChicken, BuyBakery, BuyFeedMill).
+	/// </summary>
+	private void OnBought()
+	{
+		TutorialManager tutorials = SingletonBehaviour<TutorialManager>.Instance;
+		if (tutorials.InTutorial && tutorials.CurrentTutorial != null && tutorials.CurrentTutorial.IsShopUseable)
+		{
+			tutorials.CompleteOneStep();
+		}
 	}
 
 	/// <summary>
