@@ -65,9 +65,12 @@ public class UICamera : MonoBehaviour
 		return true;
 	}
 
+	// The object under the finger, where a dragged item is let go (null off the UI).
+	public static GameObject hoveredObject;
+
 	// The stand-in's own entries for the host's `drag` (NGUI has no such methods): a finger presses on an
 	// object and moves by delta, OnPress(true), OnDragStart and OnDrag(delta), as far as Tap reaches; then
-	// it lifts, OnPress(false) and OnDragEnd.
+	// it lifts over surface (hoveredObject meanwhile), OnPress(false) and OnDragEnd.
 	public static bool BeginDrag(GameObject go, Vector2 delta)
 	{
 		if (!Reaches(go)) return false;
@@ -77,10 +80,12 @@ public class UICamera : MonoBehaviour
 		return true;
 	}
 
-	public static void EndDrag(GameObject go)
+	public static void EndDrag(GameObject go, GameObject surface = null)
 	{
+		hoveredObject = surface;
 		Notify(go, "OnPress", false);
 		Notify(go, "OnDragEnd", null);
+		hoveredObject = null;
 	}
 
 	static bool Reaches(GameObject go)
