@@ -170,7 +170,7 @@ public class FarmTests
 		Play.Home();
 		var mill = OnField<ManufacturerFacility>(2032);
 		mill.OnTap(true);
-		Assert.True(Play.Until(() => SingletonBehaviour<FacilityManager>.Instance.SlotRequestQue.RequestCount == 0));
+		Assert.True(Play.Until(() => Reload().items.FindByMstID(14).amount == 3 + 4 * 2));
 		var free = mill.Slots.First(s => s.IsWating);
 		bool started = false;
 		free.OnUtilizeSuccess = () => started = true;
@@ -269,16 +269,14 @@ public class FarmTests
 		Countdown(out int price).OnShortenButton();
 		Shown<UseDiamondWindow>().OnOKButtonClicked();
 		Assert.True(Play.Until(() => Game.User.Crystal == crystals - price));
-		// Ripe, a tap offers the basket, which picks each apple (TreeSlot.Collect).
+		// Ripe, a tap offers the basket, which the player drags over each apple.
 		tree.OnTap(true);
-		Shown<BasketDialog>();
-		var que = Que();
-		int picked = 0;
-		foreach (var slot in tree.Model.slots)
+		var basket = Shown<BasketDialog>();
+		foreach (var slot in tree.Slots)
 		{
-			slot.Collect(que, () => picked++);
+			Assert.True(basket.OnSelect(slot.gameObject));
 		}
-		Assert.True(Play.Until(() => picked == 4));
+		Assert.True(Play.Until(() => Reload().items.FindByMstID(14).amount == 3 + 4 * 2));
 
 		var after = Reload();
 		Assert.True(price > 0);
