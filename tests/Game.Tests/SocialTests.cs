@@ -109,7 +109,8 @@ public class SocialTests
 		var history = Shown<PurchaseHistoryView>();
 		Assert.Equal("", Field<UILabel>(history, "freeCrystalLabel").text);
 		Assert.True(Play.Until(() => Field<UILabel>(history, "freeCrystalLabel").text != ""));
-		Assert.Equal("PurchaseHistoryView.CrystalAmount", Field<UILabel>(history, "purchaseCrystalLabel").text);
+		Assert.Equal("PurchaseHistoryView.CrystalAmount 0", Field<UILabel>(history, "purchaseCrystalLabel").text);
+		Assert.Equal("PurchaseHistoryView.CrystalAmount 100", Field<UILabel>(history, "freeCrystalLabel").text);
 		Assert.NotSame(known, IngameController.Instance.User.status);
 		Assert.Equal(0, IngameController.Instance.User.status.paidCrystal);
 		Assert.Equal(100, IngameController.Instance.User.status.freeCrystal);
@@ -277,7 +278,19 @@ public class SocialTests
 
 		Assert.True(Play.Until(() => ServerState().facilities.Count(f => f.mstFacilityId == 31) == before + 1, 5));
 		Assert.Equal(money - price, SingletonBehaviour<GameController>.Instance.User.Money);
+		// The price falls from the HUD, which then counts down to the new money.
+		Assert.True(Play.Until(() => Hud("moneyLabel") == (money - price).ToString(), 5));
 		Assert.True(Play.Until(() => shop.CurrentStatus == Shop.Status.Open));
+
+		// A second bench comes out on the same spot: it is refused with a notice and goes back unbought.
+		Shown<Shop.MenuItem>(i => Field<MstShop>(i, "mst").purchasableId == 31).OnClick();
+		Assert.True(Play.Until(() => Shown<TransferUI>() != null));
+		var mockup = Shown<TransferUI>().Facility;
+		Shown<TransferUI>().OnMoveEnd();
+		Assert.Equal("スペースがありません", Field<UILabel>(Shown<FieldMessage>(), "label").text);
+		Assert.True(Play.Until(() => mockup == null && Shown<TransferUI>() == null && shop.CurrentStatus == Shop.Status.Open));
+		Assert.Equal(before + 1, ServerState().facilities.Count(f => f.mstFacilityId == 31));
+		Assert.Equal(money - price, SingletonBehaviour<GameController>.Instance.User.Money);
 	}
 
 	// Job 24: the beginner's help opens only after its dialog is confirmed
