@@ -143,7 +143,8 @@ public class FamilyTests
 	}
 
 	// Job 30: the DNA reference (SettingView's DNA button): every face of the master, the one no member has under a
-	// cover, and only the face colours the family has (the master's third face and colour are nobody's).
+	// cover, and only the face colours the family has (the master's third face and colour are nobody's); each part tab
+	// shows its own traits and the colours it uses (back hair, eyebrows and beard take the front hair's).
 	[Fact]
 	public void DnaReferenceCoversTheTraitsTheFamilyLacks()
 	{
@@ -152,44 +153,71 @@ public class FamilyTests
 		IngameController.Instance.MoveDNAReference();
 
 		Assert.True(Play.Until(() => SceneController.Current is DNAReferenceController && SingletonBehaviour<DNACommon>.Instance.IsInitialized));
-		var traits = SingletonBehaviour<DNACommon>.Instance.GetComponentsInChildren<DNATrait>();
+		var dna = SingletonBehaviour<DNACommon>.Instance;
+		var traits = dna.GetComponentsInChildren<DNATrait>();
 		Assert.Equal(new[] { "DNATRait_1", "DNATRait_2", "DNATRait_15" }, traits.Select(t => t.name));
 		Assert.Equal(new[] { false, false, true }, traits.Select(t => t.transform.Find("notAvailableObj").gameObject.activeSelf));
-		Assert.Equal(new[] { "DNAColor_1", "DNAColor_2" }, SingletonBehaviour<DNACommon>.Instance.GetComponentsInChildren<DNAColor>().Select(c => c.name));
+		Assert.Equal(new[] { "DNAColor_1", "DNAColor_2" }, dna.GetComponentsInChildren<DNAColor>().Select(c => c.name));
+		var parts = new (Action tab, string traits, string colors)[] {
+			(dna.OnEyeTab, "3 4", "3 4"), (dna.OnMouthTab, "5 6", "5 6"), (dna.OnHairTab, "7 8", "7 8"),
+			(() => dna.GetComponentInChildren<DNAHairTab>().OnBackHairTab(), "9 10", "7 8"), (dna.OnEyeBrowTab, "11 12", "7 8"),
+			(dna.OnBeardTab, "13 14", "7 8"),
+		};
+		foreach (var part in parts)
+		{
+			part.tab();
+			Assert.True(Play.Until(() => Ids<DNATrait>(dna) == part.traits && Ids<DNAColor>(dna) == part.colors), part.traits);
+		}
 	}
 
-	// Job 31: a child's traits changed for crystals (DNAManipulate's crystal button).
+	// Job 31: a baby's traits changed for crystals: from Arthur's detail his family, Cody's row, the Future button and
+	// its popup, then in the DNA scene the mouth tab, another mouth, the decide button and the crystal window's OK.
 	[Fact]
 	public void ManipulatedTraitIsKeptAndCharged()
 	{
-		var game = VeteranInTown();
-		var cody = game.Avatars.FindByID(1003);
-		var before = cody.Clone();
-		cody.trait[(int)AvatarModel.Traits.Protocol.Mouth] = 6;
-		int price = cody.traits.DNAChangeSumCrystal(before);
+		var confirm = ManipulateCodysMouth();
 
-		Await(done => cody.TraitManipulate(done));
+		confirm.OnOKButtonClicked();
 
-		Assert.Equal(CrystalCalculator.ManipulateTrait, price);
+		Assert.True(Play.Until(() => SceneController.Current is IngameController && SceneController.Current.Loaded, 30));
 		Assert.Equal(6, Reloaded(1003).trait[(int)AvatarModel.Traits.Protocol.Mouth]);
-		Assert.Equal(100 - price, ReloadUser().Crystal);
+		Assert.Equal(100 - CrystalCalculator.ManipulateTrait, ReloadUser().Crystal);
 	}
 
-	// Job 32: change clothes (AvatarDetailView's clothes button): the dressing scene for the member, and a costume of
-	// the inventory put on.
+	// Job 31: with too few crystals the change is not sent; the crystal shop opens instead.
+	[Fact]
+	public void ManipulationWithTooFewCrystalsOpensTheCrystalShop()
+	{
+		var confirm = ManipulateCodysMouth();
+		SingletonBehaviour<GameController>.Instance.User.Crystal = CrystalCalculator.ManipulateTrait - 1;
+
+		confirm.OnOKButtonClicked();
+
+		Assert.True(Play.Until(() => Shown<DiamondChargeWindow>() != null));
+		Assert.Equal(5, Reloaded(1003).trait[(int)AvatarModel.Traits.Protocol.Mouth]);
+		Assert.Equal(100, ReloadUser().Crystal);
+	}
+
+	// Job 32: change clothes (AvatarDetailView's clothes button): the dressing scene shows what Arthur wears and the
+	// inventory's costume for him; its change button and the picker's decide put it on, and back in town (a new
+	// sign-in) he still wears it.
 	[Fact]
 	public void ChangedCostumeIsWornByTheAvatar()
 	{
-		VeteranInTown();
-		SingletonBehaviour<AvatarManager>.Instance.ChangeClothesAvatarId = 1001;
-		IngameController.Instance.MoveChangeClothes();
-		Assert.True(Play.Until(() => SceneController.Current is ChangeClothesController && SceneController.Current.Loaded));
-		var shirt = Await<CostumeModel[]>(done => CostumeModel.Inventory(done)).First(c => c.mstCostumeId == 3);
+		Detail("Arthur").OnChangeClothesButton();
+		Assert.True(Play.Until(() => SceneController.Current is ChangeClothesController && SceneController.Current.Loaded, 30));
+		var scene = SingletonBehaviour<ChangeClothes>.Instance;
+		Assert.Equal(new[] { "Plain Clothes", "Check Shirt" }, Texts(scene));
 
-		Await(done => shirt.Change(1001, done));
+		scene.OnChangeButton();
+		Assert.True(Play.Until(() => Shown<AvatarSelectItem>() != null));
+		Shown<AvatarSelectWindow>().OnDecideButton();
 
-		Assert.Equal(3, Reloaded(1001).costume.mstCostumeId);
-		Assert.Equal(1001, Await<CostumeModel[]>(done => CostumeModel.Index(done)).First(c => c.id == shirt.id).avatarId);
+		Assert.True(Play.Until(() => Texts(scene)[0] == "Check Shirt"));
+		((ChangeClothesController)SceneController.Current).MoveIngame();
+		Assert.True(Play.Until(() => SceneController.Current is IngameController && SceneController.Current.Loaded, 30));
+		Assert.Equal(3, SingletonBehaviour<GameController>.Instance.Avatars.FindByID(1001).costume.mstCostumeId);
+		Assert.Equal(1001, Await<CostumeModel[]>(done => CostumeModel.Index(done)).First(c => c.mstCostumeId == 3).avatarId);
 	}
 
 	// Job 33: voluntary retirement of a member (RetireConfirmWindow -> EventRetire).
@@ -264,34 +292,54 @@ public class FamilyTests
 		Assert.True(Play.Until(() => conflict != null));
 	}
 
-	// Job 35: a child for crystals (ButlerMenuView -> MarriedCoupleSelectWindow -> UseDiamondWindow).
+	// Job 35: a child for crystals: the butler menu's second entry, its help page, the couple picker's decide and the
+	// crystal window's OK.
 	[Fact]
 	public void ConceptionPrayBringsABabyForItsPrice()
 	{
-		var game = VeteranInTown();
-		var beth = game.Avatars.FindByID(1002);
-		int price = Await<int>(done => beth.NextChildrenCrystal(done));
+		var window = PrayForABaby(out int price);
 
-		var baby = Await<AvatarModel>(done => beth.CreateChildren(price, done, message => { }));
+		window.OnOKButtonClicked();
 
-		Assert.Equal(1002, baby.motherId);
+		Assert.True(Play.Until(() => SingletonBehaviour<GameController>.Instance.User.Crystal == 100 - price));
+		var baby = Avatars().Single(a => a.id > 1006 && a.motherId == 1002);
 		Assert.Equal(1001, baby.fatherId);
-		Assert.Contains(Avatars(), a => a.id == baby.id);
 		Assert.Equal(100 - price, ReloadUser().Crystal);
 	}
 
-	// Job 36: the butler's fiancé: candidates for crystals, then a proposal to one of them.
+	// Job 35: with too few crystals no child comes; the crystal shop opens instead.
+	[Fact]
+	public void ConceptionPrayWithTooFewCrystalsOpensTheCrystalShop()
+	{
+		var window = PrayForABaby(out int price);
+		SingletonBehaviour<GameController>.Instance.User.Crystal = price - 1;
+
+		window.OnOKButtonClicked();
+
+		Assert.True(Play.Until(() => Shown<DiamondChargeWindow>() != null));
+		Assert.DoesNotContain(Avatars(), a => a.id > 1006 && a.motherId == 1002);
+		Assert.Equal(100, ReloadUser().Crystal);
+	}
+
+	// Job 36: the butler's fiancé: the butler menu's first entry, its help page, Ellen in the picker, the candidates
+	// for crystals, then a proposal to one of them with the ring.
 	[Fact]
 	public void ButlerFianceMarriesTheChosenMember()
 	{
-		var game = VeteranInTown();
-		var candidates = Await<FianceAvatarModel[]>(done => FianceAvatarModel.Candidates(1005).Subscribe(done));
-		var fiance = candidates.First();
+		Butler().GetComponentsInChildren<ButlerMenuButton>()[0].OnClick();
+		CloseSupplementalTutorial();
+		Assert.True(Play.Until(() => Shown<AvatarSelectItem>() != null));
+		Shown<AvatarSelectWindow>().OnDecideButton();
+		Assert.True(Play.Until(() => Shown<ButlerUseCrystalWindow>() != null));
+		Shown<ButlerUseCrystalWindow>().OnOKButtonClicked();
+		Assert.True(Play.Until(() => Shown<ButlerBringFriendItem>() != null));
 
-		var spouse = Await<FianceAvatarModel>(done => fiance.Propose(done, message => { }));
+		Shown<ButlerBringFriendItem>(i => Texts(i).Contains("Noah")).OnProposalButton();
+		Shown<ProposeApproachWindow>().OnOKButtonClicked();
+		Assert.True(Play.Until(() => Shown<SelectRingWindow>() != null));
+		Shown<SelectRingWindow>().OnRingButton();
 
-		Assert.Equal(AvatarModel.Gender.Male, fiance.gender);
-		Assert.Equal(1005, Avatars().First(a => a.id == spouse.id).spouseId);
+		Assert.True(Play.Until(() => Avatars().Any(a => a.name == "Noah" && a.spouseId == 1005)));
 		Assert.Equal(100 - Mst.Instance.mstConfig.prices.fianceCandidates, ReloadUser().Crystal);
 	}
 
@@ -308,6 +356,24 @@ public class FamilyTests
 
 		Assert.True(Play.Until(() => conflict != null));
 		Assert.Null(Reloaded(1005).spouseId);
+	}
+
+	// Jobs 37 and 7: the butler menu (what the HUD's butler button opens) has its three entries; the third lists the
+	// help pages seen, and one is shown again.
+	[Fact]
+	public void ButlerMenuReplaysAHelpPage()
+	{
+		var menu = Butler();
+		var entries = menu.GetComponentsInChildren<ButlerMenuButton>();
+		Assert.Equal(new[] { "ButlerBringFriend", "ConceptionPray", "SupplementalTutorialAgain" },
+			entries.Select(e => Texts(e)[0].Split('.').Last()));
+
+		entries[2].OnClick();
+		Assert.True(Play.Until(() => Shown<SupplementalTutorialAgainButton>() != null));
+		Shown<SupplementalTutorialAgainButton>().OnButtonTap();
+
+		Assert.True(Play.Until(() => Shown<SupplementTutorialWindow>() != null));
+		Assert.Contains("MyHouseTap", Texts(menu));
 	}
 
 	// Job 38: bring a friend: the NPC candidate proposed to with the dreamboat ring (BringFriendView).
@@ -335,6 +401,66 @@ public class FamilyTests
 	static string[] Texts(Component root)
 	{
 		return root.GetComponentsInChildren<UILabel>(true).Select(label => label.text).ToArray();
+	}
+
+	// The master ids of the traits or colours listed ("DNATRait_3" -> "3").
+	static string Ids<T>(Component root) where T : Component
+	{
+		return string.Join(" ", root.GetComponentsInChildren<T>().Select(t => t.name.Split('_')[1]));
+	}
+
+	// A member's detail, as My House's list opens it (after the help pages its tap shows).
+	static AvatarDetailView Detail(string name)
+	{
+		Home();
+		UnityEngine.Object.FindObjectOfType<MyHouseFacility>().OnTap(true);
+		Assert.True(Play.Until(() => {
+			var help = Shown<SupplementTutorialWindow>();
+			if (help != null && Field<GameObject>(help, "closeButton").activeSelf) help.OnCloseButtonClicked();
+			return Shown<RetirableAvatarItem>() != null;
+		}));
+		Shown<RetirableAvatarItem>(i => Texts(i).Contains(name)).AvatarListItemsTap();
+		Assert.True(Play.Until(() => Shown<AvatarDetailView>() != null));
+		return Shown<AvatarDetailView>();
+	}
+
+	// The butler menu, as the HUD's butler button opens it.
+	static ButlerMenuWindow Butler()
+	{
+		Home();
+		var menu = SingletonBehaviour<UIManager>.Instance.PresentUI<ButlerMenuWindow>("ButlerMenuWindow");
+		Assert.True(Play.Until(() => menu.GetComponentsInChildren<ButlerMenuButton>().Length == 3));
+		return menu;
+	}
+
+	// Job 35 up to the crystal window: the butler menu's second entry, its help page and the couple picker's decide.
+	static UseDiamondWindow PrayForABaby(out int price)
+	{
+		Butler().GetComponentsInChildren<ButlerMenuButton>()[1].OnClick();
+		CloseSupplementalTutorial();
+		Assert.True(Play.Until(() => Shown<MarriedCoupleSelectItem>() != null));
+		Shown<MarriedCoupleSelectWindow>().OnDecideButton();
+		Assert.True(Play.Until(() => Shown<UseDiamondWindow>() != null));
+		price = Field<int>(Shown<UseDiamondWindow>(), "needCrystal");
+		return Shown<UseDiamondWindow>();
+	}
+
+	// Job 31 up to the crystal window: Cody (a baby) from Arthur's family list, the Future button and its popup, the
+	// DNA scene's mouth tab, the second mouth and the decide button.
+	static DNAManipulateConfirmWindow ManipulateCodysMouth()
+	{
+		var detail = Detail("Arthur");
+		detail.OnFamilyButton();
+		Assert.True(Play.Until(() => Shown<FamilyListItem>(i => Texts(i).Contains("Cody")) != null));
+		Shown<FamilyListItem>(i => Texts(i).Contains("Cody")).OnTap();
+		detail.OnFutureButton();
+		Shown<DNAManipulateConfirm>().OnManipulate();
+		Assert.True(Play.Until(() => SceneController.Current is DNAManipulateController && SingletonBehaviour<DNACommon>.Instance.IsInitialized, 30));
+		var dna = (DNAManipulate)SingletonBehaviour<DNACommon>.Instance;
+		dna.OnMouthTab();
+		dna.GetComponentsInChildren<DNATrait>().Single(t => t.name == "DNATRait_6").OnTraitButton();
+		dna.OnDecidedButton();
+		return Shown<DNAManipulateConfirmWindow>();
 	}
 
 	// What UIAvatarAbilities' clarify button does: a UseDiamondWindow for the price, whose payment clarifies.

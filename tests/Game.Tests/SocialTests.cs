@@ -241,7 +241,8 @@ public class SocialTests
 		Assert.Equal(SingletonBehaviour<GameController>.Instance.User.nickname, IngameController.Instance.User.nickname);
 	}
 
-	// Job 22: the family tree scene shows the family's records; back returns to the town
+	// Job 22: the family tree scene shows the family's records, and a member's detail from a tap on one; back returns
+	// to the town
 	[Fact]
 	public void FamilyTreeShowsTheFamilyAndBackReturnsHome()
 	{
@@ -254,6 +255,12 @@ public class SocialTests
 		Assert.Contains("Arthur", names);
 		Assert.Contains("Beth", names);
 		Assert.Contains("Cody", names);
+		// A record loads its member once drawn; a tap on it opens the member's detail.
+		var cody = UnityEngine.Object.FindObjectsOfType<FamilyRecord>().Single(r => Field<UILabel>(r, "avatarNameLabel").text == "Cody");
+		Assert.True(Play.Until(() => Field<AvatarModel>(cody, "avatarModel") != null));
+		cody.OnScopeTapped();
+		Assert.True(Play.Until(() => Shown<FamilyTreeAvatarDetailView>() != null));
+		Assert.Contains("Cody", Shown<FamilyTreeAvatarDetailView>().GetComponentsInChildren<UILabel>().Select(l => l.text));
 		SceneController.Current.Escape();
 		Assert.True(Play.Until(() => IngameController.Instance != null && IngameController.Instance.Loaded, 20));
 	}
