@@ -60,7 +60,7 @@ namespace GameServer
 				["isGameFriend"] = S.List("friends").Any(f => (int)f["toUserId"] == id && (string)f["category"] == "Game"),
 				["isRelation"] = false,
 				["isBookmark"] = S.List("friends").Any(f => (int)f["toUserId"] == id && (string)f["category"] == "Bookmark"),
-				["bookmarkCount"] = 0,
+				["bookmarkCount"] = S.List("friends").Count(f => (string)f["category"] == "Bookmark"),
 			};
 			return user;
 		}
@@ -249,7 +249,7 @@ namespace GameServer
 				return null;
 			});
 			Server.Add("GET", "/api/neighbor/search", r => {
-				var owner = S.Others.FirstOrDefault(o => (string)o["user"]["userCode"] == r.Get("user_code"));
+				var owner = S.Others.Prepend(S.Player).FirstOrDefault(o => (string)o["user"]["userCode"] == r.Get("user_code"));
 				return owner == null ? Server.Conflict("No player has that code.") : S.PlayerOf((JObject)owner);
 			});
 			Server.Add("GET", "/api/neighbor/{id}", r => {

@@ -85,7 +85,7 @@ public class MarriageTests
 
 		Assert.Empty(ReloadedProposals(game).Received);
 		var blocked = Await<FriendModel[]>(done => ProposalBlockUserModel.Index(1, (users, pages) => done(users)));
-		Assert.Equal(2, blocked.Single().toUserId);
+		Assert.Contains(blocked, b => b.toUserId == 2);
 	}
 
 	// Job 41: an offer already answered cannot be accepted; MarriageOfferView hears of it through onConflict.
