@@ -111,8 +111,18 @@ namespace GameServer
 			Server.Add("PATCH", "/api/user/aid", r => new JArray());
 			// This month's purchases: nothing was ever paid.
 			Server.Add("GET", "/api/user/receipt", r => new JObject { ["amount"] = 0 });
-			// Points pooled while away: nothing is pooled here.
-			Server.Add("POST", "/api/user/flush_pooling_point", r => new JObject { ["poolingExpPoint"] = 0, ["poolingRankPoint"] = 0 });
+			// Points pooled while away visiting: the player's rates per whole minute since the visit began, credited now.
+			Server.Add("POST", "/api/user/flush_pooling_point", r => {
+				var rates = S.Player["poolingPointsPerMinuteAway"];
+				var since = Store.Time(S.Player["awaySince"]);
+				S.Player["awaySince"] = null;
+				int minutes = rates == null || since == null ? 0 : (int)(DateTimeOffset.Now - since.Value).TotalMinutes;
+				int exp = minutes * (rates == null ? 0 : (int)rates["exp"]), rank = minutes * (rates == null ? 0 : (int)rates["rank"]);
+				var status = S.User["status"];
+				status["expPoint"] = (int)status["expPoint"] + exp;
+				status["rankPoint"] = (int)status["rankPoint"] + rank;
+				return new JObject { ["poolingExpPoint"] = exp, ["poolingRankPoint"] = rank };
+			});
 			Server.Add("POST", "/api/user/register_push_token", r => {
 				S.Player["pushToken"] = r.Get("token");
 				return null;
