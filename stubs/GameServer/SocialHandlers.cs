@@ -268,18 +268,27 @@ namespace GameServer
 			Server.Add("POST", "/api/setting/validate_linking_code", r =>
 				r.Get("linking_code") == (string)S.Player["linkingCode"] ? null : Server.Conflict("The code does not match any player."));
 			Server.Add("GET", "/api/contacts", r => new JObject { ["id"] = S.UserId, ["code"] = S.User["userCode"] });
+			// The player's social link: the account's access token as the client sends it; 208 when one is held.
 			Server.Add("POST", "/api/social_links", r => {
-				if (S.Player["socialLink"] != null && (bool)S.Player["socialLink"]) return Reply.Json(208, new JObject());
-				S.Player["socialLink"] = true;
+				if (S.Player["socialLink"] != null && S.Player["socialLink"].Type != JTokenType.Null) return Reply.Json(208, new JObject());
+				S.Player["socialLink"] = new JObject { ["type"] = "facebook", ["accessToken"] = r.Get("facebook[access_token]") };
 				return null;
 			});
-			Server.Add("GET", "/api/social_links/check", r =>
-				S.Player["socialLink"] != null && (bool)S.Player["socialLink"] ? Reply.Json(208, new JObject()) : null);
+			Server.Add("GET", "/api/social_links/check", r => {
+				var link = S.Player["socialLink"] as JObject;
+				return link != null && (string)link["accessToken"] == r.Http.Headers["X-facebook-ACCESS-TOKEN"] ? Reply.Json(208, new JObject()) : null;
+			});
 			Server.Add("DELETE", "/api/social_links/unlink", r => {
-				S.Player["socialLink"] = false;
+				S.Player["socialLink"] = null;
 				return null;
 			});
-			Server.Add("POST", "/api/social_links/friends", r => null);
+			// The account's friends, as their social ids, page by page.
+			Server.Add("POST", "/api/social_links/friends", r => {
+				var friends = S.Player["socialFriends"] as JArray;
+				if (friends == null) S.Player["socialFriends"] = friends = new JArray();
+				foreach (string id in r.All("facebook[social_ids][]")) if (!friends.Any(f => (string)f == id)) friends.Add(id);
+				return null;
+			});
 		}
 	}
 }

@@ -223,7 +223,7 @@ namespace UnityEngine
 		static object FillValue(Component owner, FieldInfo f)
 		{
 			Type ft = f.FieldType;
-			if (ft == typeof(GameObject)) return Child(owner, f.Name);
+			if (ft == typeof(GameObject)) return Carrying(Child(owner, f.Name));
 			if (ft == typeof(Transform)) return Child(owner, f.Name).transform;
 			if (typeof(Component).IsAssignableFrom(ft))
 			{
@@ -246,6 +246,19 @@ namespace UnityEngine
 			if (typeof(Object).IsAssignableFrom(ft))
 				return Asset(typeof(ScriptableObject).IsAssignableFrom(ft) ? ft.Name : f.Name, ft);
 			return Blank(ft, 0, owner);
+		}
+
+		// A part that Assets/prefabs.json gives scripts of the program's ("SNSConfig": { "FacebookButton": {} }) carries
+		// them from the start, as the prefab's part would, though no code asks for them.
+		static GameObject Carrying(GameObject part)
+		{
+			if (!(Data[part.m_Name] is JObject given)) return part;
+			foreach (JProperty p in given.Properties())
+			{
+				Type carried = ComponentType(p.Name);
+				if (carried != null && typeof(MonoBehaviour).IsAssignableFrom(carried) && part.GetComponents(carried).Length == 0) part.AddComponent(carried);
+			}
+			return part;
 		}
 
 		internal static GameObject Child(Component owner, string name)
