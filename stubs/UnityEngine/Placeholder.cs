@@ -369,15 +369,16 @@ namespace UnityEngine
 			}
 		}
 
-		// The GameObject, Transform and component fields of a [Serializable] value (boxed, for a struct) that holds none yet.
+		// The empty serialized fields of a [Serializable] value (boxed, for a struct): its GameObject, Transform and
+		// component fields the parts of the owner's object, the others what a blank one of their type gets (a Prefab).
 		static void FillPartsOf(Component owner, object item)
 		{
 			foreach (FieldInfo f in item.GetType().GetFields(Serialization.DeclaredFields))
 			{
 				Type ft = f.FieldType;
 				bool part = ft == typeof(GameObject) || ft == typeof(Transform) || typeof(Component).IsAssignableFrom(ft);
-				if (!part || !Serialization.IsSerialized(f) || f.GetValue(item) != null) continue;
-				object v = FillValue(owner, f);
+				if (!Serialization.IsSerialized(f) || f.GetValue(item) != null) continue;
+				object v = part ? FillValue(owner, f) : Blank(ft, 1, owner);
 				if (v != null) f.SetValue(item, v);
 			}
 		}

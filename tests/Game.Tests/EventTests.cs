@@ -117,7 +117,8 @@ public class EventTests
 	}
 
 	// Job 69: an avatar is sent on the business train (the station's window, a request's appointment window and its
-	// avatar picker, the start button), whose start pays the event's rewards
+	// avatar picker, the start button), whose start pays the event's rewards; the train leaves once the avatar has
+	// walked in, and the trip ended early for crystals in the station's situation window brings it back with its trophy
 	[Fact]
 	public void BusinessTrainStartedWithAnAvatarPaysItsRewards()
 	{
@@ -150,6 +151,15 @@ public class EventTests
 		Assert.Equal(1, state.Value.sumStartedCount);
 		Assert.Equal(rewards.avgBusinessPoint, state.Value.businessPoint);
 		Assert.Equal(money + rewards.avgMoney, Play.ReloadUser().status.money);
+
+		var train = UnityEngine.Object.FindObjectOfType<Train>();
+		Assert.True(Play.Until(() => Play.Field<object>(train, "actionState").ToString() == "Wait", 60));
+		UnityEngine.Object.FindObjectOfType<Station>().OnTap(true);
+		Assert.True(Play.Until(() => Play.Shown<RemainingTime>(r => r.OnCrystalUsed != null) != null));
+		Play.Shown<RemainingTime>(r => r.OnCrystalUsed != null).OnShortenButton();
+		Play.Shown<UseDiamondWindow>().OnOKButtonClicked();
+		Assert.True(Play.Until(() => train.MvpTrophies.Count == 1));
+		Assert.True(train.IsIdling);
 	}
 
 	// Job 69: the train back from its trip brings the gold trophy of the member sent; collecting it shows the MVP
