@@ -170,7 +170,7 @@ public class FarmTests
 		Play.Home();
 		var mill = OnField<ManufacturerFacility>(2032);
 		mill.OnTap(true);
-		Assert.True(Play.Until(() => Reload().items.FindByMstID(14).amount == 3 + 4 * 2));
+		Assert.True(Play.Until(() => SlotOf(Reload(), mill.Model.slots[0].id.Value).IsWating));
 		var free = mill.Slots.First(s => s.IsWating);
 		bool started = false;
 		free.OnUtilizeSuccess = () => started = true;
