@@ -243,7 +243,7 @@ namespace UnityEngine
 		static object FillValue(Component owner, FieldInfo f)
 		{
 			Type ft = f.FieldType;
-			if (ft == typeof(GameObject)) return Child(owner, f.Name);
+			if (ft == typeof(GameObject)) return Carrying(Child(owner, f.Name));
 			if (ft == typeof(Transform)) return Child(owner, f.Name).transform;
 			if (typeof(Component).IsAssignableFrom(ft))
 			{
@@ -268,6 +268,19 @@ namespace UnityEngine
 			if (typeof(Object).IsAssignableFrom(ft))
 				return Asset(typeof(ScriptableObject).IsAssignableFrom(ft) ? ft.Name : f.Name, ft);
 			return Blank(ft, 0, owner);
+		}
+
+		// A part that Assets/prefabs.json gives scripts of the program's ("SNSConfig": { "FacebookButton": {} }) carries
+		// them from the start, as the prefab's part would, though no code asks for them.
+		static GameObject Carrying(GameObject part)
+		{
+			if (!(Data[part.m_Name] is JObject given)) return part;
+			foreach (JProperty p in given.Properties())
+			{
+				Type carried = ComponentType(p.Name);
+				if (carried != null && typeof(MonoBehaviour).IsAssignableFrom(carried) && part.GetComponents(carried).Length == 0) part.AddComponent(carried);
+			}
+			return part;
 		}
 
 		internal static GameObject Child(Component owner, string name)
@@ -395,15 +408,16 @@ namespace UnityEngine
 			}
 		}
 
-		// The GameObject, Transform and component fields of a [Serializable] value (boxed, for a struct) that holds none yet.
+		// The empty serialized fields of a [Serializable] value (boxed, for a struct): its GameObject, Transform and
+		// component fields the parts of the owner's object, the others what a blank one of their type gets (a Prefab).
 		static void FillPartsOf(Component owner, object item)
 		{
 			foreach (FieldInfo f in item.GetType().GetFields(Serialization.DeclaredFields))
 			{
 				Type ft = f.FieldType;
 				bool part = ft == typeof(GameObject) || ft == typeof(Transform) || typeof(Component).IsAssignableFrom(ft);
-				if (!part || !Serialization.IsSerialized(f) || f.GetValue(item) != null) continue;
-				object v = FillValue(owner, f);
+				if (!Serialization.IsSerialized(f) || f.GetValue(item) != null) continue;
+				object v = part ? FillValue(owner, f) : Blank(ft, 1, owner);
 				if (v != null) f.SetValue(item, v);
 			}
 		}
