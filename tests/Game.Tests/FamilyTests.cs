@@ -409,21 +409,6 @@ public class FamilyTests
 		return string.Join(" ", root.GetComponentsInChildren<T>().Select(t => t.name.Split('_')[1]));
 	}
 
-	// A member's detail, as My House's list opens it (after the help pages its tap shows).
-	static AvatarDetailView Detail(string name)
-	{
-		Home();
-		UnityEngine.Object.FindObjectOfType<MyHouseFacility>().OnTap(true);
-		Assert.True(Play.Until(() => {
-			var help = Shown<SupplementTutorialWindow>();
-			if (help != null && Field<GameObject>(help, "closeButton").activeSelf) help.OnCloseButtonClicked();
-			return Shown<RetirableAvatarItem>() != null;
-		}));
-		Shown<RetirableAvatarItem>(i => Texts(i).Contains(name)).AvatarListItemsTap();
-		Assert.True(Play.Until(() => Shown<AvatarDetailView>() != null));
-		return Shown<AvatarDetailView>();
-	}
-
 	// The butler menu, as the HUD's butler button opens it.
 	static ButlerMenuWindow Butler()
 	{

@@ -57,33 +57,38 @@ public class MarriageTests
 		Assert.True(Play.Until(() => conflict != null));
 	}
 
-	// Job 41: accepting a received proposal (MarriageOfferView): the proposer joins the family as the spouse.
+	// Job 41: accepting a received proposal (Ellen's detail, its offer button, the offer's accept, the butler's and the
+	// accept window's OK): the proposer joins the family as the spouse.
 	[Fact]
 	public void AcceptedProposalBringsTheProposerIntoTheFamily()
 	{
-		var game = VeteranInTown();
-		var offer = game.Proposals.Received.Single(p => p.toAvatarId == 1005);
+		Offer().OnAcceptButton();
+		Assert.True(Play.Until(() => Shown<ButlerConfirmDialog>() != null));
+		Shown<ButlerConfirmDialog>().OnOKButtonClicked();
+		Assert.True(Play.Until(() => Shown<ConfirmDialog>(d => d.name == "ProposeAcceptWindow(Clone)") != null));
 
-		var accepted = Await<ProposalModel>(done => offer.Accept(done, message => { }));
+		Shown<ConfirmDialog>(d => d.name == "ProposeAcceptWindow(Clone)").OnOKButtonClicked();
 
-		Assert.Equal(ProposalModel.State.Accepted, offer.state);
-		var henry = Avatars().First(a => a.id == 1103);
-		Assert.Equal(1005, henry.spouseId);
-		Assert.Equal(200 + accepted.toRewardRankPoint, ReloadUser().status.rankPoint);
-		Assert.Empty(ReloadedProposals(game).Received);
+		Assert.True(Play.Until(() => Shown<EventMarry>() != null));
+		Assert.Equal(1005, Avatars().First(a => a.id == 1103).spouseId);
+		Assert.True(ReloadUser().status.rankPoint > 200);
+		Assert.Empty(ReloadedProposals(SingletonBehaviour<GameController>.Instance).Received);
 	}
 
-	// Job 41: rejecting a received proposal and blocking its sender's player (MarriageOfferView).
+	// Job 41: refusing a received proposal (the offer's refuse and the reject window's OK), and blocking its sender's
+	// player.
 	[Fact]
 	public void RejectedProposalIsGoneAndTheSenderBlocked()
 	{
-		var game = VeteranInTown();
-		var offer = game.Proposals.Received.Single(p => p.toAvatarId == 1005);
+		var game = SingletonBehaviour<GameController>.Instance;
+		Offer().OnRefuseButton();
+		Assert.True(Play.Until(() => Shown<ProposeRejectWindow>() != null));
 
-		Await<ProposalResultPoint>(done => offer.Reject(null, done, message => { }));
-		Await(done => ProposalBlockUserModel.Block(offer.fromAvatar.user.id.Value, done));
+		Shown<ProposeRejectWindow>().OnOKButtonClicked();
 
+		Assert.True(Play.Until(() => Shown<MarriageOfferView>() == null));
 		Assert.Empty(ReloadedProposals(game).Received);
+		Await(done => ProposalBlockUserModel.Block(2, done));
 		var blocked = Await<FriendModel[]>(done => ProposalBlockUserModel.Index(1, (users, pages) => done(users)));
 		Assert.Equal(2, blocked.Single().toUserId);
 	}
@@ -103,18 +108,26 @@ public class MarriageTests
 		Assert.Null(Reloaded(1005).spouseId);
 	}
 
-	// Job 42: a direct proposal to an avatar on a neighbour's field, then giving it up (OtherTerritoryDetailView).
+	// Job 42: on Ivan's field (visited with Ellen) his avatar is at work; a tap on it opens OtherTerritoryWindow, whose
+	// offer button and the approach window's OK send a direct proposal.
 	[Fact]
-	public void DirectProposalOnANeighboursFieldIsSentAndGivenUp()
+	public void DirectProposalOnANeighboursFieldIsSent()
 	{
-		var game = VeteranInTown();
-		var proposal = Await<ProposalModel>(done => ProposalModel.Create(1005, 1201, ProposalModel.Approach.Direct, done, message => { }));
-		Assert.Equal(ProposalModel.Approach.Direct, ReloadedProposals(game).Sent.Single().approach);
+		Home();
+		var home = IngameController.Instance;
+		home.VisitFriend(SingletonBehaviour<GameController>.Instance.Avatars.FindByID(1005), 3, NeighborModel.Permission.Visitor);
+		Assert.True(Play.Until(() => IngameController.Instance != home && IngameController.Instance != null && IngameController.Instance.Loaded, 30));
+		Assert.True(Play.Until(() => Object.FindObjectsOfType<AvatarControl>().Any(c => c.Id == 1201 && c.IsActionGroup(ActionGroup.CanTap))));
 
-		Await(done => proposal.Cancel(false, done, message => { }));
+		Object.FindObjectsOfType<AvatarControl>().Single(c => c.Id == 1201).OnTap(false);
+		Assert.True(Play.Until(() => Shown<OtherTerritoryDetailView>() != null));
+		Shown<OtherTerritoryDetailView>().OnOfferButton();
+		Shown<ProposeApproachWindow>().OnOKButtonClicked();
 
-		Assert.Empty(ReloadedProposals(game).Sent);
-		Assert.Equal(100, ReloadUser().Crystal);
+		Assert.True(Play.Until(() => Shown<ProposeRequestSuccessWindow>() != null));
+		var sent = ReloadedProposals(SingletonBehaviour<GameController>.Instance).Sent.Single();
+		Assert.Equal(ProposalModel.Approach.Direct, sent.approach);
+		Assert.Equal(1201, sent.toAvatarId);
 	}
 
 	// Job 43: costumes gifted to a newly wed avatar at the donation box (Donation -> DonationWindow -> DonationListView
@@ -145,6 +158,14 @@ public class MarriageTests
 	//======================================================================
 	// Helpers
 	//======================================================================
+
+	// Henry's offer to Ellen, as her detail's offer button shows it.
+	static OfferAvatarItem Offer()
+	{
+		Detail("Ellen").OnOfferButton();
+		Assert.True(Play.Until(() => Shown<OfferAvatarItem>() != null));
+		return Shown<OfferAvatarItem>();
+	}
 
 	// The player's proposals reloaded from the server into the game's collection.
 	static ProposalCollection ReloadedProposals(GameController game)

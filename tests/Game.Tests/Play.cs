@@ -28,6 +28,8 @@ public static class Play
 			EngineLoop.DataRoot = dataRoot;
 			Scenes.Register();
 		}
+		// A visit a test left unfinished is not the next one's.
+		IngameController.ResetVisit();
 		Application.LoadLevel("Title");
 		Until(() => SceneController.Current is TitleController && SceneController.Current.Loaded);
 	}
@@ -121,7 +123,6 @@ public static class Play
 	// The veteran at home, once the day's first news have been seen and closed.
 	public static void Home()
 	{
-		IngameController.ResetVisit();
 		Assert.True(Login("veteran", "Ingame"));
 		Assert.True(Until(() => { CloseNews(null); return IngameState() == "Normal"; }, 30));
 	}
@@ -162,6 +163,21 @@ public static class Play
 		var game = SingletonBehaviour<GameController>.Instance;
 		Until(() => game.IsError || (SceneController.Current is IngameController && SceneController.Current.Loaded), 30);
 		return game;
+	}
+
+	// A member's detail, as My House's list opens it (after the help pages its tap shows).
+	public static AvatarDetailView Detail(string name)
+	{
+		Home();
+		UnityEngine.Object.FindObjectOfType<MyHouseFacility>().OnTap(true);
+		Assert.True(Play.Until(() => {
+			var help = Shown<SupplementTutorialWindow>();
+			if (help != null && Field<GameObject>(help, "closeButton").activeSelf) help.OnCloseButtonClicked();
+			return Shown<RetirableAvatarItem>() != null;
+		}));
+		Shown<RetirableAvatarItem>(i => i.GetComponentsInChildren<UILabel>().Any(l => l.text == name)).AvatarListItemsTap();
+		Assert.True(Play.Until(() => Shown<AvatarDetailView>() != null));
+		return Shown<AvatarDetailView>();
 	}
 
 	public static void Await(Action<Action> start)
