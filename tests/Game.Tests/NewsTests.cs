@@ -97,6 +97,23 @@ public class NewsTests
 		Assert.Equal((level + 1).ToString(), Field<UILabel>(Shown<CutinLevelUpWindow>(), "newLevelLabel").text);
 	}
 
+	// Job 13: coming home after time away visiting plays the pooled points' pop-ups; the server credits them
+	[Fact]
+	public void ComingHomeAfterTimeAwayPlaysThePooledPoints()
+	{
+		Home();
+		var before = ReloadUser().status;
+		SocialTests.VisitHanna();
+		GameServer.Server.Store.Player["awaySince"] = GameServer.Store.Format(DateTimeOffset.Now.AddMinutes(-3));
+
+		SocialTests.BackHome();
+
+		Assert.True(Play.Until(() => UnityEngine.Object.FindObjectsOfType<PopIcon>().Length == 2));
+		var after = ReloadUser().status;
+		Assert.Equal(before.expPoint + 6, after.expPoint);
+		Assert.Equal(before.rankPoint + 3, after.rankPoint);
+	}
+
 	//======================================================================
 	// Helpers
 	//======================================================================

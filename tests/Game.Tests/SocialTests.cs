@@ -75,23 +75,30 @@ public class SocialTests
 		Assert.Contains("&contact_id=" + user, opened);
 	}
 
-	// Job 25: linking Facebook asks the SDK to sign in; with no sign-in nothing is linked and the button is free again
+	// Job 25: the settings' Facebook button signs in (the stand-in account), links it and syncs its friends on the
+	// server; pressed again it unlinks
 	[Fact]
-	public void FacebookButtonAsksForSignInAndStaysUnlinked()
+	public void FacebookButtonLinksSyncsFriendsAndUnlinks()
 	{
-		OpenSettings();
-		var button = UnityEngine.Object.Instantiate(Placeholder.Asset("FacebookButton")).GetComponent<FacebookButton>();
+		Home();
+		SingletonBehaviour<UIManager>.Instance.PresentUI<SettingWindow>("SettingWindow");
+		Assert.True(Play.Until(() => Shown<SettingView>() != null));
+		var button = Field<GameObject>(Shown<SettingView>(), "SNSConfig").GetComponent<FacebookButton>();
+		var player = GameServer.Server.Store.Player;
 		Assert.True(Play.Until(() => Field<UIButton>(button, "facebookButton").isEnabled));
 
-		string asked = Printed(() => {
-			button.OnFacebookButtonClicked();
-			Play.Until(() => false, 0.3);
-		});
+		button.OnFacebookButtonClicked();
 
-		Assert.Contains("[Facebook] Login public_profile,user_friends", asked);
-		Assert.True(Field<UIButton>(button, "facebookButton").isEnabled);
-		Assert.False(Field<GameObject>(button, "facebookCheck").activeSelf);
-		Assert.Null(Field<ScreenLock>(SingletonBehaviour<UIManager>.Instance, "screenLock"));
+		Assert.True(Play.Until(() => player["socialFriends"] != null && player["socialFriends"].Count() == 2));
+		Assert.Equal(FB.AccessToken, (string)player["socialLink"]["accessToken"]);
+		Assert.True(Field<GameObject>(button, "facebookCheck").activeSelf);
+		Assert.True(Play.Until(() => Field<ScreenLock>(SingletonBehaviour<UIManager>.Instance, "screenLock") == null));
+
+		button.OnFacebookButtonClicked();
+
+		Assert.True(Play.Until(() => player["socialLink"].Type == Newtonsoft.Json.Linq.JTokenType.Null));
+		Assert.False(FB.IsLoggedIn);
+		Assert.True(Play.Until(() => !Field<GameObject>(button, "facebookCheck").activeSelf));
 	}
 
 	// Job 16: the purchase history reloads the user and shows the paid and free crystals
@@ -192,9 +199,7 @@ public class SocialTests
 	public void AcceptingAFriendRequestAddsTheCompanion()
 	{
 		Home();
-		IngameController.Instance.IngameUIRoot.OnFriendButtonClicked();
-		CloseSupplementalTutorial();
-		Assert.True(Play.Until(() => Listed(Shown<FriendListView>())));
+		OpenFriendList();
 
 		Shown<FriendTab>().OnReceivedTab();
 		Assert.True(Play.Until(() => Shown<FriendAvatarItem>(i => Player(i).nickname == "Ivan") != null));
@@ -213,33 +218,99 @@ public class SocialTests
 	{
 		Home();
 		int points = Matching().currentVisitPoint;
-		IngameController.Instance.IngameUIRoot.OnFriendButtonClicked();
-		CloseSupplementalTutorial();
-		Assert.True(Play.Until(() => Listed(Shown<FriendListView>())));
 
-		var list = Shown<FriendListView>();
-		// The companions' tab, as its toggle's click calls it.
-		UIToggle.current = Field<UIToggle>(list, "tugutomoToggle");
-		UIToggle.current.value = true;
-		list.OnTugutomoButton();
-		UIToggle.current = null;
-		Assert.True(Play.Until(() => Shown<FriendAvatarItem>(i => Player(i).nickname == "Hanna") != null));
+		VisitHanna();
 
-		var home = IngameController.Instance;
-		Shown<FriendAvatarItem>(i => Player(i).nickname == "Hanna").OnGotoOtherButton();
-		Assert.True(Play.Until(() => Shown<AvatarSelectItem>() != null));
-		Shown<AvatarSelectItem>().OnTap();
-		Shown<AvatarSelectWindow>().OnDecideButton();
-
-		Assert.True(Play.Until(() => NewField(home), 20));
 		Assert.False(IngameController.IsHome);
 		Assert.Equal("Hanna", IngameController.Instance.User.nickname);
 		Assert.Equal(points - 1, Matching().currentVisitPoint);
-		var away = IngameController.Instance;
-		IngameController.Instance.IngameUIRoot.OnHomeButtonClicked();
-		Assert.True(Play.Until(() => NewField(away), 20));
-		Assert.True(IngameController.IsHome);
+		BackHome();
 		Assert.Equal(SingletonBehaviour<GameController>.Instance.User.nickname, IngameController.Instance.User.nickname);
+	}
+
+	// Job 21: on a neighbour's field the bookmark toggle bookmarks the neighbour on the server
+	[Fact]
+	public void BookmarkToggleOnANeighboursFieldBookmarksThem()
+	{
+		Home();
+		VisitHanna();
+
+		Assert.True(UICamera.Tap(Field<UIToggle>(IngameController.Instance.IngameUIRoot, "bookmarkToggle").gameObject));
+
+		Assert.True(Play.Until(() => Bookmarks().Any(f => f.toUserId == 2)));
+		Assert.Equal(5, Bookmarks().Length);
+	}
+
+	// Job 21: at the rank's bookmark limit (five) the toggle refuses one more
+	[Fact]
+	public void BookmarkLimitRefusesOneMore()
+	{
+		Home();
+		GameServer.Server.Store.List("friends").Add(new Newtonsoft.Json.Linq.JObject { ["id"] = 9009, ["category"] = "Bookmark", ["fromUserId"] = 1, ["toUserId"] = 3 });
+		VisitHanna();
+
+		UICamera.Tap(Field<UIToggle>(IngameController.Instance.IngameUIRoot, "bookmarkToggle").gameObject);
+		Play.Until(() => false, 1);
+
+		Assert.Equal(5, IngameController.Instance.User.relationship.bookmarkCount);
+		Assert.DoesNotContain(Bookmarks(), f => f.toUserId == 2);
+		Assert.False(Field<UIToggle>(IngameController.Instance.IngameUIRoot, "bookmarkToggle").enabled);
+	}
+
+	// Job 20: the block list tab lists the blocked player; unblocking removes the block on the server
+	[Fact]
+	public void BlockListUnblocksTheBlockedPlayer()
+	{
+		Home();
+		var list = OpenFriendList();
+
+		Tab(list, "blockListToggle", list.OnBlockListButton);
+		Assert.True(Play.Until(() => Shown<FriendAvatarItem>(i => Player(i).nickname == "Ivan") != null));
+		Shown<FriendAvatarItem>(i => Player(i).nickname == "Ivan").OnCancelBlockButton();
+		Shown<ColorMessageConfirmDialog>().OnOKButtonClicked();
+
+		Assert.True(Play.Until(() => Shown<FriendInventoryItem>() != null));
+		Assert.Empty(Await<FriendModel[]>(done => ProposalBlockUserModel.Index(1, (users, pages) => done(users))));
+	}
+
+	// Job 20: the other tab visits a random neighbour for a visit point, and back home refills the points for crystals
+	[Fact]
+	public void RandomNeighbourCostsAVisitPointAndCrystalsRefillThem()
+	{
+		Home();
+		int crystal = ReloadUser().Crystal;
+		var list = OpenFriendList();
+		Tab(list, "otherToggle", list.OnOtherButton);
+		Assert.True(Play.Until(() => Other() != null && Field<UIButton>(Other(), "gotoOtherButton").isEnabled));
+
+		VisitBy(Other().OnGotoOtherButton);
+		Assert.False(IngameController.IsHome);
+		Assert.Equal(4, Matching().currentVisitPoint);
+		BackHome();
+		list = OpenFriendList();
+		Tab(list, "otherToggle", list.OnOtherButton);
+		Assert.True(Play.Until(() => Other() != null && Field<UIButton>(Other(), "recoverButton").isEnabled));
+		Other().OnRecoverButton();
+		Shown<UseDiamondWindow>().OnOKButtonClicked();
+
+		Assert.True(Play.Until(() => Matching().currentVisitPoint == 5));
+		Assert.Equal(crystal - CrystalCalculator.RecoverVisitPoint, ReloadUser().Crystal);
+	}
+
+	// Job 20: searching one's own code is refused with its notice, not a connection error
+	[Fact]
+	public void SearchingOnesOwnCodeIsRefused()
+	{
+		Home();
+		OpenFriendList();
+		Shown<FriendTab>().OnSentTab();
+		Assert.True(Play.Until(() => Shown<FriendSearchItem>() != null));
+
+		Field<UIInput>(Shown<FriendSearchItem>(), "codeInput").value = SingletonBehaviour<GameController>.Instance.User.userCode;
+		Shown<FriendSearchItem>().OnSearchButton();
+
+		Assert.True(Play.Until(() => Shown<ConfirmDialog>(d => Label(d) == "FriendList.Search.Myself") != null));
+		Assert.Null(Shown<ErrorWindow>());
 	}
 
 	// Job 22: the family tree scene shows the family's records; back returns to the town
@@ -321,6 +392,66 @@ public class SocialTests
 	//======================================================================
 	// Helpers
 	//======================================================================
+	// The friend list opened from the HUD, its first tab's rows shown.
+	static FriendListView OpenFriendList()
+	{
+		IngameController.Instance.IngameUIRoot.OnFriendButtonClicked();
+		if (Play.Until(() => Shown<SupplementTutorialWindow>() != null, 2)) CloseSupplementalTutorial();
+		Assert.True(Play.Until(() => Listed(Shown<FriendListView>())));
+		return Shown<FriendListView>();
+	}
+
+	// A tab of the friend list, as its toggle's click calls it.
+	static void Tab(FriendListView list, string toggle, Action handler)
+	{
+		UIToggle.current = Field<UIToggle>(list, toggle);
+		UIToggle.current.value = true;
+		handler();
+		UIToggle.current = null;
+	}
+
+	// The companion Hanna's field, visited from the friend list; the home field left.
+	internal static IngameController VisitHanna()
+	{
+		var list = OpenFriendList();
+		Tab(list, "tugutomoToggle", list.OnTugutomoButton);
+		Assert.True(Play.Until(() => Shown<FriendAvatarItem>(i => Player(i).nickname == "Hanna") != null));
+		return VisitBy(Shown<FriendAvatarItem>(i => Player(i).nickname == "Hanna").OnGotoOtherButton);
+	}
+
+	// A visit from the button's handler, with the first one of the family picked.
+	static IngameController VisitBy(Action visit)
+	{
+		var home = IngameController.Instance;
+		visit();
+		Assert.True(Play.Until(() => Shown<AvatarSelectItem>() != null));
+		Shown<AvatarSelectItem>().OnTap();
+		Shown<AvatarSelectWindow>().OnDecideButton();
+		Assert.True(Play.Until(() => NewField(home), 20));
+		return home;
+	}
+
+	// The HUD's home button on a neighbour's field.
+	internal static void BackHome()
+	{
+		var away = IngameController.Instance;
+		IngameController.Instance.IngameUIRoot.OnHomeButtonClicked();
+		Assert.True(Play.Until(() => NewField(away) && IngameState() == "Normal", 30));
+		Assert.True(IngameController.IsHome);
+	}
+
+	// The other tab's item, once it has the server's visit points.
+	static FriendOtherItem Other()
+	{
+		return Shown<FriendOtherItem>(i => Field<NeighborMatchingModel>(i, "model") != null);
+	}
+
+	// The player's bookmarks as the server now has them.
+	static FriendModel[] Bookmarks()
+	{
+		return Await<FriendModel[]>(done => FriendModel.BookmarkUsers(done));
+	}
+
 	// The friend list has its first tab's rows (its loading icon is gone).
 	static bool Listed(FriendListView view)
 	{
