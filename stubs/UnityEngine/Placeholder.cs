@@ -9,11 +9,11 @@
 // - Is(gameObject): whether an object is a placeholder or a copy of one.
 // Asking a placeholder for a component it lacks adds the class named like the object or its asset (or one that Assets/prefabs.json
 // gives the object) where that class fits,
-// else the asked type itself; asking it for a child it lacks gives a blank child (transform.Find: of that name; GetChild(i): named as a new object is, with blank ones before it); a component added to a placeholder gets its null serialized fields filled (a
+// else the asked type itself, and then carries all those that Assets/prefabs.json gives its object; asking it for a child it lacks gives a blank child (transform.Find: of that name; GetChild(i): named as a new object is, with blank ones before it); a component added to a placeholder gets its null serialized fields filled (a
 // component field: a child placeholder carrying one, once per type along the path; a GameObject field: a
 // child placeholder named after the field; another asset: a blank one; a string: ""; an array or list: an
 // empty one; a [Serializable] class: a new one) and the values Assets/prefabs.json gives for the object's name (a Transform given by name: the
-// object's child at that path).
+// object's child at that path; a component given by the object's own name: the object's own, as a prefab refers to itself).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -32,6 +32,7 @@ namespace UnityEngine
 		static Dictionary<string, Type> s_ComponentTypes;
 		static int s_AssemblyCount;
 		static JObject s_Data;
+		static Component s_Owner;
 
 		public static GameObject Asset(string name)
 		{
@@ -127,6 +128,13 @@ namespace UnityEngine
 
 		internal static Component AddFor(GameObject go, Type type)
 		{
+			Component added = AddAsked(go, type);
+			if ((object)added != null) AddGiven(go);
+			return added;
+		}
+
+		static Component AddAsked(GameObject go, Type type)
+		{
 			Type named = ComponentType(TemplateName(go.m_Name));
 			if (named != null && type.IsAssignableFrom(named)) return go.AddComponent(named);
 			// A copy the program renamed ("OrderItem00") has the class named like its asset.
@@ -151,6 +159,18 @@ namespace UnityEngine
 			if (type == typeof(Animator) || RequiresAnimator(type)) return null;
 			if (IsAddable(type)) return go.AddComponent(type);
 			return null;
+		}
+
+		// A placeholder carries every component that Assets/prefabs.json gives its object, as a prefab carries its
+		// own (IngameController's TutorialEventReceiver), once it is asked for one.
+		static void AddGiven(GameObject go)
+		{
+			if (!(Data[DataName(go)] is JObject given)) return;
+			foreach (JProperty p in given.Properties())
+			{
+				Type carried = ComponentType(p.Name);
+				if (carried != null && IsAddable(carried) && go.FindComponent(carried) == null) go.AddComponent(carried);
+			}
 		}
 
 		static bool IsAddable(Type type)
@@ -223,10 +243,21 @@ namespace UnityEngine
 		static object FillValue(Component owner, FieldInfo f)
 		{
 			Type ft = f.FieldType;
-			if (ft == typeof(GameObject)) return Carrying(Child(owner, f.Name));
+			// A part for a GameObject field carries from the start the scripts Assets/prefabs.json gives it, as the
+			// prefab's part would, though no code asks it for a component (SettingView's SNSConfig its FacebookButton).
+			if (ft == typeof(GameObject))
+			{
+				GameObject part = Child(owner, f.Name);
+				if (Data[f.Name] is JObject given)
+					foreach (JProperty p in given.Properties())
+						if (typeof(MonoBehaviour).IsAssignableFrom(ComponentType(p.Name))) part.GetComponent(ComponentType(p.Name));
+				return part;
+			}
 			if (ft == typeof(Transform)) return Child(owner, f.Name).transform;
 			if (typeof(Component).IsAssignableFrom(ft))
 			{
+				// One that Assets/prefabs.json gives the object itself (PrologueView's or the truck's Animator) is that one.
+				if (Data[DataName(owner.gameObject)] is JObject given && given[ft.Name] != null) return owner.gameObject.GetComponent(ft);
 				// One the object itself carries (such as an Animator that a RequireComponent added) is that one.
 				for (Transform t = owner.transform; (object)t != null; t = t.m_Parent)
 				{
@@ -246,19 +277,6 @@ namespace UnityEngine
 			if (typeof(Object).IsAssignableFrom(ft))
 				return Asset(typeof(ScriptableObject).IsAssignableFrom(ft) ? ft.Name : f.Name, ft);
 			return Blank(ft, 0, owner);
-		}
-
-		// A part that Assets/prefabs.json gives scripts of the program's ("SNSConfig": { "FacebookButton": {} }) carries
-		// them from the start, as the prefab's part would, though no code asks for them.
-		static GameObject Carrying(GameObject part)
-		{
-			if (!(Data[part.m_Name] is JObject given)) return part;
-			foreach (JProperty p in given.Properties())
-			{
-				Type carried = ComponentType(p.Name);
-				if (carried != null && typeof(MonoBehaviour).IsAssignableFrom(carried) && part.GetComponents(carried).Length == 0) part.AddComponent(carried);
-			}
-			return part;
 		}
 
 		internal static GameObject Child(Component owner, string name)
@@ -320,6 +338,9 @@ namespace UnityEngine
 		static void ApplyData(Object target, string objectName)
 		{
 			if (!(Data[objectName] is JObject entry)) return;
+			// While its values are read, a component named by the object's own name is this object's.
+			Component outer = s_Owner;
+			s_Owner = target as Component;
 			for (Type t = target.GetType(); t != null && t != typeof(Object); t = t.BaseType)
 			{
 				if (!(entry[t.Name] is JObject values)) continue;
@@ -345,6 +366,7 @@ namespace UnityEngine
 					}
 				}
 			}
+			s_Owner = outer;
 		}
 
 		// The entries of a list that prefabs.json gives get the parts the data leaves out: a null entry of a
@@ -382,15 +404,16 @@ namespace UnityEngine
 			}
 		}
 
-		// The GameObject, Transform and component fields of a [Serializable] value (boxed, for a struct) that holds none yet.
+		// The empty serialized fields of a [Serializable] value (boxed, for a struct): its GameObject, Transform and
+		// component fields the parts of the owner's object, the others what a blank one of their type gets (a Prefab).
 		static void FillPartsOf(Component owner, object item)
 		{
 			foreach (FieldInfo f in item.GetType().GetFields(Serialization.DeclaredFields))
 			{
 				Type ft = f.FieldType;
 				bool part = ft == typeof(GameObject) || ft == typeof(Transform) || typeof(Component).IsAssignableFrom(ft);
-				if (!part || !Serialization.IsSerialized(f) || f.GetValue(item) != null) continue;
-				object v = FillValue(owner, f);
+				if (!Serialization.IsSerialized(f) || f.GetValue(item) != null) continue;
+				object v = part ? FillValue(owner, f) : Blank(ft, 1, owner);
 				if (v != null) f.SetValue(item, v);
 			}
 		}
@@ -438,7 +461,14 @@ namespace UnityEngine
 			public override bool CanWrite { get { return false; } }
 			public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
 			{
-				return reader.TokenType == JsonToken.String ? Asset((string)reader.Value, objectType) : null;
+				if (reader.TokenType != JsonToken.String) return null;
+				string name = (string)reader.Value;
+				if ((object)s_Owner != null && typeof(Component).IsAssignableFrom(objectType) && name == DataName(s_Owner.gameObject))
+				{
+					Type named = ComponentType(BaseName(name));
+					return s_Owner.gameObject.GetComponent(named != null && objectType.IsAssignableFrom(named) ? named : objectType);
+				}
+				return Asset(name, objectType);
 			}
 			public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer) { throw new NotSupportedException(); }
 		}

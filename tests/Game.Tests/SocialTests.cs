@@ -313,7 +313,8 @@ public class SocialTests
 		Assert.Null(Shown<ErrorWindow>());
 	}
 
-	// Job 22: the family tree scene shows the family's records; back returns to the town
+	// Job 22: the family tree scene shows the family's records, and a member's detail from a tap on one; back returns
+	// to the town
 	[Fact]
 	public void FamilyTreeShowsTheFamilyAndBackReturnsHome()
 	{
@@ -326,6 +327,12 @@ public class SocialTests
 		Assert.Contains("Arthur", names);
 		Assert.Contains("Beth", names);
 		Assert.Contains("Cody", names);
+		// A record loads its member once drawn; a tap on it opens the member's detail.
+		var cody = UnityEngine.Object.FindObjectsOfType<FamilyRecord>().Single(r => Field<UILabel>(r, "avatarNameLabel").text == "Cody");
+		Assert.True(Play.Until(() => Field<AvatarModel>(cody, "avatarModel") != null));
+		cody.OnScopeTapped();
+		Assert.True(Play.Until(() => Shown<FamilyTreeAvatarDetailView>() != null));
+		Assert.Contains("Cody", Shown<FamilyTreeAvatarDetailView>().GetComponentsInChildren<UILabel>().Select(l => l.text));
 		SceneController.Current.Escape();
 		Assert.True(Play.Until(() => IngameController.Instance != null && IngameController.Instance.Loaded, 20));
 	}
@@ -349,7 +356,19 @@ public class SocialTests
 
 		Assert.True(Play.Until(() => ServerState().facilities.Count(f => f.mstFacilityId == 31) == before + 1, 5));
 		Assert.Equal(money - price, SingletonBehaviour<GameController>.Instance.User.Money);
+		// The price falls from the HUD, which then counts down to the new money.
+		Assert.True(Play.Until(() => Hud("moneyLabel") == (money - price).ToString(), 5));
 		Assert.True(Play.Until(() => shop.CurrentStatus == Shop.Status.Open));
+
+		// A second bench comes out on the same spot: it is refused with a notice and goes back unbought.
+		Shown<Shop.MenuItem>(i => Field<MstShop>(i, "mst").purchasableId == 31).OnClick();
+		Assert.True(Play.Until(() => Shown<TransferUI>() != null));
+		var mockup = Shown<TransferUI>().Facility;
+		Shown<TransferUI>().OnMoveEnd();
+		Assert.Equal("スペースがありません", Field<UILabel>(Shown<FieldMessage>(), "label").text);
+		Assert.True(Play.Until(() => mockup == null && Shown<TransferUI>() == null && shop.CurrentStatus == Shop.Status.Open));
+		Assert.Equal(before + 1, ServerState().facilities.Count(f => f.mstFacilityId == 31));
+		Assert.Equal(money - price, SingletonBehaviour<GameController>.Instance.User.Money);
 	}
 
 	// Job 24: the beginner's help opens only after its dialog is confirmed
