@@ -243,7 +243,16 @@ namespace UnityEngine
 		static object FillValue(Component owner, FieldInfo f)
 		{
 			Type ft = f.FieldType;
-			if (ft == typeof(GameObject)) return Carrying(Child(owner, f.Name));
+			// A part for a GameObject field carries from the start the scripts Assets/prefabs.json gives it, as the
+			// prefab's part would, though no code asks it for a component (SettingView's SNSConfig its FacebookButton).
+			if (ft == typeof(GameObject))
+			{
+				GameObject part = Child(owner, f.Name);
+				if (Data[f.Name] is JObject given)
+					foreach (JProperty p in given.Properties())
+						if (typeof(MonoBehaviour).IsAssignableFrom(ComponentType(p.Name))) part.GetComponent(ComponentType(p.Name));
+				return part;
+			}
 			if (ft == typeof(Transform)) return Child(owner, f.Name).transform;
 			if (typeof(Component).IsAssignableFrom(ft))
 			{
@@ -268,19 +277,6 @@ namespace UnityEngine
 			if (typeof(Object).IsAssignableFrom(ft))
 				return Asset(typeof(ScriptableObject).IsAssignableFrom(ft) ? ft.Name : f.Name, ft);
 			return Blank(ft, 0, owner);
-		}
-
-		// A part that Assets/prefabs.json gives scripts of the program's ("SNSConfig": { "FacebookButton": {} }) carries
-		// them from the start, as the prefab's part would, though no code asks for them.
-		static GameObject Carrying(GameObject part)
-		{
-			if (!(Data[part.m_Name] is JObject given)) return part;
-			foreach (JProperty p in given.Properties())
-			{
-				Type carried = ComponentType(p.Name);
-				if (carried != null && typeof(MonoBehaviour).IsAssignableFrom(carried) && part.GetComponents(carried).Length == 0) part.AddComponent(carried);
-			}
-			return part;
 		}
 
 		internal static GameObject Child(Component owner, string name)
