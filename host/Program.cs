@@ -230,7 +230,7 @@ public static class Program
 		}
 		if (item != null)
 		{
-			UICamera.EndDrag(item);
+			UICamera.EndDrag(item, OnUI(over[over.Length - 1]) ? over[over.Length - 1] : null);
 		}
 	}
 

@@ -65,9 +65,12 @@ public class UICamera : MonoBehaviour
 		return true;
 	}
 
+	// The UI object under the finger (null when it is over none).
+	public static GameObject hoveredObject;
+
 	// The stand-in's own entries for the host's `drag` (NGUI has no such methods): a finger presses on an
 	// object and moves by delta, OnPress(true), OnDragStart and OnDrag(delta), as far as Tap reaches; then
-	// it lifts, OnPress(false) and OnDragEnd.
+	// it lifts over surface (a UI object, or null), OnPress(false) and OnDragEnd.
 	public static bool BeginDrag(GameObject go, Vector2 delta)
 	{
 		if (!Reaches(go)) return false;
@@ -77,10 +80,12 @@ public class UICamera : MonoBehaviour
 		return true;
 	}
 
-	public static void EndDrag(GameObject go)
+	public static void EndDrag(GameObject go, GameObject surface)
 	{
+		hoveredObject = surface;
 		Notify(go, "OnPress", false);
 		Notify(go, "OnDragEnd", null);
+		hoveredObject = null;
 	}
 
 	static bool Reaches(GameObject go)

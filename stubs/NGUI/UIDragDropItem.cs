@@ -1,7 +1,7 @@
 // Stand-in for NGUI's UIDragDropItem: an item that can be dragged out of its place. The NGUI drag events
 // on its object (OnPress, OnDragStart, OnDrag, OnDragEnd, as UICamera.Notify sends them) start the drag
 // (moving it under UIDragDropRoot.root and switching its button or collider off), move it, and release it
-// back to its own parent. Subclasses override the three steps.
+// on the surface under the finger (UICamera.hoveredObject) back to its own parent. Subclasses override the three steps.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -45,7 +45,7 @@ public class UIDragDropItem : MonoBehaviour
 
 	protected virtual void OnDragEnd()
 	{
-		StopDragging(null);
+		StopDragging(UICamera.hoveredObject);
 	}
 
 	// Ends a drag in progress, as a drop on surface; dialogs call it when they close while an item is
