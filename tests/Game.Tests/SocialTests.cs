@@ -371,6 +371,23 @@ public class SocialTests
 		Assert.Equal(money - price, SingletonBehaviour<GameController>.Instance.User.Money);
 	}
 
+	// Job 23: a wooden fence (a fence's own class) bought for crystals is set out, and the crystals fall from the HUD
+	[Fact]
+	public void AFenceBoughtForCrystalsIsSetOutAndItsPriceReachesTheHud()
+	{
+		Home();
+		int crystals = SingletonBehaviour<GameController>.Instance.User.Crystal;
+		IngameController.Instance.IngameUIRoot.OnShopButton();
+		var shop = Shown<Shop>();
+		shop.OnSelectCategory("Decoration");
+		Shown<Shop.MenuItem>(i => Field<MstShop>(i, "mst").purchasableId == 34).OnClick();
+		Assert.True(Play.Until(() => Shown<TransferUI>() != null));
+		Shown<TransferUI>().OnMoveEnd();
+		Assert.True(Play.Until(() => ServerState().facilities.Any(f => f.mstFacilityId == 34), 5));
+		Assert.True(Play.Until(() => Hud("diamondLabel") == (crystals - 1).ToString(), 5));
+		Assert.True(Play.Until(() => shop.CurrentStatus == Shop.Status.Open));
+	}
+
 	// Job 24: the beginner's help opens only after its dialog is confirmed
 	[Fact]
 	public void BeginnerButtonOpensTheHelpOnlyWhenConfirmed()
