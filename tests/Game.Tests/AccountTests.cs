@@ -147,6 +147,27 @@ public class AccountTests
 		Assert.True(Play.Until(() => Shown<Indicator>() != null));
 	}
 
+	// Job 6: the last step: the church the indicator points at, tapped, ends the tutorial on the server, and the HUD's
+	// receiver opens the church window
+	[Fact]
+	public void TappingTheChurchAtTheLastStepEndsTheTutorialAndOpensTheChurchWindow()
+	{
+		ToAvatarCreate();
+		CreateFamily("Hanako");
+		Shown<BrotherView>().OnOkButton();
+		GameServer.Server.Store.User["tutorialState"] = "Church";
+		Shown<AvatarCreateStartView>().OnOkButton();
+		Assert.True(Play.Until(() => IngameController.Instance != null && IngameController.Instance.Loaded, 20));
+		var tutorials = SingletonBehaviour<TutorialManager>.Instance;
+		Assert.True(Play.Until(() => Shown<Indicator>() != null && Shown<Indicator>().target.GetComponent<ChurchFacility>() != null));
+
+		Assert.True(FingerGestures.RaiseTap(Shown<Indicator>().target, Vector2.zero));
+
+		Assert.True(Play.Until(() => Shown<ChurchWindow>() != null));
+		Assert.False(tutorials.InTutorial);
+		Assert.True(Play.Until(() => ReloadUser().tutorialState == UserTutorialStatus.Done, 5));
+	}
+
 	// Job 7: a one-time help page before a task, recorded on the server; the second time the task runs at once
 	[Fact]
 	public void SupplementalTutorialIsShownOnceThenTheTaskRunsDirectly()
