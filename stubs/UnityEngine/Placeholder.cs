@@ -13,7 +13,7 @@
 // component field: a child placeholder carrying one, once per type along the path; a GameObject field: a
 // child placeholder named after the field; another asset: a blank one; a string: ""; an array or list: an
 // empty one; a [Serializable] class: a new one) and the values Assets/prefabs.json gives for the object's name (a Transform given by name: the
-// object's child at that path).
+// object's child at that path; a component given by the object's own name: the object's own, as a prefab refers to itself).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -32,6 +32,7 @@ namespace UnityEngine
 		static Dictionary<string, Type> s_ComponentTypes;
 		static int s_AssemblyCount;
 		static JObject s_Data;
+		static Component s_Owner;
 
 		public static GameObject Asset(string name)
 		{
@@ -242,11 +243,20 @@ namespace UnityEngine
 		static object FillValue(Component owner, FieldInfo f)
 		{
 			Type ft = f.FieldType;
-			if (ft == typeof(GameObject)) return Child(owner, f.Name);
+			// A part for a GameObject field carries from the start the scripts Assets/prefabs.json gives it, as the
+			// prefab's part would, though no code asks it for a component (SettingView's SNSConfig its FacebookButton).
+			if (ft == typeof(GameObject))
+			{
+				GameObject part = Child(owner, f.Name);
+				if (Data[f.Name] is JObject given)
+					foreach (JProperty p in given.Properties())
+						if (typeof(MonoBehaviour).IsAssignableFrom(ComponentType(p.Name))) part.GetComponent(ComponentType(p.Name));
+				return part;
+			}
 			if (ft == typeof(Transform)) return Child(owner, f.Name).transform;
 			if (typeof(Component).IsAssignableFrom(ft))
 			{
-				// One that Assets/prefabs.json gives the object itself (PrologueView's Animator) is that one.
+				// One that Assets/prefabs.json gives the object itself (PrologueView's or the truck's Animator) is that one.
 				if (Data[DataName(owner.gameObject)] is JObject given && given[ft.Name] != null) return owner.gameObject.GetComponent(ft);
 				// One the object itself carries (such as an Animator that a RequireComponent added) is that one.
 				for (Transform t = owner.transform; (object)t != null; t = t.m_Parent)
@@ -328,6 +338,9 @@ namespace UnityEngine
 		static void ApplyData(Object target, string objectName)
 		{
 			if (!(Data[objectName] is JObject entry)) return;
+			// While its values are read, a component named by the object's own name is this object's.
+			Component outer = s_Owner;
+			s_Owner = target as Component;
 			for (Type t = target.GetType(); t != null && t != typeof(Object); t = t.BaseType)
 			{
 				if (!(entry[t.Name] is JObject values)) continue;
@@ -353,6 +366,7 @@ namespace UnityEngine
 					}
 				}
 			}
+			s_Owner = outer;
 		}
 
 		// The entries of a list that prefabs.json gives get the parts the data leaves out: a null entry of a
@@ -390,15 +404,16 @@ namespace UnityEngine
 			}
 		}
 
-		// The GameObject, Transform and component fields of a [Serializable] value (boxed, for a struct) that holds none yet.
+		// The empty serialized fields of a [Serializable] value (boxed, for a struct): its GameObject, Transform and
+		// component fields the parts of the owner's object, the others what a blank one of their type gets (a Prefab).
 		static void FillPartsOf(Component owner, object item)
 		{
 			foreach (FieldInfo f in item.GetType().GetFields(Serialization.DeclaredFields))
 			{
 				Type ft = f.FieldType;
 				bool part = ft == typeof(GameObject) || ft == typeof(Transform) || typeof(Component).IsAssignableFrom(ft);
-				if (!part || !Serialization.IsSerialized(f) || f.GetValue(item) != null) continue;
-				object v = FillValue(owner, f);
+				if (!Serialization.IsSerialized(f) || f.GetValue(item) != null) continue;
+				object v = part ? FillValue(owner, f) : Blank(ft, 1, owner);
 				if (v != null) f.SetValue(item, v);
 			}
 		}
@@ -446,7 +461,14 @@ namespace UnityEngine
 			public override bool CanWrite { get { return false; } }
 			public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
 			{
-				return reader.TokenType == JsonToken.String ? Asset((string)reader.Value, objectType) : null;
+				if (reader.TokenType != JsonToken.String) return null;
+				string name = (string)reader.Value;
+				if ((object)s_Owner != null && typeof(Component).IsAssignableFrom(objectType) && name == DataName(s_Owner.gameObject))
+				{
+					Type named = ComponentType(BaseName(name));
+					return s_Owner.gameObject.GetComponent(named != null && objectType.IsAssignableFrom(named) ? named : objectType);
+				}
+				return Asset(name, objectType);
 			}
 			public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer) { throw new NotSupportedException(); }
 		}

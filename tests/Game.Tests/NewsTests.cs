@@ -62,6 +62,8 @@ public class NewsTests
 
 		Assert.True(Play.Until(() => SingletonBehaviour<GameController>.Instance.User.Money == money + 100));
 		Assert.Equal(money + 100, ReloadUser().status.money);
+		// The coin flies to the HUD, which then counts up to the new money.
+		Assert.True(Play.Until(() => Hud("moneyLabel") == (money + 100).ToString(), 5));
 	}
 
 	// Job 12: the history shows the received day without receiving again
@@ -95,6 +97,24 @@ public class NewsTests
 		Assert.True(Play.Until(() => Shown<CutinLevelUpWindow>() != null));
 		Assert.Equal(level.ToString(), Field<UILabel>(Shown<CutinLevelUpWindow>(), "oldLevelLabel").text);
 		Assert.Equal((level + 1).ToString(), Field<UILabel>(Shown<CutinLevelUpWindow>(), "newLevelLabel").text);
+		Assert.True(Play.Until(() => Hud("levelLabel") == (level + 1).ToString(), 5));
+	}
+
+	// Job 13: coming home after time away visiting plays the pooled points' pop-ups; the server credits them
+	[Fact]
+	public void ComingHomeAfterTimeAwayPlaysThePooledPoints()
+	{
+		Home();
+		var before = ReloadUser().status;
+		SocialTests.VisitHanna();
+		GameServer.Server.Store.Player["awaySince"] = GameServer.Store.Format(DateTimeOffset.Now.AddMinutes(-3));
+
+		SocialTests.BackHome();
+
+		Assert.True(Play.Until(() => UnityEngine.Object.FindObjectsOfType<PopIcon>().Length == 2));
+		var after = ReloadUser().status;
+		Assert.Equal(before.expPoint + 6, after.expPoint);
+		Assert.Equal(before.rankPoint + 3, after.rankPoint);
 	}
 
 	//======================================================================
