@@ -632,7 +632,9 @@ namespace GameServer
 			if (avatar != null && curriculum != null)
 			{
 				string key = ((string)curriculum["skillType"]).ToLowerInvariant() + "Point";
-				avatar["skill"][key] = (int)avatar["skill"][key] + (int)curriculum["gainedSkillPoint"];
+				// The points the client's SchoolSelectView foresees (Skill.GainedSkillPoint): more for a cleverer avatar.
+				int gained = (int)((1 + (int)avatar["ability"]["intelligence"] / 25.0) * (int)curriculum["gainedSkillPoint"]);
+				avatar["skill"][key] = (int)avatar["skill"][key] + gained;
 			}
 			student.Remove();
 		}

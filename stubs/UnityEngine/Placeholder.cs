@@ -364,7 +364,8 @@ namespace UnityEngine
 		// GameObject list a child placeholder, of a component list ("labels": [null, null]) a child placeholder
 		// carrying one, as a component field gets; an
 		// entry of a [Serializable] class ("stars": [{}, {}]) what a blank one of that class gets: in a class the
-		// component declares, the parts of the component's object.
+		// component declares, or one of the program's own outside any class (SchoolButtonContents), the parts of
+		// the component's object.
 		static void FillParts(Component owner, FieldInfo field, IList items)
 		{
 			Type lt = field.FieldType;
@@ -390,7 +391,8 @@ namespace UnityEngine
 			foreach (object item in items)
 			{
 				Type t = item == null ? null : item.GetType();
-				if (t == null || t.DeclaringType == null || !t.DeclaringType.IsAssignableFrom(owner.GetType())) continue;
+				bool own = t != null && (t.DeclaringType != null ? t.DeclaringType.IsAssignableFrom(owner.GetType()) : t.Namespace == null && t.IsDefined(typeof(SerializableAttribute), false));
+				if (!own) continue;
 				FillPartsOf(owner, item);
 			}
 		}
