@@ -30,17 +30,32 @@ public class MarriageTests
 		Assert.True(sent.Pending);
 	}
 
-	// Job 40: cancelling a sent proposal with crystals (ChurchView's cancel, ProposeCancelWindow's pay button).
+	// Job 40: a proposal sent from the church cancelled with crystals (the seat's approaching button, the approach
+	// window's cancel and ProposeCancelWindow's pay button).
 	[Fact]
 	public void CancelledProposalIsGoneAndCharged()
 	{
-		var game = VeteranInTown();
-		var proposal = Await<ProposalModel>(done => ProposalModel.Create(1005, 1201, ProposalModel.Approach.Arranged, done, message => { }));
+		ChurchCancelWindow().OnPayButton();
 
-		Await(done => proposal.Cancel(true, done, message => { }));
-
-		Assert.Empty(ReloadedProposals(game).Sent);
+		Assert.True(Play.Until(() => SingletonBehaviour<GameController>.Instance.User.Crystal == 100 - CrystalCalculator.ProposalCancel));
+		Assert.Empty(ReloadedProposals(SingletonBehaviour<GameController>.Instance).Sent);
 		Assert.Equal(100 - CrystalCalculator.ProposalCancel, ReloadUser().Crystal);
+	}
+
+	// Job 40: cancelled for free instead, it costs Ellen charm, which a charm drop shows.
+	[Fact]
+	public void ProposalCancelledForFreeCostsCharm()
+	{
+		var game = SingletonBehaviour<GameController>.Instance;
+		var cancel = ChurchCancelWindow();
+		int charm = game.Avatars.FindByID(1005).ability.charm;
+
+		cancel.OnCancelButton();
+
+		Assert.True(Play.Until(() => Shown<DropCharm>() != null));
+		Assert.Equal(charm - 3, game.Avatars.FindByID(1005).ability.charm);
+		Assert.Empty(ReloadedProposals(game).Sent);
+		Assert.Equal(100, ReloadUser().Crystal);
 	}
 
 	// Job 40: a proposal cancelled already cannot be cancelled again; ChurchView hears of it through onConflict.
@@ -158,6 +173,32 @@ public class MarriageTests
 	//======================================================================
 	// Helpers
 	//======================================================================
+
+	// From the church: Ellen's seat, an arranged proposal to Ivan found in its list, then the seat's approaching
+	// button and the approach window's cancel, up to ProposeCancelWindow.
+	static ProposeCancelWindow ChurchCancelWindow()
+	{
+		Home();
+		Object.FindObjectOfType<ChurchFacility>().OnTap(true);
+		Assert.True(Play.Until(() => Shown<ChurchNotApproach>() != null));
+		Shown<ChurchNotApproach>().OnArrangedMarriageButton();
+		Assert.True(Play.Until(() => Shown<ChurchSearchResult>(r => Texts(r).Contains("Ivan")) != null));
+		Shown<ChurchSearchResult>(r => Texts(r).Contains("Ivan")).OnArrangedMarriageButton();
+		Shown<ProposeApproachWindow>().OnOKButtonClicked();
+		Assert.True(Play.Until(() => Shown<ProposeRequestSuccessWindow>() != null));
+		Shown<ProposeRequestSuccessWindow>().OnCloseButtonClicked();
+		Assert.True(Play.Until(() => Shown<ChurchApproaching>() != null));
+		Shown<ChurchApproaching>().OnApproachingButton();
+		Assert.True(Play.Until(() => Shown<ProposeApproachWindow>() != null));
+		Shown<ProposeApproachWindow>().OnOKButtonClicked();
+		Assert.True(Play.Until(() => Shown<ProposeCancelWindow>() != null));
+		return Shown<ProposeCancelWindow>();
+	}
+
+	static string[] Texts(Component root)
+	{
+		return root.GetComponentsInChildren<UILabel>(true).Select(label => label.text).ToArray();
+	}
 
 	// Henry's offer to Ellen, as her detail's offer button shows it.
 	static OfferAvatarItem Offer()
