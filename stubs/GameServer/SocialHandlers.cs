@@ -82,7 +82,7 @@ namespace GameServer
 			var players = new List<JObject> { S.Player };
 			foreach (JObject other in S.Others)
 			{
-				if (r.Get("genre") != "friend" || S.List("friends").Any(f => (int)f["toUserId"] == (int)other["user"]["id"])) players.Add(other);
+				if (r.Get("genre") != "friend" || S.List("friends").Any(f => (int)f["toUserId"] == (int)other["user"]["id"] && (string)f["category"] != "Bookmark")) players.Add(other);
 			}
 			Func<JObject, int> score = p => category == "rankpoint" ? (int)p["user"]["status"]["rankPoint"]
 				: category == "popularity" ? (int)p["user"]["popularity"]["friendCount"] + (int)p["user"]["popularity"]["bookmarkedCount"] + (int)p["user"]["popularity"]["visitorCount"]

@@ -58,6 +58,7 @@ public class EventTests
 		Play.Shown<UseDiamondWindow>().OnOKButtonClicked();
 		Assert.True(Play.Until(() => GameObject.Find("DiamondChargeWindow(Clone)") != null));
 		Assert.Equal(plays + 2, Play.ReloadUser().roulette.roulettePlayCount);
+		Assert.Null(Play.Shown<ErrorWindow>());
 	}
 
 	// Job 68: the balloon's cargo is packed with goods and shipped, and the event points add up
@@ -222,7 +223,7 @@ public class EventTests
 		Assert.True(Play.Until(() => Rows() != null && Rows().Any(r => r.player.id == Game.User.id)));
 
 		header.OnFriendButton();
-		var friends = server.List("friends").Select(f => (int)f["toUserId"]).ToArray();
+		var friends = server.List("friends").Where(f => (string)f["category"] != "Bookmark").Select(f => (int)f["toUserId"]).ToArray();
 		Assert.True(Play.Until(() => (rows = Rows()) != null && rows.Length == 1 + friends.Length && rows.Length < players));
 		Assert.All(rows, r => Assert.True(r.player.id == Game.User.id || friends.Contains(r.player.id.Value)));
 		Assert.Equal("1/1ページ", Play.Field<UILabel>(footer, "pagerLabel").text);
