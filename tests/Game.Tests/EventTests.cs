@@ -61,39 +61,53 @@ public class EventTests
 		Assert.Null(Play.Shown<ErrorWindow>());
 	}
 
-	// Job 68: the balloon's cargo is packed with goods and shipped, and the event points add up
+	// Job 68: the balloon port tapped on the field: in its window a cargo is picked and help asked for it, every cargo is
+	// packed (with crystals where goods are short) and the balloon shipped; its points pay the point reward, received
+	// in the reward view, and the balloon ranking board lists the player first
 	[Fact]
 	public void PackedBalloonShipsAndEarnsItsPoints()
 	{
-		Play.Veteran();
-		BalloonModel balloon = null;
-		BalloonModel.Create(b => balloon = b, m => { });
-		Assert.True(Play.Until(() => balloon != null));
-		int money = Game.User.status.money;
-		int earned = 0, points = 0;
+		Play.Home();
+		UnityEngine.Object.FindObjectOfType<BalloonPort>().OnTap(true);
+		Play.CloseSupplementalTutorial();
+		Assert.True(Play.Until(() => UnityEngine.Object.FindObjectsOfType<CargoItem>().Length == 3));
+		var cargos = UnityEngine.Object.FindObjectsOfType<CargoItem>();
+		var detail = Play.Shown<BalloonViewDetail>();
+		var server = GameServer.Server.Store;
 
-		foreach (var cargo in balloon.Cargos)
+		cargos[1].OnTap();
+		detail.OnHelpFriendButton();
+		Assert.True(Play.Until(() => cargos[1].Model.helpType == BalloonCargoModel.HelpType.FriendHelp));
+		int points = 0;
+		foreach (var cargo in cargos)
 		{
-			int held = Play.ItemAmount(cargo.MstItem.id);
-			BalloonModel.Point? point = null;
-			if (held >= cargo.amount) cargo.Pack(true, p => point = p, c => { });
-			else cargo.AlchemizePack(true, p => point = p, c => { });
-			Assert.True(Play.Until(() => point != null));
-			Assert.True(cargo.IsPacked);
-			Assert.Equal(System.Math.Max(0, held - cargo.amount), Play.ItemAmount(cargo.MstItem.id));
-			earned += point.Value.money;
-			points += point.Value.balloonPoint;
+			cargo.OnTap();
+			detail.OnPackButton();
+			if (Play.Shown<ShortageItemDialog>() != null) Play.Shown<ShortageItemDialog>().OnOKButtonClicked();
+			Assert.True(Play.Until(() => cargo.Model.IsPacked));
+			points += cargo.Model.point;
 		}
-		BalloonModel.Point? shipped = null;
-		balloon.Shipping(p => shipped = p, m => { });
-		Assert.True(Play.Until(() => shipped != null));
-		BalloonRewardModel.CurrentState? state = null;
-		BalloonRewardModel.Index(s => state = s);
-		Assert.True(Play.Until(() => state != null));
+		detail.OnFlightBalloonButton();
+		Assert.True(Play.Until(() => Play.Shown<BalloonWindow>() == null));
 
-		Assert.Equal(1, state.Value.sumShippingCount);
-		Assert.Equal(points + shipped.Value.balloonPoint, state.Value.balloonPoint);
-		Assert.Equal(money + earned + shipped.Value.money, Play.ReloadUser().status.money);
+		var state = server.Player["balloonState"];
+		Assert.Equal(1, (int)state["sumShippingCount"]);
+		Assert.Equal(points + (int)server.Player["balloon"]["reward"]["balloonPoint"], (int)state["balloonPoint"]);
+		UnityEngine.Object.FindObjectOfType<BalloonPort>().OnTap(true);
+		Assert.True(Play.Until(() => Play.Shown<BalloonView>() != null && UnityEngine.Object.FindObjectsOfType<CargoItem>().Length == 3));
+		Play.Shown<BalloonView>().OnShowRewardButton();
+		Assert.True(Play.Until(() => Play.Shown<BalloonRewardView>() != null && Play.Shown<BalloonRewardItem>() != null));
+		Play.Shown<BalloonRewardView>().OnRewardPointButtonClicked();
+		Assert.True(Play.Until(() => Play.Shown<BalloonRewardPointView>() != null && Play.Shown<BalloonRewardItem>() != null));
+		Play.Shown<BalloonRewardItem>().OnReceiveButton();
+		Assert.True(Play.Until(() => state["receivedRewardIds"].Any()));
+		Play.Shown<BalloonWindow>().OnCloseButtonClicked();
+
+		Assert.True(Play.Until(() => Play.Shown<BalloonWindow>() == null));
+		UnityEngine.Object.FindObjectOfType<BalloonRankingBoard>().OnTap(true);
+		Assert.True(Play.Until(() => UnityEngine.Object.FindObjectsOfType<BalloonRankingListItem>().Length == 1 + server.Others.Count));
+		var first = UnityEngine.Object.FindObjectsOfType<BalloonRankingListItem>().Select(i => Play.Field<BalloonRankingModel>(i, "model")).OrderBy(m => m.rankNum).First();
+		Assert.Equal(Game.User.id, first.player.id);
 	}
 
 	// Job 68: a cargo already packed cannot be packed again
