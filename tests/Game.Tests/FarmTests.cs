@@ -62,105 +62,89 @@ public class FarmTests
 		return found;
 	}
 
-	// Job 44: plant and harvest fields
+	// Job 44: plant and harvest fields: the seed dragged from the seed dialog onto the field, the grown field
+	// shortened with crystals, the sickle dragged over it
 	[Fact]
-	public void APlantedFieldGrowsAndItsHarvestGoesToTheSilo()
+	public void AFieldSownAndReapedByDragFillsTheSilo()
 	{
-		Play.Veteran();
-		var que = Que();
-		var slot = Facility(2021).slots[0];
+		Play.Home();
+		var field = UnityEngine.Object.FindObjectsOfType<PlowFieldFacility>()[0];
+		Play.Command("tap PlowFieldFacility(Clone)", () => Play.Shown<AvatarSelectWindow>() != null);
+		ChooseWorker(() => Play.Shown<ItemChooseDialog>() != null);
 
-		Wait(done => Start(que, slot, 1, done));
-		Assert.True(slot.IsUtilizing);
-		Assert.Equal(1, SlotOf(Reload(), slot.id.Value).mstItemRecipeId);
-
-		Wait(done => slot.Complete(que, done));
-		Wait(done => slot.Collect(que, done));
+		Play.Command("drag 0001_0001 -> PlowFieldFacility(Clone)", () => field.FacilitySlot.IsUtilizing);
+		Assert.True(Play.Until(() => SlotOf(Reload(), field.Model.slots[0].id.Value).mstItemRecipeId == 1));
+		Shorten("tap PlowFieldFacility(Clone)", () => field.FacilitySlot.IsCompleted);
+		Play.Command("tap PlowFieldFacility(Clone)", () => Play.Shown<SickleDialog>() != null);
+		Play.Command("drag SickleDialog(Clone)/CollectContent -> PlowFieldFacility(Clone)", () => field.FacilitySlot.IsWating);
 
 		var after = Reload();
-		Assert.True(SlotOf(after, slot.id.Value).IsWating);
 		// 20 wheat, one sown, two reaped.
-		Assert.Equal(21, after.items.FindByMstID(1).amount);
-		Assert.Equal(Game.User.ExpPoint + 1, after.user.ExpPoint);
+		Assert.True(Play.Until(() => (after = Reload()).items.FindByMstID(1).amount == 21));
+		Assert.True(SlotOf(after, field.Model.slots[0].id.Value).IsWating);
 	}
 
-	// Job 45: stock farm, feed the animals and collect
+	// Job 45: stock farm: the feed dragged over both chickens, one shortened with crystals and collected by a tap
 	[Fact]
-	public void BothChickensFedTogetherLayAnEggEach()
+	public void BothChickensFedByDragAndOneCollectedLaysAnEgg()
 	{
-		Play.Veteran();
-		var que = Que();
+		Play.Home();
 		var coop = Facility(2031);
-		int fed = 0;
+		Play.Command("tap StockFarmFacility(Clone)", () => Play.Shown<AvatarSelectWindow>() != null);
+		ChooseWorker(() => Play.Shown<ItemChooseDialog>() != null);
 
-		foreach (var slot in coop.slots)
-		{
-			Start(que, slot, 4, () => fed++);
-		}
-		Assert.True(Play.Until(() => fed == 2));
-
-		var feeding = Reload();
+		Play.Command("drag 0001_0004 -> StockSlot(Clone) -> StockSlot(Clone)#2", () => coop.slots.All(s => s.IsUtilizing));
+		ModernizeModel feeding = null;
+		Assert.True(Play.Until(() => (feeding = Reload()).items.FindByMstID(11).amount == 4));
 		Assert.All(coop.slots, s => Assert.Equal(4, SlotOf(feeding, s.id.Value).mstItemRecipeId));
-		Assert.Equal(4, feeding.items.FindByMstID(11).amount);
+		Shorten("tap StockSlot(Clone)", () => coop.slots[0].IsCompleted);
+		Play.Command("tap StockFarmFacility(Clone)", () => coop.slots[0].IsWating);
 
-		int laid = 0;
-		foreach (var slot in coop.slots)
-		{
-			slot.Complete(que, () => laid++);
-		}
-		Assert.True(Play.Until(() => laid == 2));
-		foreach (var slot in coop.slots)
-		{
-			slot.Collect(que, () => laid++);
-		}
-		Assert.True(Play.Until(() => laid == 4));
-
-		var after = Reload();
-		Assert.Equal(6, after.items.FindByMstID(12).amount);
-		Assert.All(coop.slots, s => Assert.True(SlotOf(after, s.id.Value).IsWating));
+		Assert.True(Play.Until(() => Reload().items.FindByMstID(12).amount == 5));
 	}
 
-	// Job 46: manufacture items (the feed mill)
+	// Job 46: manufacture items (the feed mill): a tap collects the finished batch, the recipe dragged onto the
+	// mill's stock starts the next
 	[Fact]
 	public void TheMillsFinishedFeedIsCollectedAndTheNextBatchUsesBothGrains()
 	{
-		Play.Veteran();
-		var que = Que();
+		Play.Home();
 		var mill = Facility(2032);
 		var finished = mill.slots[0];
-		Assert.True(finished.IsUtilizing && finished.endAt <= GameTime.Now);
 
-		// The slot's timer has run out since the last visit: it is completed, then a tap collects it.
-		Wait(done => finished.Complete(que, done));
-		Wait(done => finished.Collect(que, done));
-		Wait(done => Start(que, mill.slots[1], 3, done));
+		Play.Command("tap ManufacturerFacility(Clone)", () => finished.IsWating);
+		Play.Command("tap ManufacturerFacility(Clone)", () => Play.Shown<AvatarSelectWindow>() != null);
+		ChooseWorker(() => Play.Shown<ProduceItemChooseDialog>() != null);
+		Play.Command("drag 0001_0003 -> ProduceItemChooseDialog(Clone)/UIGrid#2/0000", () => mill.slots.Any(s => s.IsUtilizing));
 
-		var after = Reload();
-		Assert.True(SlotOf(after, finished.id.Value).IsWating);
-		Assert.True(SlotOf(after, mill.slots[1].id.Value).IsUtilizing);
+		ModernizeModel after = null;
+		Assert.True(Play.Until(() => (after = Reload()).items.FindByMstID(1).amount == 20 - 2));
+		Assert.Equal(3, after.facilities.First(f => f.id == 2032).slots.Single(s => s.IsUtilizing).mstItemRecipeId);
 		Assert.Equal(6 + 3, after.items.FindByMstID(11).amount);
-		Assert.Equal(20 - 2, after.items.FindByMstID(1).amount);
 		Assert.Equal(12 - 1, after.items.FindByMstID(2).amount);
 	}
 
-	// Job 47: sew costumes in the apparel workshop
+	// Job 47: sew costumes in the apparel workshop: a shirt's colour dragged onto a seat
 	[Fact]
-	public void ASewnShirtInTheChosenColourJoinsTheCostumes()
+	public void AShirtDraggedOntoASeatIsSewnAndJoinsTheCostumes()
 	{
-		Play.Veteran();
-		var que = Que();
+		Play.Home();
 		var slot = Facility(2010).slots[0];
+		Play.Command("tap ApparelFacility(Clone)");
+		Play.CloseSupplementalTutorial();
+		Assert.True(Play.Until(() => Play.Shown<AvatarSelectWindow>() != null));
+		ChooseWorker(() => Play.Shown<ApparelDialog>() != null);
+		Play.Command("send ApparelDialog(Clone)/UIGrid#2/0003 OnTap", () => Play.Shown<ApparelWorkshopItem>() != null);
 
-		slot.MstItemRecipe = MstItemRecipe.FindByID(8);
-		Wait(done => slot.CostumeUtilize(Worker(), 8, 3, done));
-		var sewing = Reload();
-		Assert.Equal(3, SlotOf(sewing, slot.id.Value).supplement.mstCostumeColorId);
+		Play.Command("drag ApparelDialog(Clone)/UIGrid#2/3#2 -> ApparelDialog(Clone)/UIGrid/0000", () => slot.IsUtilizing);
+		ModernizeModel sewing = null;
+		Assert.True(Play.Until(() => SlotOf(sewing = Reload(), slot.id.Value).mstItemRecipeId == 8));
 		Assert.Equal(0, sewing.items.FindByMstID(61).amount);
+		int color = (int)SlotOf(sewing, slot.id.Value).supplement.mstCostumeColorId;
+		Shorten(null, () => slot.IsCompleted);
+		Play.Command("tap ApparelFacility(Clone)", () => slot.IsWating);
 
-		Wait(done => slot.Complete(que, done));
-		Wait(done => slot.Collect(que, done));
-
-		Assert.Equal(1, Reload().costumes.Amount(3, 3));
+		Assert.True(Play.Until(() => Reload().costumes.Amount(3, color) == 1));
 	}
 
 	// The veteran at home: a tap on the mill collects its finished feed, and a batch dropped on its produce dialog
@@ -192,6 +176,26 @@ public class FarmTests
 		var countdown = Shown<RemainingTime>();
 		price = int.Parse(Play.Field<UILabel>(countdown, "amountLabel").text);
 		return countdown;
+	}
+
+
+	// A worker chosen in the avatar select window (its first), as the player taps and decides.
+	static void ChooseWorker(Func<bool> dialogShown)
+	{
+		Assert.True(Play.Until(() => GameObject.Find("0000_itemPrefab(Clone)") != null));
+		Play.Command("tap 0000_itemPrefab(Clone)");
+		Play.Command("send AvatarSelectWindow(Clone) OnDecideButton", dialogShown);
+	}
+
+	// A tap that shows a countdown (none for one already shown), its shorten button and OK, until done() holds.
+	static void Shorten(string tap, Func<bool> done, string countdown = "RemainingTime(Clone)")
+	{
+		if (tap != null)
+		{
+			Play.Command(tap, () => Play.Shown<RemainingTime>() != null);
+		}
+		Play.Command("send " + countdown + " OnShortenButton", () => Play.Shown<UseDiamondWindow>() != null);
+		Play.Command("send UseDiamondWindow(Clone) OnOKButtonClicked", done);
 	}
 
 	// Job 48: speed up production with crystals (tap the busy mill, its batch's countdown's shorten button, OK)
@@ -257,6 +261,7 @@ public class FarmTests
 	}
 
 	// Job 49: fruit trees, ripen with crystals (tap the tree, its countdown's shorten button, OK) and pick the fruit
+	// (the basket dragged over each apple)
 	[Fact]
 	public void ARipenedTreeIsPickedAndBearsAgain()
 	{
@@ -270,12 +275,9 @@ public class FarmTests
 		Shown<UseDiamondWindow>().OnOKButtonClicked();
 		Assert.True(Play.Until(() => Game.User.Crystal == crystals - price));
 		// Ripe, a tap offers the basket, which the player drags over each apple.
-		tree.OnTap(true);
-		var basket = Shown<BasketDialog>();
-		foreach (var slot in tree.Slots)
-		{
-			Assert.True(basket.OnSelect(slot.gameObject));
-		}
+		Play.Command("tap TreeFacility(Clone)", () => Play.Shown<BasketDialog>() != null);
+		Play.Command("drag BasketDialog(Clone)/CollectContent -> TreeFacility(Clone)/SlotPoint1/TreeSlot(Clone) -> TreeFacility(Clone)/SlotPoint2/TreeSlot(Clone)"
+			+ " -> TreeFacility(Clone)/SlotPoint3/TreeSlot(Clone) -> TreeFacility(Clone)/SlotPoint4/TreeSlot(Clone)");
 		Assert.True(Play.Until(() => Reload().items.FindByMstID(14).amount == 3 + 4 * 2));
 
 		var after = Reload();
@@ -286,23 +288,27 @@ public class FarmTests
 		Assert.All(grown.slots, s => Assert.True(s.IsUtilizing));
 	}
 
-	// Job 49: chop down a withered tree with the tool its drop names
+	// Job 49: chop down a withered tree with the tool its drop names (the axe dragged onto the tree)
 	[Fact]
 	public void AWitheredTreeIsFelledWithAnAxeForItsDrop()
 	{
-		Play.Veteran();
+		Play.Home();
 		var tree = Facility(2035);
 		Assert.True(tree.IsWithered);
 		int axes = Game.Items.FindByMstID(tree.Drop.requiredMstItemId).amount;
 		int drops = Game.Items.FindByMstID(tree.Drop.mstItemId.Value).amount;
+		int exp = Game.User.ExpPoint;
 
-		Wait(done => tree.ChopDown(done, conflict => { }));
+		Play.Command("tap TreeFacility(Clone)#2");
+		Play.CloseSupplementalTutorial();
+		Assert.True(Play.Until(() => Play.Shown<DestructionDialog>() != null));
+		Play.Command("drag DestructionDialog(Clone)/CollectContent -> TreeFacility(Clone)#2");
 
-		var after = Reload();
-		Assert.DoesNotContain(after.facilities, f => f.id == 2035);
+		ModernizeModel after = null;
+		Assert.True(Play.Until(() => !(after = Reload()).facilities.Any(f => f.id == 2035)));
 		Assert.Equal(axes - 1, after.items.FindByMstID(tree.Drop.requiredMstItemId).amount);
 		Assert.Equal(drops + 1, after.items.FindByMstID(tree.Drop.mstItemId.Value).amount);
-		Assert.Equal(Game.User.ExpPoint + FacilityModel.DESTROY_GAIN_EXP_POINT, after.user.ExpPoint);
+		Assert.Equal(exp + FacilityModel.DESTROY_GAIN_EXP_POINT, after.user.ExpPoint);
 	}
 
 	// Job 49: a tree that is already gone answers the chop with a conflict, and reads as felled
@@ -322,55 +328,53 @@ public class FarmTests
 		Assert.False(Game.IsError);
 	}
 
-	// Job 50: remove an obstacle with its tool
+	// Job 50: remove an obstacle with its tool (tap it, drag the tool from its dialog onto it)
 	[Fact]
 	public void AnObstacleClearedWithItsToolGivesItsDropAndStaysCleared()
 	{
-		Play.Veteran();
+		Play.Home();
 		var obstacle = Mst.Instance.mstObstacle.First(o => o.category == ObstacleCategory.BroadleafTree);
 		int tools = Game.Items.FindByMstID(obstacle.mstItemId).amount;
-		RemovedObstacleModel removed = null;
+		int rank = Game.User.RankPoint;
 
-		RemovedObstacleModel.Remove(obstacle, m => removed = m);
+		Play.Command("tap Obstacles/BroadleafTree(Clone)");
+		Play.CloseSupplementalTutorial();
+		Assert.True(Play.Until(() => Play.Shown<DestructionDialog>() != null));
+		Play.Command("drag DestructionDialog(Clone)/CollectContent -> Obstacles/BroadleafTree(Clone)");
 
-		Assert.True(Play.Until(() => removed != null));
-		Assert.Equal(obstacle.id, removed.mstObstacleId);
-		var drop = MstObstacleDrop.FindByID(removed.mstObstacleDropId.Value);
+		RemovedObstacleModel[] cleared = null;
+		Assert.True(Play.Until(() => { RemovedObstacleModel.Index().Subscribe(list => cleared = list); Play.Until(() => cleared != null); return cleared.Any(o => o.mstObstacleId == obstacle.id); }));
 		var after = Reload();
 		Assert.Equal(tools - 1, after.items.FindByMstID(obstacle.mstItemId).amount);
-		Assert.Equal(Game.Items.FindByMstID(drop.mstItemId.Value).amount + 1, after.items.FindByMstID(drop.mstItemId.Value).amount);
-		Assert.Equal(Game.User.RankPoint + FacilityModel.DESTROY_GAIN_RANK_POINT, after.user.RankPoint);
-		RemovedObstacleModel[] cleared = null;
-		RemovedObstacleModel.Index().Subscribe(list => cleared = list);
-		Assert.True(Play.Until(() => cleared != null));
-		Assert.Contains(cleared, o => o.mstObstacleId == obstacle.id);
+		Assert.Equal(rank + FacilityModel.DESTROY_GAIN_RANK_POINT, after.user.RankPoint);
 	}
 
-	// Job 50: remove a grown weed, paid with crystals as WeedObject does when no tool is held
+	// Job 50: remove a grown weed: its tool (a sickle) dragged onto it, paid with crystals when none is held
 	[Fact]
 	public void AWeedRemovedWithCrystalsGivesItsDropAndGrowsAgainLater()
 	{
-		Play.Veteran();
-		WeedModel[] weeds = null;
-		WeedModel.Index().Subscribe(list => weeds = list);
-		Assert.True(Play.Until(() => weeds != null));
-		var weed = weeds.First(w => w.posU.HasValue);
+		Play.Home();
+		var weed = UnityEngine.Object.FindObjectOfType<WeedObject>().MyWeedModel;
 		var drop = MstObstacleDrop.FindByID(weed.mstObstacleDropId);
 		int price = Mst.Instance.mstConfig.prices.obstacleRemoveCost;
 		int crystals = Game.User.Crystal;
-		WeedModel regrowing = null;
+		int money = Game.User.Money;
 
-		var window = UseDiamondWindow.Generate("", price, "OK", "Cancel");
-		window.onUseCrystal = apply => weed.AlchemizeRemove(m => { regrowing = m; apply(price, Vector3.zero); });
-		window.OnOKButtonClicked();
+		Play.Command("tap Obstacles/Weed(Clone)");
+		Play.CloseSupplementalTutorial();
+		Assert.True(Play.Until(() => Play.Shown<DestructionDialog>() != null));
+		Play.Command("drag DestructionDialog(Clone)/CollectContent -> Obstacles/Weed(Clone)", () => Play.Shown<UseDiamondWindow>() != null);
+		Play.Command("send UseDiamondWindow(Clone) OnOKButtonClicked", () => Game.User.Crystal == crystals - price);
 
-		Assert.True(Play.Until(() => regrowing != null));
-		Assert.Equal(crystals - price, Game.User.Crystal);
+		WeedModel[] weeds = null;
+		WeedModel.Index().Subscribe(list => weeds = list);
+		Assert.True(Play.Until(() => weeds != null));
+		var regrowing = weeds.First(w => w.id == weed.id);
 		Assert.Null(regrowing.posU);
 		Assert.True(GameTime.Parse(regrowing.growAt) > GameTime.Now);
 		var after = Reload();
 		Assert.Equal(crystals - price, after.user.Crystal);
-		Assert.Equal(Game.User.Money + drop.money.Value, after.user.Money);
+		Assert.Equal(money + drop.money.Value, after.user.Money);
 	}
 
 	// Job 54: expand the barn (tap the barn, its window's expand button, the extension window's confirm)

@@ -93,6 +93,15 @@ public static class Play
 		return Until(() => Application.loadedLevelName == scene && SceneController.Current != null && SceneController.Current.Loaded, 30);
 	}
 
+	// A command typed to the host (tap, drag, press, back, send ...) at a player's pace, a few frames after
+	// what came before, then frames until done() holds.
+	public static void Command(string line, Func<bool> done = null)
+	{
+		Until(() => false, 0.3);
+		Assert.True(Program.Execute(line));
+		Assert.True(Until(done ?? (() => true)));
+	}
+
 	// The last object of the kind on screen (that which accepts, if given).
 	public static T Shown<T>(Func<T, bool> which = null) where T : UnityEngine.Object
 	{
