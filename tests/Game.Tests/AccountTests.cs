@@ -254,11 +254,11 @@ public class AccountTests
 	{
 		Play.Start("new");
 
-		SceneController.Current.Escape();
+		Play.Command("back", () => Shown<ConfirmDialog>(d => Label(d) == "Exit.Message") != null);
 		Shown<ConfirmDialog>(d => Label(d) == "Exit.Message").OnCancelButtonClicked();
 		Play.Until(() => false, 0.2);
 		Assert.False(EngineLoop.QuitRequested);
-		SceneController.Current.Escape();
+		Play.Command("back", () => Shown<ConfirmDialog>(d => Label(d) == "Exit.Message") != null);
 		Shown<ConfirmDialog>(d => Label(d) == "Exit.Message").OnOKButtonClicked();
 
 		Assert.True(EngineLoop.QuitRequested);

@@ -109,20 +109,24 @@ public class ConstructionTests
 		Assert.Equal(crystals - price, after.user.Crystal);
 	}
 
-	// Job 53: move and rotate a facility
+	// Job 53: move and rotate a facility (a long press opens its transfer, a drag moves it, turn and OK)
 	[Fact]
-	public void AMovedAndTurnedCoopStaysWhereItWasPut()
+	public void AMovedAndTurnedBenchStaysWhereItWasPut()
 	{
-		Play.Veteran();
-		var coop = FarmTests.Facility(2031);
+		Play.Home();
+		Play.Command("press DecorationFacility(Clone)", () => Play.Shown<TransferUI>() != null);
+		var bench = Play.Shown<TransferUI>().Facility.Model;
+		int u = bench.U, v = bench.V;
+		var direction = bench.direction;
 
-		coop.SetTransform(coop.U + 4, coop.V - 2, FacilityModel.Direction.Back);
-		FarmTests.Wait(done => coop.Move(done));
+		Play.Command("drag DecorationFacility(Clone) -> Avatars/FamilyHead");
+		Play.Command("send Transfer(Clone) OnAngleChange");
+		Play.Command("send Transfer(Clone) OnMoveEnd", () => Play.Shown<TransferUI>() == null);
 
-		var moved = FarmTests.Reload().facilities.First(f => f.id == 2031);
-		Assert.Equal(coop.U, moved.U);
-		Assert.Equal(coop.V, moved.V);
-		Assert.Equal(FacilityModel.Direction.Back, moved.direction);
+		FacilityModel moved = null;
+		Assert.True(Play.Until(() => (moved = FarmTests.Reload().facilities.First(f => f.id == bench.id)).direction != direction));
+		Assert.NotEqual((u, v), (moved.U, moved.V));
+		Assert.Equal((bench.U, bench.V), (moved.U, moved.V));
 	}
 
 	// Job 53: put a decoration back in storage, and set it out again
