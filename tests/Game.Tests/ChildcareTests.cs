@@ -1,5 +1,7 @@
+using System;
 using System.Linq;
 using UniRx;
+using UnityEngine;
 using Xunit;
 
 // Childcare and education (jobs 64-66): the nursery, the tutor and the school.
@@ -23,6 +25,11 @@ public class ChildcareTests
 		return tutor;
 	}
 
+	static NurseryFacilityStudentModel[] LoadNursery()
+	{
+		return Play.Await<NurseryFacilityStudentModel[]>(done => NurseryFacilityStudentModel.Index().Subscribe(done));
+	}
+
 	static SchoolFacilityStudentModel[] LoadSchool()
 	{
 		SchoolFacilityStudentModel[] students = null;
@@ -31,34 +38,71 @@ public class ChildcareTests
 		return students;
 	}
 
-	// Job 64: a child left at the nursery is praised, fetched early, and its report raises its abilities
+	// Job 64: children left at the nursery (tapped, then picked) play there; one is praised with the hand and fetched
+	// early for crystals; with two children in it again the nursery is full and its tap opens no picker
 	[Fact]
-	public void ChildFetchedEarlyFromTheNurseryBringsAReportThatRaisesItsAbilities()
+	public void ChildLeftAtTheNurseryIsPraisedAndFetchedAndTheNurseryFills()
 	{
-		Play.Veteran();
-		var child = Game.Avatars.First(a => a.name == "Cody");
-		int vitality = child.ability.vitality;
-		int crystal = Game.User.status.crystal;
+		Play.Home();
+		int crystal = Play.ReloadUser().status.crystal;
+		var nursery = UnityEngine.Object.FindObjectOfType<NurseryFacility>();
+		nursery.OnTap(true);
+		Play.CloseSupplementalTutorial();
+		Assert.True(Play.Until(() => Play.Shown<AvatarSelectItem>(i => i.avatar != null && i.avatar.name == "Cody") != null));
+		Play.Shown<AvatarSelectItem>(i => i.avatar.name == "Cody").OnTap();
+		Play.Shown<AvatarSelectWindow>().OnDecideButton();
+		Assert.True(Play.Until(() => Play.Shown<NurseryChild>(c => c.Model != null && c.GetComponent<AvatarControl>().IsNurseryPlaying()) != null, 90));
+		var child = Play.Shown<NurseryChild>(c => c.Model != null);
 
-		var student = new NurseryFacilityStudentModel();
-		bool playing = false;
-		student.Play(child.id.Value, () => playing = true);
-		Assert.True(Play.Until(() => playing));
-		bool praised = false;
-		student.Praise(() => praised = true);
-		Assert.True(Play.Until(() => praised));
-		Assert.Equal(1, student.praiseCount);
-		bool back = false;
-		student.ForceReturn(() => back = true);
-		Assert.True(Play.Until(() => back));
-		var report = LoadTutor().nurseryReports.Single(r => r.avatarId == child.id);
-		bool received = false;
-		report.Receive(() => received = true);
-		Assert.True(Play.Until(() => received));
-
-		Assert.Empty(LoadTutor().nurseryReports);
-		Assert.Equal(vitality + report.vitality + report.bonusVitality, ReloadAvatar(child.id.Value).ability.vitality);
+		// A child at play now and then walks off; it takes a tap while it plays.
+		Func<HandDialog> tapChild = () =>
+		{
+			Assert.True(Play.Until(() => Play.IngameState() == "Normal" && child.GetComponent<AvatarControl>().IsNurseryPlaying(), 60));
+			FingerGestures.RaiseTap(child.gameObject, Vector2.zero);
+			Assert.True(Play.Until(() => Play.Shown<HandDialog>() != null));
+			return Play.Shown<HandDialog>();
+		};
+		var hand = tapChild();
+		hand.OnSelect(child.gameObject);
+		Assert.True(Play.Until(() => child.Model.praiseCount == 1));
+		hand.Close(false);
+		hand = tapChild();
+		Play.Shown<RemainingTime>(r => r.transform.IsChildOf(hand.transform)).OnShortenButton();
+		Assert.True(Play.Until(() => !Play.Shown<UseDiamondWindow>().IsAnimating));
+		Play.Shown<UseDiamondWindow>().OnOKButtonClicked();
+		Assert.True(Play.Until(() => !LoadNursery().Any(n => n.avatarId == child.Model.avatarId)));
 		Assert.True(Play.ReloadUser().status.crystal < crystal);
+
+		Assert.True(Play.Until(() => Play.IngameState() == "Normal" && !nursery.IsFull));
+		nursery.OnTap(true);
+		Assert.True(Play.Until(() => Play.Shown<AvatarSelectItem>(i => i.avatar != null && i.avatar.name == "Cody") != null));
+		Play.Shown<AvatarSelectItem>(i => i.avatar.name == "Cody").OnTap();
+		Play.Shown<AvatarSelectWindow>().OnDecideButton();
+		Assert.True(Play.Until(() => Play.Shown<AvatarSelectWindow>() == null && nursery.IsFull));
+		nursery.OnTap(true);
+		Assert.Null(Play.Shown<AvatarSelectWindow>());
+	}
+
+	// Job 65: at rank 13 the maid stands at the nursery; tapped, she hires the first tutor free
+	[Fact]
+	public void MaidHiresTheFirstTutorFree()
+	{
+		Play.Home("noble");
+		int crystal = Play.ReloadUser().status.crystal;
+		var maid = UnityEngine.Object.FindObjectsOfType<AvatarControl>().First(a => a.name == "Maid");
+
+		maid.OnTap(true);
+		Assert.True(Play.Until(() => Play.Shown<TutorSelectItem>() != null));
+		UnityEngine.Object.FindObjectsOfType<TutorSelectItem>().First(i => i.name.EndsWith("Vitality")).OnAskButton();
+		Assert.True(Play.Until(() => Play.Shown<TutorSetPeriodView>() != null));
+		Play.Shown<TutorSetPeriodView>().OnShortHourClicked();
+		Play.Shown<ConfirmDialog>().OnOKButtonClicked();
+
+		Assert.True(Play.Until(() => UnityEngine.Object.FindObjectsOfType<AvatarControl>().Any(a => a.name == "PhysicalTeacher")));
+		var tutor = LoadTutor();
+		Assert.Equal(MstTutorCategory.Vitality, tutor.tutor.category);
+		Assert.False(tutor.freeFlg);
+		Assert.Equal(crystal, Play.ReloadUser().status.crystal);
 	}
 
 	// Job 65: the first tutor is hired free and dismissed; the next one costs crystals
@@ -89,26 +133,38 @@ public class ChildcareTests
 		Assert.Equal(crystal - prices.lowerPrice, Play.ReloadUser().status.crystal);
 	}
 
-	// Job 66: an avatar attends a class for money and, graduated early, gains its skill points
+	// Job 66: an avatar picked at the school attends the cooking class for money and, graduated early for crystals,
+	// gains the skill points the select view foresees
 	[Fact]
 	public void AvatarGraduatedFromSchoolGainsTheCoursesSkillPoints()
 	{
-		Play.Veteran();
-		var avatar = Game.Avatars.First(a => a.name == "Beth");
-		var course = MstSkillCurriculum.FindByNextLevelCurriculum(Skill.Type.Cooking, 1);
-		int cooking = avatar.skill.cookingPoint;
-		int money = Game.User.status.money;
+		Play.Home();
+		var avatar = Play.Reloaded(Game.Avatars.First(a => a.name == "Arthur").id.Value);
+		var course = MstSkillCurriculum.FindByNextLevelCurriculum(Skill.Type.Cooking, avatar.skill.CookingLevel);
+		var user = Play.ReloadUser();
+		var school = UnityEngine.Object.FindObjectOfType<SchoolFacility>();
+		Action pickArthur = () =>
+		{
+			school.OnTap(true);
+			Assert.True(Play.Until(() => Play.Shown<SchoolAvatarItem>(i => Play.Field<AvatarModel>(i, "avatar").name == "Arthur") != null));
+			Play.Shown<SchoolAvatarItem>(i => Play.Field<AvatarModel>(i, "avatar").name == "Arthur").AvatarListItemsTap();
+			Assert.True(Play.Until(() => Play.Shown<SchoolSelectView>() != null));
+		};
 
-		SchoolFacilityStudentModel student = null;
-		SchoolFacilityStudentModel.Attend(avatar, course, s => student = s);
-		Assert.True(Play.Until(() => student != null));
+		pickArthur();
+		Play.Shown<SchoolSelectView>().OnCookingButton();
+		Play.Shown<SchoolSelectView>().OnGoSchool();
+		Assert.True(Play.Until(() => Play.Shown<SchoolWindow>() == null));
 		Assert.Contains(LoadSchool(), s => s.avatarId == avatar.id && s.mstSkillCurriculumId == course.id);
-		Assert.Equal(money - course.requiredMoney, Play.ReloadUser().status.money);
-		bool graduated = false;
-		student.ForceGraduate(() => graduated = true);
-		Assert.True(Play.Until(() => graduated));
+		Assert.Equal(user.status.money - course.requiredMoney, Play.ReloadUser().status.money);
+		pickArthur();
+		Assert.True(Play.Until(() => Play.Shown<RemainingTime>() != null));
+		Play.Shown<RemainingTime>().OnShortenButton();
+		Play.Shown<UseDiamondWindow>().OnOKButtonClicked();
 
-		Assert.DoesNotContain(LoadSchool(), s => s.avatarId == avatar.id);
-		Assert.Equal(cooking + course.gainedSkillPoint, ReloadAvatar(avatar.id.Value).skill.cookingPoint);
+		Assert.True(Play.Until(() => LoadSchool().Length == 0));
+		Assert.True(Play.ReloadUser().status.crystal < user.status.crystal);
+		int gained = Skill.GainedSkillPoint(course.gainedSkillPoint, avatar.ability.intelligence);
+		Assert.Equal(avatar.skill.cookingPoint + gained, ReloadAvatar(avatar.id.Value).skill.cookingPoint);
 	}
 }

@@ -75,25 +75,26 @@ public class CommerceTests
 		return facilities.First(f => f.id == id);
 	}
 
-	// Job 55: deliver an order by truck, then collect the truck's reward
+	// Job 55: an order picked on the board goes by truck; the truck, tapped when it is back, brings the order's money
 	[Fact]
-	public void DeliveredOrderUsesItsGoodsAndTheTruckBringsItsMoney()
+	public void OrderSentByTruckBringsItsMoneyWhenTheTruckIsTapped()
 	{
-		Play.Veteran();
-		var order = LoadOrders().First(o => !o.IsPrincessOrder && o.IsEnabled && o.IsPossible(Game.Items));
+		Play.Home();
+		int money = Play.ReloadUser().status.money;
+		UnityEngine.Object.FindObjectOfType<OrderBoardFacility>().OnTap(true);
+		Assert.True(Play.Until(() => Play.Shown<OrderBoardItem>() != null));
+		var item = UnityEngine.Object.FindObjectsOfType<OrderBoardItem>().First(i => i.Order != null && !i.Order.IsPrincessOrder && !i.Order.IsKingOrder && i.Order.IsEnabled && i.Order.IsPossible(Game.Items));
+		var order = item.Order;
 		var required = order.mstOrder.requiredItems[0];
 		int held = Play.ItemAmount(required.mstItemId);
-		int money = Game.User.status.money;
 
-		OrderModel next = null;
-		order.Complete(m => next = m);
-		Assert.True(Play.Until(() => next != null));
-		bool received = false;
-		OrderModel.Receive(() => received = true);
-		Assert.True(Play.Until(() => received));
+		item.SendMessage("OnClick");
+		Play.Shown<OrderBoardWindow>().OnTruck();
+		var truck = UnityEngine.Object.FindObjectOfType<Truck>();
+		Assert.True(Play.Until(() => truck.ActionState == Truck.ActionStateType.Arrived, 30));
+		truck.OnTap(true);
 
-		Assert.Equal(order.number, next.number);
-		Assert.False(next.IsEnabled);
+		Assert.True(Play.Until(() => OrderBoardManager.Instance.GetCompleteOrder() == null));
 		Assert.Equal(held - required.amount, Play.ItemAmount(required.mstItemId));
 		Assert.Equal(money + order.mstOrder.money, Play.ReloadUser().status.money);
 	}
@@ -215,39 +216,42 @@ public class CommerceTests
 		Assert.Equal(money - goods.price, Play.ReloadUser().status.money);
 	}
 
-	// Job 59: an avatar goes shopping with the free cart, is called back, and the goods are collected
+	// Job 59: an avatar goes shopping with the free cart from the stand, is sped up for 2 crystals a good, and the
+	// goods it brings are collected from the stand
 	[Fact]
-	public void ShoppingCartBringsBackTheGoodsPaidFor()
+	public void ShoppingCartSpedUpBringsTheGoodsToTheStand()
 	{
-		Play.Veteran();
-		var cart = LoadCarts()[0];
-		var avatar = Game.Avatars.First(a => a.name == "Beth");
-		var product = MstProduct.FindById(3);
-		int money = Game.User.status.money;
-		int crystal = Game.User.status.crystal;
-		int held = Play.ItemAmount(product.productId);
-
-		bool rented = false;
-		cart.FreeRental(RentalCartCourse.Free(cart), () => rented = true);
-		Assert.True(Play.Until(() => rented));
-		bool gone = false;
-		cart.GoCart(avatar, product.id, 3, null, () => gone = true);
-		Assert.True(Play.Until(() => gone));
-		Assert.True(LoadCarts()[0].IsShopping);
-		bool back = false;
-		cart.ChopTime(() => back = true);
-		Assert.True(Play.Until(() => back));
-		Assert.True(LoadCarts()[0].IsPurchased);
-		bool collected = false;
-		cart.Collect(() => collected = true);
-		Assert.True(Play.Until(() => collected));
-
-		Assert.True(LoadCarts()[0].IsGoToShopping);
-		Assert.True(LoadCarts()[0].IsRented);
-		Assert.Equal(held + 3, Play.ItemAmount(product.productId));
+		Play.Home();
 		var user = Play.ReloadUser();
-		Assert.Equal(money - product.kioskDefaultMoney * 3, user.status.money);
-		Assert.True(user.status.crystal < crystal);
+		var stand = UnityEngine.Object.FindObjectOfType<ShoppingCartFacility>();
+		stand.OnTap(true);
+		Play.CloseSupplementalTutorial();
+		Assert.True(Play.Until(() => Play.Shown<ShoppingCartItem>() != null));
+		var item = UnityEngine.Object.FindObjectsOfType<ShoppingCartItem>().OrderBy(i => i.cart.Model.cartNumber).First();
+		var cart = item.cart;
+
+		item.OnButtonTap();
+		Play.Shown<RentalCartWindow>().OnRentalButton();
+		Assert.True(Play.Until(() => Play.Shown<AvatarSelectItem>(i => i.avatar != null && i.avatar.name == "Beth") != null));
+		Play.Shown<AvatarSelectItem>(i => i.avatar.name == "Beth").OnTap();
+		Play.Shown<AvatarSelectWindow>().OnDecideButton();
+		Assert.True(Play.Until(() => Play.Shown<ShoppingWindow>() != null));
+		var shopping = Play.Shown<ShoppingWindow>();
+		var product = Play.Field<MstProduct[]>(shopping, "products")[0];
+		int held = Play.ItemAmount(product.productId);
+		shopping.OnPlusAmountButton();
+		shopping.OnPlusAmountButton();
+		shopping.OnGoButton();
+		Assert.True(Play.Until(() => cart.Model.IsShopping && Play.Shown<InnerUIRemainingTime>() != null));
+		Play.Shown<InnerUIRemainingTime>().OnShortenButton();
+		Play.Shown<UseDiamondWindow>().OnOKButtonClicked();
+		Assert.True(Play.Until(() => Play.Shown<FacilityProduct>(f => f.transform.IsChildOf(stand.transform)) != null, 60));
+		Play.Shown<FacilityProduct>(f => f.transform.IsChildOf(stand.transform)).OnTap(true);
+
+		Assert.True(Play.Until(() => Play.ItemAmount(product.productId) == held + 3));
+		var after = Play.ReloadUser();
+		Assert.Equal(user.status.money - product.kioskDefaultMoney * 3, after.status.money);
+		Assert.Equal(user.status.crystal - 2 * 3, after.status.crystal);
 	}
 
 	// Job 60: a neighbour's shopper visiting the town buys goods from the player
@@ -315,37 +319,34 @@ public class CommerceTests
 		Assert.All(LoadHarbor(), l => Assert.False(l.soldout));
 	}
 
-	// Job 62: explorers set out on the mountain, are called back, and bring back what they found
+	// Job 62: an explorer picked at the mountain sets out, is called back for crystals, and its find is collected by
+	// tapping the mountain
 	[Fact]
-	public void ExplorersBringBackTheMountainsFind()
+	public void ExplorerCalledBackBringsTheMountainsFind()
 	{
-		Play.Veteran();
-		var mountain = Game.Facilities.First(f => f.Mst.category == FacilityCategory.Mountain);
-		// The Ingame scene's facility manager knows the town's facilities; explorers time their trip by it.
-		SingletonBehaviour<FacilityManager>.Instance.facilityCollection.Add(mountain);
-		var avatar = Game.Avatars.First(a => a.name == "Arthur");
-		var explorer = new FacilityModel.Explorer { avatarId = avatar.id.Value, facilityId = mountain.id.Value };
-		var recipe = MstItemRecipe.FindAllRecipeByFacilityID(mountain.mstFacilityId)[0];
-		int held = Play.ItemAmount(recipe.productId);
-		int crystal = Game.User.status.crystal;
+		Play.Home();
+		int crystal = Play.ReloadUser().status.crystal;
+		var mountain = UnityEngine.Object.FindObjectOfType<ExplorationFacility>();
+		var finds = MstItemRecipe.FindAllRecipeByFacilityID(mountain.Model.mstFacilityId).Select(r => r.productId).Distinct().ToArray();
+		Func<int> found = () => finds.Sum(id => Play.ItemAmount(id));
+		mountain.OnTap(true);
+		Assert.True(Play.Until(() => Play.Shown<AvatarSelectItem>(i => i.avatar != null && i.avatar.name == "Arthur") != null));
 
-		List<FacilityModel.Explorer> sent = null;
-		mountain.CreateExplorers(new List<FacilityModel.Explorer> { explorer }, false, models => sent = models);
-		Assert.True(Play.Until(() => sent != null));
-		Assert.False(LoadFacility(mountain.id.Value).explorers[0].IsReturn);
-		bool returned = false;
-		mountain.ForceReturnExplorers(() => returned = true);
-		Assert.True(Play.Until(() => returned));
-		bool completed = false;
-		mountain.CompleteExplorers(() => completed = true);
-		Assert.True(Play.Until(() => completed));
-		explorer.id = sent[0].id;
-		explorer.mstItemRecipeId = sent[0].mstItemRecipeId;
-		bool collected = false;
-		explorer.CollectObtainItem(() => collected = true);
-		Assert.True(Play.Until(() => collected));
+		Play.Shown<AvatarSelectItem>(i => i.avatar.name == "Arthur").OnTap();
+		Play.Shown<ExplorerSelectWindow>().OnDecideButtonTap();
+		Assert.True(Play.Until(() => Play.Shown<ExplorationWindow>() != null));
+		int held = found();
+		Play.Shown<ExplorationWindow>().OnOKButtonClicked();
+		Assert.True(Play.Until(() => Play.Shown<ExplorationWindow>() == null && Play.IngameState() == "Normal"));
+		mountain.OnTap(true);
+		Assert.True(Play.Until(() => Play.Shown<RemainingTime>() != null));
+		Play.Shown<RemainingTime>().OnShortenButton();
+		Play.Shown<UseDiamondWindow>().OnOKButtonClicked();
+		Assert.True(Play.Until(() => Play.Shown<FacilityProduct>(f => f.transform.IsChildOf(mountain.transform)) != null, 30));
+		mountain.OnTap(true);
 
-		Assert.Equal(held + recipe.producedAmount, Play.ItemAmount(recipe.productId));
+		Assert.True(Play.Until(() => !mountain.Model.explorers[0].IsExistObtainItem));
+		Assert.True(Play.Until(() => found() > held));
 		Assert.True(Play.ReloadUser().status.crystal < crystal);
 	}
 

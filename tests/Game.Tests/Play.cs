@@ -118,11 +118,11 @@ public static class Play
 		Shown<SupplementTutorialWindow>().OnCloseButtonClicked();
 	}
 
-	// The veteran at home, once the day's first news have been seen and closed.
-	public static void Home()
+	// The veteran (or another player) at home, once the day's first news have been seen and closed.
+	public static void Home(string player = "veteran")
 	{
 		IngameController.ResetVisit();
-		Assert.True(Login("veteran", "Ingame"));
+		Assert.True(Login(player, "Ingame"));
 		Assert.True(Until(() => { CloseNews(null); return IngameState() == "Normal"; }, 30));
 	}
 
