@@ -37,7 +37,7 @@ namespace GameServer
 
 		/// <summary>
 		/// Data comes from GAME_SERVER_DATA or the folder copied beside the program; the player file
-		/// is player_&lt;GAME_SERVER_PLAYER&gt;.json ("new" unless set, "veteran" starts past the tutorial).
+		/// is player_&lt;GAME_SERVER_PLAYER&gt;.json ("new" unless set, "veteran" starts past the tutorial, "noble" is the veteran at rank 13).
 		/// </summary>
 		public Store()
 		{
