@@ -374,7 +374,7 @@ namespace UnityEngine
 		// carrying one, as a component field gets; an
 		// entry of a [Serializable] class ("stars": [{}, {}]) what a blank one of that class gets: in a class the
 		// component declares, or one of the program's own outside any class (SchoolButtonContents), the parts of
-		// the component's object.
+		// the component's object (but a Prefab entry keeps its asset's name).
 		static void FillParts(Component owner, FieldInfo field, IList items)
 		{
 			Type lt = field.FieldType;
@@ -401,7 +401,8 @@ namespace UnityEngine
 			{
 				Type t = item == null ? null : item.GetType();
 				bool own = t != null && (t.DeclaringType != null ? t.DeclaringType.IsAssignableFrom(owner.GetType()) : t.Namespace == null && t.IsDefined(typeof(SerializableAttribute), false));
-				if (!own) continue;
+				// The program's Prefab refers to an asset (by the name the data gives), not to a part of the object.
+				if (!own || t.Name == "Prefab") continue;
 				FillPartsOf(owner, item);
 			}
 		}
