@@ -83,54 +83,47 @@ public class ChildcareTests
 		Assert.Null(Play.Shown<AvatarSelectWindow>());
 	}
 
-	// Job 65: at rank 13 the maid stands at the nursery; tapped, she hires the first tutor free
+	// Job 65: at rank 13 the maid stands at the nursery; tapped, she hires the first tutor free; the tutor, sent home
+	// from the nursery, walks out, and the next one costs crystals
 	[Fact]
-	public void MaidHiresTheFirstTutorFree()
+	public void MaidHiresTheFirstTutorFreeAndTheNextForCrystals()
 	{
 		Play.Home("noble");
 		int crystal = Play.ReloadUser().status.crystal;
 		var maid = UnityEngine.Object.FindObjectsOfType<AvatarControl>().First(a => a.name == "Maid");
 
-		maid.OnTap(true);
-		Assert.True(Play.Until(() => Play.Shown<TutorSelectItem>() != null));
-		UnityEngine.Object.FindObjectsOfType<TutorSelectItem>().First(i => i.name.EndsWith("Vitality")).OnAskButton();
-		Assert.True(Play.Until(() => Play.Shown<TutorSetPeriodView>() != null));
-		Play.Shown<TutorSetPeriodView>().OnShortHourClicked();
+		Hire(maid, "Vitality");
 		Play.Shown<ConfirmDialog>().OnOKButtonClicked();
-
-		Assert.True(Play.Until(() => UnityEngine.Object.FindObjectsOfType<AvatarControl>().Any(a => a.name == "PhysicalTeacher")));
-		var tutor = LoadTutor();
-		Assert.Equal(MstTutorCategory.Vitality, tutor.tutor.category);
-		Assert.False(tutor.freeFlg);
+		AvatarControl teacher = null;
+		Assert.True(Play.Until(() => (teacher = UnityEngine.Object.FindObjectsOfType<AvatarControl>().FirstOrDefault(a => a.name == "PhysicalTeacher")) != null));
+		Assert.Equal(MstTutorCategory.Vitality, LoadTutor().tutor.category);
+		Assert.False(LoadTutor().freeFlg);
 		Assert.Equal(crystal, Play.ReloadUser().status.crystal);
+
+		// Sent home once she stands in the nursery, she walks out over its tiles.
+		Assert.True(Play.Until(() => teacher.MoveState.IsArrivedTarget
+			&& SingletonBehaviour<IngameTerritory>.Instance.GetAttribute(TerritorySettings.transformToGridPoint(teacher.Position)).Facility is NurseryFacility, 90));
+		maid.OnTap(true);
+		Assert.True(Play.Until(() => Play.Shown<TutorReturnWindow>() != null));
+		Play.Shown<TutorReturnWindow>().OnReturnClicked();
+		Play.Shown<ConfirmDialog>().OnOKButtonClicked();
+		Assert.True(Play.Until(() => teacher == null, 90));
+		Assert.Null(LoadTutor().tutor);
+
+		Hire(maid, "Charm");
+		Play.Shown<UseDiamondWindow>().OnOKButtonClicked();
+		Assert.True(Play.Until(() => UnityEngine.Object.FindObjectsOfType<AvatarControl>().Any(a => a.name == "CharmTeacher")));
+		Assert.Equal(MstTutorCategory.Charm, LoadTutor().tutor.category);
+		Assert.Equal(crystal - Mst.Instance.mstConfig.tutorPrices.lowerPrice, Play.ReloadUser().status.crystal);
 	}
 
-	// Job 65: the first tutor is hired free and dismissed; the next one costs crystals
-	[Fact]
-	public void FirstTutorIsFreeAndTheNextCostsCrystals()
+	static void Hire(AvatarControl maid, string category)
 	{
-		Play.Veteran();
-		Assert.True(LoadTutor().freeFlg);
-		var prices = Mst.Instance.mstConfig.tutorPrices;
-		int crystal = Game.User.status.crystal;
-
-		TutorModel tutor = null;
-		TutorModel.Create(prices.lowerHour, MstTutorCategory.Vitality, t => tutor = t);
-		Assert.True(Play.Until(() => tutor != null));
-		var hired = LoadTutor();
-		Assert.False(hired.freeFlg);
-		Assert.Equal(MstTutorCategory.Vitality, hired.tutor.category);
-		Assert.Equal(crystal, Play.ReloadUser().status.crystal);
-		NurseryReportModel[] reports = null;
-		hired.tutor.Leave(r => reports = r);
-		Assert.True(Play.Until(() => reports != null));
-		Assert.Null(LoadTutor().tutor);
-		TutorModel second = null;
-		TutorModel.Create(prices.lowerHour, MstTutorCategory.Charm, t => second = t);
-		Assert.True(Play.Until(() => second != null));
-
-		Assert.Equal(MstTutorCategory.Charm, LoadTutor().tutor.category);
-		Assert.Equal(crystal - prices.lowerPrice, Play.ReloadUser().status.crystal);
+		maid.OnTap(true);
+		Assert.True(Play.Until(() => Play.Shown<TutorSelectItem>() != null));
+		UnityEngine.Object.FindObjectsOfType<TutorSelectItem>().First(i => i.name.EndsWith(category)).OnAskButton();
+		Assert.True(Play.Until(() => Play.Shown<TutorSetPeriodView>() != null));
+		Play.Shown<TutorSetPeriodView>().OnShortHourClicked();
 	}
 
 	// Job 66: an avatar picked at the school attends the cooking class for money and, graduated early for crystals,
