@@ -115,32 +115,33 @@ public class CommerceTests
 		Assert.Contains(board, o => o.id == next.id && o.number == order.number);
 	}
 
-	// Job 56: the princess's order is activated, delivered, and its reward raises the rank points
+	// Job 56: at rank 13 the princess's order, confirmed on the board, goes by truck (its missing dress bought with
+	// crystals); the truck, tapped when it is back, brings the rank points, and a new order is ready
 	[Fact]
-	public void DeliveredPrincessOrderRewardsRankPoints()
+	public void PrincessOrderSentByTruckBringsRankPoints()
 	{
-		Play.Veteran();
-		PrincessOrderModel order = null;
-		PrincessOrderModel.Create(m => order = m);
-		Assert.True(Play.Until(() => order != null));
-		int rankPoint = Game.User.status.rankPoint;
+		Play.Home("noble");
+		var user = Play.ReloadUser();
+		UnityEngine.Object.FindObjectOfType<OrderBoardFacility>().OnTap(true);
+		Play.CloseSupplementalTutorial();
+		Assert.True(Play.Until(() => Play.Shown<PrincessOrderBoardItem>() != null));
+		var item = Play.Shown<PrincessOrderBoardItem>();
+		var order = (PrincessOrderModel)item.Order;
 
-		bool activated = false;
-		order.Activate(() => activated = true);
-		Assert.True(Play.Until(() => activated));
+		item.SendMessage("OnClick");
+		Play.Shown<ConfirmDialog>().OnOKButtonClicked();
 		Assert.True(order.IsEnabled);
-		OrderModel next = null;
-		order.Complete(m => next = m);
-		Assert.True(Play.Until(() => next != null));
-		PrincessOrderModel.GainedReward? reward = null;
-		PrincessOrderModel.Reward(r => reward = r);
-		Assert.True(Play.Until(() => reward != null));
+		Play.Shown<OrderBoardWindow>().OnTruck();
+		Play.Shown<ShortageItemDialog>().OnOKButtonClicked();
+		var truck = UnityEngine.Object.FindObjectOfType<Truck>();
+		Assert.True(Play.Until(() => truck.ActionState == Truck.ActionStateType.Arrived, 30));
+		truck.OnTap(true);
 
-		Assert.True(next.IsPrincessOrder);
-		Assert.Equal(PrincessOrderModel.States.Ready, ((PrincessOrderModel)next).princessOrderState);
-		Assert.Equal(order.GainedRankPoint(Game.User.status.rankLevel), reward.Value.rankPoint);
-		Assert.True(reward.Value.rankPoint > 0);
-		Assert.Equal(rankPoint + reward.Value.rankPoint, Play.ReloadUser().status.rankPoint);
+		Assert.True(Play.Until(() => OrderBoardManager.Instance.GetCompleteOrder() == null));
+		Assert.Equal(PrincessOrderModel.States.Ready, OrderBoardManager.Instance.GetPrincessOrder().princessOrderState);
+		int rankPoint = order.GainedRankPoint(user.status.rankLevel);
+		Assert.True(rankPoint > 0);
+		Assert.Equal(user.status.rankPoint + rankPoint, Play.ReloadUser().status.rankPoint);
 	}
 
 	// Job 57: a crystal-locked slot of the board is bought open and gets an order (OrderBoardWindow's lock button
