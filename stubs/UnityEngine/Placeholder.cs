@@ -471,9 +471,23 @@ namespace UnityEngine
 					Type named = ComponentType(BaseName(name));
 					return s_Owner.gameObject.GetComponent(named != null && objectType.IsAssignableFrom(named) ? named : objectType);
 				}
+				// A part named by one of the object's own fields is that field's part, as a prefab's list refers to
+				// its parts (SelectRingWindow's lockButtons: its expensiveRingButton).
+				FieldInfo part = (object)s_Owner == null ? null : OwnField(s_Owner.GetType(), name);
+				if (part != null && objectType.IsAssignableFrom(part.FieldType)) return part.GetValue(s_Owner);
 				return Asset(name, objectType);
 			}
 			public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer) { throw new NotSupportedException(); }
+
+			static FieldInfo OwnField(Type type, string name)
+			{
+				for (; type != null && !Serialization.IsEngineBase(type); type = type.BaseType)
+				{
+					FieldInfo f = type.GetField(name, Serialization.DeclaredFields);
+					if (f != null) return f;
+				}
+				return null;
+			}
 		}
 
 		// Reads and writes the fields Unity serializes (public or [SerializeField]) of the program's classes.

@@ -147,6 +147,28 @@ public class AccountTests
 		Assert.True(Play.Until(() => Shown<Indicator>() != null));
 	}
 
+	// Job 6: at the Proposal step the spouse picked in the window that opens is given the ring (the crystal ring locked in
+	// the tutorial), and after the wedding the indicator points at the church
+	[Fact]
+	public void TheTutorialsProposalIsMadeWithTheRingAndLeadsToTheChurch()
+	{
+		ToAvatarCreate();
+		CreateFamily("Hanako");
+		Shown<BrotherView>().OnOkButton();
+		GameServer.Server.Store.User["tutorialState"] = "Proposal";
+		Shown<AvatarCreateStartView>().OnOkButton();
+		Assert.True(Play.Until(() => Shown<BringFriendItem>() != null, 30));
+
+		Command("send BringFriendWindow(Clone)/MainPanel/BringFriendView(Clone)/UIGrid/0000Prefab(Clone) OnProposalButton");
+		Command("send AvatarListProposeWindow(Clone) OnOKButtonClicked", () => Shown<SelectRingWindow>() != null);
+		Assert.True(Play.Until(() => !Field<UIButton>(Shown<SelectRingWindow>(), "expensiveRingButton").isEnabled));
+		Command("send SelectRingWindow(Clone) OnRingButton", () => GameObject.Find("CutinProposeSuccess(Clone)") != null);
+		Command("send CutinProposeSuccess(Clone) OnCloseButtonClicked", () => GameObject.Find("CutinMarriage(Clone)") != null);
+		Command("send CutinMarriage(Clone) OnCloseButtonClicked");
+
+		Assert.True(Play.Until(() => Shown<Indicator>() != null && Shown<Indicator>().target.GetComponent<ChurchFacility>() != null, 20));
+	}
+
 	// Job 6: the last step: the church the indicator points at, tapped, ends the tutorial on the server, and the HUD's
 	// receiver opens the church window
 	[Fact]

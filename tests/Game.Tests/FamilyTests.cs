@@ -159,9 +159,9 @@ public class FamilyTests
 		Assert.Equal(new[] { false, false, true }, traits.Select(t => t.transform.Find("notAvailableObj").gameObject.activeSelf));
 		Assert.Equal(new[] { "DNAColor_1", "DNAColor_2" }, dna.GetComponentsInChildren<DNAColor>().Select(c => c.name));
 		var parts = new (Action tab, string traits, string colors)[] {
-			(dna.OnEyeTab, "3 4", "3 4"), (dna.OnMouthTab, "5 6", "5 6"), (dna.OnHairTab, "7 8", "7 8"),
-			(() => dna.GetComponentInChildren<DNAHairTab>().OnBackHairTab(), "9 10", "7 8"), (dna.OnEyeBrowTab, "11 12", "7 8"),
-			(dna.OnBeardTab, "13 14", "7 8"),
+			(dna.OnEyeTab, "3 4 21", "3 4"), (dna.OnMouthTab, "5 6 41", "5 6"), (dna.OnHairTab, "7 8 94", "7 8"),
+			(() => dna.GetComponentInChildren<DNAHairTab>().OnBackHairTab(), "9 10 136", "7 8"), (dna.OnEyeBrowTab, "11 12 61", "7 8"),
+			(dna.OnBeardTab, "13 14 171", "7 8"),
 		};
 		foreach (var part in parts)
 		{
