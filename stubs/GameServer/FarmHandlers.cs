@@ -243,7 +243,8 @@ namespace GameServer
 				foreach (var row in Rows(r, "explorers"))
 				{
 					bool tool = row.ContainsKey("use_tool") && row["use_tool"] == "true";
-					if (tool) S.UseIngredients((JObject)recipe);
+					if (tool && r.Bool("use_crystal")) Alchemize(recipe["ingredients"]);
+					else if (tool) S.UseIngredients((JObject)recipe);
 					var explorer = new JObject {
 						["id"] = S.NewId(), ["avatarId"] = int.Parse(row["avatar_id"]), ["facilityId"] = r.Id,
 						["mstItemRecipeId"] = recipe["id"], ["mstFacilityDropId"] = tool && drops.Count > 0 ? drops[0]["id"] : null,

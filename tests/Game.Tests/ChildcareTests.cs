@@ -160,4 +160,25 @@ public class ChildcareTests
 		int gained = Skill.GainedSkillPoint(course.gainedSkillPoint, avatar.ability.intelligence);
 		Assert.Equal(avatar.skill.cookingPoint + gained, ReloadAvatar(avatar.id.Value).skill.cookingPoint);
 	}
+
+	// Job 66: a course dearer than the player's money is offered for crystals instead; declined, nothing is spent
+	[Fact]
+	public void SchoolCourseBeyondTheMoneyIsOfferedForCrystals()
+	{
+		Play.Home();
+		var user = Play.ReloadUser();
+		Assert.True(MstSkillCurriculum.FindByNextLevelCurriculum(Skill.Type.Mining, 1).requiredMoney > user.status.money);
+		UnityEngine.Object.FindObjectOfType<SchoolFacility>().OnTap(true);
+		Assert.True(Play.Until(() => Play.Shown<SchoolAvatarItem>() != null));
+		Play.Shown<SchoolAvatarItem>().AvatarListItemsTap();
+		Assert.True(Play.Until(() => Play.Shown<SchoolSelectView>() != null));
+		Play.Shown<SchoolSelectView>().OnMiningButton();
+		Play.Shown<SchoolSelectView>().OnGoSchool();
+
+		Assert.True(Play.Until(() => Play.Shown<UseDiamondWindow>() != null));
+		Play.Shown<UseDiamondWindow>().OnCancelButtonClicked();
+		Assert.Empty(LoadSchool());
+		Assert.Equal(user.status.money, Play.ReloadUser().status.money);
+		Assert.Equal(user.status.crystal, Play.ReloadUser().status.crystal);
+	}
 }

@@ -351,6 +351,30 @@ public class CommerceTests
 		Assert.True(Play.ReloadUser().status.crystal < crystal);
 	}
 
+	// Job 62: explorers given more tools than are held meet the shortage dialog; the missing tool bought with
+	// crystals, they set out, every tool held used and only the rest paid for
+	[Fact]
+	public void ExplorersShortOfToolsSetOutWithTheRestBoughtForCrystals()
+	{
+		Play.Home();
+		int crystal = Play.ReloadUser().status.crystal;
+		var mountain = UnityEngine.Object.FindObjectOfType<ExplorationFacility>();
+		int tool = FacilityModel.Explorer.ToolItemId(mountain.Model.mstFacilityId);
+		int tools = Play.ItemAmount(tool);
+		mountain.OnTap(true);
+		Assert.True(Play.Until(() => Play.Shown<ExplorerSelectItem>() != null));
+		foreach (var item in UnityEngine.Object.FindObjectsOfType<ExplorerSelectItem>().Take(tools + 1)) item.OnCheckBox();
+		Play.Shown<ExplorerSelectWindow>().OnDecideButtonTap();
+		Assert.True(Play.Until(() => Play.Shown<ExplorationWindow>() != null));
+		Play.Shown<ExplorationWindow>().OnOKButtonClicked();
+		Assert.True(Play.Until(() => Play.Shown<ShortageItemDialog>() != null));
+		Play.Shown<ShortageItemDialog>().OnOKButtonClicked();
+
+		Assert.True(Play.Until(() => mountain.Model.explorers.Count(e => e.useTool && e.id != null) == tools + 1));
+		Assert.Equal(0, Play.ItemAmount(tool));
+		Assert.Equal(crystal - MstItem.FindByID(tool).crystal, Play.ReloadUser().status.crystal);
+	}
+
 	// Job 63: a letter's present is received once, and the letter can then be thrown away
 	[Fact]
 	public void LetterPresentIsReceivedOnceAndTheLetterDeleted()
