@@ -59,6 +59,7 @@ namespace GameServer
 			if (crystal) FarmAlchemize(required);
 			else foreach (var item in required) S.AddItem((int)item["mstItemId"], -(int)item["amount"]);
 			order["state"] = "Complete";
+			S.Achieve((int)order["number"] == 0 ? "CompleteKingOrder" : "CompleteOrder");
 			return NewOrder((int)order["number"], (int)order["mstOrder"]["inactiveUntilSec"]);
 		}
 
@@ -358,6 +359,7 @@ namespace GameServer
 					S.List("loginBonuses").Add(bonus);
 				}
 				var reward = new JObject { ["facilities"] = new JArray(), ["costumes"] = new JArray() };
+				S.Achieve("TotalLoginDay");
 				if (Store.Time(bonus["receivedAt"]) < BeginningOfDay)
 				{
 					var table = S.Mst["mstLoginBonusReward"];

@@ -344,6 +344,7 @@ namespace GameServer
 					["mstProposalRejectMessageId"] = null,
 				};
 				S.List("proposals").Add(proposal);
+				S.Achieve(r.Get("approach") == "arranged" ? "ArrangeMarriage" : "SendProposal");
 				return Proposals().First(p => JToken.DeepEquals(p["id"], proposal["id"]));
 			});
 			Func<Req, JObject> sent = r => S.List("proposals").Cast<JObject>().FirstOrDefault(p => (int)p["fromAvatarId"] == r.Id);

@@ -71,6 +71,7 @@ namespace GameServer
 			S.Exp((int)recipe["gainedExpPoint"]);
 			var facility = S.Facility((int)slot["facilityId"]);
 			if (facility != null) facility["totalCollected"] = (int)facility["totalCollected"] + 1;
+			if (facility != null) S.Achieve("CollectRecipe", (int)facility["mstFacilityId"]);
 			if (facility != null && S.IsTree(facility))
 			{
 				// A tree's fruit grows again at once; the client restarts it without asking.
@@ -283,6 +284,7 @@ namespace GameServer
 					var recipe = Recipe((int)explorer["mstItemRecipeId"]);
 					if (!(bool)explorer["obtainReceipt"]) S.AddItem((int)recipe["productId"], (int)recipe["producedAmount"]);
 					explorer["obtainReceipt"] = true;
+					S.Achieve("CollectRecipe", (int)S.Facility(r.Arg("facility"))["mstFacilityId"]);
 				}
 				return null;
 			});
@@ -411,6 +413,7 @@ namespace GameServer
 				if (crystal) S.Crystal(-(int)S.Mst["mstConfig"]["prices"]["obstacleRemoveCost"]);
 				else if (tool != 0) S.AddItem(tool, -1);
 				S.RankPoint(1);
+				S.Achieve("RemoveWeed");
 				Drop(S.MstRow("mstObstacleDrop", (int)weed["mstObstacleDropId"]));
 				// The weed grows again somewhere later.
 				var drop = ObstacleDrop(3);

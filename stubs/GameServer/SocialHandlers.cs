@@ -210,6 +210,7 @@ namespace GameServer
 					var points = VisitPoints();
 					points["current"] = Math.Max(0, (int)points["current"] - 1);
 					if (Store.Time(S.Player["awaySince"]) == null) S.Player["awaySince"] = Store.Now;
+					S.Achieve("VisitNeighbor");
 				}
 				return new JObject
 				{

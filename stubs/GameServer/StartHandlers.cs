@@ -137,13 +137,9 @@ namespace GameServer
 				var tracker = Store.FindBy(S.User["achievementTrackers"], "mstAchievementId", mstId);
 				var mst = S.MstRow("mstAchievement", mstId);
 				if (mst == null) return Server.Conflict("No such achievement.");
-				// The client counts progress itself and makes a tracker when it first needs one.
-				if (tracker == null)
-				{
-					tracker = new JObject { ["id"] = S.NewId(), ["mstAchievementId"] = mstId, ["grade"] = 1, ["amount"] = 0 };
-					((JArray)S.User["achievementTrackers"]).Add(tracker);
-				}
-				var grade = Store.FindBy(mst["grades"], "number", (int)tracker["grade"]);
+				// Progress is counted by the routes of the actions (S.Achieve); a grade not reached is refused.
+				var grade = tracker == null ? null : Store.FindBy(mst["grades"], "number", (int)tracker["grade"]);
+				if (tracker == null || grade != null && (int)tracker["amount"] < (int)grade["requiredAmount"]) return Server.Conflict("The achievement is not reached.");
 				if (grade != null)
 				{
 					S.Crystal((int)grade["rewardCrystal"]);

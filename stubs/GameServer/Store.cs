@@ -333,6 +333,23 @@ namespace GameServer
 			}
 		}
 
+		/// <summary>
+		/// Counts one action towards the achievement of its category (and target), as the client's
+		/// AchievementTrackerCollection.Achieve does; a category the master has no row for counts nothing.
+		/// </summary>
+		public void Achieve(string category, int? targetMstId = null)
+		{
+			var mst = Mst["mstAchievement"].FirstOrDefault(a => (string)a["category"] == category && (int?)a["targetMstId"] == targetMstId);
+			if (mst == null) return;
+			var tracker = FindBy(User["achievementTrackers"], "mstAchievementId", mst["id"]);
+			if (tracker == null)
+			{
+				tracker = new JObject { ["id"] = NewId(), ["mstAchievementId"] = mst["id"], ["grade"] = 1, ["amount"] = 0 };
+				((JArray)User["achievementTrackers"]).Add(tracker);
+			}
+			tracker["amount"] = (int)tracker["amount"] + 1;
+		}
+
 		public JObject Item(int mstItemId)
 		{
 			var item = FindBy(Player["items"], "mstItemId", mstItemId);

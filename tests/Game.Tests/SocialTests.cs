@@ -172,26 +172,41 @@ public class SocialTests
 		Assert.Equal("0", Field<UILabel>(window, "visitorNumLabel").text);
 	}
 
-	// Job 19: an achieved grade is shown collectable; collecting it gives the crystals and the next grade on the server
+	// Job 19: a visit from the friend list counts on the server too: home again, "Visit neighbours" is collectable;
+	// collecting it gives the crystals and the next grade on the server
 	[Fact]
-	public void CollectingAnAchievementGivesCrystalsAndTheNextGrade()
+	public void AVisitCountsTowardsItsAchievementAndCollectingGivesTheNextGrade()
 	{
 		Home();
 		int crystal = ReloadUser().Crystal;
-		IngameController.Instance.Achieve(MstAchievement.Category.SendProposal);
+		VisitHanna();
+		BackHome();
 
-		UnityEngine.Object.FindObjectsOfType<AchievementButton>().Single().OnAchievementButtonClicked();
-		CloseSupplementalTutorial();
-		Func<AchievementItem> proposals = () => Shown<AchievementItem>(i => Field<AchievementTrackerModel>(i, "trackerModel").mstAchievementId == 1);
-		Assert.True(Play.Until(() => proposals() != null));
-		Assert.True(Field<UIButton>(proposals(), "collectButton").gameObject.activeSelf);
-		Assert.False(Field<GameObject>(proposals(), "nonattainment").activeSelf);
-		proposals().OnCollectButtonTap();
+		var visits = OpenAchievement(6);
+		Assert.True(Field<UIButton>(visits(), "collectButton").gameObject.activeSelf);
+		Assert.False(Field<GameObject>(visits(), "nonattainment").activeSelf);
+		visits().OnCollectButtonTap();
 
 		// The button comes back once the server has answered.
-		Assert.True(Play.Until(() => Field<UIButton>(proposals(), "collectButton").isEnabled));
-		Assert.Equal(2, ReloadUser().achievementTrackers.Find(t => t.mstAchievementId == 1).grade);
+		Assert.True(Play.Until(() => Field<UIButton>(visits(), "collectButton").isEnabled));
+		Assert.Equal(2, ReloadUser().achievementTrackers.Find(t => t.mstAchievementId == 6).grade);
 		Assert.Equal(crystal + 2, ReloadUser().Crystal);
+	}
+
+	// Job 19: a grade the server has not counted to is refused (the client's error window); no crystals, same grade
+	[Fact]
+	public void AnAchievementNotReachedOnTheServerIsRefused()
+	{
+		Home();
+		int crystal = ReloadUser().Crystal;
+		// Counted in the client's memory only: no proposal was sent.
+		IngameController.Instance.Achieve(MstAchievement.Category.SendProposal);
+
+		OpenAchievement(1)().OnCollectButtonTap();
+
+		Assert.True(Play.Until(() => Shown<ErrorWindow>() != null));
+		Assert.Equal(1, ReloadUser().achievementTrackers.Find(t => t.mstAchievementId == 1).grade);
+		Assert.Equal(crystal, ReloadUser().Crystal);
 	}
 
 	// Job 20: a received friend request is accepted from the friend list; the friend joins the companions
@@ -444,6 +459,16 @@ public class SocialTests
 		UIToggle.current.value = true;
 		handler();
 		UIToggle.current = null;
+	}
+
+	// The achievements window opened from the HUD; its item of the achievement, once listed.
+	static Func<AchievementItem> OpenAchievement(int mstAchievementId)
+	{
+		UnityEngine.Object.FindObjectsOfType<AchievementButton>().Single().OnAchievementButtonClicked();
+		CloseSupplementalTutorial();
+		Func<AchievementItem> item = () => Shown<AchievementItem>(i => Field<AchievementTrackerModel>(i, "trackerModel").mstAchievementId == mstAchievementId);
+		Assert.True(Play.Until(() => item() != null));
+		return item;
 	}
 
 	// The companion Hanna's field, visited from the friend list; the home field left.
