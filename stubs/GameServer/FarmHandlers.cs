@@ -281,7 +281,11 @@ namespace GameServer
 				else
 				{
 					var recipe = Recipe((int)explorer["mstItemRecipeId"]);
-					if (!(bool)explorer["obtainReceipt"]) S.AddItem((int)recipe["productId"], (int)recipe["producedAmount"]);
+					if (!(bool)explorer["obtainReceipt"])
+					{
+						S.AddItem((int)recipe["productId"], (int)recipe["producedAmount"]);
+						S.Exp((int)recipe["gainedExpPoint"]);
+					}
 					explorer["obtainReceipt"] = true;
 				}
 				return null;

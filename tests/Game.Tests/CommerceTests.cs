@@ -321,7 +321,7 @@ public class CommerceTests
 	}
 
 	// Job 62: an explorer picked at the mountain sets out, is called back for crystals, and its find is collected by
-	// tapping the mountain
+	// tapping the mountain, with its experience, which the server keeps as the HUD shows it
 	[Fact]
 	public void ExplorerCalledBackBringsTheMountainsFind()
 	{
@@ -344,11 +344,15 @@ public class CommerceTests
 		Play.Shown<RemainingTime>().OnShortenButton();
 		Play.Shown<UseDiamondWindow>().OnOKButtonClicked();
 		Assert.True(Play.Until(() => Play.Shown<FacilityProduct>(f => f.transform.IsChildOf(mountain.transform)) != null, 30));
+		int exp = Game.User.ExpPoint;
 		mountain.OnTap(true);
 
 		Assert.True(Play.Until(() => !mountain.Model.explorers[0].IsExistObtainItem));
 		Assert.True(Play.Until(() => found() > held));
-		Assert.True(Play.ReloadUser().status.crystal < crystal);
+		var user = Play.ReloadUser();
+		Assert.True(user.status.crystal < crystal);
+		Assert.True(user.status.expPoint > exp);
+		Assert.Equal(Game.User.ExpPoint, user.status.expPoint);
 	}
 
 	// Job 62: explorers given more tools than are held meet the shortage dialog; the missing tool bought with
