@@ -677,6 +677,9 @@ namespace GameServer
 				return harbor();
 			});
 			Server.Add("PATCH", "/api/harbor/ship/force_enter", r => {
+				// Priced by the time until the ship would come in, as the harbor's counter shows it.
+				double passed = -Store.Remaining(S.Player["harbor"]["operationalAt"]);
+				S.Crystal(-Store.ReduceTime(passed < 0 ? -passed : 12 * 3600 - passed % (12 * 3600)));
 				S.Player["harbor"]["operationalAt"] = Store.Now;
 				foreach (var lineup in S.Player["harbor"]["lineup"]) lineup["soldout"] = false;
 				return harbor();

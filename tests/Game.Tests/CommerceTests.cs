@@ -302,6 +302,32 @@ public class CommerceTests
 		Assert.Equal(held - ingredient.amount, Play.ItemAmount(ingredient.mstItemId));
 	}
 
+	// Job 61: the ship sent off from the harbor's window and called back from the voyage countdown costs the
+	// crystals the countdown showed, on the server as on the HUD
+	[Fact]
+	public void ShipCalledBackCostsTheCountdownsCrystals()
+	{
+		Play.Home();
+		var harbor = UnityEngine.Object.FindObjectOfType<HarborFacility>();
+		harbor.OnTap(true);
+		Play.CloseSupplementalTutorial();
+		Assert.True(Play.Until(() => Play.Shown<HarborWindow>() != null));
+		Play.Shown<HarborWindow>().OnLeaveButton();
+		Play.Shown<ConfirmDialog>().OnOKButtonClicked();
+		Assert.True(Play.Until(() => Play.Shown<HarborWindow>() == null));
+		harbor.OnTap(true);
+		Assert.True(Play.Until(() => Play.Shown<RemainingTime>() != null));
+		int crystal = Game.User.Crystal;
+		int price = int.Parse(Play.Field<UILabel>(Play.Shown<RemainingTime>(), "amountLabel").text);
+
+		Play.Shown<RemainingTime>().OnShortenButton();
+		Play.Shown<UseDiamondWindow>().OnOKButtonClicked();
+
+		Assert.True(Play.Until(() => Game.User.Crystal == crystal - price));
+		Assert.True(price > 0);
+		Assert.Equal(crystal - price, Play.ReloadUser().status.crystal);
+	}
+
 	// Job 61: calling the ship in early for crystals brings a fresh lineup
 	[Fact]
 	public void ShipCalledInEarlyRestocksTheLineup()
