@@ -294,7 +294,9 @@ namespace GameServer
 					: S.MstRow("mstFacilityExpansion", (int)board["mstFacilityExpansionId"]);
 				if (expansion != null)
 				{
-					S.Crystal(-(int)expansion["mstFacilityExpansionIngredient"][0]["amount"]);
+					int crystal = (int)expansion["mstFacilityExpansionIngredient"][0]["amount"];
+					if ((int)S.Status["crystal"] < crystal) return Server.Conflict("You have too few crystals.");
+					S.Crystal(-crystal);
 					var next = S.MstRow("mstFacilityExpansion", (int)expansion["id"] + 1);
 					board["mstFacilityExpansionId"] = next != null && JToken.DeepEquals(next["mstFacilityId"], board["mstFacilityId"]) ? next["id"] : null;
 				}

@@ -166,6 +166,28 @@ public class CommerceTests
 		Assert.Equal(board.mstFacilityExpansionId, LoadFacility(board.id.Value).mstFacilityExpansionId);
 	}
 
+	// Job 57: a slot dearer than the crystals the server holds (fewer than the HUD still shows) is refused there, as
+	// the program's own check refuses it: the error window, the slot stays locked and nothing is taken
+	[Fact]
+	public void OrderSlotBeyondTheCrystalsHeldIsRefused()
+	{
+		Play.Home();
+		var board = Game.Facilities.OrderBoard;
+		int crystal = board.NextExpansion.Ingredients[0].amount - 1;
+		var server = GameServer.Server.Store;
+		server.Crystal(crystal - (int)server.Status["crystal"]);
+		UnityEngine.Object.FindObjectOfType<OrderBoardFacility>().OnTap(true);
+		Assert.True(Play.Until(() => Play.Shown<UseDiamondButton>() != null));
+
+		UnityEngine.Object.FindObjectsOfType<UseDiamondButton>().First().OnClick();
+		Play.Shown<UseDiamondWindow>().OnOKButtonClicked();
+
+		Assert.True(Play.Until(() => Play.Shown<ErrorWindow>() != null));
+		Assert.Equal(crystal, Play.ReloadUser().status.crystal);
+		Assert.Equal(board.mstFacilityExpansionId, LoadFacility(board.id.Value).mstFacilityExpansionId);
+		Assert.DoesNotContain(LoadOrders(), o => o.number == OrderModel.lockOrderNumberMin);
+	}
+
 	// Job 58: goods put out in the kiosk leave the barn; a basket sold meanwhile gives its takings
 	[Fact]
 	public void KioskShowsGoodsPutOutAndPaysForGoodsSold()
