@@ -161,10 +161,13 @@ namespace GameServer
 			S.Exp((int)point["expPoint"]);
 		}
 
+		/// <summary>
+		/// A cargo of the player's balloon, or of another player's that the player helps with.
+		/// </summary>
 		static JObject Cargo(Req r)
 		{
-			var balloon = S.Player["balloon"] as JObject;
-			return balloon == null ? null : Store.Find(balloon["cargos"], r.Id);
+			return new[] { S.Player }.Concat(S.Others.Cast<JObject>()).Select(p => p["balloon"] as JObject).Where(b => b != null)
+				.Select(b => Store.Find(b["cargos"], r.Id)).FirstOrDefault(c => c != null);
 		}
 
 		static object Pack(Req r, bool crystal)
@@ -202,16 +205,37 @@ namespace GameServer
 			return new JObject { ["id"] = S.NewId(), [evtKey + "RewardId"] = rewardId, ["decorationFacilities"] = facilities };
 		}
 
+		/// <summary>
+		/// The player and the other players by their points (none in the data is 0), the player first among equals.
+		/// </summary>
 		static JObject RankingPage(string stateKey, string pointKey)
 		{
-			var rankings = new JArray { new JObject {
-				["id"] = S.UserId, ["point"] = S.Player[stateKey][pointKey], ["rankNum"] = 1, ["player"] = S.PlayerOf(S.Player) } };
-			int rank = 1;
-			foreach (JObject other in S.Others)
+			var rankings = new JArray();
+			Func<JObject, int> point = p => (int?)p.SelectToken(stateKey + "." + pointKey) ?? 0;
+			foreach (var p in new[] { S.Player }.Concat(S.Others.Cast<JObject>()).OrderByDescending(point))
 			{
-				rankings.Add(new JObject { ["id"] = other["user"]["id"], ["point"] = 0, ["rankNum"] = ++rank, ["player"] = S.PlayerOf(other) });
+				rankings.Add(new JObject { ["id"] = p["user"]["id"], ["point"] = point(p), ["rankNum"] = rankings.Count + 1, ["player"] = S.PlayerOf(p) });
 			}
 			return new JObject { ["max"] = 1, ["current"] = 1, ["rankings"] = rankings };
+		}
+
+		/// <summary>
+		/// The other players' cargos that ask for this help (a friend's help only of a friend), as help requests.
+		/// </summary>
+		static JArray Helps(Req r)
+		{
+			var helps = new JArray();
+			foreach (JObject other in S.Others)
+			{
+				int id = (int)other["user"]["id"];
+				var balloon = other["balloon"] as JObject;
+				if (balloon == null || r.Int("help_type") == 1 && !S.List("friends").Any(f => (int)f["toUserId"] == id && (string)f["category"] != "Bookmark")) continue;
+				foreach (var cargo in balloon["cargos"].Where(c => (int)c["helpType"] == r.Int("help_type")))
+				{
+					helps.Add(new JObject { ["id"] = cargo["id"], ["player"] = S.PlayerOf(other), ["cargo"] = cargo, ["packableCount"] = null });
+				}
+			}
+			return helps;
 		}
 
 		//======================================================================
@@ -397,7 +421,7 @@ namespace GameServer
 			// Balloon event
 			//======================================================================
 			Server.Add("GET", "/api/balloons", r => new JObject {
-				["balloon"] = r.Int("user_id", S.UserId) == S.UserId ? S.Player["balloon"] : null });
+				["balloon"] = S.OwnerOfUser(r.Int("user_id", S.UserId))?["balloon"] });
 			Server.Add("POST", "/api/balloons", r => {
 				var old = S.Player["balloon"] as JObject;
 				bool today = old != null && Store.Time(old["createdAt"]) >= BeginningOfDay;
@@ -436,13 +460,13 @@ namespace GameServer
 				if (cargo != null) cargo["enableAt"] = Store.Now;
 				return null;
 			});
-			Server.Add("GET", "/api/balloons/helps", r => new JArray());
-			Server.Add("POST", "/api/balloons/helps/shuffle", r => new JArray());
+			Server.Add("GET", "/api/balloons/helps", Helps);
+			Server.Add("POST", "/api/balloons/helps/shuffle", Helps);
 			Server.Add("GET", "/api/balloons/ranking", r => RankingPage("balloonState", "balloonPoint"));
 			Server.Add("GET", "/api/balloons/rewards", r => new JObject {
 				["sumShippingCount"] = S.Player["balloonState"]["sumShippingCount"],
 				["balloonPoint"] = S.Player["balloonState"]["balloonPoint"],
-				["currentRanking"] = 1,
+				["currentRanking"] = RankingPage("balloonState", "balloonPoint")["rankings"].First(x => (int)x["id"] == S.UserId)["rankNum"],
 				["receivedRewardIds"] = S.Player["balloonState"]["receivedRewardIds"],
 			});
 			Server.Add("POST", "/api/balloons/rewards/receive", r => Rewarded("balloonState", "evtBalloonRewards", "evtBalloon", r.Int("evt_balloon_reward_id")));

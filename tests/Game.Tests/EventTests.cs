@@ -63,7 +63,7 @@ public class EventTests
 
 	// Job 68: the balloon port tapped on the field: in its window a cargo is picked and help asked for it, every cargo is
 	// packed (with crystals where goods are short) and the balloon shipped; its points pay the point reward, received
-	// in the reward view, and the balloon ranking board lists the player first
+	// in the reward view, and the balloon ranking board lists every player by the points the data gives them
 	[Fact]
 	public void PackedBalloonShipsAndEarnsItsPoints()
 	{
@@ -106,8 +106,35 @@ public class EventTests
 		Assert.True(Play.Until(() => Play.Shown<BalloonWindow>() == null));
 		UnityEngine.Object.FindObjectOfType<BalloonRankingBoard>().OnTap(true);
 		Assert.True(Play.Until(() => UnityEngine.Object.FindObjectsOfType<BalloonRankingListItem>().Length == 1 + server.Others.Count));
-		var first = UnityEngine.Object.FindObjectsOfType<BalloonRankingListItem>().Select(i => Play.Field<BalloonRankingModel>(i, "model")).OrderBy(m => m.rankNum).First();
-		Assert.Equal(Game.User.id, first.player.id);
+		var rows = UnityEngine.Object.FindObjectsOfType<BalloonRankingListItem>().Select(i => Play.Field<BalloonRankingModel>(i, "model")).OrderBy(m => m.rankNum).ToList();
+		Assert.Equal(rows.Select(m => m.point).OrderByDescending(p => p), rows.Select(m => m.point));
+		Assert.Equal((int)state["balloonPoint"], rows.Single(m => m.player.id == Game.User.id).point);
+		Assert.All(rows.Where(m => m.player.id != Game.User.id),
+			m => Assert.Equal((int?)server.Other(m.player.id.Value).SelectToken("balloonState.balloonPoint") ?? 0, m.point));
+	}
+
+	// Job 68: a friend's cargo asking for help is on the balloon help board; packed from there, in the friend's
+	// balloon window, it is the player's on the server too
+	[Fact]
+	public void FriendsCargoOnTheHelpBoardIsPackedByThePlayer()
+	{
+		Play.Home();
+		UnityEngine.Object.FindObjectOfType<BalloonHelpBoard>().OnTap(true);
+		Play.CloseSupplementalTutorial();
+		Assert.True(Play.Until(() => Play.Shown<BalloonHelpListItem>() != null));
+		var help = Play.Field<BalloonHelpModel>(Play.Shown<BalloonHelpListItem>(), "model");
+		Play.Shown<BalloonHelpListItem>().OnShowNeighborCargoListButton();
+		Assert.True(Play.Until(() => Play.Shown<CargoItem>() != null));
+
+		Play.Shown<CargoItem>().OnTap();
+		Play.Shown<BalloonViewDetail>().OnPackButton();
+
+		Assert.True(Play.Until(() => Play.Shown<CargoItem>().Model.IsPacked));
+		var cargo = GameServer.Server.Store.Other(help.player.id.Value)["balloon"]["cargos"].Single();
+		Assert.Equal(Game.User.id, (int)cargo["packedUserId"]);
+		var user = Play.ReloadUser();
+		Assert.Equal(Game.User.Money, user.status.money);
+		Assert.Equal(Game.User.ExpPoint, user.status.expPoint);
 	}
 
 	// Job 68: a cargo already packed cannot be packed again
