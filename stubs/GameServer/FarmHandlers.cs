@@ -282,7 +282,11 @@ namespace GameServer
 				else
 				{
 					var recipe = Recipe((int)explorer["mstItemRecipeId"]);
-					if (!(bool)explorer["obtainReceipt"]) S.AddItem((int)recipe["productId"], (int)recipe["producedAmount"]);
+					if (!(bool)explorer["obtainReceipt"])
+					{
+						S.AddItem((int)recipe["productId"], (int)recipe["producedAmount"]);
+						S.Exp((int)recipe["gainedExpPoint"]);
+					}
 					explorer["obtainReceipt"] = true;
 					S.Achieve("CollectRecipe", (int)S.Facility(r.Arg("facility"))["mstFacilityId"]);
 				}
@@ -676,6 +680,9 @@ namespace GameServer
 				return harbor();
 			});
 			Server.Add("PATCH", "/api/harbor/ship/force_enter", r => {
+				// Priced by the time until the ship would come in, as the harbor's counter shows it.
+				double passed = -Store.Remaining(S.Player["harbor"]["operationalAt"]);
+				S.Crystal(-Store.ReduceTime(passed < 0 ? -passed : 12 * 3600 - passed % (12 * 3600)));
 				S.Player["harbor"]["operationalAt"] = Store.Now;
 				foreach (var lineup in S.Player["harbor"]["lineup"]) lineup["soldout"] = false;
 				return harbor();

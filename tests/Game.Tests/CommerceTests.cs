@@ -166,6 +166,28 @@ public class CommerceTests
 		Assert.Equal(board.mstFacilityExpansionId, LoadFacility(board.id.Value).mstFacilityExpansionId);
 	}
 
+	// Job 57: a slot dearer than the crystals the server holds (fewer than the HUD still shows) is refused there, as
+	// the program's own check refuses it: the error window, the slot stays locked and nothing is taken
+	[Fact]
+	public void OrderSlotBeyondTheCrystalsHeldIsRefused()
+	{
+		Play.Home();
+		var board = Game.Facilities.OrderBoard;
+		int crystal = board.NextExpansion.Ingredients[0].amount - 1;
+		var server = GameServer.Server.Store;
+		server.Crystal(crystal - (int)server.Status["crystal"]);
+		UnityEngine.Object.FindObjectOfType<OrderBoardFacility>().OnTap(true);
+		Assert.True(Play.Until(() => Play.Shown<UseDiamondButton>() != null));
+
+		UnityEngine.Object.FindObjectsOfType<UseDiamondButton>().First().OnClick();
+		Play.Shown<UseDiamondWindow>().OnOKButtonClicked();
+
+		Assert.True(Play.Until(() => Play.Shown<ErrorWindow>() != null));
+		Assert.Equal(crystal, Play.ReloadUser().status.crystal);
+		Assert.Equal(board.mstFacilityExpansionId, LoadFacility(board.id.Value).mstFacilityExpansionId);
+		Assert.DoesNotContain(LoadOrders(), o => o.number == OrderModel.lockOrderNumberMin);
+	}
+
 	// Job 58: goods put out in the kiosk leave the barn; a basket sold meanwhile gives its takings
 	[Fact]
 	public void KioskShowsGoodsPutOutAndPaysForGoodsSold()
@@ -302,6 +324,32 @@ public class CommerceTests
 		Assert.Equal(held - ingredient.amount, Play.ItemAmount(ingredient.mstItemId));
 	}
 
+	// Job 61: the ship sent off from the harbor's window and called back from the voyage countdown costs the
+	// crystals the countdown showed, on the server as on the HUD
+	[Fact]
+	public void ShipCalledBackCostsTheCountdownsCrystals()
+	{
+		Play.Home();
+		var harbor = UnityEngine.Object.FindObjectOfType<HarborFacility>();
+		harbor.OnTap(true);
+		Play.CloseSupplementalTutorial();
+		Assert.True(Play.Until(() => Play.Shown<HarborWindow>() != null));
+		Play.Shown<HarborWindow>().OnLeaveButton();
+		Play.Shown<ConfirmDialog>().OnOKButtonClicked();
+		Assert.True(Play.Until(() => Play.Shown<HarborWindow>() == null));
+		harbor.OnTap(true);
+		Assert.True(Play.Until(() => Play.Shown<RemainingTime>() != null));
+		int crystal = Game.User.Crystal;
+		int price = int.Parse(Play.Field<UILabel>(Play.Shown<RemainingTime>(), "amountLabel").text);
+
+		Play.Shown<RemainingTime>().OnShortenButton();
+		Play.Shown<UseDiamondWindow>().OnOKButtonClicked();
+
+		Assert.True(Play.Until(() => Game.User.Crystal == crystal - price));
+		Assert.True(price > 0);
+		Assert.Equal(crystal - price, Play.ReloadUser().status.crystal);
+	}
+
 	// Job 61: calling the ship in early for crystals brings a fresh lineup
 	[Fact]
 	public void ShipCalledInEarlyRestocksTheLineup()
@@ -321,7 +369,7 @@ public class CommerceTests
 	}
 
 	// Job 62: an explorer picked at the mountain sets out, is called back for crystals, and its find is collected by
-	// tapping the mountain
+	// tapping the mountain, with its experience, which the server keeps as the HUD shows it
 	[Fact]
 	public void ExplorerCalledBackBringsTheMountainsFind()
 	{
@@ -344,11 +392,15 @@ public class CommerceTests
 		Play.Shown<RemainingTime>().OnShortenButton();
 		Play.Shown<UseDiamondWindow>().OnOKButtonClicked();
 		Assert.True(Play.Until(() => Play.Shown<FacilityProduct>(f => f.transform.IsChildOf(mountain.transform)) != null, 30));
+		int exp = Game.User.ExpPoint;
 		mountain.OnTap(true);
 
 		Assert.True(Play.Until(() => !mountain.Model.explorers[0].IsExistObtainItem));
 		Assert.True(Play.Until(() => found() > held));
-		Assert.True(Play.ReloadUser().status.crystal < crystal);
+		var user = Play.ReloadUser();
+		Assert.True(user.status.crystal < crystal);
+		Assert.True(user.status.expPoint > exp);
+		Assert.Equal(Game.User.ExpPoint, user.status.expPoint);
 	}
 
 	// Job 62: explorers given more tools than are held meet the shortage dialog; the missing tool bought with
