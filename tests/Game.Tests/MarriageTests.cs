@@ -7,8 +7,8 @@ using static Play;
 
 // Jobs E (39-43): the church's search and arranged proposals, following up sent proposals, answering received
 // ones, proposing on a neighbour's field and gifting costumes. The veteran's Ellen (1005, 20, single) has a
-// proposal from Henry (1103, of Hanna's family, player 2); Ivan (1201, 24, player 3) is single; Finn, newly wed,
-// waits for costumes at the donation box. 100 crystals.
+// proposal from Henry (1103, of Hanna's family, player 2); Ivan (1201, 24, player 3) is single, and so is Hector (1104,
+// 22, of Hanna's family), at work on her field; Finn, newly wed, waits for costumes at the donation box. 100 crystals.
 public class MarriageTests
 {
 	// Job 39: the church's search for singles, then an arranged proposal to one found (ChurchListView).
@@ -123,26 +123,25 @@ public class MarriageTests
 		Assert.Null(Reloaded(1005).spouseId);
 	}
 
-	// Job 42: on Ivan's field (visited with Ellen) his avatar is at work; a tap on it opens OtherTerritoryWindow, whose
-	// offer button and the approach window's OK send a direct proposal.
+	// Job 42: on Hanna's field (visited with Ellen) Hector is at work; a tap on him opens OtherTerritoryWindow, whose
+	// offer button and the approach window's OK send a direct proposal, and whose cancel button takes it back for charm.
 	[Fact]
-	public void DirectProposalOnANeighboursFieldIsSent()
+	public void DirectProposalOnANeighboursFieldIsSentAndCancelled()
 	{
-		Home();
-		var home = IngameController.Instance;
-		home.VisitFriend(SingletonBehaviour<GameController>.Instance.Avatars.FindByID(1005), 3, NeighborModel.Permission.Visitor);
-		Assert.True(Play.Until(() => IngameController.Instance != home && IngameController.Instance != null && IngameController.Instance.Loaded, 30));
-		Assert.True(Play.Until(() => Object.FindObjectsOfType<AvatarControl>().Any(c => c.Id == 1201 && c.IsActionGroup(ActionGroup.CanTap))));
+		var game = HectorOnHannasField();
+		int charm = game.Avatars.FindByID(1005).ability.charm;
+		Assert.True(Field<UIButton>(Shown<OtherTerritoryDetailView>(), "offerButton").isEnabled);
 
-		Object.FindObjectsOfType<AvatarControl>().Single(c => c.Id == 1201).OnTap(false);
-		Assert.True(Play.Until(() => Shown<OtherTerritoryDetailView>() != null));
-		Shown<OtherTerritoryDetailView>().OnOfferButton();
-		Shown<ProposeApproachWindow>().OnOKButtonClicked();
-
-		Assert.True(Play.Until(() => Shown<ProposeRequestSuccessWindow>() != null));
-		var sent = ReloadedProposals(SingletonBehaviour<GameController>.Instance).Sent.Single();
+		Command("send OtherTerritoryDetailView(Clone) OnOfferButton");
+		Command("send AvatarListProposeWindow(Clone) OnOKButtonClicked", () => Shown<ProposeRequestSuccessWindow>() != null);
+		var sent = ReloadedProposals(game).Sent.Single();
 		Assert.Equal(ProposalModel.Approach.Direct, sent.approach);
-		Assert.Equal(1201, sent.toAvatarId);
+		Assert.Equal(1104, sent.toAvatarId);
+		Command("send AvatarListRequestSuccessWindow(Clone) OnCloseButtonClicked", () => Shown<ProposeRequestSuccessWindow>() == null);
+		Command("send OtherTerritoryDetailView(Clone) OnCancelButton", () => Shown<ProposeCancelWindow>() != null);
+		Command("send AvatarListCancelWindow(Clone) OnCancelButton", () => game.Avatars.FindByID(1005).ability.charm == charm - 3);
+
+		Assert.Empty(ReloadedProposals(game).Sent);
 	}
 
 	// Job 43: costumes gifted to a newly wed avatar at the donation box (Donation -> DonationWindow -> DonationListView
@@ -193,6 +192,16 @@ public class MarriageTests
 		Shown<ProposeApproachWindow>().OnOKButtonClicked();
 		Assert.True(Play.Until(() => Shown<ProposeCancelWindow>() != null));
 		return Shown<ProposeCancelWindow>();
+	}
+
+	// Hanna's field visited with Ellen (by the veteran, or the player given), and Hector, at work there, tapped.
+	static GameController HectorOnHannasField(string player = "veteran")
+	{
+		Home(player);
+		SocialTests.VisitHanna("Ellen");
+		if (Play.Until(() => Shown<SupplementTutorialWindow>() != null, 2)) CloseSupplementalTutorial();
+		Command("tap Avatars/Prefab(Clone)", () => Shown<OtherTerritoryDetailView>() != null);
+		return SingletonBehaviour<GameController>.Instance;
 	}
 
 	static string[] Texts(Component root)

@@ -446,22 +446,22 @@ public class SocialTests
 		UIToggle.current = null;
 	}
 
-	// The companion Hanna's field, visited from the friend list; the home field left.
-	internal static IngameController VisitHanna()
+	// The companion Hanna's field, visited from the friend list (with the visitor named, if one is); the home field left.
+	internal static IngameController VisitHanna(string visitor = null)
 	{
 		var list = OpenFriendList();
 		Tab(list, "tugutomoToggle", list.OnTugutomoButton);
 		Assert.True(Play.Until(() => Shown<FriendAvatarItem>(i => Player(i).nickname == "Hanna") != null));
-		return VisitBy(Shown<FriendAvatarItem>(i => Player(i).nickname == "Hanna").OnGotoOtherButton);
+		return VisitBy(Shown<FriendAvatarItem>(i => Player(i).nickname == "Hanna").OnGotoOtherButton, visitor);
 	}
 
-	// A visit from the button's handler, with the first one of the family picked.
-	static IngameController VisitBy(Action visit)
+	// A visit from the button's handler, with the visitor (or one of the family) picked.
+	static IngameController VisitBy(Action visit, string visitor = null)
 	{
 		var home = IngameController.Instance;
 		visit();
 		Assert.True(Play.Until(() => Shown<AvatarSelectItem>() != null));
-		Shown<AvatarSelectItem>().OnTap();
+		Shown<AvatarSelectItem>(i => visitor == null || i.avatar.name == visitor).OnTap();
 		Shown<AvatarSelectWindow>().OnDecideButton();
 		Assert.True(Play.Until(() => NewField(home), 20));
 		return home;
