@@ -9,6 +9,7 @@ using static Play;
 // ones, proposing on a neighbour's field and gifting costumes. The veteran's Ellen (1005, 20, single) has a
 // proposal from Henry (1103, of Hanna's family, player 2); Ivan (1201, 24, player 3) is single, and so is Hector (1104,
 // 22, of Hanna's family), at work on her field; Finn, newly wed, waits for costumes at the donation box. 100 crystals.
+// The noble player's Ellen has a proposal out to Hector, who hesitates.
 public class MarriageTests
 {
 	// Job 39: the church's search for singles, then an arranged proposal to one found (ChurchListView).
@@ -140,6 +141,35 @@ public class MarriageTests
 		Command("send AvatarListRequestSuccessWindow(Clone) OnCloseButtonClicked", () => Shown<ProposeRequestSuccessWindow>() == null);
 		Command("send OtherTerritoryDetailView(Clone) OnCancelButton", () => Shown<ProposeCancelWindow>() != null);
 		Command("send AvatarListCancelWindow(Clone) OnCancelButton", () => game.Avatars.FindByID(1005).ability.charm == charm - 3);
+
+		Assert.Empty(ReloadedProposals(game).Sent);
+	}
+
+	// Job 40: Hector hesitates over Ellen's proposal (the noble player's); in the church her seat's approaching button
+	// shows it, and its give-up (ChurchGiveUpWindow) takes the proposal back and frees her seat.
+	[Fact]
+	public void HesitantProposalIsGivenUpInTheChurch()
+	{
+		Home("noble");
+		Command("tap Facilities/ChurchFacility(Clone)", () => Shown<ChurchApproaching>() != null);
+		Command("send ChurchView(Clone)/UIGrid/00_Prefab(Clone) OnApproachingButton");
+		CloseSupplementalTutorial();
+
+		Command("send ChurchProposeWindow(Clone) OnCancelButtonClicked", () => GameObject.Find("ChurchGiveUpWindow(Clone)") != null);
+		Command("send ChurchGiveUpWindow(Clone) OnOKButtonClicked", () => Shown<ChurchApproaching>() == null && Shown<ChurchNotApproach>() != null);
+
+		Assert.Empty(ReloadedProposals(SingletonBehaviour<GameController>.Instance).Sent);
+	}
+
+	// Job 40: the same hesitation seen on Hanna's field, given up there (AvatarListGiveUpWindow).
+	[Fact]
+	public void HesitantProposalIsGivenUpOnANeighboursField()
+	{
+		var game = HectorOnHannasField("noble");
+		Assert.True(Field<UIButton>(Shown<OtherTerritoryDetailView>(), "giveupButton").gameObject.activeSelf);
+
+		Command("send OtherTerritoryDetailView(Clone) OnGiveupButton", () => GameObject.Find("AvatarListGiveUpWindow(Clone)") != null);
+		Command("send AvatarListGiveUpWindow(Clone) OnOKButtonClicked", () => Field<UIButton>(Shown<OtherTerritoryDetailView>(), "offerButton").isEnabled);
 
 		Assert.Empty(ReloadedProposals(game).Sent);
 	}
