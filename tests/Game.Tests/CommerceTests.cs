@@ -75,7 +75,8 @@ public class CommerceTests
 		return facilities.First(f => f.id == id);
 	}
 
-	// Job 55: an order picked on the board goes by truck; the truck, tapped when it is back, brings the order's money
+	// Job 55: an order picked on the board shows the goods it needs, held/needed, and goes by truck; the truck, tapped
+	// when it is back, brings the order's money
 	[Fact]
 	public void OrderSentByTruckBringsItsMoneyWhenTheTruckIsTapped()
 	{
@@ -89,6 +90,7 @@ public class CommerceTests
 		int held = Play.ItemAmount(required.mstItemId);
 
 		item.SendMessage("OnClick");
+		Assert.Equal(held + "/" + required.amount, Play.Shown<OrderBoardDetail>().consumptionItemList[0].NumLabel.text);
 		Play.Shown<OrderBoardWindow>().OnTruck();
 		var truck = UnityEngine.Object.FindObjectOfType<Truck>();
 		Assert.True(Play.Until(() => truck.ActionState == Truck.ActionStateType.Arrived, 30));
@@ -115,8 +117,9 @@ public class CommerceTests
 		Assert.Contains(board, o => o.id == next.id && o.number == order.number);
 	}
 
-	// Job 56: at rank 13 the princess's order, confirmed on the board, goes by truck (its missing dress bought with
-	// crystals); the truck, tapped when it is back, brings the rank points, and a new order is ready
+	// Job 56: at rank 13 the princess's order, confirmed on the board, shows its dress missing (0/1, in red) and goes by
+	// truck (the dress bought with crystals); the truck, tapped when it is back, brings the rank points, and a new order
+	// is ready
 	[Fact]
 	public void PrincessOrderSentByTruckBringsRankPoints()
 	{
@@ -131,6 +134,7 @@ public class CommerceTests
 		item.SendMessage("OnClick");
 		Play.Shown<ConfirmDialog>().OnOKButtonClicked();
 		Assert.True(order.IsEnabled);
+		Assert.Equal("[ff0000]0[-]/1", Play.Shown<OrderBoardDetail>().consumptionItemList[0].NumLabel.text);
 		Play.Shown<OrderBoardWindow>().OnTruck();
 		Play.Shown<ShortageItemDialog>().OnOKButtonClicked();
 		var truck = UnityEngine.Object.FindObjectOfType<Truck>();
