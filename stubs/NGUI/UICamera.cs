@@ -54,7 +54,8 @@ public class UICamera : MonoBehaviour
 	// The stand-in's own entry for the host's `tap` (NGUI has no such method): what this camera does when
 	// a finger presses and lifts on an object, OnPress(true), OnPress(false) and OnClick. The touch does
 	// not reach an object that is inactive, whose collider is off (as a UIButton switched off leaves it) or
-	// that has a UIButton switched off, nor any object while the UI camera of its layer takes no input.
+	// that has a UIButton switched off (a disabled UIButton component only runs no onClick), nor any object
+	// while the UI camera of its layer takes no input.
 	// False when the touch did not reach it.
 	public static bool Tap(GameObject go)
 	{
@@ -96,7 +97,7 @@ public class UICamera : MonoBehaviour
 		Collider col = NGUITools.Existing<Collider>(go);
 		if (col != null && !col.enabled) return false;
 		foreach (UIButton b in go.GetComponents<UIButton>())
-			if (!b.isEnabled) return false;
+			if (b.enabled && !b.isEnabled) return false;
 		return true;
 	}
 

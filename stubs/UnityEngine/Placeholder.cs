@@ -106,11 +106,16 @@ namespace UnityEngine
 		}
 
 		// The name Assets/prefabs.json knows an object by: its own, else its asset's path ("Barn/InventoryFacility",
-		// also for a copy the program renamed).
+		// also for a copy the program renamed), else its parent's name and its own, as a part of that prefab
+		// ("IngameUIRoot/UIToggle").
 		static string DataName(GameObject go)
 		{
 			string name = TemplateName(go.m_Name);
-			return Data[name] == null && go.m_Template != null ? go.m_Template : name;
+			if (Data[name] != null) return name;
+			if (go.m_Template != null) return go.m_Template;
+			Transform parent = go.m_Transform.m_Parent;
+			string part = (object)parent == null ? name : TemplateName(parent.m_GameObject.m_Name) + "/" + name;
+			return Data[part] != null ? part : name;
 		}
 
 		//==== Components asked of a placeholder
@@ -471,6 +476,12 @@ namespace UnityEngine
 					Type named = ComponentType(BaseName(name));
 					return s_Owner.gameObject.GetComponent(named != null && objectType.IsAssignableFrom(named) ? named : objectType);
 				}
+				// A component named by one of the object's parents is that parent's, as a prefab's part refers to its
+				// root (the bookmark toggle's button: its IngameUIRoot).
+				Type root = ComponentType(name);
+				for (Transform t = (object)s_Owner == null ? null : s_Owner.transform.m_Parent; (object)t != null; t = t.m_Parent)
+					if (root != null && objectType.IsAssignableFrom(root) && TemplateName(t.m_GameObject.m_Name) == name)
+						return t.m_GameObject.GetComponent(root);
 				// A part named by one of the object's own fields is that field's part, as a prefab's list refers to
 				// its parts (SelectRingWindow's lockButtons: its expensiveRingButton).
 				FieldInfo part = (object)s_Owner == null ? null : OwnField(s_Owner.GetType(), name);

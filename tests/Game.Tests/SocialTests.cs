@@ -228,20 +228,21 @@ public class SocialTests
 		Assert.Equal(SingletonBehaviour<GameController>.Instance.User.nickname, IngameController.Instance.User.nickname);
 	}
 
-	// Job 21: on a neighbour's field the bookmark toggle bookmarks the neighbour on the server
+	// Job 21: on a neighbour's field the bookmark toggle bookmarks the neighbour on the server, with no notice (its
+	// button is disabled below the limit), and a second tap takes the bookmark back
 	[Fact]
 	public void BookmarkToggleOnANeighboursFieldBookmarksThem()
 	{
 		Home();
 		VisitHanna();
 
-		Assert.True(UICamera.Tap(Field<UIToggle>(IngameController.Instance.IngameUIRoot, "bookmarkToggle").gameObject));
-
-		Assert.True(Play.Until(() => Bookmarks().Any(f => f.toUserId == 2)));
+		Play.Command("tap IngameUIRoot/UIToggle", () => Bookmarks().Any(f => f.toUserId == 2));
 		Assert.Equal(5, Bookmarks().Length);
+		Assert.Null(Shown<ConfirmDialog>(d => Label(d) == "ブックマークに空きがありません"));
+		Play.Command("tap IngameUIRoot/UIToggle", () => Bookmarks().Length == 4);
 	}
 
-	// Job 21: at the rank's bookmark limit (five) the toggle refuses one more
+	// Job 21: at the rank's bookmark limit (five) the toggle refuses one more, and its button shows the notice
 	[Fact]
 	public void BookmarkLimitRefusesOneMore()
 	{
@@ -249,8 +250,7 @@ public class SocialTests
 		GameServer.Server.Store.List("friends").Add(new Newtonsoft.Json.Linq.JObject { ["id"] = 9009, ["category"] = "Bookmark", ["fromUserId"] = 1, ["toUserId"] = 3 });
 		VisitHanna();
 
-		UICamera.Tap(Field<UIToggle>(IngameController.Instance.IngameUIRoot, "bookmarkToggle").gameObject);
-		Play.Until(() => false, 1);
+		Play.Command("tap IngameUIRoot/UIToggle", () => Shown<ConfirmDialog>(d => Label(d) == "ブックマークに空きがありません") != null);
 
 		Assert.Equal(5, IngameController.Instance.User.relationship.bookmarkCount);
 		Assert.DoesNotContain(Bookmarks(), f => f.toUserId == 2);
