@@ -352,6 +352,13 @@ namespace GameServer
 				if (proposal == null) return Server.Conflict("There is no proposal to cancel.");
 				proposal.Remove();
 				if (r.Bool("use_crystal")) S.Crystal(-(int)S.Mst["mstConfig"]["prices"]["proposalCancel"]);
+				// As the church's and the neighbour's field's free cancel: 3 charm, floored at 1; a hesitation given up
+				// costs none.
+				else if ((string)proposal["state"] != "Hesitant")
+				{
+					var ability = S.Avatar(r.Id)["ability"];
+					ability["charm"] = Math.Max((int)ability["charm"] - 3, 1);
+				}
 				return null;
 			});
 			Server.Add("DELETE", "/api/avatars/{id}/sent_proposal/cheer_up", r => {

@@ -43,7 +43,7 @@ public class MarriageTests
 		Assert.Equal(100 - CrystalCalculator.ProposalCancel, ReloadUser().Crystal);
 	}
 
-	// Job 40: cancelled for free instead, it costs Ellen charm, which a charm drop shows.
+	// Job 40: cancelled for free instead, it costs Ellen charm, which a charm drop shows and the server keeps.
 	[Fact]
 	public void ProposalCancelledForFreeCostsCharm()
 	{
@@ -55,6 +55,7 @@ public class MarriageTests
 
 		Assert.True(Play.Until(() => Shown<DropCharm>() != null));
 		Assert.Equal(charm - 3, game.Avatars.FindByID(1005).ability.charm);
+		Assert.Equal(charm - 3, Reloaded(1005).ability.charm);
 		Assert.Empty(ReloadedProposals(game).Sent);
 		Assert.Equal(100, ReloadUser().Crystal);
 	}
@@ -142,15 +143,17 @@ public class MarriageTests
 		Command("send OtherTerritoryDetailView(Clone) OnCancelButton", () => Shown<ProposeCancelWindow>() != null);
 		Command("send AvatarListCancelWindow(Clone) OnCancelButton", () => game.Avatars.FindByID(1005).ability.charm == charm - 3);
 
+		Assert.Equal(charm - 3, Reloaded(1005).ability.charm);
 		Assert.Empty(ReloadedProposals(game).Sent);
 	}
 
 	// Job 40: Hector hesitates over Ellen's proposal (the noble player's); in the church her seat's approaching button
-	// shows it, and its give-up (ChurchGiveUpWindow) takes the proposal back and frees her seat.
+	// shows it, and its give-up (ChurchGiveUpWindow) takes the proposal back, for no charm, and frees her seat.
 	[Fact]
 	public void HesitantProposalIsGivenUpInTheChurch()
 	{
 		Home("noble");
+		int charm = Reloaded(1005).ability.charm;
 		Command("tap Facilities/ChurchFacility(Clone)", () => Shown<ChurchApproaching>() != null);
 		Command("send ChurchView(Clone)/UIGrid/00_Prefab(Clone) OnApproachingButton");
 		CloseSupplementalTutorial();
@@ -159,6 +162,7 @@ public class MarriageTests
 		Command("send ChurchGiveUpWindow(Clone) OnOKButtonClicked", () => Shown<ChurchApproaching>() == null && Shown<ChurchNotApproach>() != null);
 
 		Assert.Empty(ReloadedProposals(SingletonBehaviour<GameController>.Instance).Sent);
+		Assert.Equal(charm, Reloaded(1005).ability.charm);
 	}
 
 	// Job 40: the same hesitation seen on Hanna's field, given up there (AvatarListGiveUpWindow).
