@@ -243,20 +243,21 @@ public class SocialTests
 		Assert.Equal(SingletonBehaviour<GameController>.Instance.User.nickname, IngameController.Instance.User.nickname);
 	}
 
-	// Job 21: on a neighbour's field the bookmark toggle bookmarks the neighbour on the server
+	// Job 21: on a neighbour's field the bookmark toggle bookmarks the neighbour on the server, with no notice (its
+	// button is disabled below the limit), and a second tap takes the bookmark back
 	[Fact]
 	public void BookmarkToggleOnANeighboursFieldBookmarksThem()
 	{
 		Home();
 		VisitHanna();
 
-		Assert.True(UICamera.Tap(Field<UIToggle>(IngameController.Instance.IngameUIRoot, "bookmarkToggle").gameObject));
-
-		Assert.True(Play.Until(() => Bookmarks().Any(f => f.toUserId == 2)));
+		Play.Command("tap IngameUIRoot/UIToggle", () => Bookmarks().Any(f => f.toUserId == 2));
 		Assert.Equal(5, Bookmarks().Length);
+		Assert.Null(Shown<ConfirmDialog>(d => Label(d) == "ブックマークに空きがありません"));
+		Play.Command("tap IngameUIRoot/UIToggle", () => Bookmarks().Length == 4);
 	}
 
-	// Job 21: at the rank's bookmark limit (five) the toggle refuses one more
+	// Job 21: at the rank's bookmark limit (five) the toggle refuses one more, and its button shows the notice
 	[Fact]
 	public void BookmarkLimitRefusesOneMore()
 	{
@@ -264,8 +265,7 @@ public class SocialTests
 		GameServer.Server.Store.List("friends").Add(new Newtonsoft.Json.Linq.JObject { ["id"] = 9009, ["category"] = "Bookmark", ["fromUserId"] = 1, ["toUserId"] = 3 });
 		VisitHanna();
 
-		UICamera.Tap(Field<UIToggle>(IngameController.Instance.IngameUIRoot, "bookmarkToggle").gameObject);
-		Play.Until(() => false, 1);
+		Play.Command("tap IngameUIRoot/UIToggle", () => Shown<ConfirmDialog>(d => Label(d) == "ブックマークに空きがありません") != null);
 
 		Assert.Equal(5, IngameController.Instance.User.relationship.bookmarkCount);
 		Assert.DoesNotContain(Bookmarks(), f => f.toUserId == 2);
@@ -471,22 +471,22 @@ public class SocialTests
 		return item;
 	}
 
-	// The companion Hanna's field, visited from the friend list; the home field left.
-	internal static IngameController VisitHanna()
+	// The companion Hanna's field, visited from the friend list (with the visitor named, if one is); the home field left.
+	internal static IngameController VisitHanna(string visitor = null)
 	{
 		var list = OpenFriendList();
 		Tab(list, "tugutomoToggle", list.OnTugutomoButton);
 		Assert.True(Play.Until(() => Shown<FriendAvatarItem>(i => Player(i).nickname == "Hanna") != null));
-		return VisitBy(Shown<FriendAvatarItem>(i => Player(i).nickname == "Hanna").OnGotoOtherButton);
+		return VisitBy(Shown<FriendAvatarItem>(i => Player(i).nickname == "Hanna").OnGotoOtherButton, visitor);
 	}
 
-	// A visit from the button's handler, with the first one of the family picked.
-	static IngameController VisitBy(Action visit)
+	// A visit from the button's handler, with the visitor (or one of the family) picked.
+	static IngameController VisitBy(Action visit, string visitor = null)
 	{
 		var home = IngameController.Instance;
 		visit();
 		Assert.True(Play.Until(() => Shown<AvatarSelectItem>() != null));
-		Shown<AvatarSelectItem>().OnTap();
+		Shown<AvatarSelectItem>(i => visitor == null || i.avatar.name == visitor).OnTap();
 		Shown<AvatarSelectWindow>().OnDecideButton();
 		Assert.True(Play.Until(() => NewField(home), 20));
 		return home;
