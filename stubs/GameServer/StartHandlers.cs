@@ -97,7 +97,8 @@ namespace GameServer
 
 			Server.Add("POST", "/api/user/modernize", r => new JObject {
 				["user"] = S.User,
-				["avatars"] = S.List("avatars"),
+				// A retired member is kept for the family tree, but the client files every avatar sent here as a worker.
+				["avatars"] = new JArray(S.List("avatars").Where(a => !(bool)a["retired"])),
 				["facilities"] = S.List("facilities"),
 				["items"] = S.List("items"),
 				["costumes"] = S.List("costumes"),

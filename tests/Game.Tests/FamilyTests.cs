@@ -220,18 +220,24 @@ public class FamilyTests
 		Assert.Equal(1001, Await<CostumeModel[]>(done => CostumeModel.Index(done)).First(c => c.mstCostumeId == 3).avatarId);
 	}
 
-	// Job 33: voluntary retirement of a member (RetireConfirmWindow -> EventRetire).
+	// Job 33: voluntary retirement of a member (her detail's retire button, the butler's OK, RetireConfirmWindow ->
+	// EventRetire): she leaves the workers and raises the rank points, and signed in again she is not back among them.
 	[Fact]
 	public void RetiredMemberLeavesAndRaisesTheRankPoints()
 	{
-		var game = VeteranInTown();
-		var beth = game.Avatars.FindByID(1002);
+		Detail("Beth");
+		Command("send AvatarDetailView(Clone) OnRetireButton", () => Shown<ButlerConfirmDialog>() != null);
+		Command("send ButlerConfirmDialog(Clone) OnOKButtonClicked", () => Shown<RetireConfirmWindow>() != null);
+		Command("send RetireConfirmWindow(Clone) OnOKButton", () => GameObject.Find("CutinRetire(Clone)") != null);
+		Command("send CutinRetire(Clone) OnCloseButtonClicked", () => IngameState() == "Normal");
+		var hud = HudFigures();
 
-		var report = Await<CalculatedModel>(done => beth.Retire(done));
+		SignInAgain();
 
-		Assert.True(report.increaseRankPoint > 0);
 		Assert.True(Reloaded(1002).retired);
-		Assert.Equal(200 + report.increaseRankPoint, ReloadUser().status.rankPoint);
+		Assert.True(ReloadUser().status.rankPoint > 200);
+		Assert.DoesNotContain(SingletonBehaviour<AvatarManager>.Instance.Workers, a => a.id == 1002);
+		Assert.Equal(hud, HudFigures());
 	}
 
 	// Job 33: the head retires and hands the house to the heir chosen (InheritSelectView -> EventRetireHead).

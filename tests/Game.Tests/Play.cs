@@ -158,10 +158,31 @@ public static class Play
 		}
 	}
 
+	// Signs in again as a player does: Settings' family tree, and back to the town, which signs in anew coming home.
+	public static void SignInAgain()
+	{
+		Command("send IngameUIRoot OnSettingButtonClicked", () => GameObject.Find("SettingView(Clone)") != null);
+		Command("send SettingView(Clone) OnFamilyTreeButtonClicked", () => SceneController.Current is FamilyTreeController && SceneController.Current.Loaded);
+		Command("back", () => SceneController.Current is IngameController && SceneController.Current.Loaded);
+		Assert.True(Until(() => { CloseNews(null); return IngameState() == "Normal"; }, 30));
+	}
+
 	// The text of a HUD label (IngameUIRoot's moneyLabel, diamondLabel, levelLabel, ...).
 	public static string Hud(string label)
 	{
 		return Field<UILabel>(IngameController.Instance.IngameUIRoot, label).text;
+	}
+
+	// The HUD's money, crystals, workers, level, exp and rank points, once its icons have landed and its counters have run
+	// up to what the player holds.
+	public static string[] HudFigures()
+	{
+		var user = Field<UserModel>(IngameController.Instance.IngameUIRoot, "cachedUser");
+		var held = SingletonBehaviour<GameController>.Instance.User;
+		Assert.True(Until(() => user.Money == held.Money && user.Crystal == held.Crystal && user.ExpPoint == held.ExpPoint && user.RankPoint == held.RankPoint
+			&& Hud("moneyLabel") == user.Money.ToString() && Hud("diamondLabel") == user.Crystal.ToString()
+			&& Hud("expPointLabel") == user.IncrementalDifferenceExp().ToString() && Hud("rankPointLabel") == user.IncrementalDifferenceRankPoint().ToString()));
+		return new[] { "moneyLabel", "diamondLabel", "avatarLabel", "levelLabel", "expPointLabel", "rankPointLabel" }.Select(Hud).ToArray();
 	}
 
 	public static string IngameState()
