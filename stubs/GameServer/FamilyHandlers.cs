@@ -37,7 +37,7 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// Brings a new avatar into the family as the spouse of a family member.
+		/// Brings a new avatar into a family (the player's or another's) as the spouse of its member.
 		/// </summary>
 		public static JObject JoinFamily(JObject newcomer, JObject partner)
 		{
@@ -51,7 +51,7 @@ namespace GameServer
 			if ((string)avatar["origin"] == "Local") avatar["origin"] = "Foreign";
 			partner["spouseId"] = avatar["id"];
 			partner["marriageActivity"] = false;
-			S.List("avatars").Add(avatar);
+			((JArray)partner.Parent).Add(avatar);
 			return avatar;
 		}
 
@@ -384,12 +384,9 @@ namespace GameServer
 				if (to["spouseId"].Type != JTokenType.Null) return Server.Conflict("The avatar is already married.");
 				var from = OtherAvatar((int)proposal["fromAvatarId"]);
 				var answer = Proposals().First(p => JToken.DeepEquals(p["id"], proposal["id"]));
-				// The proposing avatar moves into this family.
-				if (from != null)
-				{
-					from.Remove();
-					JoinFamily(from, to);
-				}
+				// The member marries into the proposer's family (EventMarry, AvatarManager.MarryInto) and leaves this one.
+				to.Remove();
+				if (from != null) JoinFamily(to, from);
 				proposal.Remove();
 				answer["state"] = "Accepted";
 				answer["toRewardRankPoint"] = 10;

@@ -73,21 +73,24 @@ public class MarriageTests
 	}
 
 	// Job 41: accepting a received proposal (Ellen's detail, its offer button, the offer's accept, the butler's and the
-	// accept window's OK): the proposer joins the family as the spouse.
+	// accept window's OK): Ellen marries into Henry's family and leaves hers, and signed in again she is still gone.
 	[Fact]
-	public void AcceptedProposalBringsTheProposerIntoTheFamily()
+	public void AcceptedProposalSendsTheMemberIntoTheProposersFamily()
 	{
-		Offer().OnAcceptButton();
-		Assert.True(Play.Until(() => Shown<ButlerConfirmDialog>() != null));
-		Shown<ButlerConfirmDialog>().OnOKButtonClicked();
-		Assert.True(Play.Until(() => Shown<ConfirmDialog>(d => d.name == "ProposeAcceptWindow(Clone)") != null));
+		Offer();
+		Command("send offerAvatarItemPrefab(Clone) OnAcceptButton", () => Shown<ButlerConfirmDialog>() != null);
+		Command("send ButlerConfirmDialog(Clone) OnOKButtonClicked", () => GameObject.Find("ProposeAcceptWindow(Clone)") != null);
+		Command("send ProposeAcceptWindow(Clone) OnOKButtonClicked", () => GameObject.Find("CutinMarry(Clone)") != null);
+		Command("send CutinMarry(Clone) OnCloseButtonClicked", () => IngameState() == "Normal");
+		var hud = HudFigures();
 
-		Shown<ConfirmDialog>(d => d.name == "ProposeAcceptWindow(Clone)").OnOKButtonClicked();
+		SignInAgain();
 
-		Assert.True(Play.Until(() => Shown<EventMarry>() != null));
-		Assert.Equal(1005, Avatars().First(a => a.id == 1103).spouseId);
+		Assert.DoesNotContain(SingletonBehaviour<AvatarManager>.Instance.Workers, a => a.id == 1005);
+		Assert.Equal(1103, Await<AvatarModel>(done => AvatarModel.Show(1005, done)).spouseId);
 		Assert.True(ReloadUser().status.rankPoint > 200);
 		Assert.Empty(ReloadedProposals(SingletonBehaviour<GameController>.Instance).Received);
+		Assert.Equal(hud, HudFigures());
 	}
 
 	// Job 41: refusing a received proposal (the offer's refuse and the reject window's OK), and blocking its sender's
