@@ -367,14 +367,27 @@ namespace GameServer
 			Server.Add("PATCH", "/api/avatars/{id}/sent_proposal/retry", r => {
 				var proposal = sent(r);
 				if (proposal == null) return Server.Conflict("There is no proposal to retry.");
+				int compatibility = (int)proposal["compatibility"];
+				// The dear ring wins the hesitating partner over; the plain one only where they get on, as an offer is taken
+				// (MarriageOfferView: a negative compatibility stays hesitant). Refused, it is Rejected (ChurchView.RetryFailed).
+				if (!r.Bool("use_crystal") && compatibility < 0)
+				{
+					proposal["state"] = "Rejected";
+					return new JObject { ["result"] = false };
+				}
 				if (r.Bool("use_crystal"))
 				{
 					// As CrystalCalculator.ProposalRetry: the worse the compatibility, the dearer.
-					int compatibility = (int)proposal["compatibility"];
 					S.Crystal(-(compatibility < -40 ? 30 : compatibility < -30 ? 20 : compatibility < -20 ? 15 : compatibility < -10 ? 10 : compatibility < 0 ? 5 : 0));
 				}
-				proposal["state"] = "Pending";
-				proposal["invalidateAt"] = Store.After(86400);
+				// Won, the partner marries into the family (ChurchView.RetrySuccess plays EventProposeSuccess's wedding).
+				var to = OtherAvatar((int)proposal["toAvatarId"]);
+				if (to != null)
+				{
+					to.Remove();
+					JoinFamily(to, S.Avatar(r.Id));
+				}
+				proposal.Remove();
 				return new JObject { ["result"] = true };
 			});
 			Server.Add("PATCH", "/api/avatars/{id}/received_proposals/accept", r => {

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Object = UnityEngine.Object;
 using Xunit;
@@ -70,6 +71,36 @@ public class MarriageTests
 		proposal.Cancel(false, () => { }, message => conflict = message);
 
 		Assert.True(Play.Until(() => conflict != null));
+	}
+
+	// Job 40: a proposal the partner hesitates over, retried with the plain ring where the two get on: the proposal and
+	// wedding cut-ins play, Ivan joins the family and Ellen's seat is gone, and so it stays after signing in again.
+	[Fact]
+	public void ProposalRetriedWithThePlainRingMarriesTheCouple()
+	{
+		RetryWithThePlainRing(20, "CutinProposeSuccess(Clone)");
+		Command("send CutinProposeSuccess(Clone) OnCloseButtonClicked", () => GameObject.Find("CutinMarriage(Clone)") != null);
+		Command("send CutinMarriage(Clone) OnCloseButtonClicked", () => Shown<ChurchApproaching>() == null && IngameState() == "UI");
+		var hud = HudFigures();
+
+		SignInAgain();
+
+		Assert.Equal(1201, Reloaded(1005).spouseId);
+		Assert.Contains(SingletonBehaviour<AvatarManager>.Instance.Workers, a => a.id == 1201);
+		Assert.Empty(ReloadedProposals(SingletonBehaviour<GameController>.Instance).Sent);
+		Assert.Equal(hud, HudFigures());
+	}
+
+	// Job 40: where they do not get on, the plain ring is refused: the failure cut-in plays, and the proposal is kept
+	// refused, at no cost, with Ellen single.
+	[Fact]
+	public void ProposalRetriedWithThePlainRingIsRefusedWhereTheyDoNotGetOn()
+	{
+		RetryWithThePlainRing(-15, "CutinProposeFail(Clone)");
+
+		Assert.True(ReloadedProposals(SingletonBehaviour<GameController>.Instance).Sent.Single().Rejected);
+		Assert.Null(Reloaded(1005).spouseId);
+		Assert.Equal(100, ReloadUser().Crystal);
 	}
 
 	// Job 41: accepting a received proposal (Ellen's detail, its offer button, the offer's accept, the butler's and the
@@ -196,6 +227,25 @@ public class MarriageTests
 		Shown<ProposeApproachWindow>().OnOKButtonClicked();
 		Assert.True(Play.Until(() => Shown<ProposeCancelWindow>() != null));
 		return Shown<ProposeCancelWindow>();
+	}
+
+	// Ellen's arranged proposal to Ivan, which the server marks as hesitated over, retried from the church (the seat's
+	// approaching button, the help page, the approach window's ring button, the plain ring and the approach window's OK)
+	// up to the cut-in named.
+	static void RetryWithThePlainRing(int compatibility, string cutin)
+	{
+		Home();
+		GameServer.Server.Store.List("proposals").Add(new JObject {
+			["id"] = 9602, ["approach"] = "Arranged", ["fromAvatarId"] = 1005, ["toAvatarId"] = 1201, ["compatibility"] = compatibility,
+			["fromRewardRankPoint"] = 0, ["toRewardRankPoint"] = 0, ["state"] = "Hesitant", ["invalidateAt"] = GameServer.Store.After(86400),
+			["isRealFriend"] = false, ["isGameFriend"] = false, ["mstProposalRejectMessageId"] = null });
+		Command("tap ChurchFacility(Clone)", () => Shown<ChurchApproaching>() != null);
+		Command("send 00_Prefab(Clone) OnApproachingButton");
+		CloseSupplementalTutorial();
+		Assert.True(Play.Until(() => Shown<ProposeApproachWindow>() != null));
+		Command("send ChurchProposeWindow(Clone) OnOKButtonClicked", () => Shown<ChurchSelectRingWindow>() != null && Shown<ProposeApproachWindow>() == null);
+		Command("send ChurchSelectRingWindow(Clone) OnRingButton", () => Shown<ProposeApproachWindow>() != null && Shown<ChurchSelectRingWindow>() == null);
+		Command("send ChurchProposeWindow(Clone) OnOKButtonClicked", () => GameObject.Find(cutin) != null);
 	}
 
 	static string[] Texts(Component root)
