@@ -216,9 +216,8 @@ namespace GameServer
 			Server.Add("POST", "/api/tutorials/aunt_marriage", r => {
 				var aunt = S.Avatar(r.Int("avatar_id"));
 				if (aunt == null) return Server.Conflict("No such avatar.");
-				string gender = (string)aunt["gender"] == "Male" ? "Female" : "Male";
-				var template = S.Templates["npcs"].First(t => (string)t["gender"] == gender && (string)t["relationship"] != "newComer");
-				FamilyHandlers.JoinFamily(S.FromTemplate(template), aunt);
+				// She marries out, as EventMarry plays it (AvatarManager.MarryInto): she leaves the family.
+				aunt.Remove();
 				S.RankPoint(20);
 				return null;
 			});

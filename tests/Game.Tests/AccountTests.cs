@@ -147,26 +147,43 @@ public class AccountTests
 		Assert.True(Play.Until(() => Shown<Indicator>() != null));
 	}
 
-	// Job 6: at the Proposal step the spouse picked in the window that opens is given the ring (the crystal ring locked in
-	// the tutorial), and after the wedding the indicator points at the church
+	// Job 6: at the Marriage step the aunt takes the offer her detail at My House shows and marries out; at the Proposal
+	// step the spouse picked in the window that opens is given the ring (the crystal ring locked in the tutorial), and
+	// after the wedding the indicator points at the church. Its tap ends the tutorial, and signed in again the family
+	// and the HUD are as the program left them
 	[Fact]
-	public void TheTutorialsProposalIsMadeWithTheRingAndLeadsToTheChurch()
+	public void TheTutorialsMarriagesLeaveTheFamilyAsShownAfterSigningInAgain()
 	{
 		ToAvatarCreate();
 		CreateFamily("Hanako");
 		Shown<BrotherView>().OnOkButton();
-		GameServer.Server.Store.User["tutorialState"] = "Proposal";
+		GameServer.Server.Store.User["tutorialState"] = "Marriage";
 		Shown<AvatarCreateStartView>().OnOkButton();
-		Assert.True(Play.Until(() => Shown<BringFriendItem>() != null, 30));
+		Assert.True(Play.Until(() => Shown<Indicator>() != null && Shown<Indicator>().target.GetComponent<MyHouseFacility>() != null, 30));
 
+		Command("tap MyHouseFacility(Clone)", () => Shown<RetirableAvatarItem>() != null);
+		Command("send AvatarListWindow(Clone)/UIGrid/item002 AvatarListItemsTap", () => Shown<AvatarDetailView>() != null);
+		Command("send AvatarDetailView(Clone) OnOfferButton", () => Shown<OfferAvatarItem>() != null);
+		Command("send offerAvatarItemPrefab(Clone) OnAcceptButton", () => Shown<ButlerConfirmDialog>() != null);
+		Command("send ButlerConfirmDialog(Clone) OnOKButtonClicked", () => GameObject.Find("ProposeAcceptWindow(Clone)") != null);
+		Command("send ProposeAcceptWindow(Clone) OnOKButtonClicked", () => GameObject.Find("CutinMarry(Clone)") != null);
+		Command("send CutinMarry(Clone) OnCloseButtonClicked", () => Shown<BringFriendItem>() != null);
 		Command("send BringFriendWindow(Clone)/MainPanel/BringFriendView(Clone)/UIGrid/0000Prefab(Clone) OnProposalButton");
 		Command("send AvatarListProposeWindow(Clone) OnOKButtonClicked", () => Shown<SelectRingWindow>() != null);
 		Assert.True(Play.Until(() => !Field<UIButton>(Shown<SelectRingWindow>(), "expensiveRingButton").isEnabled));
 		Command("send SelectRingWindow(Clone) OnRingButton", () => GameObject.Find("CutinProposeSuccess(Clone)") != null);
 		Command("send CutinProposeSuccess(Clone) OnCloseButtonClicked", () => GameObject.Find("CutinMarriage(Clone)") != null);
 		Command("send CutinMarriage(Clone) OnCloseButtonClicked");
-
 		Assert.True(Play.Until(() => Shown<Indicator>() != null && Shown<Indicator>().target.GetComponent<ChurchFacility>() != null, 20));
+		Command("tap ChurchFacility(Clone)", () => Shown<ChurchWindow>() != null);
+		Command("send ChurchWindow(Clone) OnCloseButtonClicked", () => IngameState() == "Normal");
+		var hud = HudFigures();
+
+		SignInAgain();
+
+		Assert.Equal(new[] { "Anna", "Bruno", "Noah" }, SingletonBehaviour<AvatarManager>.Instance.Workers.Select(a => a.name).OrderBy(n => n));
+		// The money apart: the day's login bonus, held back in the tutorial, is paid at this sign-in.
+		Assert.Equal(hud.Skip(1), HudFigures().Skip(1));
 	}
 
 	// Job 6: the last step: the church the indicator points at, tapped, ends the tutorial on the server, and the HUD's
