@@ -37,7 +37,7 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// Brings a new avatar into the family as the spouse of a family member.
+		/// Brings a new avatar into a family (the player's or another's) as the spouse of its member.
 		/// </summary>
 		public static JObject JoinFamily(JObject newcomer, JObject partner)
 		{
@@ -51,7 +51,7 @@ namespace GameServer
 			if ((string)avatar["origin"] == "Local") avatar["origin"] = "Foreign";
 			partner["spouseId"] = avatar["id"];
 			partner["marriageActivity"] = false;
-			S.List("avatars").Add(avatar);
+			((JArray)partner.Parent).Add(avatar);
 			return avatar;
 		}
 
@@ -375,14 +375,27 @@ namespace GameServer
 			Server.Add("PATCH", "/api/avatars/{id}/sent_proposal/retry", r => {
 				var proposal = sent(r);
 				if (proposal == null) return Server.Conflict("There is no proposal to retry.");
+				int compatibility = (int)proposal["compatibility"];
+				// The dear ring wins the hesitating partner over; the plain one only where they get on, as an offer is taken
+				// (MarriageOfferView: a negative compatibility stays hesitant). Refused, it is Rejected (ChurchView.RetryFailed).
+				if (!r.Bool("use_crystal") && compatibility < 0)
+				{
+					proposal["state"] = "Rejected";
+					return new JObject { ["result"] = false };
+				}
 				if (r.Bool("use_crystal"))
 				{
 					// As CrystalCalculator.ProposalRetry: the worse the compatibility, the dearer.
-					int compatibility = (int)proposal["compatibility"];
 					S.Crystal(-(compatibility < -40 ? 30 : compatibility < -30 ? 20 : compatibility < -20 ? 15 : compatibility < -10 ? 10 : compatibility < 0 ? 5 : 0));
 				}
-				proposal["state"] = "Pending";
-				proposal["invalidateAt"] = Store.After(86400);
+				// Won, the partner marries into the family (ChurchView.RetrySuccess plays EventProposeSuccess's wedding).
+				var to = OtherAvatar((int)proposal["toAvatarId"]);
+				if (to != null)
+				{
+					to.Remove();
+					JoinFamily(to, S.Avatar(r.Id));
+				}
+				proposal.Remove();
 				return new JObject { ["result"] = true };
 			});
 			Server.Add("PATCH", "/api/avatars/{id}/received_proposals/accept", r => {
@@ -392,12 +405,9 @@ namespace GameServer
 				if (to["spouseId"].Type != JTokenType.Null) return Server.Conflict("The avatar is already married.");
 				var from = OtherAvatar((int)proposal["fromAvatarId"]);
 				var answer = Proposals().First(p => JToken.DeepEquals(p["id"], proposal["id"]));
-				// The proposing avatar moves into this family.
-				if (from != null)
-				{
-					from.Remove();
-					JoinFamily(from, to);
-				}
+				// The member marries into the proposer's family (EventMarry, AvatarManager.MarryInto) and leaves this one.
+				to.Remove();
+				if (from != null) JoinFamily(to, from);
 				proposal.Remove();
 				answer["state"] = "Accepted";
 				answer["toRewardRankPoint"] = 10;

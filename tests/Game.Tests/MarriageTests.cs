@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Object = UnityEngine.Object;
 using Xunit;
@@ -74,22 +75,55 @@ public class MarriageTests
 		Assert.True(Play.Until(() => conflict != null));
 	}
 
-	// Job 41: accepting a received proposal (Ellen's detail, its offer button, the offer's accept, the butler's and the
-	// accept window's OK): the proposer joins the family as the spouse.
+	// Job 40: a proposal the partner hesitates over, retried with the plain ring where the two get on: the proposal and
+	// wedding cut-ins play, Ivan joins the family and Ellen's seat is gone, and so it stays after signing in again.
 	[Fact]
-	public void AcceptedProposalBringsTheProposerIntoTheFamily()
+	public void ProposalRetriedWithThePlainRingMarriesTheCouple()
 	{
-		Offer().OnAcceptButton();
-		Assert.True(Play.Until(() => Shown<ButlerConfirmDialog>() != null));
-		Shown<ButlerConfirmDialog>().OnOKButtonClicked();
-		Assert.True(Play.Until(() => Shown<ConfirmDialog>(d => d.name == "ProposeAcceptWindow(Clone)") != null));
+		RetryWithThePlainRing(20, "CutinProposeSuccess(Clone)");
+		Command("send CutinProposeSuccess(Clone) OnCloseButtonClicked", () => GameObject.Find("CutinMarriage(Clone)") != null);
+		Command("send CutinMarriage(Clone) OnCloseButtonClicked", () => Shown<ChurchApproaching>() == null && IngameState() == "UI");
+		var hud = HudFigures();
 
-		Shown<ConfirmDialog>(d => d.name == "ProposeAcceptWindow(Clone)").OnOKButtonClicked();
+		SignInAgain();
 
-		Assert.True(Play.Until(() => Shown<EventMarry>() != null));
-		Assert.Equal(1005, Avatars().First(a => a.id == 1103).spouseId);
+		Assert.Equal(1201, Reloaded(1005).spouseId);
+		Assert.Contains(SingletonBehaviour<AvatarManager>.Instance.Workers, a => a.id == 1201);
+		Assert.Empty(ReloadedProposals(SingletonBehaviour<GameController>.Instance).Sent);
+		Assert.Equal(hud, HudFigures());
+	}
+
+	// Job 40: where they do not get on, the plain ring is refused: the failure cut-in plays, and the proposal is kept
+	// refused, at no cost, with Ellen single.
+	[Fact]
+	public void ProposalRetriedWithThePlainRingIsRefusedWhereTheyDoNotGetOn()
+	{
+		RetryWithThePlainRing(-15, "CutinProposeFail(Clone)");
+
+		Assert.True(ReloadedProposals(SingletonBehaviour<GameController>.Instance).Sent.Single().Rejected);
+		Assert.Null(Reloaded(1005).spouseId);
+		Assert.Equal(100, ReloadUser().Crystal);
+	}
+
+	// Job 41: accepting a received proposal (Ellen's detail, its offer button, the offer's accept, the butler's and the
+	// accept window's OK): Ellen marries into Henry's family and leaves hers, and signed in again she is still gone.
+	[Fact]
+	public void AcceptedProposalSendsTheMemberIntoTheProposersFamily()
+	{
+		Offer();
+		Command("send offerAvatarItemPrefab(Clone) OnAcceptButton", () => Shown<ButlerConfirmDialog>() != null);
+		Command("send ButlerConfirmDialog(Clone) OnOKButtonClicked", () => GameObject.Find("ProposeAcceptWindow(Clone)") != null);
+		Command("send ProposeAcceptWindow(Clone) OnOKButtonClicked", () => GameObject.Find("CutinMarry(Clone)") != null);
+		Command("send CutinMarry(Clone) OnCloseButtonClicked", () => IngameState() == "Normal");
+		var hud = HudFigures();
+
+		SignInAgain();
+
+		Assert.DoesNotContain(SingletonBehaviour<AvatarManager>.Instance.Workers, a => a.id == 1005);
+		Assert.Equal(1103, Await<AvatarModel>(done => AvatarModel.Show(1005, done)).spouseId);
 		Assert.True(ReloadUser().status.rankPoint > 200);
 		Assert.Empty(ReloadedProposals(SingletonBehaviour<GameController>.Instance).Received);
+		Assert.Equal(hud, HudFigures());
 	}
 
 	// Job 41: refusing a received proposal (the offer's refuse and the reject window's OK), and blocking its sender's
@@ -236,6 +270,25 @@ public class MarriageTests
 		if (Play.Until(() => Shown<SupplementTutorialWindow>() != null, 2)) CloseSupplementalTutorial();
 		Command("tap Avatars/Prefab(Clone)", () => Shown<OtherTerritoryDetailView>() != null);
 		return SingletonBehaviour<GameController>.Instance;
+	}
+
+	// Ellen's arranged proposal to Ivan, which the server marks as hesitated over, retried from the church (the seat's
+	// approaching button, the help page, the approach window's ring button, the plain ring and the approach window's OK)
+	// up to the cut-in named.
+	static void RetryWithThePlainRing(int compatibility, string cutin)
+	{
+		Home();
+		GameServer.Server.Store.List("proposals").Add(new JObject {
+			["id"] = 9602, ["approach"] = "Arranged", ["fromAvatarId"] = 1005, ["toAvatarId"] = 1201, ["compatibility"] = compatibility,
+			["fromRewardRankPoint"] = 0, ["toRewardRankPoint"] = 0, ["state"] = "Hesitant", ["invalidateAt"] = GameServer.Store.After(86400),
+			["isRealFriend"] = false, ["isGameFriend"] = false, ["mstProposalRejectMessageId"] = null });
+		Command("tap ChurchFacility(Clone)", () => Shown<ChurchApproaching>() != null);
+		Command("send 00_Prefab(Clone) OnApproachingButton");
+		CloseSupplementalTutorial();
+		Assert.True(Play.Until(() => Shown<ProposeApproachWindow>() != null));
+		Command("send ChurchProposeWindow(Clone) OnOKButtonClicked", () => Shown<ChurchSelectRingWindow>() != null && Shown<ProposeApproachWindow>() == null);
+		Command("send ChurchSelectRingWindow(Clone) OnRingButton", () => Shown<ProposeApproachWindow>() != null && Shown<ChurchSelectRingWindow>() == null);
+		Command("send ChurchProposeWindow(Clone) OnOKButtonClicked", () => GameObject.Find(cutin) != null);
 	}
 
 	static string[] Texts(Component root)
