@@ -260,7 +260,7 @@ public static class Program
 		}
 		if (!FingerGestures.RaiseTap(target, Vector2.zero))
 		{
-			Console.WriteLine("tap refused (input locked or on the UI)");
+			Console.WriteLine("tap refused (input locked, on the UI or its collider off)");
 		}
 	}
 

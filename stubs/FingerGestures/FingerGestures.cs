@@ -35,7 +35,8 @@ public class FingerGestures : MonoBehaviour
 	/// Host hook: one finger (index 0) taps the screen at position (pixels) on selection, the object under
 	/// it (null for none). As the scene's tap recognizer would, it sends the message OnTap with a
 	/// TapGesture to every active object that takes it. Returns false, and sends nothing, while gestures
-	/// are stopped or when GlobalTouchFilter turns the touch away (it landed on the UI).
+	/// are stopped, when GlobalTouchFilter turns the touch away (it landed on the UI) or when the
+	/// selection's collider is off (the tap reaches nothing there).
 	/// </summary>
 	public static bool RaiseTap(GameObject selection, Vector2 position)
 	{
@@ -43,6 +44,9 @@ public class FingerGestures : MonoBehaviour
 			return false;
 		}
 		if (GlobalTouchFilter != null && !GlobalTouchFilter(0, position)) {
+			return false;
+		}
+		if (Hit(selection) != selection) {
 			return false;
 		}
 		var finger = new Finger(0, position);
@@ -55,13 +59,13 @@ public class FingerGestures : MonoBehaviour
 
 	/// <summary>
 	/// Host hook: one finger (index 0) goes down on selections[0] at positions[0], moves over the other
-	/// selections at their positions and lifts on the last. As the scene's finger detectors and drag
-	/// recognizers would, it sends OnFingerDown, the DragGesture (Started on the first selection, Updated on
-	/// each next one, Ended on the last) as OnFingerDrag and OnDrag, and OnFingerUp, to every active script
-	/// that takes them, while gestures run and GlobalTouchFilter lets the touch through where it begins. The
-	/// items that NGUI is dragging (UIDragDropItem.draggedItems) switch a recognizer of their own on for the
-	/// drag: it sends them the gesture as OnFingerGestureDrag wherever the finger began. False when no one
-	/// was sent anything.
+	/// selections at their positions and lifts on the last (an object whose collider is off as the finger
+	/// comes is not hit). As the scene's finger detectors and drag recognizers would, it sends OnFingerDown,
+	/// the DragGesture (Started on the first selection, Updated on each next one, Ended on the last) as
+	/// OnFingerDrag and OnDrag, and OnFingerUp, to every active script that takes them, while gestures run
+	/// and GlobalTouchFilter lets the touch through where it begins. The items that NGUI is dragging
+	/// (UIDragDropItem.draggedItems) switch a recognizer of their own on for the drag: it sends them the
+	/// gesture as OnFingerGestureDrag wherever the finger began. False when no one was sent anything.
 	/// </summary>
 	public static bool RaiseDrag(GameObject[] selections, Vector2[] positions)
 	{
@@ -75,12 +79,12 @@ public class FingerGestures : MonoBehaviour
 		}
 		int last = selections.Length - 1;
 		if (global) {
-			Send("OnFingerDown", new FingerDownEvent(new Finger(0, positions[0]), selections[0]));
+			Send("OnFingerDown", new FingerDownEvent(new Finger(0, positions[0]), Hit(selections[0])));
 		}
 		for (int i = 0; i <= last + 1; i++) {
 			int at = Mathf.Min(i, last);
 			var phase = i == 0 ? ContinuousGesturePhase.Started : i <= last ? ContinuousGesturePhase.Updated : ContinuousGesturePhase.Ended;
-			var gesture = new DragGesture(new Finger(0, positions[at]), selections[at], phase, i == 0 || i > last ? Vector2.zero : positions[i] - positions[i - 1]);
+			var gesture = new DragGesture(new Finger(0, positions[at]), Hit(selections[at]), phase, i == 0 || i > last ? Vector2.zero : positions[i] - positions[i - 1]);
 			if (global) {
 				Send("OnFingerDrag", gesture);
 				Send("OnDrag", gesture);
@@ -92,7 +96,7 @@ public class FingerGestures : MonoBehaviour
 			}
 		}
 		if (global) {
-			Send("OnFingerUp", new FingerUpEvent(new Finger(0, positions[last]), selections[last]));
+			Send("OnFingerUp", new FingerUpEvent(new Finger(0, positions[last]), Hit(selections[last])));
 		}
 		return true;
 	}
@@ -105,11 +109,11 @@ public class FingerGestures : MonoBehaviour
 
 	/// <summary>
 	/// Host hook: one finger (index 0) goes down on selection at position and is held there for the given
-	/// seconds. As the scene's finger detectors would, it sends OnFingerDown, then OnFingerConcentration
-	/// (Began, then Staying each frame with the time held) and, when it lifts, OnFingerConcentration
-	/// (Canceled) and OnFingerUp, to every active script that takes them. The frames run on while it is
-	/// held; a stop of the gestures holds it too. False, and nothing sent, while gestures are stopped or
-	/// when GlobalTouchFilter turns the touch away.
+	/// seconds (an object whose collider is off is not hit). As the scene's finger detectors would, it sends
+	/// OnFingerDown, then OnFingerConcentration (Began, then Staying each frame with the time held) and, when
+	/// it lifts, OnFingerConcentration (Canceled) and OnFingerUp, to every active script that takes them. The
+	/// frames run on while it is held; a stop of the gestures holds it too. False, and nothing sent, while
+	/// gestures are stopped or when GlobalTouchFilter turns the touch away.
 	/// </summary>
 	public static bool RaisePress(GameObject selection, Vector2 position, float seconds)
 	{
@@ -121,11 +125,11 @@ public class FingerGestures : MonoBehaviour
 			return false;
 		}
 		fg.held = new Finger(0, position);
-		fg.heldOn = selection;
+		fg.heldOn = Hit(selection);
 		fg.heldSince = Time.time;
 		fg.holdFor = seconds;
-		Send("OnFingerDown", new FingerDownEvent(fg.held, selection));
-		Send("OnFingerConcentration", new FingerConcentrationEvent(fg.held, selection, FingerConcentrationPhase.Began, 0f));
+		Send("OnFingerDown", new FingerDownEvent(fg.held, fg.heldOn));
+		Send("OnFingerConcentration", new FingerConcentrationEvent(fg.held, fg.heldOn, FingerConcentrationPhase.Began, 0f));
 		return true;
 	}
 
@@ -143,6 +147,16 @@ public class FingerGestures : MonoBehaviour
 		held = null;
 		Send("OnFingerConcentration", new FingerConcentrationEvent(finger, heldOn, FingerConcentrationPhase.Canceled, elapsed));
 		Send("OnFingerUp", new FingerUpEvent(finger, heldOn));
+	}
+
+	// The object the screen raycaster finds under the finger: not one whose colliders are all off.
+	static GameObject Hit(GameObject selection)
+	{
+		if (selection == null) {
+			return null;
+		}
+		var colliders = selection.GetComponents<Collider2D>();
+		return colliders.Length > 0 && !System.Array.Exists(colliders, c => c.enabled) ? null : selection;
 	}
 
 	// Every active script with a method of that name taking e gets it (a method of the name without one,

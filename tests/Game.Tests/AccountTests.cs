@@ -147,6 +147,23 @@ public class AccountTests
 		Assert.True(Play.Until(() => Shown<Indicator>() != null));
 	}
 
+	// Job 6: at Seed1 the tutorial has turned the other field objects' colliders off: a tap on the barn or on the second
+	// field reaches nothing, and the first field's tap opens its worker picker
+	[Fact]
+	public void AtTheFirstSeedStepOnlyTheFirstFieldTakesATap()
+	{
+		ToAvatarCreate();
+		CreateFamily("Hanako");
+		Shown<BrotherView>().OnOkButton();
+		Shown<AvatarCreateStartView>().OnOkButton();
+		Assert.True(Play.Until(() => Shown<Indicator>() != null, 30));
+
+		Command("tap InventoryFacility(Clone)");
+		Command("tap PlowFieldFacility(Clone)#2");
+		Assert.False(Play.Until(() => Shown<SupplementTutorialWindow>() != null || Shown<AvatarSelectWindow>() != null, 1));
+		Command("tap PlowFieldFacility(Clone)", () => Shown<AvatarSelectWindow>() != null);
+	}
+
 	// Job 6: at the Proposal step the spouse picked in the window that opens is given the ring (the crystal ring locked in
 	// the tutorial), and after the wedding the indicator points at the church
 	[Fact]
