@@ -248,10 +248,17 @@ public class Shop : BaseUI
 
 	/// <summary>
 	/// A stored one can always be set out; a new one needs the player's level to allow one more,
-	/// and an animal needs a farm with room.
+	/// and an animal needs a farm with room. In the tutorial's buying steps only the step's own
+	/// facility (its target's) can be picked, as the tutorial locks the rest of the field.
 	/// </summary>
 	private bool CanSelect(MstShop mst)
 	{
+		TutorialManager tutorials = SingletonBehaviour<TutorialManager>.Instance;
+		if (tutorials.InTutorial && tutorials.CurrentTutorial != null && tutorials.CurrentTutorial.IsShopUseable
+			&& mst.MstFacility.category != tutorials.CurrentTutorial.target.facility)
+		{
+			return false;
+		}
 		if (CountOfStored(mst) > 0)
 		{
 			return true;

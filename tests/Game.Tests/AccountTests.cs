@@ -164,6 +164,31 @@ public class AccountTests
 		Command("tap PlowFieldFacility(Clone)", () => Shown<AvatarSelectWindow>() != null);
 	}
 
+	// Job 6: at BuyBakery the shop sells the bakery alone: the feed mill is refused, and the bakery bought and placed
+	// leads on to building it
+	[Fact]
+	public void TheShopAtTheBakeryStepSellsTheBakeryAlone()
+	{
+		ToAvatarCreate();
+		CreateFamily("Hanako");
+		Shown<BrotherView>().OnOkButton();
+		GameServer.Server.Store.User["tutorialState"] = "BuyBakery";
+		// The level the tutorial's harvests reach before this step.
+		GameServer.Server.Store.User["status"]["level"] = 2;
+		Shown<AvatarCreateStartView>().OnOkButton();
+		Assert.True(Play.Until(() => Shown<Indicator>() != null, 30));
+		Command("send IngameUIRoot OnShopButton", () => Shown<Shop>() != null);
+		Command("send Shop(Clone) OnSelectCategory Manufacturer");
+		Assert.Equal("Feed Mill", Field<MstShop>(Shown<Shop.MenuItem>(i => i.name == "0000"), "mst").Name);
+
+		Command("tap Shop(Clone)/UIGrid/0000");
+		Assert.False(Play.Until(() => Shown<TransferUI>() != null, 1));
+		Command("tap Shop(Clone)/UIGrid/0001", () => Shown<TransferUI>() != null);
+		Command("drag FacilityShopMockup(Clone) -> EventBoard(Clone)");
+		Command("send Transfer(Clone) OnMoveEnd", () => SingletonBehaviour<TutorialManager>.Instance.CurrentTutorial.topic == "BuildBakery");
+		Command("send Shop(Clone) Close", () => Shown<Indicator>() != null && Shown<Indicator>().target.GetComponent<ConstructionFacility>() != null);
+	}
+
 	// Job 6: at the Proposal step the spouse picked in the window that opens is given the ring (the crystal ring locked in
 	// the tutorial), and after the wedding the indicator points at the church
 	[Fact]
