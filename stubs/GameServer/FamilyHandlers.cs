@@ -102,6 +102,14 @@ namespace GameServer
 			return ((int)ability["vitality"] + (int)ability["intelligence"] + (int)ability["charm"] + (int)ability["personality"]) / 10;
 		}
 
+		// As EventProposeSuccess.InitializeNpc (AvatarModel.GetRankPointCaseMarriage): an NPC married brings its rank's
+		// avatar modifier, at most twice the player's.
+		static int MarriagePoint(JToken npc)
+		{
+			int partner = (int)S.MstRow("mstRank", (int)npc["rankLevel"])["avatarModifier"];
+			return Math.Min(partner, 2 * (int)S.MstRow("mstRank", (int)S.Status["mstRankId"])["avatarModifier"]);
+		}
+
 		/// <summary>
 		/// Avatars of the other players that are single and of the asked gender.
 		/// </summary>
@@ -194,10 +202,14 @@ namespace GameServer
 			});
 			Server.Add("GET", "/api/avatars/unbestoweds", r => S.List("unbestoweds"));
 			Server.Add("DELETE", "/api/avatars/unbestoweds/{id}", r => {
+				// As DonationSelectView.RarityPointCalculation: each costume given brings rank points by its rarity.
+				int[] rarityPoints = { 0, 3, 5, 10, 15, 6, 10, 20, 30, 40 };
 				foreach (string id in r.All("costume_ids[]"))
 				{
 					var costume = Store.Find(S.Player["costumes"], int.Parse(id));
-					if (costume != null) costume.Remove();
+					if (costume == null) continue;
+					S.RankPoint(rarityPoints[(int)S.MstRow("mstCostume", (int)costume["mstCostumeId"])["rarity"]]);
+					costume.Remove();
 				}
 				var unbestowed = Store.Find(S.Player["unbestoweds"], r.Id);
 				if (unbestowed != null) unbestowed.Remove();
@@ -352,12 +364,22 @@ namespace GameServer
 				if (proposal == null) return Server.Conflict("There is no proposal to cancel.");
 				proposal.Remove();
 				if (r.Bool("use_crystal")) S.Crystal(-(int)S.Mst["mstConfig"]["prices"]["proposalCancel"]);
+				// As ChurchView.Cancel: a pending proposal cancelled for free costs the proposer 3 charm, leaving at least 1
+				// (giving up a hesitant one costs nothing).
+				else if ((string)proposal["state"] == "Pending")
+				{
+					var ability = S.Avatar(r.Id)["ability"];
+					ability["charm"] = Math.Max((int)ability["charm"] - 3, 1);
+				}
 				return null;
 			});
 			Server.Add("DELETE", "/api/avatars/{id}/sent_proposal/cheer_up", r => {
 				var proposal = sent(r);
 				if (proposal != null) proposal.Remove();
-				return new JObject { ["exp"] = 0, ["rankPoint"] = proposal == null ? 0 : proposal["fromRewardRankPoint"] };
+				// ChurchView adds the rank points answered (the experience answered is none).
+				int point = proposal == null ? 0 : (int)proposal["fromRewardRankPoint"];
+				S.RankPoint(point);
+				return new JObject { ["exp"] = 0, ["rankPoint"] = point };
 			});
 			Server.Add("DELETE", "/api/avatars/{id}/sent_proposal/wedded", r => {
 				var proposal = sent(r);
@@ -430,6 +452,7 @@ namespace GameServer
 				if (avatar["spouseId"].Type != JTokenType.Null) return Server.Conflict("The avatar is already married.");
 				foreach (var old in S.List("fiance").Where(f => (int)f["forAvatarId"] == (int)avatar["id"]).ToList()) old.Remove();
 				JoinFamily(fiance, avatar);
+				S.RankPoint(MarriagePoint(fiance));
 				return fiance;
 			});
 			Server.Add("DELETE", "/api/fiance/pass", r => {
@@ -454,6 +477,7 @@ namespace GameServer
 				}
 				foreach (var old in S.List("npcSpouses").Where(f => (int)f["forAvatarId"] == (int)avatar["id"]).ToList()) old.Remove();
 				JoinFamily(npc, avatar);
+				S.RankPoint(MarriagePoint(npc));
 				return npc;
 			};
 			Server.Add("POST", "/api/avatars/npc_spouse/{hash}/propose", r => {

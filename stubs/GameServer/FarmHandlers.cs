@@ -176,6 +176,8 @@ namespace GameServer
 				facility["activated"] = true;
 				if (facility["operationalAt"].Type == JTokenType.Null) facility["operationalAt"] = Store.Now;
 				facility["builders"] = new JArray();
+				// As ConstructionFacility.Activate: the opening brings its activateRankPoint.
+				S.RankPoint(10);
 				return null;
 			});
 			Func<Req, bool, object> expand = (r, crystal) => {

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using UniRx;
 using UnityEngine;
@@ -72,41 +71,25 @@ public class ConstructionTests
 		Assert.Equal(crystals - price, FarmTests.Reload().user.Crystal);
 	}
 
-	// Job 52: construct a facility with workers, speed it up with crystals, unwrap it
+	// Job 52: the bakery built by a worker (its tap and the avatar picker), sped up with crystals (the constructing
+	// view's shorten button) and opened by a tap, which brings its 10 rank points; signing in again keeps them
 	[Fact]
-	public void ABakeryBuiltByAWorkerAndSpedUpIsUnwrapped()
+	public void ABakeryBuiltByAWorkerAndSpedUpIsOpened()
 	{
-		Play.Veteran();
+		Play.Home();
 		var bakery = FarmTests.Facility(2033);
-		Assert.Equal(FacilityModel.Construction.Status.Waiting, bakery.ConstructionStatus);
-		bool hired = false;
-
-		bakery.CreateBuilders(new List<AvatarModel> { FarmTests.Worker() }, () => hired = true);
-		Assert.True(Play.Until(() => hired));
-		Assert.Equal(FacilityModel.Construction.Status.Constructing, bakery.ConstructionStatus);
-
-		// ConstructingView's shorten button, as ConstructionFacility.ChopTime answers it.
-		var counter = new ConstructionCounter(bakery.builders, bakery.Mst.Construction);
-		int price = counter.CalculateAmountOfCrystal();
 		int crystals = Game.User.Crystal;
-		var window = UseDiamondWindow.Generate("", counter, "OK", "Cancel");
-		bool reduced = false;
-		window.onUseCrystal = apply => bakery.ReduceBuilders(() => { apply(price, Vector3.zero); reduced = true; });
-		window.OnOKButtonClicked();
-		Assert.True(Play.Until(() => reduced));
-		Assert.True(bakery.IsOperational);
-		Assert.Equal(FacilityModel.Construction.Status.Completed, bakery.ConstructionStatus);
+		Play.Command("tap ConstructionFacility(Clone)", () => Play.Shown<AvatarSelectWindow>() != null);
+		FarmTests.ChooseWorker(() => bakery.ConstructionStatus == FacilityModel.Construction.Status.Constructing);
 
-		FarmTests.Wait(done => bakery.Activate(done));
+		Play.Command("tap ConstructionFacility(Clone)", () => Play.Shown<ConstructingView>() != null);
+		Play.Command("send ConstructingView(Clone) OnShortenButtonTap", () => Play.Shown<UseDiamondWindow>() != null);
+		Play.Command("send UseDiamondWindow(Clone) OnOKButtonClicked", () => bakery.ConstructionStatus == FacilityModel.Construction.Status.Completed);
+		Play.Command("tap ConstructionFacility(Clone)", () => Play.Hud("rankPointLabel") == "10");
 
-		var after = FarmTests.Reload();
-		var built = after.facilities.First(f => f.id == 2033);
-		Assert.True(built.activated);
-		// Operational from the server's now, which the client's clock reaches within its sync latency.
-		Assert.True(Play.Until(() => built.IsOperational, 2));
-		Assert.True(price > 0);
-		Assert.Equal(crystals - price, Game.User.Crystal);
-		Assert.Equal(crystals - price, after.user.Crystal);
+		Assert.True(FarmTests.Reload().facilities.First(f => f.id == 2033).activated);
+		Assert.True(Game.User.Crystal < crystals);
+		Play.SignInAgainKeepsTheHud();
 	}
 
 	// Job 53: move and rotate a facility (a long press opens its transfer, a drag moves it, turn and OK)

@@ -322,7 +322,8 @@ public class FamilyTests
 	}
 
 	// Job 36: the butler's fiancé: the butler menu's first entry, its help page, Ellen in the picker, the candidates
-	// for crystals, then a proposal to one of them with the ring.
+	// for crystals, then a proposal to one of them with the ring; the wedding's rank points (Noah's rank, 3, as the
+	// player's: 30) stay after signing in again.
 	[Fact]
 	public void ButlerFianceMarriesTheChosenMember()
 	{
@@ -338,9 +339,12 @@ public class FamilyTests
 		Shown<ProposeApproachWindow>().OnOKButtonClicked();
 		Assert.True(Play.Until(() => Shown<SelectRingWindow>() != null));
 		Shown<SelectRingWindow>().OnRingButton();
+		Command("send CutinProposeSuccess(Clone) OnCloseButtonClicked", () => GameObject.Find("CutinMarriage(Clone)") != null);
+		Command("send CutinMarriage(Clone) OnCloseButtonClicked", () => Hud("rankPointLabel") == "30");
 
 		Assert.True(Play.Until(() => Avatars().Any(a => a.name == "Noah" && a.spouseId == 1005)));
 		Assert.Equal(100 - Mst.Instance.mstConfig.prices.fianceCandidates, ReloadUser().Crystal);
+		SignInAgainKeepsTheHud();
 	}
 
 	// Job 36: passing on the butler's candidates: a proposal to one of them afterwards is refused.
@@ -376,19 +380,24 @@ public class FamilyTests
 		Assert.Contains("MyHouseTap", Texts(menu));
 	}
 
-	// Job 38: bring a friend: the NPC candidate proposed to with the dreamboat ring (BringFriendView).
+	// Job 38: bring a friend: Noah, a candidate of the window shown at sign-in, proposed to with the dreamboat ring
+	// held; the wedding brings the rank points of his rank (3, as the player's: 30), which signing in again keeps
 	[Fact]
 	public void NpcSpouseProposedToWithTheRingMarries()
 	{
-		var game = VeteranInTown();
-		var noah = Await<NpcAvatarModel[]>(done => NpcAvatarModel.Candidates().Subscribe(done)).First(n => n.forAvatarId == 1005);
+		Assert.True(Login("veteran", "Ingame"));
+		Assert.True(Play.Until(() => { CloseNews(typeof(BringFriendWindow)); return Shown<BringFriendItem>() != null; }, 30));
 
-		var spouse = Await<NpcAvatarModel>(done => noah.ProposeWithItem(done, message => { }));
+		Command("send BringFriendWindow(Clone)/MainPanel/BringFriendView(Clone)/UIGrid/0001Prefab(Clone) OnProposalButton");
+		Command("send AvatarListProposeWindow(Clone) OnOKButtonClicked", () => Shown<SelectRingWindow>() != null);
+		Command("send SelectRingWindow(Clone) OnItemRingButton", () => Shown<ConfirmDialog>() != null);
+		Command("send ConfirmDialog(Clone) OnOKButtonClicked", () => GameObject.Find("CutinProposeSuccess(Clone)") != null);
+		Command("send CutinProposeSuccess(Clone) OnCloseButtonClicked", () => GameObject.Find("CutinMarriage(Clone)") != null);
+		Command("send CutinMarriage(Clone) OnCloseButtonClicked", () => Hud("rankPointLabel") == "30");
 
-		Assert.True(spouse.id.HasValue);
-		Assert.Equal(1005, Avatars().First(a => a.id == spouse.id).spouseId);
-		Assert.Empty(Await<NpcAvatarModel[]>(done => NpcAvatarModel.Candidates().Subscribe(done)));
-		Assert.Equal(0, Await<ItemModel[]>(done => ItemModel.Index(done)).Single(i => i.mstItemId == 41).amount);
+		Assert.Equal(1005, Avatars().Single(a => a.name == "Noah").spouseId);
+		Assert.Equal(0, ItemAmount(41));
+		SignInAgainKeepsTheHud();
 	}
 
 	//======================================================================

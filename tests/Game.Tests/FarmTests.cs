@@ -180,7 +180,7 @@ public class FarmTests
 
 
 	// A worker chosen in the avatar select window (its first), as the player taps and decides.
-	static void ChooseWorker(Func<bool> dialogShown)
+	internal static void ChooseWorker(Func<bool> dialogShown)
 	{
 		Assert.True(Play.Until(() => GameObject.Find("0000_itemPrefab(Clone)") != null));
 		Play.Command("tap 0000_itemPrefab(Clone)");

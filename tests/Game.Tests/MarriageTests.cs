@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Object = UnityEngine.Object;
 using Xunit;
@@ -42,7 +43,7 @@ public class MarriageTests
 		Assert.Equal(100 - CrystalCalculator.ProposalCancel, ReloadUser().Crystal);
 	}
 
-	// Job 40: cancelled for free instead, it costs Ellen charm, which a charm drop shows.
+	// Job 40: cancelled for free instead, it costs Ellen charm, which a charm drop shows and signing in again keeps.
 	[Fact]
 	public void ProposalCancelledForFreeCostsCharm()
 	{
@@ -56,6 +57,8 @@ public class MarriageTests
 		Assert.Equal(charm - 3, game.Avatars.FindByID(1005).ability.charm);
 		Assert.Empty(ReloadedProposals(game).Sent);
 		Assert.Equal(100, ReloadUser().Crystal);
+		SignInAgainKeepsTheHud();
+		Assert.Equal(charm - 3, game.Avatars.FindByID(1005).ability.charm);
 	}
 
 	// Job 40: a proposal cancelled already cannot be cancelled again; ChurchView hears of it through onConflict.
@@ -70,6 +73,27 @@ public class MarriageTests
 		proposal.Cancel(false, () => { }, message => conflict = message);
 
 		Assert.True(Play.Until(() => conflict != null));
+	}
+
+	// Job 40: a refused proposal (planted on the server: the stand-in refuses none) is told by its cut-in and shows its
+	// seat heart-broken in the church; cheered up there, it brings the proposal's rank points, which signing in again
+	// keeps.
+	[Fact]
+	public void CheeringUpAfterARefusalBringsItsRankPoints()
+	{
+		Home();
+		GameServer.Server.Store.List("proposals").Add(new JObject { ["id"] = 9602, ["approach"] = "Arranged", ["fromAvatarId"] = 1005,
+			["toAvatarId"] = 1201, ["compatibility"] = 50, ["fromRewardRankPoint"] = 6, ["toRewardRankPoint"] = 0, ["state"] = "Rejected",
+			["invalidateAt"] = GameServer.Store.After(86400), ["isRealFriend"] = false, ["isGameFriend"] = false, ["mstProposalRejectMessageId"] = null });
+		Object.FindObjectOfType<ChurchFacility>().OnTap(true);
+		// The refusal is told once.
+		Assert.True(Play.Until(() => GameObject.Find("CutinProposeFail(Clone)") != null));
+		Command("send CutinProposeFail(Clone) OnCloseButtonClicked", () => Shown<ChurchNotApproach>() != null);
+
+		Command("send ChurchWindow(Clone)/MainPanel/ChurchView(Clone)/UIGrid/00_Prefab(Clone) OnHeartBrokenButton", () => Hud("rankPointLabel") == "6");
+
+		Assert.Empty(ReloadedProposals(SingletonBehaviour<GameController>.Instance).Sent);
+		SignInAgainKeepsTheHud();
 	}
 
 	// Job 41: accepting a received proposal (Ellen's detail, its offer button, the offer's accept, the butler's and the
@@ -146,11 +170,12 @@ public class MarriageTests
 	}
 
 	// Job 43: costumes gifted to a newly wed avatar at the donation box (Donation -> DonationWindow -> DonationListView
-	// -> DonationSelectView's slot and OK -> GiftCostumeDialog), after the help page its first tap shows.
+	// -> DonationSelectView's slot and OK -> GiftCostumeDialog), after the help page its first tap shows; the gift's rank
+	// points (3 for the check shirt, of the lowest rarity) stay after signing in again.
 	[Fact]
 	public void GiftedCostumesLeaveTheInventory()
 	{
-		VeteranInTown();
+		Home();
 		Assert.True(Play.Until(() => Object.FindObjectOfType<Donation>() != null));
 		var box = Object.FindObjectOfType<Donation>();
 		box.OnTap(true);
@@ -165,9 +190,10 @@ public class MarriageTests
 		select.OnDonationButton();
 		Object.FindObjectOfType<GiftCostumeDialog>().OnOKButtonClicked();
 
-		Assert.True(Play.Until(() => box.UnbestowedModel.Length == 0));
+		Assert.True(Play.Until(() => box.UnbestowedModel.Length == 0 && Hud("rankPointLabel") == "3"));
 		Assert.DoesNotContain(Await<CostumeModel[]>(done => CostumeModel.Index(done)), c => c.id == gift.id);
 		Assert.Empty(Await<UnbestowedModel[]>(done => UnbestowedModel.Index(done)));
+		SignInAgainKeepsTheHud();
 	}
 
 	//======================================================================

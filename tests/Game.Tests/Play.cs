@@ -164,6 +164,20 @@ public static class Play
 		return Field<UILabel>(IngameController.Instance.IngameUIRoot, label).text;
 	}
 
+	// Once the HUD has counted to the game's figures, signs in again as the HUD's home button does (the town loads
+	// from the server again); the HUD's money, crystals, experience, level and rank points read as they did before.
+	public static void SignInAgainKeepsTheHud()
+	{
+		Func<string> figures = () => string.Join(" ", new[] { "moneyLabel", "diamondLabel", "expPointLabel", "levelLabel", "rankPointLabel" }.Select(Hud));
+		var user = SingletonBehaviour<GameController>.Instance.User;
+		Assert.True(Until(() => figures() == string.Join(" ", user.Money, user.Crystal, user.IncrementalDifferenceExp(), user.Level, user.IncrementalDifferenceRankPoint())));
+		string before = figures();
+		var town = IngameController.Instance;
+		Command("send IngameUIRoot OnHomeButtonClicked");
+		Assert.True(Until(() => IngameController.Instance != town && IngameController.Instance != null && IngameController.Instance.Loaded, 30));
+		Assert.Equal(before, figures());
+	}
+
 	public static string IngameState()
 	{
 		object state = Field<object>(IngameController.Instance, "state");
