@@ -499,7 +499,8 @@ namespace GameServer
 				["receivedRewardIds"] = S.Player["businessState"]["receivedRewardIds"],
 			});
 			Server.Add("POST", "/api/businesses/rewards/receive", r => Rewarded("businessState", "evtBusinessRewards", "evtBusiness", r.Int("evt_business_reward_id")));
-			// A trophy pays the trip's average reward, twice over for gold.
+			// A trophy brings the trip's average rank and business points, twice over for gold; MvpTrophy takes only the
+			// rank points, so no money or experience.
 			Server.Add("PATCH", "/api/businesses/mvps/{id}/receive", r => {
 				var business = Business();
 				var helper = business == null ? null : Store.Find(business["myHelpers"], r.Id);
@@ -507,12 +508,9 @@ namespace GameServer
 				helper["received"] = true;
 				int times = (string)helper["trophy"] == "Gold" ? 2 : 1;
 				var reward = business["avgReward"];
-				var point = new JObject { ["money"] = times * (int)reward["avgMoney"], ["rankPoint"] = times * (int)reward["avgRankPoint"],
-					["expPoint"] = times * (int)reward["avgExpPoint"], ["businessPoint"] = times * (int)reward["avgBusinessPoint"],
+				var point = new JObject { ["rankPoint"] = times * (int)reward["avgRankPoint"], ["businessPoint"] = times * (int)reward["avgBusinessPoint"],
 					["gainedFriendSupportPoint"] = 0, ["resultFriendSupportPoint"] = S.Player["businessState"]["friendSupportPoint"] };
-				S.Money((int)point["money"]);
 				S.RankPoint((int)point["rankPoint"]);
-				S.Exp((int)point["expPoint"]);
 				S.Player["businessState"]["businessPoint"] = (int)S.Player["businessState"]["businessPoint"] + (int)point["businessPoint"];
 				return point;
 			});

@@ -177,8 +177,9 @@ public class EventTests
 		Assert.True(train.IsIdling);
 	}
 
-	// Job 69: the train back from its trip brings the gold trophy of the member sent; collecting it shows the MVP
-	// cut-in and pays twice the trip's average reward
+	// Job 69: the train back from its trip brings the gold trophy of the member sent; collecting it (a tap on it) shows
+	// the MVP cut-in, then the butler's word, and brings twice the trip's average rank points (no money, no
+	// experience), as signing in again shows
 	[Fact]
 	public void TrainBackFromItsTripBringsTheMvpTrophy()
 	{
@@ -190,17 +191,18 @@ public class EventTests
 		// The trip ends on the server; the town loaded again finds the train due back.
 		var trip = (JObject)GameServer.Server.Store.Player["business"];
 		trip["endAt"] = GameServer.Store.After(-1);
-		int money = Play.ReloadUser().status.money;
 		var town = IngameController.Instance;
-		UnityEngine.Application.LoadLevel("Ingame");
+		Play.Command("send IngameUIRoot OnHomeButtonClicked");
 		Assert.True(Play.Until(() => IngameController.Instance != town && SceneController.Current.Loaded, 30));
 
 		var train = UnityEngine.Object.FindObjectOfType<Train>();
 		Assert.True(Play.Until(() => train.MvpTrophies.Count == 1));
-		train.MvpTrophies[0].CollectTrophy();
+		string rankPoint = (int.Parse(Play.Hud("rankPointLabel")) + 2 * business.avgReward.avgRankPoint).ToString();
 
-		Assert.True(Play.Until(() => Play.Shown<MvpCutinAvatarWindow>() != null));
-		Assert.Equal(money + 2 * business.avgReward.avgMoney, Play.ReloadUser().status.money);
+		Play.Command("tap Train(Clone)/ProductPosition/productPosList/FacilityProduct(Clone)", () => Play.Shown<MvpCutinAvatarWindow>() != null);
+		Play.Command("send CutinMvp(Clone) OnCloseButtonClicked", () => Play.Shown<ButlerMessagePopup>() != null);
+		Play.Command("send ButlerMessagePopup(Clone) OnOKButtonClicked", () => Play.Hud("rankPointLabel") == rankPoint);
+		Play.SignInAgainKeepsTheHud();
 	}
 
 	// The rows the rankings window shows, by place, once its page has come (its buttons are back on).
