@@ -185,6 +185,14 @@ public static class Play
 		return new[] { "moneyLabel", "diamondLabel", "avatarLabel", "levelLabel", "expPointLabel", "rankPointLabel" }.Select(Hud).ToArray();
 	}
 
+	// Signs in again (the family tree and back); the HUD's figures read as they did before.
+	public static void SignInAgainKeepsTheHud()
+	{
+		var hud = HudFigures();
+		SignInAgain();
+		Assert.Equal(hud, HudFigures());
+	}
+
 	public static string IngameState()
 	{
 		object state = Field<object>(IngameController.Instance, "state");
