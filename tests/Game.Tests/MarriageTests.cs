@@ -85,6 +85,8 @@ public class MarriageTests
 	public void CheeringUpAfterARefusalBringsItsRankPoints()
 	{
 		Home();
+		// The refusal of the same id, told in another test of this process, is kept in the local storage.
+		BaseStorage<ProposalStorage, ProposalRecord>.Delete(9602);
 		GameServer.Server.Store.List("proposals").Add(new JObject { ["id"] = 9602, ["approach"] = "Arranged", ["fromAvatarId"] = 1005,
 			["toAvatarId"] = 1201, ["compatibility"] = 50, ["fromRewardRankPoint"] = 6, ["toRewardRankPoint"] = 0, ["state"] = "Rejected",
 			["invalidateAt"] = GameServer.Store.After(86400), ["isRealFriend"] = false, ["isGameFriend"] = false, ["mstProposalRejectMessageId"] = null });
