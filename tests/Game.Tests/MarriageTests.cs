@@ -78,22 +78,21 @@ public class MarriageTests
 		Assert.True(Play.Until(() => conflict != null));
 	}
 
-	// Job 40: a refused proposal (planted on the server) is told by its cut-in and shows its
-	// seat heart-broken in the church; cheered up there, it brings the proposal's rank points, which signing in again
-	// keeps.
+	// Job 40: a refusal that came while the player was away (planted on the server before signing in, under an id of
+	// its own, which no local storage has marked told) is told by its cut-in as the town is entered, and shows its seat
+	// heart-broken in the church; cheered up there, it brings the proposal's rank points, which signing in again keeps.
 	[Fact]
 	public void CheeringUpAfterARefusalBringsItsRankPoints()
 	{
-		Home();
-		// The refusal of the same id, told in another test of this process, is kept in the local storage.
-		BaseStorage<ProposalStorage, ProposalRecord>.Delete(9602);
-		GameServer.Server.Store.List("proposals").Add(new JObject { ["id"] = 9602, ["approach"] = "Arranged", ["fromAvatarId"] = 1005,
-			["toAvatarId"] = 1201, ["compatibility"] = 50, ["fromRewardRankPoint"] = 6, ["toRewardRankPoint"] = 0, ["state"] = "Rejected",
-			["invalidateAt"] = GameServer.Store.After(86400), ["isRealFriend"] = false, ["isGameFriend"] = false, ["mstProposalRejectMessageId"] = null });
-		Object.FindObjectOfType<ChurchFacility>().OnTap(true);
-		// The refusal is told once.
-		Assert.True(Play.Until(() => GameObject.Find("CutinProposeFail(Clone)") != null));
-		Command("send CutinProposeFail(Clone) OnCloseButtonClicked", () => Shown<ChurchNotApproach>() != null);
+		Assert.True(Login("veteran", "Ingame", () => GameServer.Server.Store.List("proposals").Add(new JObject { ["id"] = 9603,
+			["approach"] = "Arranged", ["fromAvatarId"] = 1005, ["toAvatarId"] = 1201, ["compatibility"] = 50, ["fromRewardRankPoint"] = 6,
+			["toRewardRankPoint"] = 0, ["state"] = "Rejected", ["invalidateAt"] = GameServer.Store.After(86400), ["isRealFriend"] = false,
+			["isGameFriend"] = false, ["mstProposalRejectMessageId"] = null })));
+		Assert.True(Play.Until(() => { CloseNews(); return GameObject.Find("CutinProposeFail(Clone)") != null; }, 30));
+		Command("send CutinProposeFail(Clone) OnCloseButtonClicked", () => { CloseNews(); return IngameState() == "Normal"; });
+		// The refusal is told once: the church shows its seat with no cut-in.
+		Command("tap ChurchFacility(Clone)", () => Shown<ChurchNotApproach>() != null);
+		Assert.Null(GameObject.Find("CutinProposeFail(Clone)"));
 
 		Command("send ChurchWindow(Clone)/MainPanel/ChurchView(Clone)/UIGrid/00_Prefab(Clone) OnHeartBrokenButton", () => Hud("rankPointLabel") == "6");
 
@@ -233,7 +232,9 @@ public class MarriageTests
 		Assert.True(Field<UIButton>(Shown<OtherTerritoryDetailView>(), "giveupButton").gameObject.activeSelf);
 
 		Command("send OtherTerritoryDetailView(Clone) OnGiveupButton", () => GameObject.Find("AvatarListGiveUpWindow(Clone)") != null);
-		Command("send AvatarListGiveUpWindow(Clone) OnOKButtonClicked", () => Field<UIButton>(Shown<OtherTerritoryDetailView>(), "offerButton").isEnabled);
+		// The offer button, hidden while the proposal is out, shows enabled once it is given up.
+		var offer = Field<UIButton>(Shown<OtherTerritoryDetailView>(), "offerButton");
+		Command("send AvatarListGiveUpWindow(Clone) OnOKButtonClicked", () => offer.gameObject.activeSelf && offer.isEnabled);
 
 		Assert.Empty(ReloadedProposals(game).Sent);
 	}

@@ -85,10 +85,12 @@ public static class Play
 		return Until(() => SingletonBehaviour<GameController>.Instance.IsReady, 30);
 	}
 
-	// Starts as the player and presses Start, as the Title scene's button does; true once the next scene is loaded.
-	public static bool Login(string player, string scene)
+	// Starts as the player and presses Start, as the Title scene's button does, once what the test plants on the server
+	// (if anything) is there; true once the next scene is loaded.
+	public static bool Login(string player, string scene, Action plant = null)
 	{
 		Start(player);
+		if (plant != null) plant();
 		GameObject.Find("TitleController").SendMessage("OnStartButtonClicked");
 		return Until(() => Application.loadedLevelName == scene && SceneController.Current != null && SceneController.Current.Loaded, 30);
 	}
