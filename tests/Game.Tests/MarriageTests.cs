@@ -301,16 +301,15 @@ public class MarriageTests
 		return SingletonBehaviour<GameController>.Instance;
 	}
 
-	// Ellen's arranged proposal to Ivan, which the server marks as hesitated over, retried from the church (the seat's
-	// approaching button, the help page, the approach window's ring button, the plain ring and the approach window's OK)
-	// up to the cut-in named.
+	// Ellen's arranged proposal to Ivan, which the server marks as hesitated over while the player is away, retried from
+	// the church (the seat's approaching button, the help page, the approach window's ring button, the plain ring and the
+	// approach window's OK) up to the cut-in named.
 	static void RetryWithThePlainRing(int compatibility, string cutin)
 	{
-		Home();
-		GameServer.Server.Store.List("proposals").Add(new JObject {
+		Home(plant: () => GameServer.Server.Store.List("proposals").Add(new JObject {
 			["id"] = 9602, ["approach"] = "Arranged", ["fromAvatarId"] = 1005, ["toAvatarId"] = 1201, ["compatibility"] = compatibility,
 			["fromRewardRankPoint"] = 0, ["toRewardRankPoint"] = 0, ["state"] = "Hesitant", ["invalidateAt"] = GameServer.Store.After(86400),
-			["isRealFriend"] = false, ["isGameFriend"] = false, ["mstProposalRejectMessageId"] = null });
+			["isRealFriend"] = false, ["isGameFriend"] = false, ["mstProposalRejectMessageId"] = null }));
 		Command("tap ChurchFacility(Clone)", () => Shown<ChurchApproaching>() != null);
 		Command("send 00_Prefab(Clone) OnApproachingButton");
 		CloseSupplementalTutorial();

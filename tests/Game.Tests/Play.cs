@@ -86,7 +86,8 @@ public static class Play
 	}
 
 	// Starts as the player and presses Start, as the Title scene's button does, once what the test plants on the server
-	// (if anything) is there; true once the next scene is loaded.
+	// (if anything) is there: the server answers the client's requests on a thread of its own, so the test changes its
+	// store before the client reads it, not while it runs. True once the next scene is loaded.
 	public static bool Login(string player, string scene, Action plant = null)
 	{
 		Start(player);
@@ -131,10 +132,11 @@ public static class Play
 		Shown<SupplementTutorialWindow>().OnCloseButtonClicked();
 	}
 
-	// The veteran (or another player) at home, once the day's first news have been seen and closed.
-	public static void Home(string player = "veteran")
+	// The veteran (or another player) at home, once the day's first news have been seen and closed (with what the test
+	// plants on the server before signing in, if anything).
+	public static void Home(string player = "veteran", Action plant = null)
 	{
-		Assert.True(Login(player, "Ingame"));
+		Assert.True(Login(player, "Ingame", plant));
 		Assert.True(Until(() => { CloseNews(null); return IngameState() == "Normal"; }, 30));
 	}
 

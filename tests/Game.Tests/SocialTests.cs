@@ -261,8 +261,7 @@ public class SocialTests
 	[Fact]
 	public void BookmarkLimitRefusesOneMore()
 	{
-		Home();
-		GameServer.Server.Store.List("friends").Add(new Newtonsoft.Json.Linq.JObject { ["id"] = 9009, ["category"] = "Bookmark", ["fromUserId"] = 1, ["toUserId"] = 3 });
+		Home(plant: () => GameServer.Server.Store.List("friends").Add(new Newtonsoft.Json.Linq.JObject { ["id"] = 9009, ["category"] = "Bookmark", ["fromUserId"] = 1, ["toUserId"] = 3 }));
 		VisitHanna();
 
 		Play.Command("tap IngameUIRoot/UIToggle", () => Shown<ConfirmDialog>(d => Label(d) == "ブックマークに空きがありません") != null);
