@@ -417,4 +417,22 @@ public class FarmTests
 		Wait(done => barn.Expand(items, done));
 		Assert.True(items.CanObtain(12, 3));
 	}
+
+	// Issue 35: the costume cabin (tap it, its window's expand button); the veteran holds one Shirt Pattern (61), and the
+	// count is of entries (WorkshopCount), the Dress Pattern held at 0 among them
+	[Fact]
+	public void TheCostumeCabinListsItsPatternsAndItsExpandButtonOpensItsExtension()
+	{
+		Play.Home();
+
+		Play.Command("tap InventoryFacility(Clone)#3");
+		Play.CloseSupplementalTutorial();
+
+		var window = Shown<CostumeCabinWindow>();
+		Assert.Equal("Costume Cabin：", Play.Field<UILabel>(window, "titleLabel").text);
+		Assert.Equal("2/20", Play.Field<UILabel>(window, "numLabel").text);
+		Assert.Equal(new[] { "0061 1" }, window.GetComponentsInChildren<InventoryItem>().Select(i => i.name + " " + Play.Field<UILabel>(i, "amountLabel").text));
+		Play.Command("send CostumeCabinWindow(Clone) OnExpandButton", () => Play.Shown<InventoryExtensionWindow>() != null);
+		Assert.Equal("[000000]Costume Cabinを[33cc33]25[-]に\n増築します[-]", Play.Field<UILabel>(Play.Shown<InventoryExtensionWindow>(), "messageLabel").text);
+	}
 }
