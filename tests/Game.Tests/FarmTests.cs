@@ -418,7 +418,7 @@ public class FarmTests
 		Assert.True(items.CanObtain(12, 3));
 	}
 
-	// Issue 35: the costume cabin (tap it, its window's expand button); the veteran holds one Shirt Pattern (61), and the
+	// Job 54: the costume cabin (tap it, its window's expand button); the veteran holds one Shirt Pattern (61), and the
 	// count is of entries (WorkshopCount), the Dress Pattern held at 0 among them
 	[Fact]
 	public void TheCostumeCabinListsItsPatternsAndItsExpandButtonOpensItsExtension()
