@@ -148,6 +148,7 @@ public class AdoptedChildSelectView : BaseUI
 
     private void OnForceAdoptedChildOK(NpcAvatarModel avatar, AdoptedChildItem selectItem,Action<int,Vector3> applyMethod)
     {
+        var crystalCounter = counter;
         AvatarModel.ForceAdoptionCreate(avatar,
               (adoptedChild) =>
               {
@@ -159,7 +160,7 @@ public class AdoptedChildSelectView : BaseUI
                   }
                   // The crystal amount is taken from the counter when the adoption succeeds, not
                   // when the dialog opened.
-                  applyMethod(counter.CalculateAmountOfCrystal(), Vector3.zero);
+                  applyMethod(crystalCounter.CalculateAmountOfCrystal(), Vector3.zero);
 
                   AdoptedSelectButtonOff();
                   AvatarManager.Instance.CreateAvatar(adoptedChild, false);
