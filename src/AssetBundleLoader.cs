@@ -38,6 +38,11 @@ public class AssetBundleLoader : SingletonBehaviour<AssetBundleLoader>
 
     private void Download(string path, Action<byte[]> onDownload)
     {
+        this.Download(path, onDownload, null);
+    }
+
+    private void Download(string path, Action<byte[]> onDownload, Action onError)
+    {
         // For example, "Icons/Item" is requested as "/assets/android/Icons/Item.unity3d".
         Net.HTTP.GetAssetBundle(AssetBundleLoader.AssetBundleRootPath() + System.IO.Path.ChangeExtension(path, "unity3d"),
                                 //200
@@ -53,6 +58,7 @@ public class AssetBundleLoader : SingletonBehaviour<AssetBundleLoader>
                                     if (http.request.Exception != null) errorMessage += " exception  : " + http.request.Exception.ToString();
                                     // Errors are thrown with the error-code JSON string as the
                                     // exception message.
+                                    if (onError != null) onError();
                                     throw new Exception(GenerateErrorHandlingJson(ErrorHandlingCode.AssetBundleLoadError, errorMessage));
                                 }, null);
     }
@@ -125,6 +131,7 @@ public class AssetBundleLoader : SingletonBehaviour<AssetBundleLoader>
 
         T asset = null;
         AssetBundleCreateRequest createRequest = null;
+        bool downloadFailed = false;
 
         // 読み込み中だったら終わるまで待つ
         while (this.loadingAssets.ContainsKey(path))
@@ -145,18 +152,26 @@ public class AssetBundleLoader : SingletonBehaviour<AssetBundleLoader>
             // it fails, createRequest stays null, the file is deleted, and the bundle is
             // downloaded instead.
             LoadAssetBundleCacheData(path, out createRequest);
+            this.loadingAssets[path] = createRequest;
         }
         if (createRequest == null) this.Download(path, (data) =>
         {
 			createRequest = AssetBundle.CreateFromMemory(data);
 			createRequest.allowSceneActivation = false;
-        });
+			if (this.loadingAssets.ContainsKey(path)) this.loadingAssets[path] = createRequest;
+        }, () => downloadFailed = true);
         
-        // The loop ends only once a request exists and is done. The download callback is what sets
-        // createRequest.
-        while (createRequest == null || !createRequest.isDone)
+        // The loop ends once a request exists and is done, or the download fails. The download
+        // callback is what sets createRequest.
+        while (!downloadFailed && (createRequest == null || !createRequest.isDone))
         {
            yield return null;
+        }
+
+        if (downloadFailed)
+        {
+            this.loadingAssets.Remove(path);
+            yield break;
         }
 
         //ダウンロード終了
