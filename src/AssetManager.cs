@@ -38,6 +38,9 @@ public class AssetManager : SingletonBehaviour<AssetManager>
     //ロードしようとしてるアセットを保持する辞書
     HashSet<string> loadingAssets = new HashSet<string>();
 
+    //loadingAssetsがクリアされた回数
+    int loadingGeneration = 0;
+
 
     //ダウンロードのプログレスを引き渡す
     Progress predownloadProgress;
@@ -286,7 +289,7 @@ public class AssetManager : SingletonBehaviour<AssetManager>
         else if (this.cacheClientAssetPathList.Contains(path))
         {
             asset = Resources.Load<T>(path);
-            this.clientAssets.Add(path, asset);
+            this.clientAssets[path] = asset;
             if (onSuccess != null && onSuccess.Target != null && !onSuccess.Target.Equals(null))
             {
                 onSuccess(asset);
@@ -306,12 +309,13 @@ public class AssetManager : SingletonBehaviour<AssetManager>
         {
             //どこにも存在しないから読みこませる
             this.loadingAssets.Add(path);
+            var generation = this.loadingGeneration;
 
             AssetBundleLoader.Instance.Load<T>(path, (loadAsset) =>
             {
                 // If loadingAssets was cleared before this load finished, the result is dropped
                 // and onSuccess is never called.
-                if (this.loadingAssets.Contains(path)) this.loadingAssets.Remove(path);
+                if (generation == this.loadingGeneration && this.loadingAssets.Contains(path)) this.loadingAssets.Remove(path);
                 else return;
 
                 // The count for a new cache asset starts at the next
@@ -349,6 +353,7 @@ public class AssetManager : SingletonBehaviour<AssetManager>
         StopAllCoroutines();
         // Stopping coroutines also ends WaitForLoad waiters, so their callbacks never run.
         loadingAssets.Clear();
+        loadingGeneration++;
 
         foreach (var path in this.cacheAssets.Keys)
         {
