@@ -1340,14 +1340,14 @@ public class AvatarControl : FieldObject
     {
         // The layer comes from the facility under the avatar in three cases. Those are standing on
         // its own assigned facility, leaving while over any facility tile, or leaving a tutor
-        // facility. Amusement uses the assigned facility. Everything else sorts by screen position
-        // with z 0.
+        // facility while over one. Amusement uses the assigned facility. Everything else sorts by
+        // screen position with z 0.
         TerritoryAttribute attr = GetTerritoryAttribute(Position);
 
         // Assignable.
         if (OnAssignFacility(attr) ||
             comStatus == ComStatus.LeaveFacility && attr.Facility != null ||
-            comStatus == ComStatus.LeaveTutor)
+            comStatus == ComStatus.LeaveTutor && attr.Facility != null)
         {
             // 施設にアサインされているとき、その施設の指示権を最重視する。
             FacilityBase targetFacility = attr.Facility;
@@ -5298,7 +5298,7 @@ public class AvatarControl : FieldObject
 		public override void Reset()
 		{
 			base.Reset();
-			// The coroutine is started only once per state object, so the Reset calls from
+			// A wait already running is not started again, so the Reset calls from
 			// SetComStatus and other signals do not queue extra waits.
 			if (waitCoroutine == null) {
 				waitCoroutine = avatar.StartCoroutine(WaitRoutine());
@@ -5323,6 +5323,7 @@ public class AvatarControl : FieldObject
 			// Runs on the avatar's MonoBehaviour, so it stops if the avatar is destroyed or
 			// deactivated.
 			yield return new WaitForSeconds(30f);
+			waitCoroutine = null;
 			avatar.SetComStatus(ComStatus.ReturnPraingBaby);
 		}
 	}
