@@ -26,9 +26,10 @@ public class AvatarIconView : MonoBehaviour {
         ReleaseIcon();
         icon = SingletonBehaviour<AvatarIconManager>.Instance.Generate(model);
         icon.Retain();
+        AvatarIcon generated = icon;
         icon.OnReady = () => {
-            // The icon may have been released or the texture gone before the icon becomes ready.
-            if (icon != null && iconTexture != null) {
+            // The icon may have been released, replaced or the texture gone before the icon becomes ready.
+            if (icon != null && icon == generated && iconTexture != null) {
                 iconTexture.mainTexture = icon.Texture;
                 // Equals(null) catches a destroyed Unity object behind the delegate. Static
                 // delegates, whose Target is null, are never called.
