@@ -100,7 +100,7 @@ public class AvatarSelectItem : MonoBehaviour
 		
 		// Proposals are passed only when useProposal is true and are null otherwise.
 		var proposals = !useProposal ? null : SingletonBehaviour<GameController>.Instance.Proposals.Sent;
-        uiAvatar.ReceiveSetting(avatar, proposals, false, animStatus);
+        uiAvatar.ReceiveSetting(avatar, proposals, false, animStatus, forceAdultFlg);
 	}
 
     public void OnTap()
