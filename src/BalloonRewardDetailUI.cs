@@ -70,7 +70,7 @@ public class BalloonRewardDetailUI : MonoBehaviour
 			campaignEndTimeLabel.text = string.Format(Localization.Get("BalloonView.Campaign.EndTime"), currentFever.endAt.ToString("H:mm"));
 			// Fever points are rounded up after the multiplier. For example, 15 × 1.5 = 22.5 shows
 			// 23. The base points are shown separately.
-			balloonRewardPointLabel.text = string.Format(Localization.Get("BalloonView.Campaign.CampaignPoint"), ((int)Math.Ceiling((double)((float)reward.balloonPoint * currentFever.magnification))).ToString());
+			balloonRewardPointLabel.text = string.Format(Localization.Get("BalloonView.Campaign.CampaignPoint"), ((int)Math.Ceiling((decimal)reward.balloonPoint * (decimal)currentFever.magnification)).ToString());
 			campaignBasePointLabel.text = string.Format(Localization.Get("BalloonView.Campaign.BasePoint"), reward.balloonPoint.ToString());
 		}
 		else
