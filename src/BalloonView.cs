@@ -213,6 +213,10 @@ public class BalloonView : BaseUI {
 				}
 			} else {
 				balloonModel = b;
+				if(b == null) {
+					if(onConflict != null) onConflict("気球がありません");
+					return;
+				}
 				onSuccess();
 			}
 
