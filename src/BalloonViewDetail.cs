@@ -262,7 +262,7 @@ public class BalloonViewDetail : MonoBehaviour
 
 	public void ShippingButtonActive(bool active)
 	{
-		flightBalloonButton.isEnabled = false;
+		flightBalloonButton.isEnabled = active;
 	}
 
 	public void OnPackButton() 
