@@ -180,6 +180,8 @@ public class BaseStorage<ST, RT> where ST : BaseStorage<ST, RT>, new() where RT 
 	/// exclusion_ids are deleted, so an empty array deletes all.
 	/// </summary>
 	private void _Cleanup(int[] exclusion_ids) {
+		if (entity == null) { _Load(); }
+
 		for (var i = entity.records.Count - 1; i >= 0; i--) {
 			var r = entity.records[i];
 			if (!Array.Exists(exclusion_ids, (id) => id == r.id)) {
