@@ -49,6 +49,11 @@ public class BgmManager : SingletonBehaviour<BgmManager>
             PlayClip(clip, fade, loop, false);
         else LoadBgmAsset(path, c =>
         {
+            if (path != this.currentClipPath)
+            {
+                SingletonBehaviour<AssetBundleLoader>.Instance.Unload(c);
+                return;
+            }
             PlayClip(c, fade, loop, true);
         });
     }
