@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 
 /// <summary>
-/// Shows the created avatars, one per slot. OK is enabled once the slots report ready.
+/// Shows the created avatars, one per slot. OK is enabled once every shown avatar reports ready.
 /// </summary>
 public class BrotherView : BaseUI {
 	private AvatarCreateStartView startView;
@@ -57,9 +57,9 @@ public class BrotherView : BaseUI {
 				Destroy(loading[loadPos[nguiAvatar]].gameObject);
 				loadingCount++;
 				
-				// Compared with the slot count, so OK enables once as many avatars as there are
-				// slots are ready.
-				if(loadingCount >= uiAvatarPos.Length)
+				// Compared with the number of shown avatars, so OK enables once every shown
+				// avatar is ready.
+				if(loadingCount >= Mathf.Min(avatarModels.Length, uiAvatarPos.Length))
 				{
 					okButton.isEnabled = true;
 				}
