@@ -286,13 +286,15 @@ public class BusinessModel : BaseModel
     /// </summary>
     public static void LoadOrCreate(int userId, bool isHome, Action<BusinessModel> onSuccess, Action<string> onConflict = null) {
         Index(userId, (model) => {
-            if (isHome && EvtBusiness.Current.IsActive && model.RemainStartCount > 0 && (model == null || model.IsNew() || model.state == State.Finished)) {
+            if (isHome && EvtBusiness.Current.IsActive && (model == null || (model.RemainStartCount > 0 && (model.IsNew() || model.state == State.Finished)))) {
                 Create((newModel) => {
                     newModel.AddEmptyFriendRequests();
                     onSuccess(newModel);
                 }, onConflict);
             } else {
-                model.AddEmptyFriendRequests();
+                if (model != null) {
+                    model.AddEmptyFriendRequests();
+                }
                 onSuccess(model);
             }
         }, onConflict);
