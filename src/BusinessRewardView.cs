@@ -62,7 +62,7 @@ public class BusinessRewardView : BaseUI
     public void Initialize()
     {
         // The loading icon sits one depth above the main panel and is removed when the first state
-        // arrives; only Initialize removes it.
+        // arrives.
         SingletonBehaviour<UIManager>.Instance.CopyLoadingIconTo(loadingIconPos, MainPanel.depth + 1);
         OpenView("BusinessRewardSendView", false,
             c =>
@@ -149,11 +149,15 @@ public class BusinessRewardView : BaseUI
         }
         currentView = view;
         currentView.Open(isChange);
-        // The state request is asynchronous; onLoad is skipped if this view or the current child
-        // was destroyed before the reply.
+        // The state request is asynchronous; onLoad is skipped if this view or the requesting child
+        // was destroyed or replaced before the reply.
         BusinessRewardModel.Index(cs =>
             {
-                if (!AlreadyDestroyed() && !currentView.AlreadyDestroyed())
+                if (!AlreadyDestroyed())
+                {
+                    Util.DeleteAllChildren(loadingIconPos.transform);
+                }
+                if (!AlreadyDestroyed() && currentView == view && !view.AlreadyDestroyed())
                 {
                     onLoad(cs);
                 }
