@@ -94,7 +94,7 @@ public class BusinessView : BaseUI
 		BusinessModel.Index (userId, (BusinessModel model) => {
 			// A new model is created only at home, during an active event, with starts remaining,
 			// and when there is no usable trip: none, a new one, or a finished one.
-			if(IngameController.IsHome && EvtBusiness.Current.IsActive && model.RemainStartCount > 0) {
+			if(IngameController.IsHome && EvtBusiness.Current.IsActive && (model == null || model.RemainStartCount > 0)) {
 				if(model == null || model.IsNew() || model.state == BusinessModel.State.Finished) {
 					// If the view has been destroyed, creation is skipped and the loaded model is
 					// used as it is.
