@@ -252,6 +252,10 @@ public class ChurchListView : BaseUI
     /// <param name="models"></param>
     private void EndSearch(AvatarModel[] models)
     {
+        if (AlreadyDestroyed())
+        {
+            return;
+        }
         avatarModels.Clear();
         // A fresh list each time. Every row built from it shares this same list and indexes into
         // it, so a Remove here must be followed by UpdateView.
