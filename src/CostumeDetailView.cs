@@ -145,6 +145,7 @@ public class CostumeDetailView : BaseUI
 		Util.DeleteAllChildren(grid.transform);
 
 		// 必要素材
+		if (recipe != null)
 		foreach (var material in recipe.ingredients)
 		{
 			var launchObject = Util.InstantiateTo(grid.gameObject, ingredientItemPrefab);
