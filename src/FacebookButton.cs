@@ -311,8 +311,10 @@ public class FacebookButton : MonoBehaviour
 			//エラーが起きた時ダイアログ.
 			SingletonBehaviour<GameController>.Instance.OnServerError (http);
 			SingletonBehaviour<UIManager>.Instance.Unlock();
+			facebookButton.isEnabled = true;
 		};
-		// Only server errors are handled here; they show the error and unlock the UI.
+		// Every error, a conflict too, goes to onServerError: it shows the error, unlocks the UI and
+		// re-enables the button.
 		Net.HTTP.Authenticate(onLoginSuccess, null, null, null, onServerError);
 	}
 
