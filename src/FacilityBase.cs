@@ -322,10 +322,10 @@ public abstract class FacilityBase : TileObject
     public bool IsWalkable(GridUV worldUV)
     {
         GridUV localUV = worldUV - GetGridPoint();
-        // Negative local tiles lie before the origin and are rejected. The list is compared with
-        // the local offset as it stands.
+        // Negative local tiles lie before the origin and are rejected. Each listed tile is turned
+        // to match the current facing before it is compared with the local offset.
         if (localUV.u < 0 || localUV.v < 0) return false;
-        return walkableLocalTile.Exists(uv => uv == localUV);
+        return walkableLocalTile.Exists(uv => GetLocalUV(uv) == localUV);
 
     }
 
