@@ -55,11 +55,12 @@ public class FacilityCollection : List<FacilityModel> {
 
 		if (model.id != null) {
 			var list = GetOrCreateFromDictionary (model.mstFacilityId);
-			list.Remove (model);
+			list.RemoveAll (m => m.id == model.id);
 			RemoveAll (m => 
 				m.id == model.id
 			);
 		} else {
+			GetOrCreateFromDictionary (model.mstFacilityId).Remove (model);
 			base.Remove (model);
 		}
 
