@@ -401,8 +401,9 @@ public class FacilityManager : SingletonBehaviour<FacilityManager>
 				{ 
 					onSuccess( asset );
 				}else{
-					// On a missing asset onSuccess is never called.
+					// On a missing asset onSuccess is called with null.
 					Debug.LogError( "asset not found : " + assetPath );
+					onSuccess( null );
 				}
 			} );
 		}	
