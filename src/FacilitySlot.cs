@@ -347,12 +347,12 @@ public class FacilitySlot : FieldObject
 	{
 		// Unity's overloaded == makes this true once the slot is destroyed while the request is
 		// pending. Skill points go to the facility's main avatar.
-		if (this == null || facility.BelongMainAvatar == null)
+		if (this == null)
 		{
 			return;
 		}
 		facilitySlotModel.completed = true;
-		AvatarModel avatarModel = facility.BelongMainAvatar.ModelData;
+		AvatarModel avatarModel = ((!(facility.BelongMainAvatar != null)) ? null : facility.BelongMainAvatar.ModelData);
 		if (avatarModel != null)
 		{
 			GainedSkillPoint(avatarModel);
