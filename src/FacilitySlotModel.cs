@@ -64,7 +64,8 @@ public class FacilitySlotModel : BaseModel
 #pragma warning restore 0414
 
 	/// <summary>
-	/// Looks the recipe up on first read and caches it. Returns null whenever no recipe id is set.
+	/// Looks the recipe up by its id and caches it until the id changes. Returns null whenever no
+	/// recipe id is set.
 	/// The setter keeps the id matched to the assigned recipe.
 	/// </summary>
 	public MstItemRecipe MstItemRecipe {
@@ -72,7 +73,7 @@ public class FacilitySlotModel : BaseModel
 			if (!mstItemRecipeId.HasValue) {
 				return null;
 			}
-			if (mstItemRecipe == null) {
+			if (mstItemRecipe == null || mstItemRecipe.id != mstItemRecipeId.Value) {
 				mstItemRecipe = MstItemRecipe.FindByID (mstItemRecipeId.Value);
 			}
 			return mstItemRecipe;
@@ -88,11 +89,11 @@ public class FacilitySlotModel : BaseModel
 	}
 
 	/// <summary>
-	/// Returns false and leaves endAt as it is when no recipe object is held.
+	/// Returns false and leaves endAt as it is when no recipe is set or found.
 	/// </summary>
 	public bool SetEndAt (AvatarModel avatar)
 	{
-		if (mstItemRecipe == null) {
+		if (MstItemRecipe == null) {
 			Debug.Log ("SetEndAt: mstItemRecipe null.");
 			return false;
 		}
