@@ -84,6 +84,11 @@ public class FianceAvatarModel : NpcAvatarModel
 			if (onSuccess != null) {
 				onSuccess ();
 			}
+		}, null, delegate (ZaldeTia.HTTP http) {
+			if (onError != null) {
+				onError ();
+			}
+			return true;
 		});
 	}
 
