@@ -237,7 +237,7 @@ public class IngameUIRoot : BaseUI {
         achievementButton.ChangeEffect(
             IngameController.IsHome
             && !SingletonBehaviour<TutorialManager>.Instance.InTutorial
-            && userModel.IsNoticeAchievement()
+            && userModel != null && userModel.IsNoticeAchievement()
         );
 
         UpdateCrystalSale();
