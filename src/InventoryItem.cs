@@ -74,7 +74,10 @@ public class InventoryItem : MonoBehaviour
 	public void SetEnable(bool enabled)
 	{
 		icon.gameObject.SetActive(enabled);
-		amountLabel.gameObject.SetActive(enabled);
+		if (amountLabel != null)
+		{
+			amountLabel.gameObject.SetActive(enabled);
+		}
 
 		this.enabled = enabled;
 	}
