@@ -174,10 +174,10 @@ public class ItemChooseDialog : ToolTipUI
         }
 
         //Pagerが1つしかない場合は消す
-        if (pagers.Count == 1)
+        if (pagers.Count <= 1)
         {
-            // With a single page there is nothing to page to, so the button and indicators are
-            // hidden.
+            // With a single page or none there is nothing to page to, so the button and
+            // indicators are hidden.
             pagerButton.gameObject.SetActive(false);
             pagerGrid.gameObject.SetActive(false);
         }
@@ -280,6 +280,7 @@ public class ItemChooseDialog : ToolTipUI
     public void OnPagerButton()
     {
         // Wraps from the last page back to page 0.
+        if (pagers.Count == 0) return;
         UpdatePageContents((this.currentPage + 1) % pagers.Count);
     }
 
