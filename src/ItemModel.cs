@@ -81,9 +81,8 @@ public class ItemModel : BaseModel
     {
         bool activate = false;
 
-        // Reads the cached field, not the MstItem property, so this returns false until MstItem
-        // has been read at least once.
-        if (avatar == null || this._mstItem == null) {
+        // Reads the MstItem property, which loads and caches the master data for the checks below.
+        if (avatar == null || this.MstItem == null) {
             return (false);
         }
         // アイテムでなかった場合は終了
