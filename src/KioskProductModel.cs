@@ -81,6 +81,11 @@ public class KioskProductModel :BaseModel
                 {
                     onSuccess(models);
                 }
+            },
+            null,
+            (http) => {
+                if (onError != null) onError();
+                return true;
             }
         );
     }
