@@ -129,7 +129,7 @@ public class MarriageDetailView : BaseUI {
         Util.DeleteAllChildren(uiAvatarAbilitiesPos.transform);
         var uiSkillObj = Util.InstantiateTo(uiAvatarAbilitiesPos, uiAvatarAbilitiesPrefab);
         var uiAbilities = uiSkillObj.GetComponent<UIAvatarAbilities>();
-        uiAbilities.ReceiveSettings(avatar.user.id.Value, avatar, true);
+        uiAbilities.ReceiveSettings(avatar.user == null ? -1 : avatar.user.id.Value, avatar, true);
 
     
 		rankIcon.spriteName = MstRank.GetRankBgIconPath (avatar.user == null ? 0 : avatar.user.MstRank.level);
