@@ -221,6 +221,7 @@ public class NguiAvatarViewer:MonoBehaviour
 			}
 		}
 		// Started by name, so StopCoroutine("LoadAvatarView") can stop it.
+		StopCoroutine ("LoadAvatarView");
 		StartCoroutine ("LoadAvatarView");
 	}
 	//アバター生成メソッド
@@ -368,7 +369,7 @@ public class NguiAvatarViewer:MonoBehaviour
 				else 
 				{
 					this.hat.sprite2D = null;
-					this.bhat.sprite2D = null;
+					if (this.bhat != null) this.bhat.sprite2D = null;
 					loadCount += 2;
 				}
 
@@ -380,7 +381,7 @@ public class NguiAvatarViewer:MonoBehaviour
 				else 
 				{
 					this.glass.sprite2D = null;
-					this.bglass.sprite2D = null;
+					if (this.bglass != null) this.bglass.sprite2D = null;
 					loadCount += 2;
 				}
 
@@ -392,7 +393,7 @@ public class NguiAvatarViewer:MonoBehaviour
 				else 
 				{
 					this.topsL.sprite2D = null;
-					this.btopsL.sprite2D = null;
+					if (this.btopsL != null) this.btopsL.sprite2D = null;
 					loadCount += 2;
 				}
 
@@ -404,7 +405,7 @@ public class NguiAvatarViewer:MonoBehaviour
 				else 
 				{
 					this.topsR.sprite2D = null;
-					this.btopsR.sprite2D = null;
+					if (this.btopsR != null) this.btopsR.sprite2D = null;
 					loadCount += 2;
 				}
 
@@ -416,7 +417,7 @@ public class NguiAvatarViewer:MonoBehaviour
 				else 
 				{
 					this.topsC.sprite2D = null;
-					this.btopsC.sprite2D = null;
+					if (this.btopsC != null) this.btopsC.sprite2D = null;
 					loadCount += 2;
 				}
 
@@ -428,7 +429,7 @@ public class NguiAvatarViewer:MonoBehaviour
 				else 
 				{
 					this.topsB.sprite2D = null;
-					this.btopsB.sprite2D = null;
+					if (this.btopsB != null) this.btopsB.sprite2D = null;
 					loadCount += 2;
 				}
 
@@ -440,7 +441,7 @@ public class NguiAvatarViewer:MonoBehaviour
 				else 
 				{
 					this.btmsL.sprite2D = null;
-					this.bbtmsL.sprite2D = null;
+					if (this.bbtmsL != null) this.bbtmsL.sprite2D = null;
 					loadCount += 2;
 				}
 
@@ -452,7 +453,7 @@ public class NguiAvatarViewer:MonoBehaviour
 				else 
 				{
 					this.btmsR.sprite2D = null;
-					this.bbtmsR.sprite2D = null;
+					if (this.bbtmsR != null) this.bbtmsR.sprite2D = null;
 					loadCount += 2;
 				}
 
@@ -464,7 +465,7 @@ public class NguiAvatarViewer:MonoBehaviour
 				else 
 				{
 					this.btmsC.sprite2D = null;
-					this.bbtmsC.sprite2D = null;
+					if (this.bbtmsC != null) this.bbtmsC.sprite2D = null;
 					loadCount += 2;
 				}
 
@@ -476,7 +477,7 @@ public class NguiAvatarViewer:MonoBehaviour
 				else
 				{
 					this.skirt.sprite2D = null;
-					this.bskirt.sprite2D = null;
+					if (this.bskirt != null) this.bskirt.sprite2D = null;
 					loadCount += 2;
 				}
 
@@ -489,14 +490,14 @@ public class NguiAvatarViewer:MonoBehaviour
 					this.SetSprite (this.hoodBB, bindAsset.Get (bindAssetPath.partsPathList ["m_1_hood_000_00_B"]) as Texture2D);
 					this.frontHair.enabled = false;
 					this.backHair.enabled = false;
-					this.bfrontHair.enabled = false;
-					this.bbackHair.enabled = false;
+					if (this.bfrontHair != null) this.bfrontHair.enabled = false;
+					if (this.bbackHair != null) this.bbackHair.enabled = false;
 				} 
 				else 
 				{
 					this.hoodFF.sprite2D = null;
 					this.hoodBF.sprite2D = null;
-					this.hoodBB.sprite2D = null;
+					if (this.hoodBB != null) this.hoodBB.sprite2D = null;
 					this.frontHair.enabled = true;
 					this.backHair.enabled = true;
 					if (this.bfrontHair != null) {
