@@ -185,6 +185,7 @@ public class NurseryChild : FieldObject
 	{
 		model.ForceReturn (() => { applyMethod (needCrystal, Vector3.zero); });
 		ReturnHome ();
+		RemainingTimeExecuter.StopTimer (Counter);
 	}
 
 	private void ChopTimeExistTutor (int needCrystal, Action<int, Vector3> applyMethod)
@@ -204,6 +205,7 @@ public class NurseryChild : FieldObject
 	{
 		model.ForceReturnExistTutor (isAdult, (m) => {
 			ReturnHome (m);
+			RemainingTimeExecuter.StopTimer (Counter);
 			if (onSuccess != null) {
 				onSuccess ();
 			}
