@@ -190,15 +190,17 @@ public class ObstacleControl : SingletonBehaviour<ObstacleControl>
 			yield return null;
 		}
 		weedCreateFlg = false;
+		loopErr = 0;
 		WeedModel weedmodel = null;
 		while (weedmodel == null)
 		{
 			weedmodel = weedModels.Find((WeedModel model) => GameTime.Now >= GameTime.Parse(model.growAt) && !model.posU.HasValue && !model.posV.HasValue);
-			// Polls every 0.5 s, up to about 50 s in all. loopErr is a field and is kept across
-			// runs.
+			// Polls every 0.5 s, up to about 50 s in all. loopErr is a field and is reset at the
+			// start of each run.
 			if (loopErr >= 100)
 			{
 				Debug.LogWarning("weed model null err");
+				weedCreateFlg = true;
 				StopCoroutine("WeedPositionSet");
 				yield break;
 			}
