@@ -304,7 +304,7 @@ public class PlowFieldSlot : FacilitySlot
 		}
 
 		// 主に育成中はカウンターがnullなので、http通信終了後に検査できるようにループする
-		while (!isUtilizeSuccess && IsCompleted) {
+		while (!isUtilizeSuccess) {
 			yield return null;
 		}
 
