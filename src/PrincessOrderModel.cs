@@ -238,7 +238,7 @@ public class PrincessOrderModel : OrderModel
     {
         this.activatedAt = GameTime.Now;
         this.princessOrderState = States.Activated;
-        this.todayDeliveredCount--;
+        this.todayDeliveredCount++;
 
         System.Action<ZaldeTia.HTTP> onSuccess1 = http => { if (onSuccess != null) onSuccess(); };
 
