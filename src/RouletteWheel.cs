@@ -108,7 +108,7 @@ public class RouletteWheel : MonoBehaviour
 			// Free spin covers 360/loopSpeed degrees per second. loopSpeed 1 is one turn per
 			// second.
 			float endlessLoopZ = 360f / this.loopSpeed * Time.deltaTime;
-			base.transform.eulerAngles += new Vector3(0f, 0f, -this.moveRotationZ);
+			base.transform.eulerAngles = new Vector3(0f, 0f, -this.moveRotationZ);
 			this.moveRotationZ += endlessLoopZ;
 			this.SEPlay();
 			yield return null;
