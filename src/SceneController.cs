@@ -230,7 +230,7 @@ public abstract class SceneController : MonoBehaviour
     public void MoveScene(string loadScene)
     {
         // Calls during an error or while a move is running are dropped; movingScene is cleared
-        // only after the level load completes.
+        // after the level load completes or when an error halts the move.
         if (SingletonBehaviour<GameController>.Instance.IsError)
         {
             return;
@@ -322,6 +322,7 @@ public abstract class SceneController : MonoBehaviour
     {
         // This also halts InitializeScene or a scene move that is in progress.
         StopAllCoroutines();
+        movingScene = false;
     }
 
     public virtual void OnErrorRemove()
