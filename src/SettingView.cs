@@ -309,7 +309,7 @@ public class SettingView : BaseUI
 			SingletonBehaviour<UIManager>.Instance.Unlock();
 			//get share url link.
 			string url = "http://line.me/R/msg/text/?{0}";
-			string message = Localization.Format("SettingView.Line.Invitation.Message");
+			string message = Localization.Format("SettingView.Line.Invitation.Message", code);
 			// The localized message is URL-escaped and placed into the share URL's {0}.
 			var openurl = string.Format( url, WWW.EscapeURL( message ) );
 			Application.OpenURL( openurl );
