@@ -209,6 +209,7 @@ public class Train : FieldObject
         if(actionState != ActionStateType.Wait)
         {
             willBeComing = true;
+            return;
         }
         ExecuteAction(ActionStateType.Come);
     }
@@ -249,7 +250,7 @@ public class Train : FieldObject
         control.OverrideAnimation(anim);
 
         //状態管理
-        var model = AvatarManager.Instance.FindModelByID(avatar.id.Value);
+        var model = AvatarManager.Instance.FindModelByID(avatar.id ?? 0);
         if (model != null)
         {
             model.AssignFacility();
