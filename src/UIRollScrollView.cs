@@ -47,6 +47,7 @@ public class UIRollScrollView : UIScrollView
 	public void ResetView(int itemCountMax)
 	{
 		this.itemCountMax = itemCountMax;
+		FirstSetup();
 		CalculateBounds(false);
 
 		ResetPosition();
