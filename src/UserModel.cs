@@ -367,7 +367,7 @@ public class UserModel : BaseModel
 		var sortedKeyList = new List<UserTutorialStatus>(((UserTutorialStatus[])System.Enum.GetValues(typeof(UserTutorialStatus))));
 		sortedKeyList.Sort((UserTutorialStatus p, UserTutorialStatus q) => p.CompareTo(q));
 		foreach(UserTutorialStatus tutorial in sortedKeyList) {
-			if(tutorial > tutorialState.Value) {
+			if(tutorial > tutorialState.GetValueOrDefault()) {
 				nextState = tutorial;
 				break;
 			}
