@@ -487,7 +487,7 @@ public class BalloonView : BaseUI {
 		var evt = EvtBalloon.Current;
 		var feverMagnification = evt.IsFever ? evt.CurrentFever.magnification : 1f;
 
-		SingletonBehaviour<IconLauncher>.Instance.CreateHomingBalloonPointIcon(Vector3.zero, (int)Math.Ceiling(point.balloonPoint * feverMagnification) + evt.GetTotalKingTrend(SingletonBehaviour<FacilityManager>.Instance));
+		SingletonBehaviour<IconLauncher>.Instance.CreateHomingBalloonPointIcon(Vector3.zero, (int)Math.Ceiling((decimal)point.balloonPoint * (decimal)feverMagnification) + evt.GetTotalKingTrend(SingletonBehaviour<FacilityManager>.Instance));
 		IngameController.Instance.IncreaseExp(point.expPoint, Vector3.zero, IconLauncher.IconType.Homing);
 		IngameController.Instance.IncreaseRankPoint(point.rankPoint, Vector3.zero, IconLauncher.IconType.Homing);
 	}
