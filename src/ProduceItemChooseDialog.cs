@@ -93,7 +93,7 @@ public class ProduceItemChooseDialog : ToolTipUI {
         mstRecipes.Sort((MstItemRecipe l, MstItemRecipe r) => l.requiredLevel * 1000 + l.id - (r.requiredLevel * 1000 + r.id));
 
         // Rounds up. For example, 9 recipes at 4 per page gives 2 + 1 = 3 pages. With no recipes
-        // there are 0 pagers and the pager button is still shown.
+        // there are 0 pagers, and the pager button is hidden as with one.
         var pageCount = mstRecipes.Count / countPerPage;
         
         if (mstRecipes.Count % countPerPage != 0) {
@@ -106,7 +106,7 @@ public class ProduceItemChooseDialog : ToolTipUI {
             pagerInstance.name = string.Format("{0:0000}", i);
         }
 
-        if (pagers.Count == 1)
+        if (pagers.Count <= 1)
         {
             pagerButton.gameObject.SetActive(false);
             pagerGrid.gameObject.SetActive(false);
