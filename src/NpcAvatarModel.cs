@@ -86,6 +86,13 @@ public class NpcAvatarModel : AvatarModel
 				if (onSuccess != null) {
 					onSuccess();
 				}
+			},
+			null,
+			http => {
+				if (onError != null) {
+					onError();
+				}
+				return true;
 			}
 		);
 	}

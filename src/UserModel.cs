@@ -399,7 +399,10 @@ public class UserModel : BaseModel
 		Action<UserModel> _onSuccess = (UserModel model) => {
 			onSuccess(model);
 		};
-		Net.HTTP.GetAndParse<UserModel>(ResourcePath, null, _onSuccess);
+		Net.HTTP.GetAndParse<UserModel>(ResourcePath, null, _onSuccess, null, (http) => {
+			if (onError != null) onError();
+			return true;
+		});
 	}
 	
 	public void Update(string nickname, Action onSuccess, Action<string> onFailed) {
