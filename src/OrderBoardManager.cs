@@ -109,7 +109,7 @@ public class OrderBoardManager : SingletonBehaviour<OrderBoardManager>
 			// Strict comparison: a state equal to 1800 still keeps the truck hidden. Outside the
 			// tutorial the truck always appears.
 			int tutorialDone = 1800;
-			var curretStatus = (int)IngameController.Instance.User.tutorialState;
+			var curretStatus = (int)IngameController.Instance.User.tutorialState.GetValueOrDefault();
 			return (tutorialDone < curretStatus);
 		}
 		return true;
