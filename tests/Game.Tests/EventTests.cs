@@ -137,6 +137,30 @@ public class EventTests
 		Assert.Equal(Game.User.ExpPoint, user.status.expPoint);
 	}
 
+	// A neighbour with no balloon (Ivan, visited from the rankings board): his balloon port tapped tells the player there
+	// is no balloon, with no error, and the balloon window closes after the notice's OK
+	[Fact]
+	public void NeighbourWithNoBalloonIsToldSoAndTheWindowCloses()
+	{
+		Play.Home();
+		UnityEngine.Object.FindObjectOfType<RankingBoard>().OnTap(true);
+		System.Func<RankingListItem> ivan = () => Play.Shown<RankingListItem>(i => Play.Field<RankingModel>(i, "model").player.id == 3);
+		Assert.True(Play.Until(() => Play.Shown<RankingViewFooter>() != null && Rows() != null && ivan() != null));
+		var home = IngameController.Instance;
+		ivan().OnGotoOtherButton();
+		Assert.True(Play.Until(() => IngameController.Instance != home && SceneController.Current.Loaded && Play.IngameState() == "Normal", 30));
+		Assert.Equal("Ivan", IngameController.Instance.User.nickname);
+
+		Play.Command("tap IngameTerritory/BalloonPort(Clone)");
+		Play.CloseSupplementalTutorial();
+
+		System.Func<ConfirmDialog> notice = () => Play.Shown<ConfirmDialog>(d => d.DescriptionLabel.text == "気球がありません");
+		Assert.True(Play.Until(() => notice() != null || Play.Shown<ErrorWindow>() != null));
+		Assert.Null(Play.Shown<ErrorWindow>());
+		notice().OnOKButtonClicked();
+		Assert.True(Play.Until(() => Play.Shown<BalloonWindow>() == null));
+	}
+
 	// Job 68: a cargo already packed cannot be packed again
 	[Fact]
 	public void PackedCargoIsNotPackedTwice()
@@ -201,6 +225,36 @@ public class EventTests
 		Play.Shown<RemainingTime>(r => r.OnCrystalUsed != null).OnShortenButton();
 		Play.Shown<UseDiamondWindow>().OnOKButtonClicked();
 		Assert.True(Play.Until(() => train.MvpTrophies.Count == 1));
+		Assert.True(train.IsIdling);
+	}
+
+	// The trip's countdown ends while the member sent is still walking in to the train: the train still leaves once the
+	// member is aboard, comes back and brings the member's trophy
+	[Fact]
+	public void TripEndingWhileTheMemberBoardsStillBringsTheTrainBack()
+	{
+		Play.Home();
+		var station = UnityEngine.Object.FindObjectOfType<Station>();
+		station.OnTap(true);
+		Play.CloseSupplementalTutorial();
+		Play.CloseSupplementalTutorial();
+		Assert.True(Play.Until(() => Play.Shown<BusinessRequestItem>() != null));
+		Play.Shown<BusinessRequestItem>(i => i.onTapped.Method.Name == "OnRequestItemClicked").OnTap();
+		Play.Shown<BusinessAppointmentWindow>().OnSelectAvatarButton();
+		Assert.True(Play.Until(() => Play.Shown<AvatarSelectItem>() != null));
+		Play.Shown<AvatarSelectItem>().OnTap();
+		Play.Shown<AvatarSelectWindow>().OnDecideButton();
+		Assert.True(Play.Until(() => Play.Shown<AvatarSelectWindow>() == null));
+		Play.Shown<BusinessAppointmentWindow>().OnAppointButton();
+		Assert.True(Play.Until(() => IngameController.Instance.BusinessModel.AssignedAvatars.Count == 1));
+		Play.Shown<BusinessView>().OnStartButtonClick();
+		var train = UnityEngine.Object.FindObjectOfType<Train>();
+		Assert.True(Play.Until(() => train.IsWaitStaring));
+
+		// The station's countdown ends, as its counter calls it.
+		station.SendMessage("OnComebackTime");
+
+		Assert.True(Play.Until(() => train.MvpTrophies.Count == 1, 60));
 		Assert.True(train.IsIdling);
 	}
 

@@ -75,6 +75,22 @@ public class SocialTests
 		Assert.Contains("&contact_id=" + user, opened);
 	}
 
+	// The LINE invitation opens LINE's share page with a message carrying the player's invitation code from the server
+	[Fact]
+	public void LineInvitationSharesTheInvitationCode()
+	{
+		var view = OpenSettings();
+		string code = (string)GameServer.Server.Store.Player["invitationCode"];
+
+		string opened = OpenedUrls(() => {
+			view.OnInviteInLine();
+			Play.Until(() => false, 0.5);
+		});
+
+		Assert.StartsWith("http://line.me/R/msg/text/?", opened);
+		Assert.Contains(code, opened);
+	}
+
 	// Job 25: the settings' Facebook button signs in (the stand-in account), links it and syncs its friends on the
 	// server; pressed again it unlinks
 	[Fact]
