@@ -367,7 +367,7 @@ public class UserModel : BaseModel
 		var sortedKeyList = new List<UserTutorialStatus>(((UserTutorialStatus[])System.Enum.GetValues(typeof(UserTutorialStatus))));
 		sortedKeyList.Sort((UserTutorialStatus p, UserTutorialStatus q) => p.CompareTo(q));
 		foreach(UserTutorialStatus tutorial in sortedKeyList) {
-			if(tutorial > tutorialState.Value) {
+			if(tutorial > tutorialState.GetValueOrDefault()) {
 				nextState = tutorial;
 				break;
 			}
@@ -399,7 +399,10 @@ public class UserModel : BaseModel
 		Action<UserModel> _onSuccess = (UserModel model) => {
 			onSuccess(model);
 		};
-		Net.HTTP.GetAndParse<UserModel>(ResourcePath, null, _onSuccess);
+		Net.HTTP.GetAndParse<UserModel>(ResourcePath, null, _onSuccess, null, (http) => {
+			if (onError != null) onError();
+			return true;
+		});
 	}
 	
 	public void Update(string nickname, Action onSuccess, Action<string> onFailed) {
