@@ -339,7 +339,6 @@ public class ItemChooseDialog : ToolTipUI
     /// <param name="content"></param>
     private void OnItemRelease(ItemChooseContent content)
     {
-        // #2560 チュートリアル中の選択肢が勝手に閉じすぎる
         Close(false); // 閉じるアニメーションはいらない
 
         // Cleared after Close, so Close still sees the drag and stops it.

@@ -4,11 +4,11 @@ using UnityEngine;
 using Xunit;
 using static Play;
 
-// Jobs A2-A9: title settings, device transfer, terms and prologue, the first family, the tutorial,
+// Title settings, device transfer, terms and prologue, the first family, the tutorial,
 // error dialogs and leaving the app.
 public class AccountTests
 {
-	// Job 2: title settings, cache clear
+	// Title settings, cache clear
 	[Fact]
 	public void CacheClearFromTitleSettingsEndsWithItsNoticeAndUnlocksInput()
 	{
@@ -24,7 +24,7 @@ public class AccountTests
 		Assert.False(SceneController.Current.IsInputLocked);
 	}
 
-	// Job 3: device transfer by code, entered on the title screen
+	// Device transfer by code, entered on the title screen
 	[Fact]
 	public void LinkingCodeOnTheTitleLinksTheDeviceAndReturnsToTitle()
 	{
@@ -43,7 +43,7 @@ public class AccountTests
 		Assert.True(Play.Until(() => SceneController.Current is TitleController && SceneController.Current.Loaded && Shown<TitleSettingView>() == null));
 	}
 
-	// Job 3: a code that matches no player is refused with the server's message
+	// A code that matches no player is refused with the server's message
 	[Fact]
 	public void WrongLinkingCodeShowsTheServersRefusal()
 	{
@@ -61,7 +61,7 @@ public class AccountTests
 		Assert.Null(Shown<ErrorWindow>());
 	}
 
-	// Job 3: the own code is shown from the settings' model change menu
+	// The own code is shown from the settings' model change menu
 	[Fact]
 	public void CodeCheckViewShowsTheOwnLinkingCode()
 	{
@@ -75,7 +75,7 @@ public class AccountTests
 		Assert.True(Play.Until(() => Field<UILabel>(Shown<CodeCheckView>(), "codeLabel").text == "LINK0001"));
 	}
 
-	// Job 4: terms of service, the prologue ending by itself (its clip's end), next_state to avatar creation
+	// Terms of service, the prologue ending by itself (its clip's end), next_state to avatar creation
 	[Fact]
 	public void AgreeingToTheTermsPlaysThePrologueToItsEndAndMovesToAvatarCreate()
 	{
@@ -89,7 +89,7 @@ public class AccountTests
 		Assert.Equal(UserTutorialStatus.AvatarCreate, ReloadUser().tutorialState);
 	}
 
-	// Job 5: the first family: gender, checked name, head candidates, created avatars, into the game
+	// The first family: gender, checked name, head candidates, created avatars, into the game
 	[Fact]
 	public void AvatarCreationMakesTheNamedFamilyAndEndsTheStep()
 	{
@@ -109,7 +109,7 @@ public class AccountTests
 		Assert.True(Play.Until(() => Application.loadedLevelName == "Ingame"));
 	}
 
-	// Job 5: a blank name is refused before any request
+	// A blank name is refused before any request
 	[Fact]
 	public void BlankFamilyNameIsRefusedWithANotice()
 	{
@@ -125,7 +125,7 @@ public class AccountTests
 		Assert.Null(Shown<AvatarCreateConfirmView>());
 	}
 
-	// Job 6: the new family's town starts the tutorial at its field; the step done, the next state is entered on the server
+	// The new family's town starts the tutorial at its field; the step done, the next state is entered on the server
 	[Fact]
 	public void ATutorialStepDoneMovesTheTutorialToItsNextState()
 	{
@@ -147,7 +147,7 @@ public class AccountTests
 		Assert.True(Play.Until(() => Shown<Indicator>() != null));
 	}
 
-	// Job 6: at Seed1 the tutorial has turned the other field objects' colliders off: a tap on the barn or on the second
+	// At Seed1 the tutorial has turned the other field objects' colliders off: a tap on the barn or on the second
 	// field reaches nothing, and the first field's tap opens its worker picker
 	[Fact]
 	public void AtTheFirstSeedStepOnlyTheFirstFieldTakesATap()
@@ -164,7 +164,7 @@ public class AccountTests
 		Command("tap PlowFieldFacility(Clone)", () => Shown<AvatarSelectWindow>() != null);
 	}
 
-	// Job 6: at BuyBakery the shop sells the bakery alone: the feed mill is refused, and the bakery bought and placed
+	// At BuyBakery the shop sells the bakery alone: the feed mill is refused, and the bakery bought and placed
 	// leads on to building it
 	[Fact]
 	public void TheShopAtTheBakeryStepSellsTheBakeryAlone()
@@ -189,7 +189,7 @@ public class AccountTests
 		Command("send Shop(Clone) Close", () => Shown<Indicator>() != null && Shown<Indicator>().target.GetComponent<ConstructionFacility>() != null);
 	}
 
-	// Job 6: at the Marriage step the aunt takes the offer her detail at My House shows and marries out; at the Proposal
+	// At the Marriage step the aunt takes the offer her detail at My House shows and marries out; at the Proposal
 	// step the spouse picked in the window that opens is given the ring (the crystal ring locked in the tutorial), and
 	// after the wedding the indicator points at the church. Its tap ends the tutorial, and signed in again the family
 	// and the HUD are as the program left them
@@ -228,7 +228,7 @@ public class AccountTests
 		Assert.Equal(hud.Skip(1), HudFigures().Skip(1));
 	}
 
-	// Job 6: the last step: the church the indicator points at, tapped, ends the tutorial on the server, and the HUD's
+	// The last step: the church the indicator points at, tapped, ends the tutorial on the server, and the HUD's
 	// receiver opens the church window
 	[Fact]
 	public void TappingTheChurchAtTheLastStepEndsTheTutorialAndOpensTheChurchWindow()
@@ -249,7 +249,7 @@ public class AccountTests
 		Assert.True(Play.Until(() => ReloadUser().tutorialState == UserTutorialStatus.Done, 5));
 	}
 
-	// Job 7: a one-time help page before a task, recorded on the server; the second time the task runs at once
+	// A one-time help page before a task, recorded on the server; the second time the task runs at once
 	[Fact]
 	public void SupplementalTutorialIsShownOnceThenTheTaskRunsDirectly()
 	{
@@ -269,7 +269,7 @@ public class AccountTests
 		Assert.Null(Shown<SupplementTutorialWindow>());
 	}
 
-	// Job 8: a request the server refuses shows the error window; closing it restarts the scene
+	// A request the server refuses shows the error window; closing it restarts the scene
 	[Fact]
 	public void ServerRefusalShowsTheErrorWindowAndClosingRestartsTheScene()
 	{
@@ -286,7 +286,7 @@ public class AccountTests
 		Assert.False(SingletonBehaviour<GameController>.Instance.IsError);
 	}
 
-	// Job 8: an error in the client's own code is shown as a client error
+	// An error in the client's own code is shown as a client error
 	[Fact]
 	public void ClientErrorShowsTheClientErrorWindow()
 	{
@@ -300,7 +300,7 @@ public class AccountTests
 		Shown<ErrorWindow>().OnOKButton();
 	}
 
-	// Job 8: signing in on a device other than the one the player plays on asks to switch; OK takes the player over
+	// Signing in on a device other than the one the player plays on asks to switch; OK takes the player over
 	// (X-ACTION: swap-device) and returns to the title, where the next start signs in
 	[Fact]
 	public void SigningInOnAnotherDeviceAsksToSwitchAndOkTakesThePlayerOver()
@@ -329,7 +329,7 @@ public class AccountTests
 		}
 	}
 
-	// Job 9: the back key on the title asks before leaving; cancel stays, OK quits
+	// The back key on the title asks before leaving; cancel stays, OK quits
 	[Fact]
 	public void BackKeyOnTheTitleAsksAndQuitsOnlyOnOk()
 	{

@@ -4,7 +4,7 @@ using UniRx;
 using UnityEngine;
 using Xunit;
 
-// Childcare and education (jobs 64-66): the nursery, the tutor and the school.
+// Childcare and education: the nursery, the tutor and the school.
 public class ChildcareTests
 {
 	static GameController Game { get { return SingletonBehaviour<GameController>.Instance; } }
@@ -38,7 +38,7 @@ public class ChildcareTests
 		return students;
 	}
 
-	// Job 64: children left at the nursery (tapped, then picked) play there; one is praised with the hand and fetched
+	// Children left at the nursery (tapped, then picked) play there; one is praised with the hand and fetched
 	// early for crystals; with two children in it again the nursery is full and its tap opens no picker
 	[Fact]
 	public void ChildLeftAtTheNurseryIsPraisedAndFetchedAndTheNurseryFills()
@@ -83,7 +83,7 @@ public class ChildcareTests
 		Assert.Null(Play.Shown<AvatarSelectWindow>());
 	}
 
-	// Job 65: at rank 13 the maid stands at the nursery; tapped, she hires the first tutor free; the tutor, sent home
+	// At rank 13 the maid stands at the nursery; tapped, she hires the first tutor free; the tutor, sent home
 	// from the nursery, walks out, and the next one costs crystals
 	[Fact]
 	public void MaidHiresTheFirstTutorFreeAndTheNextForCrystals()
@@ -126,7 +126,7 @@ public class ChildcareTests
 		Play.Shown<TutorSetPeriodView>().OnShortHourClicked();
 	}
 
-	// Job 66: an avatar picked at the school attends the cooking class for money and, graduated early for crystals,
+	// An avatar picked at the school attends the cooking class for money and, graduated early for crystals,
 	// gains the skill points the select view foresees
 	[Fact]
 	public void AvatarGraduatedFromSchoolGainsTheCoursesSkillPoints()
@@ -161,7 +161,7 @@ public class ChildcareTests
 		Assert.Equal(avatar.skill.cookingPoint + gained, ReloadAvatar(avatar.id.Value).skill.cookingPoint);
 	}
 
-	// Job 66: a course dearer than the player's money is offered for crystals instead; declined, nothing is spent
+	// A course dearer than the player's money is offered for crystals instead; declined, nothing is spent
 	[Fact]
 	public void SchoolCourseBeyondTheMoneyIsOfferedForCrystals()
 	{

@@ -5,7 +5,7 @@ using UniRx;
 using UnityEngine;
 using Xunit;
 
-// Orders and commerce (jobs 55-63): the order board and its truck, the princess's orders, order
+// Orders and commerce: the order board and its truck, the princess's orders, order
 // slots, the kiosk, shopping carts, shoppers from next door, the harbor, exploration and the mailbox.
 public class CommerceTests
 {
@@ -75,7 +75,7 @@ public class CommerceTests
 		return facilities.First(f => f.id == id);
 	}
 
-	// Job 55: an order picked on the board shows the goods it needs, held/needed, and goes by truck; the truck, tapped
+	// An order picked on the board shows the goods it needs, held/needed, and goes by truck; the truck, tapped
 	// when it is back, brings the order's money
 	[Fact]
 	public void OrderSentByTruckBringsItsMoneyWhenTheTruckIsTapped()
@@ -101,7 +101,7 @@ public class CommerceTests
 		Assert.Equal(money + order.mstOrder.money, Play.ReloadUser().status.money);
 	}
 
-	// Job 55: an order thrown in the dust box is replaced by another one in its slot
+	// An order thrown in the dust box is replaced by another one in its slot
 	[Fact]
 	public void DiscardedOrderLeavesTheBoard()
 	{
@@ -117,7 +117,7 @@ public class CommerceTests
 		Assert.Contains(board, o => o.id == next.id && o.number == order.number);
 	}
 
-	// Job 56: at rank 13 the princess's order, confirmed on the board, shows its dress missing (0/1, in red) and goes by
+	// At rank 13 the princess's order, confirmed on the board, shows its dress missing (0/1, in red) and goes by
 	// truck (the dress bought with crystals); the truck, tapped when it is back, brings the rank points, and a new order
 	// is ready
 	[Fact]
@@ -148,7 +148,7 @@ public class CommerceTests
 		Assert.Equal(user.status.rankPoint + rankPoint, Play.ReloadUser().status.rankPoint);
 	}
 
-	// Job 57: a crystal-locked slot of the board is bought open and gets an order (OrderBoardWindow's lock button
+	// A crystal-locked slot of the board is bought open and gets an order (OrderBoardWindow's lock button
 	// -> UseDiamondWindow)
 	[Fact]
 	public void UnlockedOrderSlotGetsAnOrderForItsCrystals()
@@ -170,7 +170,7 @@ public class CommerceTests
 		Assert.Equal(board.mstFacilityExpansionId, LoadFacility(board.id.Value).mstFacilityExpansionId);
 	}
 
-	// Job 57: a slot dearer than the crystals the server holds (fewer than the HUD still shows) is refused there, as
+	// A slot dearer than the crystals the server holds (fewer than the HUD still shows) is refused there, as
 	// the program's own check refuses it: the error window, the slot stays locked and nothing is taken
 	[Fact]
 	public void OrderSlotBeyondTheCrystalsHeldIsRefused()
@@ -192,7 +192,7 @@ public class CommerceTests
 		Assert.DoesNotContain(LoadOrders(), o => o.number == OrderModel.lockOrderNumberMin);
 	}
 
-	// Job 58: goods put out in the kiosk leave the barn; a basket sold meanwhile gives its takings
+	// Goods put out in the kiosk leave the barn; a basket sold meanwhile gives its takings
 	[Fact]
 	public void KioskShowsGoodsPutOutAndPaysForGoodsSold()
 	{
@@ -220,7 +220,7 @@ public class CommerceTests
 		Assert.Equal(money + takings, Play.ReloadUser().status.money);
 	}
 
-	// Job 58: buying from a neighbour's kiosk brings the goods for the money; goods sold are gone
+	// Buying from a neighbour's kiosk brings the goods for the money; goods sold are gone
 	[Fact]
 	public void GoodsBoughtFromANeighboursKioskCannotBeBoughtAgain()
 	{
@@ -243,7 +243,7 @@ public class CommerceTests
 		Assert.Equal(money - goods.price, Play.ReloadUser().status.money);
 	}
 
-	// Job 59: an avatar goes shopping with the free cart from the stand, is sped up for 2 crystals a good, and the
+	// An avatar goes shopping with the free cart from the stand, is sped up for 2 crystals a good, and the
 	// goods it brings are collected from the stand
 	[Fact]
 	public void ShoppingCartSpedUpBringsTheGoodsToTheStand()
@@ -281,7 +281,7 @@ public class CommerceTests
 		Assert.Equal(user.status.crystal - 2 * 3, after.status.crystal);
 	}
 
-	// Job 60: a neighbour's shopper visiting the town buys goods from the player
+	// A neighbour's shopper visiting the town buys goods from the player
 	[Fact]
 	public void SellingToANeighboursShopperPaysTheCartPrice()
 	{
@@ -303,7 +303,7 @@ public class CommerceTests
 		Assert.Equal(money + shopper.Price, Play.ReloadUser().status.money);
 	}
 
-	// Job 61: a costume pattern is traded from the ship for goods (tap the harbor, the window's trade button, OK)
+	// A costume pattern is traded from the ship for goods (tap the harbor, the window's trade button, OK)
 	[Fact]
 	public void HarborTradesAPatternForGoods()
 	{
@@ -328,7 +328,7 @@ public class CommerceTests
 		Assert.Equal(held - ingredient.amount, Play.ItemAmount(ingredient.mstItemId));
 	}
 
-	// Job 61: the ship sent off from the harbor's window and called back from the voyage countdown costs the
+	// The ship sent off from the harbor's window and called back from the voyage countdown costs the
 	// crystals the countdown showed, on the server as on the HUD
 	[Fact]
 	public void ShipCalledBackCostsTheCountdownsCrystals()
@@ -354,7 +354,7 @@ public class CommerceTests
 		Assert.Equal(crystal - price, Play.ReloadUser().status.crystal);
 	}
 
-	// Job 61: calling the ship in early for crystals brings a fresh lineup
+	// Calling the ship in early for crystals brings a fresh lineup
 	[Fact]
 	public void ShipCalledInEarlyRestocksTheLineup()
 	{
@@ -372,7 +372,7 @@ public class CommerceTests
 		Assert.All(LoadHarbor(), l => Assert.False(l.soldout));
 	}
 
-	// Job 62: an explorer picked at the mountain sets out, is called back for crystals, and its find is collected by
+	// An explorer picked at the mountain sets out, is called back for crystals, and its find is collected by
 	// tapping the mountain, with its experience, which the server keeps as the HUD shows it
 	[Fact]
 	public void ExplorerCalledBackBringsTheMountainsFind()
@@ -407,7 +407,7 @@ public class CommerceTests
 		Assert.Equal(Game.User.ExpPoint, user.status.expPoint);
 	}
 
-	// Job 62: explorers given more tools than are held meet the shortage dialog; the missing tool bought with
+	// Explorers given more tools than are held meet the shortage dialog; the missing tool bought with
 	// crystals, they set out, every tool held used and only the rest paid for
 	[Fact]
 	public void ExplorersShortOfToolsSetOutWithTheRestBoughtForCrystals()
@@ -431,7 +431,7 @@ public class CommerceTests
 		Assert.Equal(crystal - MstItem.FindByID(tool).crystal, Play.ReloadUser().status.crystal);
 	}
 
-	// Job 63: a letter's present is received once, and the letter can then be thrown away
+	// A letter's present is received once, and the letter can then be thrown away
 	[Fact]
 	public void LetterPresentIsReceivedOnceAndTheLetterDeleted()
 	{

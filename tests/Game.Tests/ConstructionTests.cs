@@ -3,7 +3,7 @@ using UniRx;
 using UnityEngine;
 using Xunit;
 
-// Building the town (jobs 51-53): opening land, constructing, moving and storing facilities, read
+// Building the town: opening land, constructing, moving and storing facilities, read
 // back from the server through the program's own models.
 public class ConstructionTests
 {
@@ -35,7 +35,7 @@ public class ConstructionTests
 		Assert.True(Play.Until(() => block == null && required.All(item => Game.Items.FindByMstID(item.mstItemId).amount == 0)));
 	}
 
-	// Job 51: expand the territory with the required items; a land that no open land adjoins is refused with a notice
+	// Expand the territory with the required items; a land that no open land adjoins is refused with a notice
 	[Fact]
 	public void ALandOpenedWithItsItemsStaysOpen()
 	{
@@ -53,7 +53,7 @@ public class ConstructionTests
 		Assert.Equal(rankPoint + MstUntappedLandSetting.obtainRankPoint, after.user.RankPoint);
 	}
 
-	// Job 51: with the items used up, the next land's window offers the shortage for crystals
+	// With the items used up, the next land's window offers the shortage for crystals
 	[Fact]
 	public void ALandOpenedWithoutItsItemsCostsTheirPriceInCrystals()
 	{
@@ -71,7 +71,7 @@ public class ConstructionTests
 		Assert.Equal(crystals - price, FarmTests.Reload().user.Crystal);
 	}
 
-	// Job 52: the bakery built by a worker (its tap and the avatar picker), sped up with crystals (the constructing
+	// The bakery built by a worker (its tap and the avatar picker), sped up with crystals (the constructing
 	// view's shorten button) and opened by a tap, which brings its 10 rank points; signing in again keeps them
 	[Fact]
 	public void ABakeryBuiltByAWorkerAndSpedUpIsOpened()
@@ -92,7 +92,7 @@ public class ConstructionTests
 		Play.SignInAgainKeepsTheHud();
 	}
 
-	// Job 53: move and rotate a facility (a long press opens its transfer, a drag moves it, turn and OK)
+	// Move and rotate a facility (a long press opens its transfer, a drag moves it, turn and OK)
 	[Fact]
 	public void AMovedAndTurnedBenchStaysWhereItWasPut()
 	{
@@ -112,7 +112,7 @@ public class ConstructionTests
 		Assert.Equal((bench.U, bench.V), (moved.U, moved.V));
 	}
 
-	// Job 53: put a decoration back in storage, and set it out again
+	// Put a decoration back in storage, and set it out again
 	[Fact]
 	public void AStoredBenchIsKeptUnsetAndCanBeSetOutAgain()
 	{

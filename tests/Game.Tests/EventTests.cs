@@ -3,7 +3,7 @@ using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 
-// Events and competition (jobs 67-70): the roulette, the balloon event, the business event and the
+// Events and competition: the roulette, the balloon event, the business event and the
 // rankings board.
 public class EventTests
 {
@@ -22,7 +22,7 @@ public class EventTests
 		return result;
 	}
 
-	// Job 67: the roulette tapped on the field spins in its window: the first spin is discounted, the next costs full
+	// The roulette tapped on the field spins in its window: the first spin is discounted, the next costs full
 	// price, each wins a decoration that is kept; with too few crystals the spin is refused and the crystal shop opens
 	[Fact]
 	public void RouletteSpinsWinDecorationsForCrystals()
@@ -61,7 +61,7 @@ public class EventTests
 		Assert.Null(Play.Shown<ErrorWindow>());
 	}
 
-	// Job 68: the balloon port tapped on the field: in its window a cargo is picked and help asked for it, every cargo is
+	// The balloon port tapped on the field: in its window a cargo is picked and help asked for it, every cargo is
 	// packed (with crystals where goods are short) and the balloon shipped; its points pay the point reward, received
 	// in the reward view, and the balloon ranking board lists every player by the points the data gives them
 	[Fact]
@@ -113,7 +113,7 @@ public class EventTests
 			m => Assert.Equal((int?)server.Other(m.player.id.Value).SelectToken("balloonState.balloonPoint") ?? 0, m.point));
 	}
 
-	// Job 68: a friend's cargo asking for help is on the balloon help board; packed from there, in the friend's
+	// A friend's cargo asking for help is on the balloon help board; packed from there, in the friend's
 	// balloon window, it is the player's on the server too
 	[Fact]
 	public void FriendsCargoOnTheHelpBoardIsPackedByThePlayer()
@@ -161,7 +161,7 @@ public class EventTests
 		Assert.True(Play.Until(() => Play.Shown<BalloonWindow>() == null));
 	}
 
-	// Job 68: a cargo already packed cannot be packed again
+	// A cargo already packed cannot be packed again
 	[Fact]
 	public void PackedCargoIsNotPackedTwice()
 	{
@@ -182,7 +182,7 @@ public class EventTests
 		Assert.True(cargo.IsPacked);
 	}
 
-	// Job 69: an avatar is sent on the business train (the station's window, a request's appointment window and its
+	// An avatar is sent on the business train (the station's window, a request's appointment window and its
 	// avatar picker, the start button), whose start pays the event's rewards; the train leaves once the avatar has
 	// walked in, and the trip ended early for crystals in the station's situation window brings it back with its trophy
 	[Fact]
@@ -258,7 +258,7 @@ public class EventTests
 		Assert.True(train.IsIdling);
 	}
 
-	// Job 69: the train back from its trip brings the gold trophy of the member sent; collecting it (a tap on it) shows
+	// The train back from its trip brings the gold trophy of the member sent; collecting it (a tap on it) shows
 	// the MVP cut-in, then the butler's word, and brings twice the trip's average rank points (no money, no
 	// experience), as signing in again shows
 	[Fact]
@@ -293,7 +293,7 @@ public class EventTests
 		return UnityEngine.Object.FindObjectsOfType<RankingListItem>().Select(i => Play.Field<RankingModel>(i, "model")).OrderBy(m => m.rankingNumber).ToArray();
 	}
 
-	// Job 70: the rankings board tapped on the field lists every player the server holds by level, the player's own
+	// The rankings board tapped on the field lists every player the server holds by level, the player's own
 	// row marked, a page of ten at a time; the owner's button finds the player's page; the friends' tab holds only the
 	// player and the player's friends
 	[Fact]

@@ -5,14 +5,14 @@ using UnityEngine;
 using Xunit;
 using static Play;
 
-// Jobs D (26-38): the family, the avatar detail and its actions, retirement, children, fiancés and NPC spouses.
+// The family, the avatar detail and its actions, retirement, children, fiancés and NPC spouses.
 // The veteran's family: Arthur (1001, head, 25) and Beth (1002, 23, from Ivan's family, player 3) married; their
 // children Cody (1003, 5) and Dora (1004, 12, abilities not yet clarified); Ellen (1005, 20, single, seeking a
 // partner), to whom Henry (1103, of player 2) has proposed and for whom the NPC Noah ("npc1301") is a candidate.
 // 100 crystals.
 public class FamilyTests
 {
-	// Job 26: the family list of My House: a row for each working member, the head first, and the house count.
+	// The family list of My House: a row for each working member, the head first, and the house count.
 	[Fact]
 	public void FamilyListShowsTheWorkingMembersAndTheHouseCount()
 	{
@@ -28,7 +28,7 @@ public class FamilyTests
 		Assert.Contains("4/" + capacity, Texts(list));
 	}
 
-	// Job 27: rename an avatar from the avatar detail (NameInputWindow's OK).
+	// Rename an avatar from the avatar detail (NameInputWindow's OK).
 	[Fact]
 	public void RenamedAvatarKeepsItsNewName()
 	{
@@ -41,7 +41,7 @@ public class FamilyTests
 		Assert.Equal("Doris", Reloaded(1004).name);
 	}
 
-	// Job 27: the seek-marriage check box of the avatar detail.
+	// The seek-marriage check box of the avatar detail.
 	[Fact]
 	public void SeekMarriageToggleTurnsSeekingOff()
 	{
@@ -54,7 +54,7 @@ public class FamilyTests
 		Assert.False(Reloaded(1005).MarriageActivity);
 	}
 
-	// Job 28: clarifying a member's abilities for crystals (UIAvatarAbilities' clarify button and its UseDiamondWindow).
+	// Clarifying a member's abilities for crystals (UIAvatarAbilities' clarify button and its UseDiamondWindow).
 	[Fact]
 	public void ClarifiedMemberShowsItsAbilitiesForCrystals()
 	{
@@ -70,7 +70,7 @@ public class FamilyTests
 		Assert.Equal(100 - CrystalCalculator.AvatarClarify, ReloadUser().Crystal);
 	}
 
-	// Job 28: with too few crystals the clarify is not sent; the crystal shop opens instead.
+	// With too few crystals the clarify is not sent; the crystal shop opens instead.
 	[Fact]
 	public void ClarifyWithTooFewCrystalsOpensTheCrystalShop()
 	{
@@ -86,7 +86,7 @@ public class FamilyTests
 		Assert.Equal(100, ReloadUser().Crystal);
 	}
 
-	// Job 28: a power-up item used on a member (UIAvatarAbilities' item button opens UsePowerUpItemWindow).
+	// A power-up item used on a member (UIAvatarAbilities' item button opens UsePowerUpItemWindow).
 	[Fact]
 	public void PowerUpItemRaisesTheAbilityAndIsUsedUp()
 	{
@@ -106,7 +106,7 @@ public class FamilyTests
 		Assert.Equal(55, Reloaded(1001).ability.vitality);
 	}
 
-	// Job 28: an item the player does not have is refused, and the refusal reaches the window's onConflict.
+	// An item the player does not have is refused, and the refusal reaches the window's onConflict.
 	[Fact]
 	public void PowerUpWithoutTheItemReachesOnConflict()
 	{
@@ -120,7 +120,7 @@ public class FamilyTests
 		Assert.Equal(45, Reloaded(1001).ability.intelligence);
 	}
 
-	// Job 29: the relatives of a member (AvatarDetailView's family button), and the owner of the family a spouse
+	// The relatives of a member (AvatarDetailView's family button), and the owner of the family a spouse
 	// came from (the row's owner button opens OwnerInfoWindow).
 	[Fact]
 	public void RelativesListShowsTheFamilyAndTheSpousesOwner()
@@ -142,7 +142,7 @@ public class FamilyTests
 		Assert.Contains(ivan, Texts(GameObject.Find("OwnerInfoWindow(Clone)").transform));
 	}
 
-	// Job 30: the DNA reference (SettingView's DNA button): every face of the master, the one no member has under a
+	// The DNA reference (SettingView's DNA button): every face of the master, the one no member has under a
 	// cover, and only the face colours the family has (the master's third face and colour are nobody's); each part tab
 	// shows its own traits and the colours it uses (back hair, eyebrows and beard take the front hair's).
 	[Fact]
@@ -170,7 +170,7 @@ public class FamilyTests
 		}
 	}
 
-	// Job 31: a baby's traits changed for crystals: from Arthur's detail his family, Cody's row, the Future button and
+	// A baby's traits changed for crystals: from Arthur's detail his family, Cody's row, the Future button and
 	// its popup, then in the DNA scene the mouth tab, another mouth, the decide button and the crystal window's OK.
 	[Fact]
 	public void ManipulatedTraitIsKeptAndCharged()
@@ -184,7 +184,7 @@ public class FamilyTests
 		Assert.Equal(100 - CrystalCalculator.ManipulateTrait, ReloadUser().Crystal);
 	}
 
-	// Job 31: with too few crystals the change is not sent; the crystal shop opens instead.
+	// With too few crystals the change is not sent; the crystal shop opens instead.
 	[Fact]
 	public void ManipulationWithTooFewCrystalsOpensTheCrystalShop()
 	{
@@ -198,7 +198,7 @@ public class FamilyTests
 		Assert.Equal(100, ReloadUser().Crystal);
 	}
 
-	// Job 32: change clothes (AvatarDetailView's clothes button): the dressing scene shows what Arthur wears and the
+	// Change clothes (AvatarDetailView's clothes button): the dressing scene shows what Arthur wears and the
 	// inventory's costume for him; its change button and the picker's decide put it on, and back in town (a new
 	// sign-in) he still wears it.
 	[Fact]
@@ -220,7 +220,7 @@ public class FamilyTests
 		Assert.Equal(1001, Await<CostumeModel[]>(done => CostumeModel.Index(done)).First(c => c.mstCostumeId == 3).avatarId);
 	}
 
-	// Job 33: voluntary retirement of a member (her detail's retire button, the butler's OK, RetireConfirmWindow ->
+	// Voluntary retirement of a member (her detail's retire button, the butler's OK, RetireConfirmWindow ->
 	// EventRetire): she leaves the workers and raises the rank points, and signed in again she is not back among them.
 	[Fact]
 	public void RetiredMemberLeavesAndRaisesTheRankPoints()
@@ -240,7 +240,7 @@ public class FamilyTests
 		Assert.Equal(hud, HudFigures());
 	}
 
-	// Job 33: the head retires and hands the house to the heir chosen (InheritSelectView -> EventRetireHead).
+	// The head retires and hands the house to the heir chosen (InheritSelectView -> EventRetireHead).
 	[Fact]
 	public void HeirBecomesHeadWhenTheHeadRetires()
 	{
@@ -254,7 +254,7 @@ public class FamilyTests
 		Assert.True(avatars.First(a => a.id == 1001).retired);
 	}
 
-	// Job 34: forced retirement of a head without heirs: an heir taken from the candidates (EventForceRetireHead).
+	// Forced retirement of a head without heirs: an heir taken from the candidates (EventForceRetireHead).
 	[Fact]
 	public void HeirFromTheCandidatesTakesOverTheHouse()
 	{
@@ -270,7 +270,7 @@ public class FamilyTests
 		Assert.Equal(AvatarModel.Origin.Adopted, heir.origin);
 	}
 
-	// Job 34: adopting a child from the candidates (AdoptedChildSelectView).
+	// Adopting a child from the candidates (AdoptedChildSelectView).
 	[Fact]
 	public void AdoptedChildJoinsTheFamily()
 	{
@@ -284,7 +284,7 @@ public class FamilyTests
 		Assert.Equal(100, ReloadUser().Crystal);
 	}
 
-	// Job 34: a candidate already taken cannot be adopted again; the view hears of it through onConflict.
+	// A candidate already taken cannot be adopted again; the view hears of it through onConflict.
 	[Fact]
 	public void AdoptingATakenCandidateReachesOnConflict()
 	{
@@ -298,7 +298,7 @@ public class FamilyTests
 		Assert.True(Play.Until(() => conflict != null));
 	}
 
-	// Job 35: a child for crystals: the butler menu's second entry, its help page, the couple picker's decide and the
+	// A child for crystals: the butler menu's second entry, its help page, the couple picker's decide and the
 	// crystal window's OK.
 	[Fact]
 	public void ConceptionPrayBringsABabyForItsPrice()
@@ -313,7 +313,7 @@ public class FamilyTests
 		Assert.Equal(100 - price, ReloadUser().Crystal);
 	}
 
-	// Job 35: with too few crystals no child comes; the crystal shop opens instead.
+	// With too few crystals no child comes; the crystal shop opens instead.
 	[Fact]
 	public void ConceptionPrayWithTooFewCrystalsOpensTheCrystalShop()
 	{
@@ -327,7 +327,7 @@ public class FamilyTests
 		Assert.Equal(100, ReloadUser().Crystal);
 	}
 
-	// Job 36: the butler's fiancé: the butler menu's first entry, its help page, Ellen in the picker, the candidates
+	// The butler's fiancé: the butler menu's first entry, its help page, Ellen in the picker, the candidates
 	// for crystals, then a proposal to one of them with the ring; the wedding's rank points (Noah's rank, 3, as the
 	// player's: 30) stay after signing in again.
 	[Fact]
@@ -353,7 +353,7 @@ public class FamilyTests
 		SignInAgainKeepsTheHud();
 	}
 
-	// Job 36: passing on the butler's candidates: a proposal to one of them afterwards is refused.
+	// Passing on the butler's candidates: a proposal to one of them afterwards is refused.
 	[Fact]
 	public void PassedFianceCannotBeProposedTo()
 	{
@@ -368,7 +368,7 @@ public class FamilyTests
 		Assert.Null(Reloaded(1005).spouseId);
 	}
 
-	// Jobs 37 and 7: the butler menu (what the HUD's butler button opens) has its three entries; the third lists the
+	// The butler menu (what the HUD's butler button opens) has its three entries; the third lists the
 	// help pages seen, and one is shown again.
 	[Fact]
 	public void ButlerMenuReplaysAHelpPage()
@@ -386,7 +386,7 @@ public class FamilyTests
 		Assert.Contains("MyHouseTap", Texts(menu));
 	}
 
-	// Job 38: bring a friend: Noah, a candidate of the window shown at sign-in, proposed to with the dreamboat ring
+	// Bring a friend: Noah, a candidate of the window shown at sign-in, proposed to with the dreamboat ring
 	// held; the wedding brings the rank points of his rank (3, as the player's: 30), which signing in again keeps
 	[Fact]
 	public void NpcSpouseProposedToWithTheRingMarries()
@@ -433,7 +433,7 @@ public class FamilyTests
 		return menu;
 	}
 
-	// Job 35 up to the crystal window: the butler menu's second entry, its help page and the couple picker's decide.
+	// Up to the crystal window: the butler menu's second entry, its help page and the couple picker's decide.
 	static UseDiamondWindow PrayForABaby(out int price)
 	{
 		Butler().GetComponentsInChildren<ButlerMenuButton>()[1].OnClick();
@@ -445,7 +445,7 @@ public class FamilyTests
 		return Shown<UseDiamondWindow>();
 	}
 
-	// Job 31 up to the crystal window: Cody (a baby) from Arthur's family list, the Future button and its popup, the
+	// Up to the crystal window: Cody (a baby) from Arthur's family list, the Future button and its popup, the
 	// DNA scene's mouth tab, the second mouth and the decide button.
 	static DNAManipulateConfirmWindow ManipulateCodysMouth()
 	{

@@ -4,7 +4,7 @@ using UniRx;
 using UnityEngine;
 using Xunit;
 
-// Farm and production (jobs 44-50, 54): what the field objects and their windows ask of the models,
+// Farm and production: what the field objects and their windows ask of the models,
 // read back from the server through the program's own models.
 public class FarmTests
 {
@@ -62,7 +62,7 @@ public class FarmTests
 		return found;
 	}
 
-	// Job 44: plant and harvest fields: the seed dragged from the seed dialog onto the field, the grown field
+	// Plant and harvest fields: the seed dragged from the seed dialog onto the field, the grown field
 	// shortened with crystals, the sickle dragged over it
 	[Fact]
 	public void AFieldSownAndReapedByDragFillsTheSilo()
@@ -84,7 +84,7 @@ public class FarmTests
 		Assert.True(SlotOf(after, field.Model.slots[0].id.Value).IsWating);
 	}
 
-	// Job 45: stock farm: the feed dragged over both chickens, one shortened with crystals and collected by a tap
+	// Stock farm: the feed dragged over both chickens, one shortened with crystals and collected by a tap
 	[Fact]
 	public void BothChickensFedByDragAndOneCollectedLaysAnEgg()
 	{
@@ -103,7 +103,7 @@ public class FarmTests
 		Assert.True(Play.Until(() => Reload().items.FindByMstID(12).amount == 5));
 	}
 
-	// Job 46: manufacture items (the feed mill): a tap collects the finished batch, the recipe dragged onto the
+	// Manufacture items (the feed mill): a tap collects the finished batch, the recipe dragged onto the
 	// mill's stock starts the next
 	[Fact]
 	public void TheMillsFinishedFeedIsCollectedAndTheNextBatchUsesBothGrains()
@@ -124,7 +124,7 @@ public class FarmTests
 		Assert.Equal(12 - 1, after.items.FindByMstID(2).amount);
 	}
 
-	// Job 47: sew costumes in the apparel workshop: a shirt's colour dragged onto a seat
+	// Sew costumes in the apparel workshop: a shirt's colour dragged onto a seat
 	[Fact]
 	public void AShirtDraggedOntoASeatIsSewnAndJoinsTheCostumes()
 	{
@@ -198,7 +198,7 @@ public class FarmTests
 		Play.Command("send UseDiamondWindow(Clone) OnOKButtonClicked", done);
 	}
 
-	// Job 48: speed up production with crystals (tap the busy mill, its batch's countdown's shorten button, OK)
+	// Speed up production with crystals (tap the busy mill, its batch's countdown's shorten button, OK)
 	[Fact]
 	public void ShorteningABatchCompletesItForItsCrystalPrice()
 	{
@@ -216,7 +216,7 @@ public class FarmTests
 		Assert.True(SlotOf(after, slot.id.Value).IsCompleted);
 	}
 
-	// Job 48: a shortening that the crystals do not cover offers the crystal shop and changes nothing
+	// A shortening that the crystals do not cover offers the crystal shop and changes nothing
 	[Fact]
 	public void ShorteningWithTooFewCrystalsOpensTheCrystalShopInstead()
 	{
@@ -233,7 +233,7 @@ public class FarmTests
 		Assert.True(SlotOf(Reload(), slot.id.Value).IsUtilizing);
 	}
 
-	// Job 48: alchemize, sewing with a pattern the player no longer has (the shortage dialog)
+	// Alchemize, sewing with a pattern the player no longer has (the shortage dialog)
 	[Fact]
 	public void SewingWithoutThePatternPaysTheShortageInCrystals()
 	{
@@ -260,7 +260,7 @@ public class FarmTests
 		Assert.Equal(8, SlotOf(after, slot.id.Value).mstItemRecipeId);
 	}
 
-	// Job 49: fruit trees, ripen with crystals (tap the tree, its countdown's shorten button, OK) and pick the fruit
+	// Fruit trees, ripen with crystals (tap the tree, its countdown's shorten button, OK) and pick the fruit
 	// (the basket dragged over each apple)
 	[Fact]
 	public void ARipenedTreeIsPickedAndBearsAgain()
@@ -288,7 +288,7 @@ public class FarmTests
 		Assert.All(grown.slots, s => Assert.True(s.IsUtilizing));
 	}
 
-	// Job 49: chop down a withered tree with the tool its drop names (the axe dragged onto the tree)
+	// Chop down a withered tree with the tool its drop names (the axe dragged onto the tree)
 	[Fact]
 	public void AWitheredTreeIsFelledWithAnAxeForItsDrop()
 	{
@@ -311,7 +311,7 @@ public class FarmTests
 		Assert.Equal(exp + FacilityModel.DESTROY_GAIN_EXP_POINT, after.user.ExpPoint);
 	}
 
-	// Job 49: a tree that is already gone answers the chop with a conflict, and reads as felled
+	// A tree that is already gone answers the chop with a conflict, and reads as felled
 	[Fact]
 	public void ChoppingATreeThatIsGoneReachesTheConflictHandler()
 	{
@@ -328,7 +328,7 @@ public class FarmTests
 		Assert.False(Game.IsError);
 	}
 
-	// Job 50: remove an obstacle with its tool (tap it, drag the tool from its dialog onto it)
+	// Remove an obstacle with its tool (tap it, drag the tool from its dialog onto it)
 	[Fact]
 	public void AnObstacleClearedWithItsToolGivesItsDropAndStaysCleared()
 	{
@@ -349,7 +349,7 @@ public class FarmTests
 		Assert.Equal(rank + FacilityModel.DESTROY_GAIN_RANK_POINT, after.user.RankPoint);
 	}
 
-	// Job 50: remove a grown weed: its tool (a sickle) dragged onto it, paid with crystals when none is held
+	// Remove a grown weed: its tool (a sickle) dragged onto it, paid with crystals when none is held
 	[Fact]
 	public void AWeedRemovedWithCrystalsGivesItsDropAndGrowsAgainLater()
 	{
@@ -377,7 +377,7 @@ public class FarmTests
 		Assert.Equal(money + drop.money.Value, after.user.Money);
 	}
 
-	// Job 54: expand the barn (tap the barn, its window's expand button, the extension window's confirm)
+	// Expand the barn (tap the barn, its window's expand button, the extension window's confirm)
 	[Fact]
 	public void ExpandingTheBarnRaisesItsCapacityAndUsesTheMaterials()
 	{
@@ -403,7 +403,7 @@ public class FarmTests
 		}
 	}
 
-	// Job 54: a full barn refuses a harvest that the silo or an expanded barn would take
+	// A full barn refuses a harvest that the silo or an expanded barn would take
 	[Fact]
 	public void AFullBarnRefusesEggsUntilItIsExpanded()
 	{
@@ -418,7 +418,7 @@ public class FarmTests
 		Assert.True(items.CanObtain(12, 3));
 	}
 
-	// Job 54: the costume cabin (tap it, its window's expand button); the veteran holds one Shirt Pattern (61), and the
+	// The costume cabin (tap it, its window's expand button); the veteran holds one Shirt Pattern (61), and the
 	// count is of entries (WorkshopCount), the Dress Pattern held at 0 among them
 	[Fact]
 	public void TheCostumeCabinListsItsPatternsAndItsExpandButtonOpensItsExtension()

@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Job A1: a player past the tutorial starts in the town: the Ingame scene builds the field from the server's data.
+// A player past the tutorial starts in the town: the Ingame scene builds the field from the server's data.
 public class IngameTests
 {
 	[Fact]

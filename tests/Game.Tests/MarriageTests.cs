@@ -6,14 +6,14 @@ using Object = UnityEngine.Object;
 using Xunit;
 using static Play;
 
-// Jobs E (39-43): the church's search and arranged proposals, following up sent proposals, answering received
+// The church's search and arranged proposals, following up sent proposals, answering received
 // ones, proposing on a neighbour's field and gifting costumes. The veteran's Ellen (1005, 20, single) has a
 // proposal from Henry (1103, of Hanna's family, player 2); Ivan (1201, 24, player 3) is single, and so is Hector (1104,
 // 22, of Hanna's family), at work on her field; Finn, newly wed, waits for costumes at the donation box. 100 crystals.
 // The noble player's Ellen has a proposal out to Hector, who hesitates.
 public class MarriageTests
 {
-	// Job 39: the church's search for singles, then an arranged proposal to one found (ChurchListView).
+	// The church's search for singles, then an arranged proposal to one found (ChurchListView).
 	[Fact]
 	public void ChurchSearchFindsSinglesAndSendsAnArrangedProposal()
 	{
@@ -32,7 +32,7 @@ public class MarriageTests
 		Assert.True(sent.Pending);
 	}
 
-	// Job 40: a proposal sent from the church cancelled with crystals (the seat's approaching button, the approach
+	// A proposal sent from the church cancelled with crystals (the seat's approaching button, the approach
 	// window's cancel and ProposeCancelWindow's pay button).
 	[Fact]
 	public void CancelledProposalIsGoneAndCharged()
@@ -44,7 +44,7 @@ public class MarriageTests
 		Assert.Equal(100 - CrystalCalculator.ProposalCancel, ReloadUser().Crystal);
 	}
 
-	// Job 40: cancelled for free instead, it costs Ellen charm, which a charm drop shows and the server and signing in
+	// Cancelled for free instead, it costs Ellen charm, which a charm drop shows and the server and signing in
 	// again keep.
 	[Fact]
 	public void ProposalCancelledForFreeCostsCharm()
@@ -64,7 +64,7 @@ public class MarriageTests
 		Assert.Equal(charm - 3, game.Avatars.FindByID(1005).ability.charm);
 	}
 
-	// Job 40: a proposal cancelled already cannot be cancelled again; ChurchView hears of it through onConflict.
+	// A proposal cancelled already cannot be cancelled again; ChurchView hears of it through onConflict.
 	[Fact]
 	public void CancellingAGoneProposalReachesOnConflict()
 	{
@@ -78,7 +78,7 @@ public class MarriageTests
 		Assert.True(Play.Until(() => conflict != null));
 	}
 
-	// Job 40: a refusal that came while the player was away (planted on the server before signing in, under an id of
+	// A refusal that came while the player was away (planted on the server before signing in, under an id of
 	// its own, which no local storage has marked told) is told by its cut-in as the town is entered, and shows its seat
 	// heart-broken in the church; cheered up there, it brings the proposal's rank points, which signing in again keeps.
 	[Fact]
@@ -100,7 +100,7 @@ public class MarriageTests
 		SignInAgainKeepsTheHud();
 	}
 
-	// Job 40: a proposal the partner hesitates over, retried with the plain ring where the two get on: the proposal and
+	// A proposal the partner hesitates over, retried with the plain ring where the two get on: the proposal and
 	// wedding cut-ins play, Ivan joins the family and Ellen's seat is gone, and so it stays after signing in again.
 	[Fact]
 	public void ProposalRetriedWithThePlainRingMarriesTheCouple()
@@ -118,7 +118,7 @@ public class MarriageTests
 		Assert.Equal(hud, HudFigures());
 	}
 
-	// Job 40: where they do not get on, the plain ring is refused: the failure cut-in plays, and the proposal is kept
+	// Where they do not get on, the plain ring is refused: the failure cut-in plays, and the proposal is kept
 	// refused, at no cost, with Ellen single.
 	[Fact]
 	public void ProposalRetriedWithThePlainRingIsRefusedWhereTheyDoNotGetOn()
@@ -130,7 +130,7 @@ public class MarriageTests
 		Assert.Equal(100, ReloadUser().Crystal);
 	}
 
-	// Job 41: accepting a received proposal (Ellen's detail, its offer button, the offer's accept, the butler's and the
+	// Accepting a received proposal (Ellen's detail, its offer button, the offer's accept, the butler's and the
 	// accept window's OK): Ellen marries into Henry's family and leaves hers, and signed in again she is still gone.
 	[Fact]
 	public void AcceptedProposalSendsTheMemberIntoTheProposersFamily()
@@ -151,7 +151,7 @@ public class MarriageTests
 		Assert.Equal(hud, HudFigures());
 	}
 
-	// Job 41: refusing a received proposal (the offer's refuse and the reject window's OK), and blocking its sender's
+	// Refusing a received proposal (the offer's refuse and the reject window's OK), and blocking its sender's
 	// player.
 	[Fact]
 	public void RejectedProposalIsGoneAndTheSenderBlocked()
@@ -169,7 +169,7 @@ public class MarriageTests
 		Assert.Contains(blocked, b => b.toUserId == 2);
 	}
 
-	// Job 41: an offer already answered cannot be accepted; MarriageOfferView hears of it through onConflict.
+	// An offer already answered cannot be accepted; MarriageOfferView hears of it through onConflict.
 	[Fact]
 	public void AcceptingAnAnsweredOfferReachesOnConflict()
 	{
@@ -184,7 +184,7 @@ public class MarriageTests
 		Assert.Null(Reloaded(1005).spouseId);
 	}
 
-	// Job 42: on Hanna's field (visited with Ellen) Hector is at work; a tap on him opens OtherTerritoryWindow, whose
+	// On Hanna's field (visited with Ellen) Hector is at work; a tap on him opens OtherTerritoryWindow, whose
 	// offer button and the approach window's OK send a direct proposal, and whose cancel button takes it back for charm.
 	[Fact]
 	public void DirectProposalOnANeighboursFieldIsSentAndCancelled()
@@ -206,7 +206,7 @@ public class MarriageTests
 		Assert.Empty(ReloadedProposals(game).Sent);
 	}
 
-	// Job 40: Hector hesitates over Ellen's proposal (the noble player's); in the church her seat's approaching button
+	// Hector hesitates over Ellen's proposal (the noble player's); in the church her seat's approaching button
 	// shows it, and its give-up (ChurchGiveUpWindow) takes the proposal back, for no charm, and frees her seat.
 	[Fact]
 	public void HesitantProposalIsGivenUpInTheChurch()
@@ -224,7 +224,7 @@ public class MarriageTests
 		Assert.Equal(charm, Reloaded(1005).ability.charm);
 	}
 
-	// Job 40: the same hesitation seen on Hanna's field, given up there (AvatarListGiveUpWindow).
+	// The same hesitation seen on Hanna's field, given up there (AvatarListGiveUpWindow).
 	[Fact]
 	public void HesitantProposalIsGivenUpOnANeighboursField()
 	{
@@ -239,7 +239,7 @@ public class MarriageTests
 		Assert.Empty(ReloadedProposals(game).Sent);
 	}
 
-	// Job 43: costumes gifted to a newly wed avatar at the donation box (Donation -> DonationWindow -> DonationListView
+	// Costumes gifted to a newly wed avatar at the donation box (Donation -> DonationWindow -> DonationListView
 	// -> DonationSelectView's slot and OK -> GiftCostumeDialog), after the help page its first tap shows; the gift's rank
 	// points (3 for the check shirt, of the lowest rarity) stay after signing in again.
 	[Fact]

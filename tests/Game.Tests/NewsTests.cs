@@ -5,12 +5,12 @@ using UnityEngine;
 using Xunit;
 using static Play;
 
-// Jobs B10-B13: announcements, the event board, the login bonus and its history, level-up cut-ins.
+// Announcements, the event board, the login bonus and its history, level-up cut-ins.
 public class NewsTests
 {
 	const string CheckedAnnouncementDateKey = "Zaldetia/tugume/Checked Announcement Date";
 
-	// Job 10: the day's first login at home shows the server's announcements
+	// The day's first login at home shows the server's announcements
 	[Fact]
 	public void FirstLoginOfTheDayShowsTheAnnouncements()
 	{
@@ -24,7 +24,7 @@ public class NewsTests
 		Assert.Contains("Welcome to the town! Plant wheat in your fields to get started.", messages);
 	}
 
-	// Job 10: within the same six hours, with nothing new, the announcements are not shown again
+	// Within the same six hours, with nothing new, the announcements are not shown again
 	[Fact]
 	public void AnnouncementsAreNotShownAgainWithinSixHours()
 	{
@@ -36,7 +36,7 @@ public class NewsTests
 		Assert.False(Play.Until(() => Shown<AnnouncementWindow>() != null, 2));
 	}
 
-	// Job 11: the event board (tapped on the field) lists only the announcements of events
+	// The event board (tapped on the field) lists only the announcements of events
 	[Fact]
 	public void EventBoardListsOnlyEventAnnouncements()
 	{
@@ -50,7 +50,7 @@ public class NewsTests
 		Assert.True(shown[0].eventFlg);
 	}
 
-	// Job 12: the first login of the day receives the day's bonus; closing its result grants it
+	// The first login of the day receives the day's bonus; closing its result grants it
 	[Fact]
 	public void LoginBonusIsReceivedAndGrantedOnClosingTheResult()
 	{
@@ -66,7 +66,7 @@ public class NewsTests
 		Assert.True(Play.Until(() => Hud("moneyLabel") == (money + 100).ToString(), 5));
 	}
 
-	// Job 12: the history shows the received day without receiving again
+	// The history shows the received day without receiving again
 	[Fact]
 	public void LoginBonusHistoryShowsTheReceivedDay()
 	{
@@ -84,7 +84,7 @@ public class NewsTests
 		Assert.Equal(money, ReloadUser().status.money);
 	}
 
-	// Job 13: enough experience for a new level plays the level-up cut-in
+	// Enough experience for a new level plays the level-up cut-in
 	[Fact]
 	public void LevelUpPlaysTheLevelUpCutIn()
 	{
@@ -100,7 +100,7 @@ public class NewsTests
 		Assert.True(Play.Until(() => Hud("levelLabel") == (level + 1).ToString(), 5));
 	}
 
-	// Job 13: coming home after time away visiting plays the pooled points' pop-ups; the server credits them
+	// Coming home after time away visiting plays the pooled points' pop-ups; the server credits them
 	[Fact]
 	public void ComingHomeAfterTimeAwayPlaysThePooledPoints()
 	{

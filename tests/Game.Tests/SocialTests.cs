@@ -7,11 +7,11 @@ using UnityEngine;
 using Xunit;
 using static Play;
 
-// Jobs C14-C25: settings, push notices, crystals, popularity, achievements, friends, visits,
+// Settings, push notices, crystals, popularity, achievements, friends, visits,
 // the family tree, the shop, external links and the Facebook link.
 public class SocialTests
 {
-	// Job 14: the settings' name change is sent and shown back
+	// The settings' name change is sent and shown back
 	[Fact]
 	public void RenamingInSettingsChangesTheNicknameOnTheServer()
 	{
@@ -26,7 +26,7 @@ public class SocialTests
 		Assert.Equal("Tsugumi", Field<UIInput>(view, "nameInput").value);
 	}
 
-	// Job 14: a blank name is refused locally and the stored one comes back
+	// A blank name is refused locally and the stored one comes back
 	[Fact]
 	public void BlankNameInSettingsIsRefusedAndTheOldNameRestored()
 	{
@@ -41,7 +41,7 @@ public class SocialTests
 		Assert.Equal(before, ReloadUser().nickname);
 	}
 
-	// Job 15: push notice preferences list their kinds under category headings
+	// Push notice preferences list their kinds under category headings
 	[Fact]
 	public void PushNoticeViewListsTheKindsUnderTheirCategories()
 	{
@@ -59,7 +59,7 @@ public class SocialTests
 		Assert.Equal(PushNoticeView.Type.NoticeEvent, Field<PushNoticeView.Type>(kinds.Last(), "type"));
 	}
 
-	// Job 24: the contact page opens with the user's code, name and contact id from the server
+	// The contact page opens with the user's code, name and contact id from the server
 	[Fact]
 	public void ContactButtonOpensTheContactPageWithTheContactCode()
 	{
@@ -91,7 +91,7 @@ public class SocialTests
 		Assert.Contains(code, opened);
 	}
 
-	// Job 25: the settings' Facebook button signs in (the stand-in account), links it and syncs its friends on the
+	// The settings' Facebook button signs in (the stand-in account), links it and syncs its friends on the
 	// server; pressed again it unlinks
 	[Fact]
 	public void FacebookButtonLinksSyncsFriendsAndUnlinks()
@@ -117,7 +117,7 @@ public class SocialTests
 		Assert.True(Play.Until(() => !Field<GameObject>(button, "facebookCheck").activeSelf));
 	}
 
-	// Job 16: the purchase history reloads the user and shows the paid and free crystals
+	// The purchase history reloads the user and shows the paid and free crystals
 	[Fact]
 	public void PurchaseHistoryReloadsTheCrystalBalance()
 	{
@@ -140,7 +140,7 @@ public class SocialTests
 		Assert.Null(Field<ScreenLock>(SingletonBehaviour<UIManager>.Instance, "screenLock"));
 	}
 
-	// Job 17: buying crystals: the store answers unpaid, so the purchase is cancelled and nothing is credited
+	// Buying crystals: the store answers unpaid, so the purchase is cancelled and nothing is credited
 	[Fact]
 	public void BuyingCrystalsUnpaidCreditsNothing()
 	{
@@ -158,7 +158,7 @@ public class SocialTests
 		Assert.Equal(crystal, ReloadUser().Crystal);
 	}
 
-	// Job 17: for a player under 16, products past this month's limit of 5000 are disabled
+	// For a player under 16, products past this month's limit of 5000 are disabled
 	[Fact]
 	public void UnderSixteenCannotPickProductsPastTheMonthlyLimit()
 	{
@@ -174,7 +174,7 @@ public class SocialTests
 		Assert.True(Field<UIButton>(Shown<DiamondChargeContent>(c => c.Product.productId == "com.example.game.crystal500"), "button").isEnabled);
 	}
 
-	// Job 18: the popularity window shows the player's friends, bookmarks and visitors
+	// The popularity window shows the player's friends, bookmarks and visitors
 	[Fact]
 	public void PopularityWindowShowsTheCounts()
 	{
@@ -188,7 +188,7 @@ public class SocialTests
 		Assert.Equal("0", Field<UILabel>(window, "visitorNumLabel").text);
 	}
 
-	// Job 19: a visit from the friend list counts on the server too: home again, "Visit neighbours" is collectable;
+	// A visit from the friend list counts on the server too: home again, "Visit neighbours" is collectable;
 	// collecting it gives the crystals and the next grade on the server
 	[Fact]
 	public void AVisitCountsTowardsItsAchievementAndCollectingGivesTheNextGrade()
@@ -209,7 +209,7 @@ public class SocialTests
 		Assert.Equal(crystal + 2, ReloadUser().Crystal);
 	}
 
-	// Job 19: a grade the server has not counted to is refused (the client's error window); no crystals, same grade
+	// A grade the server has not counted to is refused (the client's error window); no crystals, same grade
 	[Fact]
 	public void AnAchievementNotReachedOnTheServerIsRefused()
 	{
@@ -225,7 +225,7 @@ public class SocialTests
 		Assert.Equal(crystal, ReloadUser().Crystal);
 	}
 
-	// Job 20: a received friend request is accepted from the friend list; the friend joins the companions
+	// A received friend request is accepted from the friend list; the friend joins the companions
 	[Fact]
 	public void AcceptingAFriendRequestAddsTheCompanion()
 	{
@@ -242,7 +242,7 @@ public class SocialTests
 		Assert.Null(Shown<FriendAvatarItem>(i => Player(i).nickname == "Ivan" && Field<FriendRequestModel>(i, "requestModel") != null));
 	}
 
-	// Job 21: visiting a companion's town with one of the family (the friend list's companions, the visit button,
+	// Visiting a companion's town with one of the family (the friend list's companions, the visit button,
 	// then the avatar picker), then going back home
 	[Fact]
 	public void VisitingACompanionAndComingBackHome()
@@ -259,7 +259,7 @@ public class SocialTests
 		Assert.Equal(SingletonBehaviour<GameController>.Instance.User.nickname, IngameController.Instance.User.nickname);
 	}
 
-	// Job 21: on a neighbour's field the bookmark toggle bookmarks the neighbour on the server, with no notice (its
+	// On a neighbour's field the bookmark toggle bookmarks the neighbour on the server, with no notice (its
 	// button is disabled below the limit), and a second tap takes the bookmark back
 	[Fact]
 	public void BookmarkToggleOnANeighboursFieldBookmarksThem()
@@ -273,7 +273,7 @@ public class SocialTests
 		Play.Command("tap IngameUIRoot/UIToggle", () => Bookmarks().Length == 4);
 	}
 
-	// Job 21: at the rank's bookmark limit (five) the toggle refuses one more, and its button shows the notice
+	// At the rank's bookmark limit (five) the toggle refuses one more, and its button shows the notice
 	[Fact]
 	public void BookmarkLimitRefusesOneMore()
 	{
@@ -287,7 +287,7 @@ public class SocialTests
 		Assert.False(Field<UIToggle>(IngameController.Instance.IngameUIRoot, "bookmarkToggle").enabled);
 	}
 
-	// Job 20: the block list tab lists the blocked player; unblocking removes the block on the server
+	// The block list tab lists the blocked player; unblocking removes the block on the server
 	[Fact]
 	public void BlockListUnblocksTheBlockedPlayer()
 	{
@@ -303,7 +303,7 @@ public class SocialTests
 		Assert.Empty(Await<FriendModel[]>(done => ProposalBlockUserModel.Index(1, (users, pages) => done(users))));
 	}
 
-	// Job 20: the other tab visits a random neighbour for a visit point, and back home refills the points for crystals
+	// The other tab visits a random neighbour for a visit point, and back home refills the points for crystals
 	[Fact]
 	public void RandomNeighbourCostsAVisitPointAndCrystalsRefillThem()
 	{
@@ -327,7 +327,7 @@ public class SocialTests
 		Assert.Equal(crystal - CrystalCalculator.RecoverVisitPoint, ReloadUser().Crystal);
 	}
 
-	// Job 20: searching one's own code is refused with its notice, not a connection error
+	// Searching one's own code is refused with its notice, not a connection error
 	[Fact]
 	public void SearchingOnesOwnCodeIsRefused()
 	{
@@ -343,7 +343,7 @@ public class SocialTests
 		Assert.Null(Shown<ErrorWindow>());
 	}
 
-	// Job 22: the family tree scene shows the family's records, and a member's detail from a tap on one; back returns
+	// The family tree scene shows the family's records, and a member's detail from a tap on one; back returns
 	// to the town
 	[Fact]
 	public void FamilyTreeShowsTheFamilyAndBackReturnsHome()
@@ -367,7 +367,7 @@ public class SocialTests
 		Assert.True(Play.Until(() => IngameController.Instance != null && IngameController.Instance.Loaded, 20));
 	}
 
-	// Job 23: a decoration bought in the shop is placed on the field and built on the server
+	// A decoration bought in the shop is placed on the field and built on the server
 	[Fact]
 	public void ADecorationBoughtInTheShopIsPlacedAndBuilt()
 	{
@@ -401,7 +401,7 @@ public class SocialTests
 		Assert.Equal(money - price, SingletonBehaviour<GameController>.Instance.User.Money);
 	}
 
-	// Job 23: a wooden fence (a fence's own class) bought for crystals is set out, and the crystals fall from the HUD
+	// A wooden fence (a fence's own class) bought for crystals is set out, and the crystals fall from the HUD
 	[Fact]
 	public void AFenceBoughtForCrystalsIsSetOutAndItsPriceReachesTheHud()
 	{
@@ -418,7 +418,7 @@ public class SocialTests
 		Assert.True(Play.Until(() => shop.CurrentStatus == Shop.Status.Open));
 	}
 
-	// Job 24: the beginner's help opens only after its dialog is confirmed
+	// The beginner's help opens only after its dialog is confirmed
 	[Fact]
 	public void BeginnerButtonOpensTheHelpOnlyWhenConfirmed()
 	{
@@ -440,7 +440,7 @@ public class SocialTests
 		Assert.Equal(OfficialSite.HelpURL, confirmed);
 	}
 
-	// Job 24: the Lobi button opens the community page once confirmed
+	// The Lobi button opens the community page once confirmed
 	[Fact]
 	public void LobiButtonOpensTheCommunityPage()
 	{

@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// Job A1: the Title scene shows the banner from the asset host; its Start button signs in and loads the player's first scene.
+// The Title scene shows the banner from the asset host; its Start button signs in and loads the player's first scene.
 public class StartTests
 {
 	[Fact]
