@@ -76,7 +76,7 @@ public class AssetBundleLoader : SingletonBehaviour<AssetBundleLoader>
                                                 // A 304 reuses the manifest already held only when
                                                 // one exists. On the first load a 304 falls through
                                                 // and the body is parsed.
-                                                if (http.response.StatusCode == 304 && this.manifest != null)
+                                                if (http.response.StatusCode == ZaldeTia.HTTP.StatusCode.NotModified && this.manifest != null)
                                                 {
                                                     Debug.Log("assetbundle manifest already loaded");
                                                     this.isReady = true;

@@ -467,7 +467,7 @@ public class AvatarControl : FieldObject
 		};
 		
 		// Check ActionStateTable.
-		if (actStateTable.Length != 12) { // 現在の行動の定義数
+		if (actStateTable.Length != (int)ActionStatus.StatusCount) { // 現在の行動の定義数
 			// 12 is the member count of ActionStatus. Index 0 stays null for Invalid.
 			Debug.LogError("Error: actStateTable is corrupted.");
 		}
@@ -509,7 +509,7 @@ public class AvatarControl : FieldObject
 		};
 
 		// Check ComStateTable.
-		if (comStateTable.Length != 32) { // コントロールの定義数
+		if (comStateTable.Length != (int)ComStatus.StatusCount) { // コントロールの定義数
 			// 32 is the member count of ComStatus. Index 0 stays null for Invalid.
 			Debug.LogError("Error: comStateTable is corrupted.");
 		}

@@ -363,7 +363,7 @@ public class BusinessRequestModel : BaseModel {
 		}
 		reasonable -= sumMinus;
 		if (reasonable <= 0) {
-			reasonable = 1;
+			reasonable = ReasonableMin;
 		}
 		return reasonable;
 	}

@@ -53,7 +53,7 @@ public class Evt : BaseModel
 			http => {
 				// A 304 keeps the current instance only if there is one; otherwise the body is
 				// parsed.
-				if (http.response.StatusCode == 304 && evt != null) {
+				if (http.response.StatusCode == ZaldeTia.HTTP.StatusCode.NotModified && evt != null) {
 					isReady = true;
 				}
 				else

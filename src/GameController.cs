@@ -738,16 +738,16 @@ public class GameController : SingletonBehaviour<GameController>
 				{
 					// Other statuses show the connection-error title with a code appended. 409
 					// gives 301, 405 gives 302, and anything else, such as 500, gives 300.
-					int errorCode = 300;
+					int errorCode = (int)ErrorHandlingCode.ServerError;
 					title = Localization.Get("ErrorWindow.ConnectionError");
 
 					if(response.StatusCode == 409)		// conflict
 					{
-						errorCode = 301;
+						errorCode = (int)ErrorHandlingCode.ServerResponseConflict;
 					}
 					else if(response.StatusCode == 405)		// body null
 					{
-						errorCode = 302;
+						errorCode = (int)ErrorHandlingCode.ServerMethodNotAllowed;
 					}
 
 					title += errorCode.ToString();

@@ -64,7 +64,7 @@ public class Mst :BaseModel
 		{
 			// A 304 reuses the tables already in memory; with nothing cached yet, it falls through
 			// to deserializing the body.
-			if (http.response.StatusCode == 304 && mst != null) {
+			if (http.response.StatusCode == HTTP.StatusCode.NotModified && mst != null) {
 				isReady = true;
 				if ( onSuccess != null )
 				{

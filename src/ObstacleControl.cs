@@ -210,7 +210,7 @@ public class ObstacleControl : SingletonBehaviour<ObstacleControl>
 		// Samples the grid from 0,0 to 87,87 for a plain tile. A negative u or v means none was
 		// found, so the grow timer stops and the flag is released.
 		GridUV startUV = new GridUV(0, 0);
-		GridUV endUV = new GridUV(87, 87);
+		GridUV endUV = new GridUV(TerritorySettings.gridUCount, TerritorySettings.gridVCount);
 		GridUV uv = SingletonBehaviour<IngameTerritory>.Instance.SamplingUV(startUV, endUV, CheckAttributeType);
 		if (uv.u >= 0 && uv.v >= 0)
 		{

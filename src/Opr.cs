@@ -35,7 +35,7 @@ public class Opr : BaseModel
 		Action<HTTP> onNext = (HTTP http) =>  {
 			// On 304 the cached instance is kept, but only if one was loaded before. Otherwise the
 			// body is parsed.
-			if (http.response.StatusCode == 304 && opr != null) {
+			if (http.response.StatusCode == HTTP.StatusCode.NotModified && opr != null) {
 				isReady = true;
 				return;
 			}

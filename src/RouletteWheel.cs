@@ -67,7 +67,7 @@ public class RouletteWheel : MonoBehaviour
 		// wheel slots.
 		Array.Sort<OprRoulettePrize>(this.prizes, (OprRoulettePrize a, OprRoulettePrize b) => a.wheelIndex - b.wheelIndex);
 		// Integer division: 8 slots give 45 degrees each.
-		this.divisionAngle = 360 / this.item.Length;
+		this.divisionAngle = MaxRot / this.item.Length;
 		for (int i = 0; i < this.item.Length; i++)
 		{
 			RouletteWheel.PrizeIndexArea prizeArea = this.item[i];
@@ -82,7 +82,7 @@ public class RouletteWheel : MonoBehaviour
 			prizeArea.minAngle = (float)(this.divisionAngle * i - this.divisionAngle / 2);
 			if (prizeArea.minAngle < 0f)
 			{
-				prizeArea.minAngle = 360f + prizeArea.minAngle;
+				prizeArea.minAngle = MaxRot + prizeArea.minAngle;
 			}
 			prizeArea.maxAngle = (float)(this.divisionAngle * (i + 1) - this.divisionAngle / 2);
 		}
@@ -107,7 +107,7 @@ public class RouletteWheel : MonoBehaviour
 		{
 			// Free spin covers 360/loopSpeed degrees per second. loopSpeed 1 is one turn per
 			// second.
-			float endlessLoopZ = 360f / this.loopSpeed * Time.deltaTime;
+			float endlessLoopZ = MaxRot / this.loopSpeed * Time.deltaTime;
 			base.transform.eulerAngles = new Vector3(0f, 0f, -this.moveRotationZ);
 			this.moveRotationZ += endlessLoopZ;
 			this.SEPlay();
@@ -121,23 +121,23 @@ public class RouletteWheel : MonoBehaviour
 		{
 			if (UnityEngine.Random.Range(0, 100) < 50)
 			{
-				minAngle = this.item[this.indexNumber].minAngle + 3f;
-				maxAngle = 357f;
+				minAngle = this.item[this.indexNumber].minAngle + toleranceAreaAngle;
+				maxAngle = MaxRot - toleranceAreaAngle;
 			}
 			else
 			{
 				minAngle = 0f;
-				maxAngle = this.item[this.indexNumber].maxAngle - 3f;
+				maxAngle = this.item[this.indexNumber].maxAngle - toleranceAreaAngle;
 			}
 		}
 		else
 		{
-			minAngle = this.item[this.indexNumber].minAngle + 3f;
-			maxAngle = this.item[this.indexNumber].maxAngle - 3f;
+			minAngle = this.item[this.indexNumber].minAngle + toleranceAreaAngle;
+			maxAngle = this.item[this.indexNumber].maxAngle - toleranceAreaAngle;
 		}
 		float amplitude = UnityEngine.Random.Range(minAngle, maxAngle);
 		// Example: 10 loops and amplitude 100 give targetZ 3700 degrees.
-		float targetZ = (float)(this.loopFinishNum * 360) + amplitude;
+		float targetZ = (float)(this.loopFinishNum * MaxRot) + amplitude;
 		// Deceleration starts from the wheel's current angle, in the 0 to 360 range.
 		this.moveRotationZ = base.transform.eulerAngles.z;
 
@@ -171,7 +171,7 @@ public class RouletteWheel : MonoBehaviour
 		float num = Vector3.Distance(new Vector3(0f, 0f, targetZ), new Vector3(0f, 0f, this.moveRotationZ));
 		// Distance between these vectors is the absolute z difference, so this is true within 1
 		// degree of the target.
-		return -1f < num && num < 1f;
+		return -toleranceAngle < num && num < toleranceAngle;
 	}
 
 	private void SEPlay(float targetZ)
@@ -195,7 +195,7 @@ public class RouletteWheel : MonoBehaviour
 			SingletonBehaviour<SoundManager>.Instance.PlaySound(this.rotationSE, 0);
 			this.isSePlay = true;
 		}
-		else if (base.transform.eulerAngles.z > 90f && base.transform.eulerAngles.z < 360f)
+		else if (base.transform.eulerAngles.z > 90f && base.transform.eulerAngles.z < MaxRot)
 		{
 			this.isSePlay = false;
 		}

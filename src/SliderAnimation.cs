@@ -105,7 +105,7 @@ public class SliderAnimation : MonoBehaviour
 	private float CalculateValue()
 	{
 		// A step of 1/60 per frame means a full 0-to-1 sweep takes 60 frames.
-		return factor * 0.016666668f;
+		return factor * (1f / DurationFrame);
 	}
 
 	private void LinkSlider()
