@@ -8,7 +8,7 @@ public class AssetResources
         // GameObjects are not passed to Resources.UnloadAsset.
         if (obj is GameObject)
         {
-            obj = (UnityEngine.Object)null;
+            obj = null;
         }
         else if (obj is Sprite)
         {

@@ -109,7 +109,7 @@ public class BusinessFriendDispatcherView : BaseUI
 		{
 			onCompleted();
 		}
-		if (navigation != null && ((UnityEngine.Object)navigation.BaseUI != (UnityEngine.Object)null))
+		if (navigation != null && (navigation.BaseUI != null))
 		{
 			navigation.BaseUI.Close();
 		}

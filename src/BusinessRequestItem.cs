@@ -153,14 +153,14 @@ public class BusinessRequestItem : MonoBehaviour
 			else
 			{
 				component.isEnabled = false;
-				if ((UnityEngine.Object)changingObject != (UnityEngine.Object)null)
+				if (changingObject != null)
 				{
 					SetRemainingTimer();
 					changingObject.SetActive(value: true);
 				}
 			}
 		}
-		if ((UnityEngine.Object)emptyLabel != (UnityEngine.Object)null)
+		if (emptyLabel != null)
 		{
 			emptyLabel.gameObject.SetActive(requestModel.IsNew());
 		}
@@ -186,15 +186,15 @@ public class BusinessRequestItem : MonoBehaviour
 			stateObjects.UpdateState(requestModel, businessModel.userId == SingletonBehaviour<GameController>.Instance.User.id.Value);
 			completeObj.SetActive(requestModel.IsCompleted);
 		}
-		if ((UnityEngine.Object)changingObject != (UnityEngine.Object)null)
+		if (changingObject != null)
 		{
 			changingObject.SetActive(!requestModel.IsEnable);
 		}
-		if ((UnityEngine.Object)backgroundSprite != (UnityEngine.Object)null)
+		if (backgroundSprite != null)
 		{
 			backgroundSprite.gameObject.SetActive(requestModel.IsEnable);
 		}
-		if ((UnityEngine.Object)frameSprite != (UnityEngine.Object)null)
+		if (frameSprite != null)
 		{
 			frameSprite.gameObject.SetActive(requestModel.IsEnable);
 		}
@@ -236,7 +236,7 @@ public class BusinessRequestItem : MonoBehaviour
 	private void GenerateRemainingTime(int remainTimeDepth)
 	{
 		// The timer widget is created once and reused on every later UpdateView.
-		if (!((UnityEngine.Object)remainingTime != (UnityEngine.Object)null))
+		if (!(remainingTime != null))
 		{
 			remainingTime = SingletonBehaviour<UIManager>.Instance.GenerateUI<RemainingTime>("BusinessRequestRemainingTime");
 			Util.Reparent(remainingTimePos, remainingTime.gameObject);
@@ -310,7 +310,7 @@ public class BusinessRequestItem : MonoBehaviour
 				{
 					// The tile may be destroyed by the time the reply arrives. Unity's == catches
 					// that and skips OnComplete, but applyMethod still runs.
-					if ((UnityEngine.Object)this != (UnityEngine.Object)null)
+					if (this != null)
 					{
 						OnComplete();
 					}
@@ -338,7 +338,7 @@ public class BusinessRequestItem : MonoBehaviour
 				SingletonBehaviour<UIManager>.Instance.Unlock();
 				if (applyMethod != null)
 				{
-					if ((UnityEngine.Object)this != (UnityEngine.Object)null)
+					if (this != null)
 					{
 						OnComplete();
 					}

@@ -400,7 +400,7 @@ public class IngameCamera : SingletonBehaviour<IngameCamera>
         ratioY = Mathf.Sign(ratioY) * Mathf.Clamp01(Mathf.Abs(ratioY) - moveStartRate.y);
 
         Vector3 moveVector = moveAmount * new Vector3(ratioX, ratioY);
-        idealPos = (Vector3)(transform.localPosition + moveVector); 
+        idealPos = transform.localPosition + moveVector; 
     }
 
 

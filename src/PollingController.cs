@@ -134,7 +134,7 @@ public class PollingController : MonoBehaviour
     /// </summary>
     private void UpdateKioskFacilityEffect( bool isActive )
     {
-        var kiosk = SingletonBehaviour<FacilityManager>.Instance.Find<KioskFacillity>(f => f is KioskFacillity) as KioskFacillity;
+        var kiosk = SingletonBehaviour<FacilityManager>.Instance.Find<KioskFacillity>(f => f is KioskFacillity);
 
         if (kiosk != null)
         {

@@ -14,7 +14,7 @@ public class RenderFrontThanNGUI : MonoBehaviour
 		// Only direct children get the queue; grandchildren keep their own.
 		for ( int i = 0; i < tr.childCount; ++i )
 		{
-			((Component)tr.GetChild(i)).gameObject.renderer.material.renderQueue = _RenderQueue;
+			tr.GetChild(i).gameObject.renderer.material.renderQueue = _RenderQueue;
 		}
 	}
 	

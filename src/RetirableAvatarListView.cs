@@ -62,7 +62,7 @@ public class RetirableAvatarListView : BaseUI {
 		retireConfirmWindow.onRetireHead = OnRetireHead;
 	}
 	void OnRetire (RetireConfirmWindow window) {
-		var e = EventManager.Instance.Generate<EventRetire> () as EventRetire;
+		var e = EventManager.Instance.Generate<EventRetire> ();
 		e.SetParameters (selectedAvatar);
 		e.onEventFinish = () => {
 			// Unity's null check is true once this view has been destroyed, so nothing is closed
@@ -80,7 +80,7 @@ public class RetirableAvatarListView : BaseUI {
 		window.Close ();
 		SoundManager.Instance.PlaySound ("se_common_decide");
 		var proposalCollection = new List<ProposalModel> (GameController.Instance.Proposals);
-		var e = EventManager.Instance.Generate<EventRetireHead> () as EventRetireHead;
+		var e = EventManager.Instance.Generate<EventRetireHead> ();
 		e.SetParameters (selectedAvatar, proposalCollection, navigation);
 		e.onEventFinish = () => {
 			if (this != null) {

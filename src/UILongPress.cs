@@ -26,7 +26,7 @@ public class UILongPress : MonoBehaviour
         press = isDown;
         if (press)
         {
-            startTime     = (float)Time.time;
+            startTime     = Time.time;
             firstInterval = true;
             if (sendEventOnPress)
             {
@@ -47,25 +47,25 @@ public class UILongPress : MonoBehaviour
     {
 		if(press) 
 		{
-			float elapsedTime = (float)Time.time - startTime;
+			float elapsedTime = Time.time - startTime;
 			// The first repeat comes after duration has passed; later ones come every interval.
 			if(elapsedTime > duration)
             {
 				if(firstInterval)
 				{
 					firstInterval = false;
-					prevTime      = (float)Time.time;
+					prevTime      = Time.time;
 					PressedEvent(elapsedTime);
 				}
 				else
 				{
-					float sinceLast = (float)Time.time - prevTime;
+					float sinceLast = Time.time - prevTime;
 					if(sinceLast > interval)
 					{
 						// Carries the overshoot forward so repeats keep the interval on average.
 						// For example, with interval 0.1, a gap of 0.13 sets prevTime 0.03 s into
 						// the past.
-						prevTime = (float)Time.time - (sinceLast - interval);
+						prevTime = Time.time - (sinceLast - interval);
                         PressedEvent(elapsedTime);
 					}
 				}
