@@ -117,9 +117,8 @@ public class AvatarSelectWindow : WindowUI
 		// Assumes the first avatar is already picked, so it reads selectCountMax from a
 		// ReceiveSettings call made earlier. For example, maxAvatar 5 and selectCountMax 3 shows
 		// "3/5".
-		int num = maxAvatar - selectCountMax + 1;
-		int num2 = maxAvatar;
-		maxAvatarLabel.text = "… " + num + "/" + num2 + "人";
+		int shownCount = maxAvatar - selectCountMax + 1;
+		maxAvatarLabel.text = "… " + shownCount + "/" + maxAvatar + "人";
 	}
 
 	private void SettingsCommon(string title, DisplayNumType numType, List<AvatarModel> sortedList, int selectCount)
@@ -172,10 +171,10 @@ public class AvatarSelectWindow : WindowUI
 			if (avatarModel != null)
 			{
 				decide = false;
-				string text = Localization.Get("AvatarSelectWindow.Mannerism.AvatarComment");
-				string text2 = Localization.Get("AvatarSelectWindow.Mannerism.WindowComment");
+				string avatarComment = Localization.Get("AvatarSelectWindow.Mannerism.AvatarComment");
+				string windowComment = Localization.Get("AvatarSelectWindow.Mannerism.WindowComment");
 				AvatarCommentWindow avatarCommentWindow = SingletonBehaviour<UIManager>.Instance.PresentUI<AvatarCommentWindow>("AvatarCommentWindow");
-				avatarCommentWindow.Initialize(avatarModel, text, text2, AnimationStatus.Tired);
+				avatarCommentWindow.Initialize(avatarModel, avatarComment, windowComment, AnimationStatus.Tired);
 				avatarCommentWindow.onClose = delegate
 				{
 					SingletonBehaviour<TutorialManager>.Instance.InsertSupplementTutorialBeforeTask(SupplementalTutorialModel.Categories.AvatarRebel);
@@ -396,10 +395,10 @@ public class AvatarSelectWindow : WindowUI
 		{
 			if (selectCountMax == 1)
 			{
-				foreach (AvatarSelectItem item2 in itemList)
+				foreach (AvatarSelectItem other in itemList)
 				{
-					item2.Select(false);
-					selectAvatars.Remove(item2.avatar);
+					other.Select(false);
+					selectAvatars.Remove(other.avatar);
 				}
 			}
 			if (!IsSelectMax)
@@ -411,8 +410,8 @@ public class AvatarSelectWindow : WindowUI
 		if (maxAvatarRoot.activeSelf)
 		{
 			// Example: maxAvatar 5, selectCountMax 3 and 2 picked shows "4/5".
-			int num = maxAvatar - selectCountMax + selectAvatars.Count;
-			maxAvatarLabel.text = "… " + num + "/" + maxAvatar + "人";
+			int shownCount = maxAvatar - selectCountMax + selectAvatars.Count;
+			maxAvatarLabel.text = "… " + shownCount + "/" + maxAvatar + "人";
 		}
 	}
 }

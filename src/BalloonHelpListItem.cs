@@ -104,14 +104,9 @@ public class BalloonHelpListItem : MonoBehaviour
 				// is set.
 				if (!model.IsPackableAll)
 				{
-					int? num = model.packableCount;
-					if (num.HasValue)
+					if (model.packableCount.HasValue)
 					{
-						int? num2 = model.packableCount;
-						if (num2.HasValue)
-						{
-							model.packableCount = num2 - 1;
-						}
+						model.packableCount--;
 					}
 				}
 				UpdateView();

@@ -73,10 +73,10 @@ public class BaseUI : MonoBehaviour
 
 	public virtual void Awake()
 	{
-		Transform transform = base.transform.Find("MainPanel");
-		if (transform != null)
+		Transform mainPanelTransform = base.transform.Find("MainPanel");
+		if (mainPanelTransform != null)
 		{
-			mainPanel = transform.GetComponent<UIPanel>();
+			mainPanel = mainPanelTransform.GetComponent<UIPanel>();
 		}
 		if (mainPanel == null)
 		{
@@ -415,20 +415,20 @@ public class BaseUI : MonoBehaviour
 		{
 			// Builds a "Lock" panel holding a collider sized to MainPanel's widget bounds,
 			// covering the screen while it animates.
-			GameObject gameObject = new GameObject("Lock");
-			gameObject.layer = LayerMask.NameToLayer("NGUI");
-			lockPanel = gameObject.AddComponent<UIPanel>();
-			GameObject gameObject2 = new GameObject("Collider");
-			gameObject2.layer = LayerMask.NameToLayer("NGUI");
-			Util.Reparent(gameObject, gameObject2);
-			Util.Reparent(mainPanel.gameObject, gameObject);
-			gameObject2.AddComponent<BoxCollider>();
-			UIWidget uIWidget = gameObject2.AddComponent<UIWidget>();
+			GameObject lockObject = new GameObject("Lock");
+			lockObject.layer = LayerMask.NameToLayer("NGUI");
+			lockPanel = lockObject.AddComponent<UIPanel>();
+			GameObject colliderObject = new GameObject("Collider");
+			colliderObject.layer = LayerMask.NameToLayer("NGUI");
+			Util.Reparent(lockObject, colliderObject);
+			Util.Reparent(mainPanel.gameObject, lockObject);
+			colliderObject.AddComponent<BoxCollider>();
+			UIWidget colliderWidget = colliderObject.AddComponent<UIWidget>();
 			Bounds bounds = NGUIMath.CalculateRelativeWidgetBounds(mainPanel.transform, false);
-			uIWidget.transform.localPosition = bounds.center;
-			uIWidget.width = (int)bounds.size.x;
-			uIWidget.height = (int)bounds.size.y;
-			NGUITools.UpdateWidgetCollider(gameObject2.gameObject);
+			colliderWidget.transform.localPosition = bounds.center;
+			colliderWidget.width = (int)bounds.size.x;
+			colliderWidget.height = (int)bounds.size.y;
+			NGUITools.UpdateWidgetCollider(colliderObject);
 		}
 	}
 
@@ -439,10 +439,9 @@ public class BaseUI : MonoBehaviour
 		yield return new WaitForEndOfFrame();
 		UIPanel[] componentsInChildren = mainPanel.gameObject.GetComponentsInChildren<UIPanel>();
 		int max = mainPanel.depth;
-		UIPanel[] array = componentsInChildren;
-		foreach (UIPanel uIPanel in array)
+		foreach (UIPanel panel in componentsInChildren)
 		{
-			max = Mathf.Max(max, uIPanel.depth);
+			max = Mathf.Max(max, panel.depth);
 		}
 		lockPanel.depth = max + 1;
 	}

@@ -24,52 +24,51 @@ public struct BusinessRequestStateObjects
 
 	public void UpdateState(BusinessRequestModel request, bool animation)
 	{
-		BusinessRequestModel.State currentState = request.currentState;
-		BusinessRequestModel.State? currentState2 = this.currentState;
+		BusinessRequestModel.State newState = request.currentState;
 		// The same state as last time rebuilds nothing, which makes the per-frame call cheap.
-		if (currentState2.GetValueOrDefault() == currentState && currentState2.HasValue)
+		if (this.currentState == newState)
 		{
 			return;
 		}
 		// The old label is destroyed first, so at most one state label is under stateObject.
-		if ((UnityEngine.Object)label != (UnityEngine.Object)null)
+		if (label != null)
 		{
 			UnityEngine.Object.Destroy(label.gameObject);
 			label = null;
 		}
-		GameObject gameObject = null;
-		switch (currentState)
+		GameObject stateLabelObject = null;
+		switch (newState)
 		{
 		case BusinessRequestModel.State.Swift:
-			gameObject = Util.InstantiateTo(stateObject, swiftObject);
+			stateLabelObject = Util.InstantiateTo(stateObject, swiftObject);
 			break;
 		case BusinessRequestModel.State.Fine:
-			gameObject = Util.InstantiateTo(stateObject, fineObject);
+			stateLabelObject = Util.InstantiateTo(stateObject, fineObject);
 			break;
 		case BusinessRequestModel.State.Normal:
-			gameObject = Util.InstantiateTo(stateObject, normalObject);
+			stateLabelObject = Util.InstantiateTo(stateObject, normalObject);
 			break;
 		case BusinessRequestModel.State.Trouble:
-			gameObject = Util.InstantiateTo(stateObject, troubleObject);
+			stateLabelObject = Util.InstantiateTo(stateObject, troubleObject);
 			break;
 		case BusinessRequestModel.State.DeathMarch:
-			gameObject = Util.InstantiateTo(stateObject, deathMarchObject);
+			stateLabelObject = Util.InstantiateTo(stateObject, deathMarchObject);
 			break;
 		}
 		// A state with no prefab leaves no label but is still recorded, so it is not retried each
 		// frame.
-		if ((UnityEngine.Object)gameObject != (UnityEngine.Object)null)
+		if (stateLabelObject != null)
 		{
-			gameObject.name = "CurrentState";
-			gameObject.SetActive(value: true);
-			label = gameObject.GetComponent<BusinessStateLabel>();
+			stateLabelObject.name = "CurrentState";
+			stateLabelObject.SetActive(value: true);
+			label = stateLabelObject.GetComponent<BusinessStateLabel>();
 			label.SetDepth(depth);
 			if (animation)
 			{
 				UpdateAnimation(request);
 			}
 		}
-		this.currentState = currentState;
+		this.currentState = newState;
 	}
 
 	private void UpdateAnimation(BusinessRequestModel request)

@@ -31,10 +31,10 @@ public class IconLauncher : SingletonBehaviour<IconLauncher>
 		{
 			return null;
 		}
-		GameObject gameObject = UnityEngine.Object.Instantiate(homingIcon.gameObject);
-		HomingIcon component = gameObject.GetComponent<HomingIcon>();
-		component.Initialize(mode, startPos, amount, mstItem);
-		return component;
+		GameObject iconObject = UnityEngine.Object.Instantiate(homingIcon.gameObject);
+		HomingIcon icon = iconObject.GetComponent<HomingIcon>();
+		icon.Initialize(mode, startPos, amount, mstItem);
+		return icon;
 	}
 
 	private HomingIcon CreateHomingIcon(HomingIcon.Mode mode, Vector3 startPos, int amount, string imagePath)
@@ -43,10 +43,10 @@ public class IconLauncher : SingletonBehaviour<IconLauncher>
 		{
 			return null;
 		}
-		GameObject gameObject = UnityEngine.Object.Instantiate(homingIcon.gameObject);
-		HomingIcon component = gameObject.GetComponent<HomingIcon>();
-		component.Initialize(mode, startPos, amount, imagePath);
-		return component;
+		GameObject iconObject = UnityEngine.Object.Instantiate(homingIcon.gameObject);
+		HomingIcon icon = iconObject.GetComponent<HomingIcon>();
+		icon.Initialize(mode, startPos, amount, imagePath);
+		return icon;
 	}
 
 	private HomingIcon CreateHomingApparelIcon(HomingIcon.Mode mode, Vector3 startPos, int amount, MstItem mstItem = null)
@@ -55,10 +55,10 @@ public class IconLauncher : SingletonBehaviour<IconLauncher>
 		{
 			return null;
 		}
-		GameObject gameObject = UnityEngine.Object.Instantiate(homingIcon.gameObject);
-		HomingIcon component = gameObject.GetComponent<HomingIcon>();
-		component.InitializeAsApparel(mode, startPos, amount, mstItem);
-		return component;
+		GameObject iconObject = UnityEngine.Object.Instantiate(homingIcon.gameObject);
+		HomingIcon icon = iconObject.GetComponent<HomingIcon>();
+		icon.InitializeAsApparel(mode, startPos, amount, mstItem);
+		return icon;
 	}
 
 	/// <summary>
@@ -67,10 +67,10 @@ public class IconLauncher : SingletonBehaviour<IconLauncher>
 	/// </summary>
 	private HomingIcon CreateHomingIcon(HomingIcon.Mode mode, Vector3 startPos, int mstCostumeID, int mstCostumeColorID, int amount)
 	{
-		GameObject gameObject = UnityEngine.Object.Instantiate(homingIcon.gameObject);
-		HomingIcon component = gameObject.GetComponent<HomingIcon>();
-		component.InitializeAsCostume(mode, startPos, mstCostumeID, mstCostumeColorID, amount);
-		return component;
+		GameObject iconObject = UnityEngine.Object.Instantiate(homingIcon.gameObject);
+		HomingIcon icon = iconObject.GetComponent<HomingIcon>();
+		icon.InitializeAsCostume(mode, startPos, mstCostumeID, mstCostumeColorID, amount);
+		return icon;
 	}
 
 	/// <summary>
@@ -197,12 +197,12 @@ public class IconLauncher : SingletonBehaviour<IconLauncher>
 	/// </summary>
 	private PopIcon CreatePopIcon(PopIcon.Mode mode, Vector3 startPos, int amount, System.Action onFinish, MstItem mstItem = null)
 	{
-		GameObject gameObject = UnityEngine.Object.Instantiate(popIcon.gameObject);
-		PopIcon component = gameObject.GetComponent<PopIcon>();
-		component.Initialize(mode, startPos, amount, mstItem);
+		GameObject iconObject = UnityEngine.Object.Instantiate(popIcon.gameObject);
+		PopIcon icon = iconObject.GetComponent<PopIcon>();
+		icon.Initialize(mode, startPos, amount, mstItem);
 		// Assigned after Initialize, so the callback is not yet set while Initialize runs.
-		component.onFinish = onFinish;
-		return component;
+		icon.onFinish = onFinish;
+		return icon;
 	}
 
 	public PopIcon CreatePopMoneyIcon(Vector3 startPos, int amount, System.Action onFinish = null)
@@ -235,22 +235,22 @@ public class IconLauncher : SingletonBehaviour<IconLauncher>
 
 	public PopIcon CreatePopTextIcon(Vector3 startPos, string title, int amount, System.Action onFinish = null)
 	{
-		GameObject gameObject = Object.Instantiate(popIcon.gameObject);
-		PopIcon component = gameObject.GetComponent<PopIcon>();
-		component.InitializeWithText(title, startPos, amount);
-		component.onFinish = onFinish;
+		GameObject iconObject = Object.Instantiate(popIcon.gameObject);
+		PopIcon icon = iconObject.GetComponent<PopIcon>();
+		icon.InitializeWithText(title, startPos, amount);
+		icon.onFinish = onFinish;
 		// Overrides the prefab's tween durations, and only for text pop-ups.
-		component.SetupTweenDuration(1.2f, 1.8f);
-		return component;
+		icon.SetupTweenDuration(1.2f, 1.8f);
+		return icon;
 	}
 
 	private FallIcon CreateFallIcon(FallIcon.Mode mode, Vector3 startPos, int amount, System.Action onFinish, string imagePath = null)
 	{
-		GameObject gameObject = UnityEngine.Object.Instantiate(fallIcon.gameObject);
-		FallIcon component = gameObject.GetComponent<FallIcon>();
-		component.Initialize(mode, startPos, amount, imagePath);
-		component.onFinish = onFinish;
-		return component;
+		GameObject iconObject = UnityEngine.Object.Instantiate(fallIcon.gameObject);
+		FallIcon icon = iconObject.GetComponent<FallIcon>();
+		icon.Initialize(mode, startPos, amount, imagePath);
+		icon.onFinish = onFinish;
+		return icon;
 	}
 
 	public FallIcon CreateFallMoneyIcon(Vector3 startPos, int amount, System.Action onFinish = null)

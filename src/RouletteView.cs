@@ -210,8 +210,8 @@ public class RouletteView : BaseUI
 			{
 				// Price is read before the play count is incremented below, so it is the charge
 				// for the spin just played. Swapping the order would charge the next spin's price.
-				int obj = this.oprRoulette.Price(this.user.roulette.roulettePlayCount);
-				crystalApplyCallBack(obj, this.WorldWheelPosition);
+				int price = this.oprRoulette.Price(this.user.roulette.roulettePlayCount);
+				crystalApplyCallBack(price, this.WorldWheelPosition);
 				this.UpdateCrystalView();
 			}
 			this.user.roulette.roulettePlayCount++;

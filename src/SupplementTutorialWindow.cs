@@ -76,19 +76,19 @@ public class SupplementTutorialWindow : TutorialBaseWindow
 		{
 			// For example, i = 3 gives "Page03". Missing names are skipped, so the page count
 			// covers only pages that were found.
-			string text = $"Page{i:00}";
-			GameObject slider = tutorial.FindPage(text);
+			string pageName = $"Page{i:00}";
+			GameObject slider = tutorial.FindPage(pageName);
 			if (slider != null)
 			{
 				// For example, the key is "SupplementTutorialTitle.<asset>.Page03". A missing key
 				// leaves that page's title empty.
-				string text2 = $"SupplementTutorialTitle.{tutorial.asset}.{text}";
-				string item = string.Empty;
-				if (Localization.Exists(text2))
+				string titleKey = $"SupplementTutorialTitle.{tutorial.asset}.{pageName}";
+				string pageTitle = string.Empty;
+				if (Localization.Exists(titleKey))
 				{
-					item = Localization.Get(text2);
+					pageTitle = Localization.Get(titleKey);
 				}
-				titles.Add(item);
+				titles.Add(pageTitle);
 				sliderContents.Add(slider);
 			}
 		}
