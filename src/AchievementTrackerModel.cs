@@ -95,6 +95,12 @@ public class AchievementTrackerModel : BaseModel
                       (http) =>
                       {
                           onSuccess();
+                      },
+                      null,
+                      (http) =>
+                      {
+                          if (onError != null) onError();
+                          return true;
                       }
             );
     }

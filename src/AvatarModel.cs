@@ -402,7 +402,10 @@ public class AvatarModel  : BaseModel {
 		var cb = new Action<AvatarModel>((AvatarModel model) => {
 			onSuccess(model);
 		});
-		Net.HTTP.GetAndParse(EntryPoint(ApiPath, id), null, cb);
+		Net.HTTP.GetAndParse(EntryPoint(ApiPath, id), null, cb, null, (http) => {
+			if (onError != null) onError();
+			return true;
+		});
 	}
 
 

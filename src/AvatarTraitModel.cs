@@ -14,6 +14,9 @@ public class AvatarTraitModel : BaseModel {
 			onSuccess(model);
 		};
 
-		Net.HTTP.GetAndParse<AvatarTraitModel>(ResourcePath, null, success, null, null, null, null);
+		Net.HTTP.GetAndParse<AvatarTraitModel>(ResourcePath, null, success, null, (http) => {
+			if (onError != null) onError();
+			return true;
+		}, null, null);
 	}
 }

@@ -463,12 +463,12 @@ public class ChurchView : BaseUI
 		// 失られてしまった
 		UIManager.Instance.Lock(UIManager.LockType.Normal);
 		proposal.CheerUp((ProposalResultPoint model) => {
+			UIManager.Instance.Unlock();
+
 			if (this.AlreadyDestroyed())
 			{
 				return;
 			}
-
-			UIManager.Instance.Unlock();
 
 			//アバターアイコンの位置を取得する
 			ChurchContentBase selectedView = this.FindContent(avatarModel);

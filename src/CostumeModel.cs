@@ -155,7 +155,9 @@ public class CostumeModel : BaseModel
 		}
  
 		Net.HTTP.Patch(ResourcePath + "/" + this.id + "/change", form,
-			(ZaldeTia.HTTP http) => { if (onSuccess != null) onSuccess.Invoke(); }
+			(ZaldeTia.HTTP http) => { if (onSuccess != null) onSuccess.Invoke(); },
+			null,
+			(ZaldeTia.HTTP http) => { if (onError != null) onError.Invoke(); return true; }
 		);
 	}
 	

@@ -207,6 +207,7 @@ public class FriendListView : BaseUI
         initialized = true;
 
         // 表示を更新
+        currentTabType = openType;
         RefreshView(openType);
     }
 
@@ -236,7 +237,8 @@ public class FriendListView : BaseUI
                     realModels = new List<FriendModel>(models);
 
                     // Viewを更新
-                    UpdateView(friendListTab);
+                    // A late reply for a tab left meanwhile only fills its list.
+                    if (currentTabType == friendListTab) UpdateView(friendListTab);
                 });
                 break;
 
@@ -260,7 +262,7 @@ public class FriendListView : BaseUI
                     realSentRequestModels = new List<FriendRequestModel>(models);
 
                     // Viewを更新
-                    UpdateView(friendListTab);
+                    if (currentTabType == friendListTab) UpdateView(friendListTab);
                 });
                 break;
 
@@ -284,7 +286,7 @@ public class FriendListView : BaseUI
                     realReceivedRequestModels = new List<FriendRequestModel>(models);
 
                     // Viewを更新
-                    UpdateView(friendListTab);
+                    if (currentTabType == friendListTab) UpdateView(friendListTab);
                 });
                 break;
             case FriendListTabType.Tugutomo:
@@ -307,7 +309,7 @@ public class FriendListView : BaseUI
                     tugutomoModels = new List<FriendModel>(models);
 
                     // Viewを更新
-                    UpdateView(friendListTab);
+                    if (currentTabType == friendListTab) UpdateView(friendListTab);
                 });
 
                 break;
@@ -332,7 +334,7 @@ public class FriendListView : BaseUI
                     relativeModels = new List<PlayerModel>(models);
 
                     // Viewを更新
-                    UpdateView(friendListTab);
+                    if (currentTabType == friendListTab) UpdateView(friendListTab);
                 });
                 break;
 
@@ -353,7 +355,7 @@ public class FriendListView : BaseUI
                     bookmarkModels = new List<FriendModel>(models);
 
                     // Viewを更新
-                    UpdateView(friendListTab);
+                    if (currentTabType == friendListTab) UpdateView(friendListTab);
                 });
                 break;
 
@@ -377,7 +379,7 @@ public class FriendListView : BaseUI
                     blockListModels = new List<FriendModel>(models);
 
                     // Viewを更新
-                    UpdateView(friendListTab);
+                    if (currentTabType == friendListTab) UpdateView(friendListTab);
                 });
                 break;
         }

@@ -21,7 +21,10 @@ public class GameEnvironment
 		Action<GameEnvironment> _onSuccess = delegate (GameEnvironment env) {
 			onSuccess(env);
 		};
-		Net.HTTP.GetAndParse<GameEnvironment> (ResourcePath, null, _onSuccess);
+		Net.HTTP.GetAndParse<GameEnvironment> (ResourcePath, null, _onSuccess, null, (http) => {
+			if (onError != null) onError();
+			return true;
+		});
 	}
 
 	/// <summary>

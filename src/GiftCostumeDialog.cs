@@ -18,14 +18,15 @@ public class GiftCostumeDialog : ConfirmDialog
 	public static GiftCostumeDialog GenerateDialog(string message, string okString, string cancelString, int pointNum, List<CostumeModel> models)
 	{
 		GiftCostumeDialog giftCostumeDialog = UIManager.Instance.PresentUI<GiftCostumeDialog>("GiftCostumeDialog");
-		giftCostumeDialog.Initialize(okString, cancelString, pointNum, models);
+		giftCostumeDialog.Initialize(message, okString, cancelString, pointNum, models);
 		return giftCostumeDialog;
 	}
 
-	private void Initialize(string okString, string cancelString, int pointNum, List<CostumeModel> models)
+	private void Initialize(string message, string okString, string cancelString, int pointNum, List<CostumeModel> models)
 	{
 		// Labels are set directly rather than through UpdateView, so the cancel button is never
 		// hidden here.
+		descriptionLabel.text = message;
 		okButtonLabel.text = okString;
 		cancelButtonLabel.text = cancelString;
 		pointLabel.text = pointNum.ToString();

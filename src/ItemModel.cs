@@ -230,7 +230,13 @@ public class ItemModel : BaseModel
         (
             ResourcePath,
             null,
-            handler
+            handler,
+            null,
+            (http) =>
+            {
+                if (onError != null) onError();
+                return true;
+            }
         );
 
     }

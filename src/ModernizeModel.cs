@@ -23,7 +23,13 @@ public class ModernizeModel
         (
             "/api/user/modernize",
             null,
-            handler
+            handler,
+            null,
+            (http) =>
+            {
+                if (onError != null) onError();
+                return true;
+            }
         );
     }
 }

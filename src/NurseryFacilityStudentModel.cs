@@ -127,7 +127,7 @@ public class NurseryFacilityStudentModel : BaseModel
 	
 	/// <summary>
 	/// Drops repeated calls while a praise request is in flight. The flag is set before sending and
-	/// cleared when the reply arrives.
+	/// cleared when the reply or the failure arrives.
 	/// </summary>
 	public void Praise(Action onSuccess, Action onError = null)
 	{
@@ -146,6 +146,12 @@ public class NurseryFacilityStudentModel : BaseModel
 				isConnectingPraise = false;
 				Copy(model);
 				onSuccess();
+			},
+			null,
+			(ZaldeTia.HTTP http) => {
+				isConnectingPraise = false;
+				if (onError != null) onError();
+				return true;
 			}
 		);
 	}

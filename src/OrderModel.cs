@@ -187,7 +187,7 @@ public class OrderModel : BaseModel
             null,
             onSuccess1,
             null,
-            null);
+            http => { if (onError != null) onError(); return true; });
     }
 
     /// <summary>
@@ -204,7 +204,7 @@ public class OrderModel : BaseModel
             null,
             onSuccess1,
             null,
-            null);
+            http => { if (onError != null) onError(); return true; });
     }
 
     public void Delete(
@@ -218,7 +218,7 @@ public class OrderModel : BaseModel
             null,
             onSuccess1,
             null,
-            null);
+            http => { if (onError != null) onError(); return true; });
     }
 
     public void Reduce(Action<OrderModel> onSuccess = null)

@@ -292,7 +292,7 @@ public class PrincessOrderModel : OrderModel
             null,
             onSuccess1,
             null,
-            null);
+            http => { if (onError != null) onError(); return true; });
     }
 
     /// <summary>

@@ -108,7 +108,8 @@ public class SocialLinkModel : BaseModel
 	/// <param name="socialType">ソーシャルタイプ.</param>
 	/// <param name="socialIds">更新したいSNSのID.</param>
 	/// <param name="onSuccess">更新成功.</param>
-	public static void Friends(string socialType, List<string> socialIds, System.Action onSuccess = null)
+	/// <param name="onError">更新失敗.</param>
+	public static void Friends(string socialType, List<string> socialIds, System.Action onSuccess = null, System.Action onError = null)
 	{
 		WWWForm form = new WWWForm();
 
@@ -122,7 +123,11 @@ public class SocialLinkModel : BaseModel
 			(http) =>
 			{ 
 				if(onSuccess != null) onSuccess();
-			}, null, null, null, null, null);
+			}, null,
+			(http) => {
+				if(onError != null) onError();
+				return true;
+			}, null, null, null);
 	}
 
 
@@ -141,7 +146,7 @@ public class SocialLinkModel : BaseModel
 			if (!sent)
 			{
 				// Only one page is in flight at a time; sent is cleared, and offset advanced by
-				// 25, only in the Friends success callback.
+				// 25, only in the Friends success callback. A failed post ends the loop.
 				sent = true;
 				string query = string.Format ("me/friends?fields=id&limit=25&offset={0}", offsetCount);
 				FB.API (query, Facebook.HttpMethod.GET, (FBResult result) => {
@@ -168,6 +173,8 @@ public class SocialLinkModel : BaseModel
 							SocialLinkModel.Friends ("facebook", socialIds, () => {
 								sent = false;
 								offsetCount += 25;
+							}, () => {
+								last = true;
 							});
 						}
 					}

@@ -19,7 +19,10 @@ public class UnbestowedModel : BaseModel
 		Action<UnbestowedModel[]> _onSuccess = (UnbestowedModel[] models) => {
 			onSuccess(models);
 		};
-		Net.HTTP.GetAndParse<UnbestowedModel[]>(ResourcePath, null, _onSuccess);
+		Net.HTTP.GetAndParse<UnbestowedModel[]>(ResourcePath, null, _onSuccess, null, (http) => {
+			if (onError != null) onError();
+			return true;
+		});
 	}
 	
 	/// <summary>

@@ -258,6 +258,7 @@ public class MarriageTests
 		Object.FindObjectOfType<CostumeSelectSlot>().OnSlotButton();
 		var gift = select.SelectCostumes.Single();
 		select.OnDonationButton();
+		Assert.Equal("贈る服は失いますがよろしいですか？", Object.FindObjectOfType<GiftCostumeDialog>().DescriptionLabel.text);
 		Object.FindObjectOfType<GiftCostumeDialog>().OnOKButtonClicked();
 
 		Assert.True(Play.Until(() => box.UnbestowedModel.Length == 0 && Hud("rankPointLabel") == "3"));

@@ -242,6 +242,24 @@ public class SocialTests
 		Assert.Null(Shown<FriendAvatarItem>(i => Player(i).nickname == "Ivan" && Field<FriendRequestModel>(i, "requestModel") != null));
 	}
 
+	// A tab left before its rows came stays left: the companions asked for, then the bookmarks (already
+	// listed) shown again at once; the companions' reply does not take their place
+	[Fact]
+	public void ALateReplyForATabLeftMeanwhileLeavesTheShownTab()
+	{
+		Home();
+		var list = OpenFriendList();
+		Tab(list, "bookmarkToggle", list.OnBookmarkButton);
+		Assert.True(Play.Until(() => Shown<FriendAvatarItem>() != null));
+
+		Tab(list, "tugutomoToggle", list.OnTugutomoButton);
+		Tab(list, "bookmarkToggle", list.OnBookmarkButton);
+
+		Assert.True(Play.Until(() => Field<System.Collections.Generic.List<FriendModel>>(list, "tugutomoModels").Count > 0));
+		Assert.Null(Shown<FriendAvatarItem>(i => Player(i).nickname == "Hanna"));
+		Assert.Equal(4, UnityEngine.Object.FindObjectsOfType<FriendAvatarItem>().Length);
+	}
+
 	// Visiting a companion's town with one of the family (the friend list's companions, the visit button,
 	// then the avatar picker), then going back home
 	[Fact]
